@@ -1,0 +1,14 @@
+/// <summary>
+/// Holds the Facebook access token and user id of the current session.
+/// </summary>
+public class FbSession : State 
+{
+    public class FacebookUser 
+    {
+        public string AccessToken;
+        public string UserId;
+        public string UserName;
+    }
+
+    public FacebookUser UserInfo;
+}

@@ -1,0 +1,6 @@
+public class PushMessageIosManager : PushMessagePluginManager
+{
+    public PushMessageIosManager()
+    {
+    }
+}

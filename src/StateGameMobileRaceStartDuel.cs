@@ -1,0 +1,41 @@
+using Magic.Game.Common.Mobile;
+
+using Magic.Game.Common.User;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Controls.Events;
+using Magic.Platform.Xml;
+using Magic.Platform.State;
+using Magic.Platform.Sound;
+using Magic.Platform.Loop;
+using Magic.Platform.Services.Billing;
+
+using UnityEngine;
+
+/// <summary>
+/// Mobile exclusive, race start hud controller.
+/// </summary>
+public class StateGameMobileRaceStartDuel : StateGameRaceStartDuel
+{
+    public Button ButtonShop;
+
+    protected override bool InitializeDuelScene()
+    {
+        // The base setup runs first and its result is returned unchanged after the shop button is
+        // wired.
+        bool res = base.InitializeDuelScene();
+
+        //show shop
+        this.ButtonShop.aZw = ((XmlGameEdition)State.ar<GameArgumentsBase>().Edition).InAppBilling;
+        this.ButtonShop.ayb = this.OpenShop;
+
+        // Registers this screen with the economy manager so purchases made from here reach it.
+        State.ar<EconomyManager>().RegisterState(this);
+
+        return res;
+    }
+
+    private void OpenShop(Button control)
+    {
+        this.OnChildStateClosed(State.ar<StateGameShop>());
+    }
+}

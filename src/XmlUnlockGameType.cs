@@ -1,0 +1,23 @@
+using System.Xml.Serialization;
+using ProtoBuf;
+
+
+/// <summary>
+/// An xml unlock game type.
+/// </summary>
+[XmlType("GameType")]
+[ProtoContract(IdForParent = 1002)]
+public class XmlUnlockGameType : XmlUnlock
+{
+    #region Fields
+
+    /// <summary>
+    /// Lookups take the first entry with this value, and a per-app entry replaces a matching
+    /// default.
+    /// </summary>
+    [ProtoMember(1)]
+    [XmlAttribute]
+    public StateGameMenuModeSelection.GameType Id;
+
+    #endregion
+}
