@@ -3,7 +3,7 @@ using System.Linq;
 using IFacebook;
 using Client;
 using Magic_Application.DlcBundles;
-using Magic_Application.DlcBundles.OneBundleBuildSetup;
+using static Magic_Application.DlcBundles.OneBundleBuildSetup;
 using UnityEngine;
 using Logger = Client.Logger;
 

@@ -67,7 +67,7 @@ namespace App.Experience
 						itemState = new ConsumableItemPanel(ownerState, articleCanvas, item);
 						break;
 					case XmlArticleCanvas.WEATHERMAN:
-						itemState = new global::Game.Shop.WeathermanCountdownState(ownerState, articleCanvas, item);
+						itemState = new global::GameShop.WeathermanCountdownState(ownerState, articleCanvas, item);
 						break;
 					case XmlArticleCanvas.OUTFITPACK:
 						itemState = new OutfitPackState(ownerState, articleCanvas, item);

@@ -3,7 +3,7 @@ using Client;
 using System;
 using UnityEngine;
 
-namespace Game.Shop
+namespace GameShop
 {
 	public class WeathermanCountdownState : ShopItemState
 	{

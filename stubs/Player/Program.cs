@@ -1,0 +1,194 @@
+// Stands in for the Unity player: creates the root GameObject with the game's root component, runs the frame loop,
+// and takes commands on standard input (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, quit).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+internal static class Program
+{
+	private static int Main(string[] args)
+	{
+		string dataDir = null;
+		string platformName = "WindowsPlayer";
+		string rootName = "MobileGame";
+		List<string> gameArgs = new List<string>();
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--data" && i + 1 < args.Length)
+			{
+				dataDir = args[++i];
+			}
+			else if (args[i] == "--platform" && i + 1 < args.Length)
+			{
+				platformName = args[++i];
+			}
+			else if (args[i] == "--root" && i + 1 < args.Length)
+			{
+				rootName = args[++i];
+			}
+			else
+			{
+				gameArgs.Add(args[i]);
+			}
+		}
+
+		if (!Enum.TryParse(platformName, true, out RuntimePlatform platform) || !Enum.IsDefined(typeof(RuntimePlatform), platform))
+		{
+			Console.Error.WriteLine("unknown platform: " + platformName + " (one of " + string.Join(", ", Enum.GetNames(typeof(RuntimePlatform))) + ")");
+			return 2;
+		}
+
+		string repo = FindRepoRoot();
+		PlayerLoopHost.CommandLineArgs = gameArgs.ToArray();
+		PlayerLoopHost.SetPlatform(platform);
+		PlayerLoopHost.SetAssetsRoot(Path.Combine(repo, "Assets"));
+		PlayerLoopHost.SetDataPath(dataDir ?? Path.Combine(repo, "data"));
+		Directory.CreateDirectory(Application.persistentDataPath);
+
+		Type rootType = FindRootType(rootName);
+		if (rootType == null)
+		{
+			Console.WriteLine("root component " + rootName + " is not in the build; running the empty loop");
+		}
+		PlayerLoopHost.CreateRoot(rootName, rootType);
+		Console.WriteLine("player started: platform " + platform + ", screen " + Screen.width + "x" + Screen.height + ", data " + Application.persistentDataPath);
+
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal))
+			{
+				continue;
+			}
+			string[] parts = line.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+			string command = parts[0];
+			string rest = parts.Length > 1 ? parts[1] : string.Empty;
+			if (command == "quit")
+			{
+				break;
+			}
+			if (!Run(command, rest))
+			{
+				break;
+			}
+		}
+		PlayerLoopHost.Shutdown();
+		Console.WriteLine("quit");
+		return 0;
+	}
+
+	// Runs one command; false when the game asked to quit.
+	private static bool Run(string command, string rest)
+	{
+		switch (command)
+		{
+			case "frames":
+				if (!int.TryParse(rest, NumberStyles.Integer, CultureInfo.InvariantCulture, out int count) || count < 0)
+				{
+					Console.WriteLine("usage: frames N");
+					return true;
+				}
+				for (int i = 0; i < count; i++)
+				{
+					PlayerLoopHost.RunFrame();
+					if (PlayerLoopHost.QuitRequested)
+					{
+						Console.WriteLine("ok frames: the game called Application.Quit at frame " + Time.frameCount);
+						return false;
+					}
+				}
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ok frames {0} (frame {1}, time {2:0.###})", count, Time.frameCount, Time.time));
+				return true;
+			case "screen":
+				IList<PlayerLoopHost.GuiRecord> records = PlayerLoopHost.LastFrameGui;
+				foreach (PlayerLoopHost.GuiRecord record in records)
+				{
+					Console.WriteLine(record);
+				}
+				Console.WriteLine("ok screen (" + records.Count + " items)");
+				return true;
+			case "tap":
+			case "click":
+				float[] point = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+					.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
+					.ToArray();
+				if (point.Length != 2 || point.Any(float.IsNaN))
+				{
+					Console.WriteLine("usage: " + command + " X Y");
+					return true;
+				}
+				if (command == "tap")
+				{
+					PlayerLoopHost.Tap(point[0], point[1]);
+				}
+				else
+				{
+					PlayerLoopHost.Click(point[0], point[1]);
+				}
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ok {0} {1} {2} (next frame)", command, point[0], point[1]));
+				return true;
+			case "key":
+				if (!Enum.TryParse(rest, true, out KeyCode key) || !Enum.IsDefined(typeof(KeyCode), key))
+				{
+					Console.WriteLine("unknown key: " + rest + " (one of " + string.Join(", ", Enum.GetNames(typeof(KeyCode))) + ")");
+					return true;
+				}
+				PlayerLoopHost.Key(key);
+				Console.WriteLine("ok key " + key + " (next frame)");
+				return true;
+			case "type":
+				PlayerLoopHost.Type(rest);
+				Console.WriteLine("ok type \"" + rest + "\" (next frame)");
+				return true;
+			default:
+				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, quit)");
+				return true;
+		}
+	}
+
+	// The folder holding Assets/ or Game.slnx, looking up from the current folder and then from the program's folder.
+	private static string FindRepoRoot()
+	{
+		foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+		{
+			for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+			{
+				if (Directory.Exists(Path.Combine(dir.FullName, "Assets")) || File.Exists(Path.Combine(dir.FullName, "Game.slnx")))
+				{
+					return dir.FullName;
+				}
+			}
+		}
+		return Directory.GetCurrentDirectory();
+	}
+
+	// The root component type by full or simple name in the game assembly (Assembly-CSharp).
+	private static Type FindRootType(string name)
+	{
+		Assembly game;
+		try
+		{
+			game = Assembly.Load("Assembly-CSharp");
+		}
+		catch (IOException)
+		{
+			return null;
+		}
+		Type[] types;
+		try
+		{
+			types = game.GetTypes();
+		}
+		catch (ReflectionTypeLoadException e)
+		{
+			types = e.Types.Where(t => t != null).ToArray();
+		}
+		return types.FirstOrDefault(t => t.FullName == name && typeof(Component).IsAssignableFrom(t))
+			?? types.FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+	}
+}

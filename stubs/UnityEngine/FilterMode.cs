@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine: texture filtering modes.
+namespace UnityEngine
+{
+	public enum FilterMode
+	{
+		Point = 0
+	}
+}

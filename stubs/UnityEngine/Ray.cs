@@ -1,0 +1,26 @@
+// Stand-in for the Unity engine: a ray (origin and unit direction).
+namespace UnityEngine
+{
+	public struct Ray
+	{
+		private Vector3 m_Origin;
+		private Vector3 m_Direction;
+
+		// The direction is stored normalised.
+		public Ray(Vector3 origin, Vector3 direction)
+		{
+			m_Origin = origin;
+			m_Direction = direction.normalized;
+		}
+
+		public Vector3 origin
+		{
+			get { return m_Origin; }
+		}
+
+		public Vector3 direction
+		{
+			get { return m_Direction; }
+		}
+	}
+}
