@@ -40,9 +40,9 @@ public class AchievementObserver : State
 		}
 	}
 
-	public override void CreateAchievements()
+	public override void Initialize()
 	{
-		base.CreateAchievements();
+		base.Initialize();
 		Client.Logger.A(LogCat.ACHIEVEMENTS, "creating achievement classes");
 		raceMode = State.ar<ModeGameRace>();
 		RefreshObserving();

@@ -385,7 +385,7 @@ public class StateGameMobileMenuFbConnect : StateMenuFbConnect
 		case Phase.Confirm:
 			if (stateGameBonusMessage.Confirmed)
 			{
-				((StateFb)this).OnProceed();
+				this.OnProceed();
 			}
 			else
 			{

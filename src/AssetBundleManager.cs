@@ -9,7 +9,7 @@ using UnityEngine;
 using Logger = Client.Logger;
 using Object = UnityEngine.Object;
 
-public class AssetBundleManager : State
+public partial class AssetBundleManager : State
 {
 	public enum LoadPriority
 	{

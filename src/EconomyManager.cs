@@ -160,7 +160,7 @@ public class EconomyManager : EconomyManagerBase {
     }
 
     //--- special store handling ---
-    private List<Magic.Game.Common.User.State> mStatesNeedingSaleUpdate = new List<Magic.Game.Common.User.State>();
+    private List<global::State> mStatesNeedingSaleUpdate = new List<global::State>();
     public List<XmlInAppSale> mNewSales = new List<XmlInAppSale>();
     public int NewOverallSaleCount {
         get { return this.mNewSales.Count; }
@@ -169,7 +169,7 @@ public class EconomyManager : EconomyManagerBase {
         get { return this.mNewSales.FindAll(delegate(XmlInAppSale sale) { return EconomyManager.SaleRunning(sale); }).Count; }
     }
 
-	public void RegisterState(Magic.Game.Common.User.State pState) {
+	public void RegisterState(global::State pState) {
         if (!this.mStatesNeedingSaleUpdate.Contains(pState)) {
             this.mStatesNeedingSaleUpdate.Add(pState);
         }
@@ -182,7 +182,7 @@ public class EconomyManager : EconomyManagerBase {
     }
 
     private void UpdateStatesWithSales() {
-        foreach (Magic.Game.Common.User.State state in this.mStatesNeedingSaleUpdate) {
+        foreach (global::State state in this.mStatesNeedingSaleUpdate) {
             this.UpdateState(state);
         }
     }
@@ -396,7 +396,7 @@ public class EconomyManager : EconomyManagerBase {
         mWeatherman = new Weatherman();
     }
 
-    public void UpdateState(Magic.Game.Common.User.State pState) {
+    public void UpdateState(global::State pState) {
         if (!pState.IsTransitioned) return;
 
         if (!((XmlGameEdition)Magic.State.GetIM<GameArgumentsBase>().Edition).InAppBilling) return;
@@ -973,6 +973,7 @@ public class EconomyManager : EconomyManagerBase {
     public class SaleTrackedArticle {
         public XmlInAppArticle Article;
         public XmlInAppSale ActiveSale;
+        public XmlInAppArticle Cz => Article;
 
         public SaleTrackedArticle(XmlInAppArticle pArticle) {
             Article = pArticle;
@@ -984,6 +985,8 @@ public class EconomyManager : EconomyManagerBase {
     public class PriceQuote {
         public int Coins;
         public int DiscountAmount;
+        public int ca => Coins;
+        public int Price => Coins;
     }
 
     public class StateBroadcastInvSync : Magic.Game.Common.User.State {

@@ -8,6 +8,9 @@ public class FbSession : State
         public string AccessToken;
         public string UserId;
         public string UserName;
+        public string id => UserId;
+        public string aqU => UserId;
+        public string accessToken => AccessToken;
     }
 
     public FacebookUser UserInfo;

@@ -131,7 +131,7 @@ public class GameConfigManager<TType> : State where TType : XmlSection, new()
         return (Application.isEditor ? string.Empty : Logger.GetWriteablePath() + "/") + XmlTools.GetXmlTypeName(typeof(TType));
     }
 
-    void InitConfig()
+    protected void InitConfig()
     {
         if(mDirty)
         {

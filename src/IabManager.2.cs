@@ -40,6 +40,8 @@ public abstract partial class IabManager : State, IBillingListener
         [ProtoMember(3)] public string ProductId;
         [ProtoMember(4)] public PurchaseState State;
         [ProtoMember(5)] public string Payload;
+        public string aUw => ProductId;
+        public bool B() => IsConsumable();
         private XmlInAppProduct _product;
 
         public Purchase()

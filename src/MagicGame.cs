@@ -2,7 +2,6 @@ using Frontend.IGA;
 using Magic.Game.Common.User;
 using Magic.Gui;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.States.Quit;
 using System;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Client;
-using Magic.Gui.Unity.Common;
 using Magic.Gui.Unity.Controls;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using Magic.Behaviour;
-using Magic.Game.Common.Arguments;
 using Magic.Platform.State;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using System.Linq;
 using UnityEngine;
 
 using Magic.Game.Common.User;
-using Magic.GameGc;
 using Object = UnityEngine.Object;
 
 
@@ -99,6 +98,32 @@ public class ModeGameRace : ModeRace
 		{
 			return CurrentRaceType == Magic.Game.Common.User.RaceType.TRAINING;
 		}
+	}
+
+	/// <summary>A race has been started, so its data can take ski settings.</summary>
+	public bool IsReady
+	{
+		get
+		{
+			return this.gameData != null;
+		}
+	}
+
+	/// <summary>
+	/// Leaves replay mode: the replayed skiers are removed from the world. Does nothing in live
+	/// play.
+	/// </summary>
+	public void StopReplaying()
+	{
+		if (!this.IsReplay)
+		{
+			return;
+		}
+		if (this.RaceWorld != null)
+		{
+			this.RaceWorld.Reset();
+		}
+		this.IsReplay = false;
 	}
 
 	public override void StartRace()

@@ -3,7 +3,7 @@ using UnityEngine;
 [ObfuscatorSkipFieldsAttribute]
 [ObfuscatorSkipPropertiesAttribute]
 [ObfuscatorSkipTypeAttribute]
-public class ModeGameValidation : ModeValidation
+public partial class ModeGameValidation : ModeValidation
 {
 	/// <summary>
 	/// Actual world from physics.

@@ -3,7 +3,7 @@ using Magic.Game.Common.User;
 using UnityEngine;
 using Logger = Client.Logger;
 
-public abstract class ModeRace : ModePlay
+public abstract partial class ModeRace : ModePlay
 {
     /// <summary>
     /// 660 seconds, which is 11 minutes.
@@ -188,6 +188,7 @@ public abstract class ModeRace : ModePlay
         TOURNAMENT,
         PRIVATETOURNAMENT,
         SAVED,
-        QUANTITY
+        QUANTITY,
+        PRIVATE_TOURNAMENT = PRIVATETOURNAMENT
     }
 }

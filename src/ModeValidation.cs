@@ -268,7 +268,6 @@ public abstract class ModeValidation : State
     public abstract void StartValidation();
     public abstract void ValidateJob(GetUncheckedGamesCommand.ValidationJob uncheckedGame);
 
-    public abstract void ProcessRanking(int nextGameToken);
     public abstract void HandleRetry();
 
     public virtual void SendValidationRequest()

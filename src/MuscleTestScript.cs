@@ -11,7 +11,7 @@ using J;
 /// Physics-driven rider on a board: a ragdoll of chain links joined to a board body through an axle
 /// constraint, stepped at a fixed rate and able to be forced into animation.
 /// </summary>
-public class MuscleTestScript : MagicBehaviour {
+public partial class MuscleTestScript : MagicBehaviour {
 	
 	public GameObject AnimationRoot;
 	public List<RigidBody> RigidBodies = new List<RigidBody>();

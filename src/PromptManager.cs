@@ -59,6 +59,8 @@ public class PromptManager : State
 		/// <summary>
 		/// prüft ob der Sale-Dialog angezeigt werden kann
 		/// </summary>
+		public bool IsVisible() => CanShowSale();
+
 		public bool CanShowSale()
 		{
 			if (State.ar<ProfileManager>().CurrentProfile.IsDefaultProfile)
@@ -105,6 +107,10 @@ public class PromptManager : State
 				}
 			}
 		}
+
+		public void A() => Disable();
+		public void a() => Postpone();
+		public bool HasTime() => ShouldPrompt();
 
 		public void Disable()
 		{

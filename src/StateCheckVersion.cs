@@ -5,7 +5,7 @@ using UnityEngine;
 /// Runs the client version check through UpdateManager and sets CanPlayOnline, which the caller
 /// reads after this state switches out.
 /// </summary>
-public class StateCheckVersion : State
+public partial class StateCheckVersion : State
 {
 	public bool CanPlayOnline = false;
 	

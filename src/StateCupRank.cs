@@ -117,6 +117,7 @@ public class StateCupRank : State
 	{
 		public int Points;
 		public int Position;
+		public int mRank => Position;
 		
 		public CupScore(int points, int position)
 		{

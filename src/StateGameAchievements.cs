@@ -90,10 +90,10 @@ public partial class StateGameAchievements : State
 		int Count = 0;
 		foreach (AchievementItem Achievement in Achievements) {
 
-			int Rate = Achievement.Achievement().GetValue();
+			int Rate = Achievement.Achievement.GetValue();
 			// An achievement counts as complete once its value reaches the lower bound of its tier
 			// window.
-			bool IsComplete = Rate >= Achievement.Window().FromValue;
+			bool IsComplete = Rate >= Achievement.Window.FromValue;
 			Count += IsComplete ? 1 : 0;
 		}
 		

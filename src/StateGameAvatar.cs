@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Magic.Common.Framework.ExtensionMethods;
-using Magic.Common.Framework.Serialization;
 using Magic.Game.Common.Profile;
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;

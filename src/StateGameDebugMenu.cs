@@ -218,7 +218,7 @@ public class StateGameDebugMenu : StateDebugMenuImpl
         // property sync to push the reset state to the server.
         if (!State.ar<ProfileManager>().CurrentProfile.IsDefaultProfile)
         {
-            this.State.ar<StateNetworkTransfer>().AddCommand(new PropertySyncRequest(Property.PROGRESS, string.Empty));
+            State.ar<StateNetworkTransfer>().AddCommand(new PropertySyncRequest(Property.PROGRESS, string.Empty));
             
             // The sync request is added before the transfer state is entered, so the command is
             // already queued when the transfer runs; OnNodeAdded later reads it back with
@@ -229,10 +229,10 @@ public class StateGameDebugMenu : StateDebugMenuImpl
 
     private void OnBtnIapResetInventory2()
     {
-        this.State.ar<Game>().IabManager.ResetInventory();
+        State.ar<Game>().IabManager.ResetInventory();
 
-        StateApplyInventoryModification saim = this.State.ar<StateApplyInventoryModification>();
-        InAppInventoryItems items = this.State.ar<EconomyManager>().GetInventory();
+        StateApplyInventoryModification saim = State.ar<StateApplyInventoryModification>();
+        InAppInventoryItems items = State.ar<EconomyManager>().GetInventory();
 
         string initial = items.SerializeForServer(string.Empty);
         // The leading "*,1," is prepended to the serialized inventory so the modification state

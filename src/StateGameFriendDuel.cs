@@ -5,8 +5,6 @@ using Api.Requests;
 using Caching;
 using Data.Models;
 using Game2;
-using Magic.Edition;
-using Magic.Labyrinth;
 
 public class StateGameFriendDuel : State
 {

@@ -1,7 +1,6 @@
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.System;
 
 public class StateGameMenuDuel : StateGameMenuBar
 {
@@ -110,6 +109,9 @@ public class StateGameMenuDuel : StateGameMenuBar
 		public bool FirstFlag;
 
 		public bool SecondFlag;
+		public bool Ie => FirstFlag;
+		public bool IF => SecondFlag;
+		public bool Public => Race == RaceType.DUEL_PUBLIC;
 
 		public DuelInfo(RaceType race, bool firstFlag, bool secondFlag)
 		{

@@ -7,7 +7,6 @@ using Client;
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.System;
 
 using Api.Requests;
 using App.Ui;

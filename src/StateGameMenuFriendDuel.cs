@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 
-using Magic.Gui.Unity.Scene;
 using Magic.Gui.Unity.Reader;
 using Magic.Gui.Unity.Controls;
 using Magic.Game.Common.User;
@@ -19,7 +18,7 @@ using i;
 
 /* Ecran permettant de voir la liste de ses amis jouant à Duel */
 
-public class StateGameMenuFriendDuel : StateGameFriendDuel
+public partial class StateGameMenuFriendDuel : StateGameFriendDuel
 {
   // Constants
   protected const float                          OpaqueAlpha = 1.0f;
@@ -322,7 +321,7 @@ public class StateGameMenuFriendDuel : StateGameFriendDuel
     }
 
     // Image challenge
-    imageVs.Image = AssetBundleManager.LoadAssetWithDependencies(this, "Gui/Textures/ImageVs" + (null != accept ? "In" : "Out") + ".png", true) as UnityEngine.Texture2D;
+    imageVs.Texture = AssetBundleManager.LoadAssetWithDependencies(this, "Gui/Textures/ImageVs" + (null != accept ? "In" : "Out") + ".png", true) as UnityEngine.Texture2D;
 
     // Tooltip
     if (!this.IsMobile)

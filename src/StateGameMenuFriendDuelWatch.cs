@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 
-using Magic.Gui.Unity.Scene;
 using Magic.Gui.Unity.Reader;
 using Magic.Gui.Unity.Controls;
 using Magic.Game.Common.User;

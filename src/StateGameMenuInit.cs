@@ -1,4 +1,3 @@
-using Dna.Constants;
 
 public class StateGameMenuInit : State
 {

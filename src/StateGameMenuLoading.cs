@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using Magic.Gui.Unity.Controls;
 using UnityEngine;
-using Dna.Utils;
-using Magic.Game.Common.Utils;
-using Dna.Constants;
-using Dna.Logic;
 using Client;
 
 public class StateGameMenuLoading : StateLoading
@@ -84,7 +80,7 @@ public class StateGameMenuLoading : StateLoading
       // Set new image
       var texture = this.LoadLoadingTexture(this.UserConfig.TrackName);
       if (texture != null)
-        this.ImageLoadingscreen.Image = texture;
+        this.ImageLoadingscreen.Texture = texture;
 
       // Set track name
       this.LabelTrack.Text = this.UserConfig.TrackName.Localize();
@@ -106,7 +102,7 @@ public class StateGameMenuLoading : StateLoading
       // If neither the flag nor the loading texture could be loaded, the flag image keeps whatever
       // it showed before.
       if (texture != null)
-        this.ImageFlag.Image = texture;
+        this.ImageFlag.Texture = texture;
     }
 
     // Show hint, if no player ready sound queued, this is needed in case of self quit

@@ -1,9 +1,6 @@
 using System.Xml;
 using System;
-using Magic.Game.Common.Utils;
 using System.Collections.Generic;
-using Dna.Constants;
-using Dna.Utils;
 using UnityEngine;
 using Client;
 
@@ -183,6 +180,7 @@ public class StateGameMenuLoadingNews : State
     public string Title;
 
     public string URL;
+    public string Url => URL;
   }
 
 }

@@ -3,9 +3,7 @@ using Magic.Gui.Unity.Controls;
 using System.Linq;
 using UnityEngine;
 using System;
-using Magic.Events;
 using Magic.Game.Common.Profile;
-using Dna.Constants;
 using App.Ui;
 using Client;
 
@@ -220,7 +218,7 @@ public class StateGameMenuLocation : State
           if (flagItem.Image != null)
           {
             flagItem.Image.BoxCollider.Enabled = true;
-            flagItem.Image.Image = AssetBundleManager.LoadAssetWithDependencies(this, "Gui/Textures/Avatar/Flag/" + locations[index].Flag + ".png", true) as Texture2D;
+            flagItem.Image.Texture = AssetBundleManager.LoadAssetWithDependencies(this, "Gui/Textures/Avatar/Flag/" + locations[index].Flag + ".png", true) as Texture2D;
           }
 
           // OK radio button

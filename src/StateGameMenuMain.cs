@@ -208,10 +208,10 @@ public class StateGameMenuMain : StateGameMenuBar
     base.UpdateOrdered();
     // Running tweens keep advancing even while a modal state is open; only the idle timer below is
     // paused.
-    if (overlayFadeIn != null && overlayFadeIn.IsRunning()) {
+    if (overlayFadeIn != null && overlayFadeIn.IsRunning) {
       overlayFadeIn.Update();
     }
-    if (overlayFadeOut != null && overlayFadeOut.IsRunning()) {
+    if (overlayFadeOut != null && overlayFadeOut.IsRunning) {
       overlayFadeOut.Update();
     }
     // The idle timer only counts while the menu content is visible and no modal state is open.

@@ -37,7 +37,7 @@ public class StateGameMenuPublicDuel : State
 		get { return m_RankingInt; }
 		set
 		{
-			m_LastUpdate = Client.Logger.Now();
+			m_LastUpdate = Client.Logger.Now;
 			m_RankingInt = value;
 		}
 	}
@@ -280,7 +280,7 @@ public class StateGameMenuPublicDuel : State
 	/// </summary>
 	private Boolean DownloadRankings()
 	{
-		var diffTime = Client.Logger.Now() - m_LastUpdate;
+		var diffTime = Client.Logger.Now - m_LastUpdate;
 		if( RankingInt == null || diffTime > CACHE_SLEEP)
 		{
 			var duelRanking = new RankingData(

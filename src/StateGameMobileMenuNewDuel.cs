@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using App.Shared;
 using App.Ui;
 using Client;
 using Magic.Gui.Unity.Controls;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using App.Shared;
 using Client;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;

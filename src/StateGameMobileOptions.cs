@@ -303,7 +303,7 @@ public class StateGameMobileOptions : StateGameOptions
 		base.UpdateOrdered();
 		// Swiping is skipped while the sensitivity slider is being dragged, so a drag on the
 		// slider never turns the page.
-		if (!IsDisabledByModalState && swipe != null && CanvasContent != null && CanvasContent.aZw && SliderSensitivity != null && !((Control)SliderSensitivity).h())
+		if (!IsDisabledByModalState && swipe != null && CanvasContent != null && CanvasContent.aZw && SliderSensitivity != null && !SliderSensitivity.h())
 		{
 			swipe.Update();
 		}
@@ -542,7 +542,7 @@ public class StateGameMobileOptions : StateGameOptions
 		camTiltTarget = ((unit is AccelerometerSteering) ? 1 : 0);
 		if (unit is AccelerometerSteering)
 		{
-			SliderSensitivity.BAh = (unit as AccelerometerSteering).AutoAccelerate();
+			SliderSensitivity.BAh = (unit as AccelerometerSteering).AutoAccelerate;
 			tiltPreviewActive = true;
 		}
 		else
@@ -619,7 +619,7 @@ public class StateGameMobileOptions : StateGameOptions
 	{
 		if (CurrentRaceControlUnit.Unit is AccelerometerSteering)
 		{
-			(CurrentRaceControlUnit.Unit as AccelerometerSteering).Sensitivity(SliderSensitivity.BAh);
+			(CurrentRaceControlUnit.Unit as AccelerometerSteering).Sensitivity = SliderSensitivity.BAh;
 			UpdateSensitivityDisplay();
 		}
 	}

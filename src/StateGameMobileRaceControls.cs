@@ -267,7 +267,7 @@ public class StateGameMobileRaceControls : State
     {
         SwipeUnit ctrlUnit = this.CurrentSwipeUnit;
         if (ctrlUnit.Scheme is AccelerometerSteering)
-           (ctrlUnit.Scheme as AccelerometerSteering).Sensitivity(SliderSensitivity.BAh);
+           (ctrlUnit.Scheme as AccelerometerSteering).Sensitivity = SliderSensitivity.BAh;
     }
 
     /// <summary>
@@ -341,7 +341,7 @@ public class StateGameMobileRaceControls : State
         if (scheme is AccelerometerSteering)
         {
             // The slider starts from the clone's AutoAccelerate value.
-            SliderSensitivity.BAh = (scheme as AccelerometerSteering).AutoAccelerate();
+            SliderSensitivity.BAh = (scheme as AccelerometerSteering).AutoAccelerate;
             this.animateImage = true;
         }else{
             animateImage = false;

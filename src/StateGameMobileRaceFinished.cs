@@ -1,15 +1,9 @@
-using Magic.Game.Common.Mobile;
 
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Controls.Events;
-using Magic.Platform.Xml;
 using Magic.Platform.State;
-using Magic.Platform.Sound;
-using Magic.Platform.Loop;
 using Magic.Gui.Unity.Reader;
-using Magic.Cameras;
-using Magic.Platform.Services.Billing;
 
 /// <summary>
 /// Mobile exclusive hud controller for when the player just finished the game.

@@ -1,13 +1,8 @@
-using Magic.Game.Common.Mobile;
 
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Controls.Events;
-using Magic.Platform.Xml;
 using Magic.Platform.State;
-using Magic.Platform.Sound;
-using Magic.Platform.Loop;
-using Magic.Platform.Services.Billing;
 
 using UnityEngine;
 

@@ -235,7 +235,7 @@ public class StateGameRaceRanking : State
                     // the first fade.
                     fadeOnHold = false;
                     fadeTimer = 0f;
-                    showSocialName = CanvasRank.GetControlById<Label>("LabelName").i().a == 1f;
+                    showSocialName = CanvasRank.GetControlById<Label>("LabelName").TextColor.a == 1f;
                 }
 
                 if (!fadeOnHold)
@@ -286,14 +286,14 @@ public class StateGameRaceRanking : State
 
         if (labelSocialName != null && labelName != null)
         {
-            UnityEngine.Color socialColor = labelSocialName.i();
+            UnityEngine.Color socialColor = labelSocialName.TextColor;
             // The alpha ramps over FadeDuration seconds, e.g. 0.25 s into a fade-in gives 0.5, and
             // stays clamped at 0 or 1 for the rest of the interval.
             socialColor.a = UnityEngine.Mathf.Clamp01(showSocialName ? fadeTimer / FadeDuration : 1f - fadeTimer / FadeDuration);
             labelSocialName.A(socialColor);
             labelSocialName.aZw = true;
 
-            UnityEngine.Color nameColor = labelName.i();
+            UnityEngine.Color nameColor = labelName.TextColor;
             // The name alpha is the complement, so exactly one of the two labels is fully visible
             // between fades.
             nameColor.a = 1f - socialColor.a;
@@ -394,7 +394,7 @@ public class StateGameRaceRanking : State
         {
             // Alpha is restored to 1 because the fade may have left the name transparent when the
             // page changes.
-            UnityEngine.Color color = label.i();
+            UnityEngine.Color color = label.TextColor;
             color.a = 1f;
             label.A(color);
             // The entry name is used as its own fallback when it has no localization key.

@@ -16,7 +16,7 @@ using Canvas = Magic.Gui.Unity.Controls.Canvas;
 /// Shop screen state: keeps one ShopPageCatalog per visited category, rebuilding or flagging them
 /// stale as purchase, sale, booster and unlock messages arrive.
 /// </summary>
-public class StateGameShop : StateGameMenuBar
+public partial class StateGameShop : StateGameMenuBar
 {
 	public const string DLC_SHOP = "Shop";
 
@@ -224,7 +224,7 @@ public class StateGameShop : StateGameMenuBar
 		}
 		else if (o is IabManager.RestoredPurchasesEvent)
 		{
-			IabManager.Purchase[] purchases = (o as IabManager.RestoredPurchasesEvent).Purchases;
+			IabManager.Purchase[] purchases = (o as IabManager.RestoredPurchasesEvent).Purchases.ToArray();
 			// The current catalog is rebuilt once per restored purchase it contains, so N matching
 			// purchases trigger N rebuilds.
 			for (int i = 0; i < purchases.Length; i++)
@@ -692,7 +692,7 @@ public class StateGameShop : StateGameMenuBar
 		{
 			strs.Add("restore");
 		}
-		XmlGameEdition edition = State.ar<GameArgumentsBase>().Edition;
+		XmlAppEdition edition = State.ar<GameArgumentsBase>().Edition;
 		strs.Add(edition.Id == "CH_BRAVELOR_MAIN_MOBILE" ? "CH_BRAVELOR" : "default");
 		base.A(GuiReader.A(this, "StateGameShop", strs));
 		((Control)base.RootControl).aZt = new Action(this.RefreshCatalogState);

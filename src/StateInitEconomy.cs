@@ -264,7 +264,7 @@ public class StateInitEconomy : State
         mConnectionError = true;
         mConnectionErrorMessage.SetText(Localizer.Get("StateInitEconomy.Text.ConnectionError"));
         // The middle button is disabled on iPhone.
-        mConnectionErrorMessage.SetButtonStates(false, Logger.GetPlatform() != MagicBuildTarget.iPhone ? true : false, true);
+        mConnectionErrorMessage.SetButtonStates(false, Logger.GetBuildTarget() != MagicBuildTarget.iPhone ? true : false, true);
     }
 
     /// <summary>

@@ -4,8 +4,6 @@ using UnityEngine;
 using System.Text;
 
 using Magic.Framework.Misc;
-using Magic.Game.Common.Edition;
-using Magic.Game.Common.Gui.Renderer;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 
@@ -16,7 +14,7 @@ using Constants = Magic.Game.Common.Constants;
 /// Shows loading progress until loading reaches FINISHED, then removes itself or its parent,
 /// depending on RemoveParent.
 /// </summary>
-public class StateLoading : State
+public partial class StateLoading : State
 {
     public Action FallbackAction;
     public State FallbackState;

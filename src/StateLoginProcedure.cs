@@ -261,12 +261,12 @@ public class StateLoginProcedure
 
         // Values never set are marked as not saved online, so the next properties check treats
         // them as unsaved.
-        if (!mProfile.Controls.OnlineSaved.HasValue())
+        if (!mProfile.Controls.OnlineSaved.HasValue)
         {
           mProfile.Controls.OnlineSaved = false;
         }
 
-        if (!mProfile.Settings.OnlineSaved.HasValue())
+        if (!mProfile.Settings.OnlineSaved.HasValue)
         {
           mProfile.Settings.OnlineSaved = false;
         }

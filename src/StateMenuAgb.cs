@@ -209,7 +209,7 @@ public class StateMenuAgb : State
   private void OnAccept( Button button )
   {
     // The visibility of Next doubles as the accepted state; each click toggles it.
-    bool accepted = !ButtonNext.IsVisible();
+    bool accepted = !ButtonNext.IsVisible;
     ButtonNext.SetVisible( accepted );
     ImageAccepted.Visible = accepted;
     ImageDeclined.Visible = !ImageAccepted.Visible;

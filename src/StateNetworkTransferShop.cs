@@ -181,7 +181,7 @@ public class StateNetworkTransferShop : State
         AddCommandToBatch(command);
     }
 
-    public T FindFirstCommand<T>() where T : class, INetworkRequest
+    public T FindFirstCommand<T>() where T : INetworkRequest
     {
         for(int i = 0; i < BatchRequest.GetCommandCount(); i++)
         {
@@ -194,7 +194,7 @@ public class StateNetworkTransferShop : State
         return null;
     }
 
-    public List<T> FindCommands<T>() where T : class, INetworkRequest
+    public List<T> FindCommands<T>() where T : INetworkRequest
     {
         var result = new List<T>();
         for(int i = 0; i < BatchRequest.GetCommandCount(); i++)

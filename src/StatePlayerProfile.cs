@@ -181,7 +181,7 @@ public class StatePlayerProfile : StateGameMenuBar
 			// When the countdown ends, the label is recomputed from XpManager so any rounding in
 			// the tween is replaced with the real value.
 			mXpNeededFade.OnFinished = ColorNeeded;
-			mXpNeededFade.OnValueChanged = OnNeededXpToolTip;
+			mXpNeededFade.updateCallback = OnNeededXpToolTip;
 			mXpNeededFade.Start();
 		}
 	}

@@ -5,7 +5,7 @@ using Magic.Gui.Unity.Reader;
 using App.Ui;
 using Canvas = Magic.Gui.Unity.Controls.Canvas;
 
-public class StateToast : State
+public partial class StateToast : State
 {
 	public Canvas CanvasDialog;
 	public Text Text;
@@ -64,13 +64,13 @@ public class StateToast : State
 		base.UpdateOrdered();
 
 		if (mFade != null
-			&& mFade.IsRunning())
+			&& mFade.IsRunning)
 		{
 			mFade.Update();
 		}
 
 		if (mHide != null
-			&& mHide.IsRunning())
+			&& mHide.IsRunning)
 		{
 			mHide.Update();
 		}

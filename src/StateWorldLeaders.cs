@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class StateWorldLeaders : State
 {
 	public Data.Models.WorldLeadersCommand.ChasingPackEntry Leader;
-	public List<Data.Models.WorldLeadersCommand.ChasingPackEntry> ChasingPack;
+	public List<Data.Models.WorldLeadersCommand.ChasingPackEntry> ChasingPack = new List<Data.Models.WorldLeadersCommand.ChasingPackEntry>();
 
 	public StateWorldLeaders ()
 	{

@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using ProtoBuf;
 using Magic.Game.Common.User;
-using Magic.Game.Common.Track;
 using App.Ui;
 
 /// <summary>

@@ -12,7 +12,7 @@ using Client;
 
 /** Defines a collection of assets that should always be loaded together. */
 [XmlType("AssetBundle")]
-[ProtoContract(IdForParent=1000)]
+[ProtoContract]
 public class XmlAppAssetBundle : XmlAppBundle
 {
     /// <summary>
@@ -30,7 +30,7 @@ public class XmlAppAssetBundle : XmlAppBundle
 /// bundle, so that id must not change.
 /// </summary>
 [XmlType("DlcBundle")]
-[ProtoContract(IdForParent=1001)]
+[ProtoContract]
 public class XmlAppDlcBundle : XmlAppBundle
 {
 }

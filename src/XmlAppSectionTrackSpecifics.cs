@@ -96,6 +96,9 @@ public class XmlTrackSetting
         return (!this.IsUnlockedOverTime() && !this.HasTournament());
     }
 
+    /// <summary> This track's entries (qualifiers included) in the server track activation calendar </summary>
+    public List<XmlTrackActivatorEntry> TrackActivatorEntries => State.Get<UserConfigManager>().Config.TrackActivation.GetDecoded().Tracks.Where(tt => tt.TrackId == State.Get<GameArgumentsBase>().GetTrackIdByName(this.Name)).ToList();
+
     /// <summary> A track has a tournament if it is in the server tracklist </summary>
     /// <returns> Returns if this track is in the server tracklist </returns>
     public bool HasTournament()

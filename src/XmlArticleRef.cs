@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
 using ProtoBuf;
 
-[ProtoContract]
+[ProtoContract, ProtoInclude(1001, typeof(XmlProductRef)), ProtoInclude(1002, typeof(XmlItemRef))]
 public class XmlArticleRef {
     /// <summary>
     /// On adding new fields, please add them below with a unique simple increment value -> required for proper backward support

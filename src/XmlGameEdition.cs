@@ -91,6 +91,8 @@ public class XmlGameEdition : XmlAppEdition
 		return filteredTracks;
 	}
 	
+	public IEnumerable<XmlTrackSetting> GetAllTracks() => GetTracks().Select(track => track.Setting);
+
 	public bool IsParallelTrack(string trackName)
 	{
 		List<XmlAppTrack> tmpTracks = GetTracks();

@@ -158,7 +158,7 @@ public class XmlGameUserConfig : XmlUserConfig
 	[ProtoMember(22)]
 	public int PtCreateSelectedTrackId = -1;
 	[ProtoMember(27)]
-	public Weather PtCreateSelectedWeather = Weather.SUN;
+	public Weather PtCreateSelectedWeather = Magic.Game.Common.User.Weather.SUN;
 	[ProtoMember(24)]
 	public CreatePrivateTournamentRequest.Duration PtCreateSeletedDuration = CreatePrivateTournamentRequest.Duration.Minutes15;
 	[ProtoMember(13)]

@@ -6,7 +6,7 @@ using ProtoBuf;
 /// Base of products and items. Protobuf tags 1 to 7 here are part of the stored format; the
 /// subclasses use separate tag spaces through IdForParent.
 /// </summary>
-[ProtoContract]
+[ProtoContract, ProtoInclude(1001, typeof(XmlInAppProduct)), ProtoInclude(1002, typeof(XmlInAppItem))]
 public class XmlInAppArticle
 {
 	/// <summary>
@@ -139,6 +139,18 @@ public class XmlInAppArticle
 	public enum InAppType
 	{
 		NON_CONSUMABLE,
-		CONSUMABLE
+		CONSUMABLE,
+		DURABLE = NON_CONSUMABLE,
+		NORMAL = CONSUMABLE
 	}
+
+	public static class ArticleTypes
+	{
+		public const InAppType NonConsumable = InAppType.NON_CONSUMABLE;
+	}
+
+	public string ProductId => Id;
+
+	/// <summary> Ids (lower case) of every article in the billing config </summary>
+	public static List<string> GetAllArticles() => BuildConfiguration.AppConfigStore.GetSection<XmlInAppBilling>().GetArticles().ConvertAll(article => article.Id.ToLower());
 }

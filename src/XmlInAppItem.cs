@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 /// Represents actual virtual items to be used as inventory.
 /// </summary>
 [XmlType("Item")]
-[ProtoContract(IdForParent = 1002)]
+[ProtoContract]
 public class XmlInAppItem : XmlInAppArticle {
 	/// <summary>
 	/// On adding new fields, please add them below with a unique simple increment value -> required for proper backward support

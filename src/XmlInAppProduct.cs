@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 /// Represents actual in-app purchasable items
 /// </summary>
 [XmlType("Product")]
-[ProtoContract(IdForParent = 1001)]
+[ProtoContract]
 public class XmlInAppProduct : XmlInAppArticle {
 
 	/// <summary>

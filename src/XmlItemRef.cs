@@ -5,7 +5,7 @@ using ProtoBuf;
 /// <summary>
 /// IdForParent 1002 matches XmlInAppItem.
 /// </summary>
-[ProtoContract(IdForParent = 1002)]
+[ProtoContract]
 /// <summary>
 /// Reference to a item
 /// </summary>

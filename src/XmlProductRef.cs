@@ -5,7 +5,7 @@ using ProtoBuf;
 /// <summary>
 /// IdForParent 1001 matches XmlInAppProduct, pairing product refs with products.
 /// </summary>
-[ProtoContract(IdForParent = 1001)]
+[ProtoContract]
 /// <summary>
 /// Reference to a product
 /// </summary>

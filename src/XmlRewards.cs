@@ -52,12 +52,12 @@ public class XmlRewards : XmlSection
         }
         else
         {
-            if (ach.Achievement().d())
+            if (ach.Achievement.d())
             {
-                return Enumerable.FirstOrDefault<XmlAchievementRef>(this.Achievements, (XmlAchievementRef k) => k.Name.Equals(ach.Achievement().B(), StringComparison.CurrentCultureIgnoreCase) && k.Stage == ach.Window().aPd);
+                return Enumerable.FirstOrDefault<XmlAchievementRef>(this.Achievements, (XmlAchievementRef k) => k.Name.Equals(ach.Achievement.B(), StringComparison.CurrentCultureIgnoreCase) && k.Stage == ach.Window.aPd);
             }
 
-            return Enumerable.FirstOrDefault<XmlAchievementRef>(this.Achievements, (XmlAchievementRef k) => k.Name.Equals(ach.Achievement().B(), StringComparison.CurrentCultureIgnoreCase));
+            return Enumerable.FirstOrDefault<XmlAchievementRef>(this.Achievements, (XmlAchievementRef k) => k.Name.Equals(ach.Achievement.B(), StringComparison.CurrentCultureIgnoreCase));
         }
     }
 

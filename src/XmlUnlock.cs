@@ -5,7 +5,7 @@ using ProtoBuf;
 /// <summary>
 /// An unlock description.
 /// </summary>
-[ProtoContract]
+[ProtoContract, ProtoInclude(1001, typeof(XmlUnlockArticle)), ProtoInclude(1002, typeof(XmlUnlockGameType))]
 public class XmlUnlock
 {
     #region Fields

@@ -6,7 +6,7 @@ using ProtoBuf;
 /// An xml unlock shop article.
 /// </summary>
 [XmlType("ShopArticle")]
-[ProtoContract(IdForParent = 1001)]
+[ProtoContract]
 public class XmlUnlockArticle : XmlUnlock
 {
     #region Fields

@@ -6,7 +6,7 @@ using ProtoBuf;
 /// An xml unlock game type.
 /// </summary>
 [XmlType("GameType")]
-[ProtoContract(IdForParent = 1002)]
+[ProtoContract]
 public class XmlUnlockGameType : XmlUnlock
 {
     #region Fields

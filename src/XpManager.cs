@@ -11,13 +11,8 @@ using Client;
 using Data.Models;
 using Ghosts;
 using Physics;
-using g;
 using i;
-using s;
-using t;
-using u;
 using Magic.Game.Common.User;
-using Magic.Unity;
 using UnityEngine;
 using Logger = Client.Logger;
 

@@ -17,6 +17,8 @@ namespace AchievementsAndAds
             public int FromValue;
             public int ToValue;
             public App.Ui.AchievementLevel Stage;
+
+            public App.Ui.AchievementLevel aPd => this.Stage;
             public int WeatherId;
 
             public AchievementWindow()
@@ -163,12 +165,14 @@ namespace AchievementsAndAds
         }
         private void LoadStoredConfig()
         {
-            string text = State.ar<Magic.Game.Common.User.UserConfigManager>().Config.AchievementConfig.GetDecoded();
+            string text = State.ar<UserConfigManager>().Config.AchievementConfig.GetDecoded();
             this.ParseConfig(text);
         }
+        public void A(string config) => this.UpdateFromServer(config);
+
         public void UpdateFromServer(string config)
         {
-            bool flag = State.ar<Magic.Game.Common.User.UserConfigManager>().Config.AchievementConfig.UpdateData(config);
+            bool flag = State.ar<UserConfigManager>().Config.AchievementConfig.UpdateData(config);
             Client.Logger.A(LogCat.ACHIEVEMENTS, "achievement config server update received");
             // Windows are reloaded and the change message sent only when the stored data really
             // changed; IsConfigLoaded is set either way.

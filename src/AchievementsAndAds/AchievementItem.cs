@@ -121,6 +121,8 @@ namespace AchievementsAndAds
             return stringBuilder.ToString();
         }
 
+        public string d() => this.GetName();
+
         protected virtual string GetKeyPrefix()
         {
             return "AchievementTri";

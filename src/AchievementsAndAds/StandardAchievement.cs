@@ -1,4 +1,3 @@
-using Magic.Game.Common.Cars;
 using UnityEngine;
 
 namespace AchievementsAndAds

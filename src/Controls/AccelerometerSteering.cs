@@ -1,6 +1,5 @@
 namespace Controls
 {
-    using Magic.Game.Common.Xml;
     using System;
     using UnityEngine;
 

@@ -8,7 +8,7 @@ namespace Controls
     /// Fades GUI elements from their stored base alpha to invisible over one second, then
     /// deactivates them.
     /// </summary>
-    public class ElementFader
+    public partial class ElementFader
     {
         protected const float DefaultFadeSeconds = 3f;
         protected const float UnitFadeTime = 1f;

@@ -16,7 +16,7 @@ namespace Controls
 	/// Base mini-mode: tracks flag gates, crashes, penalties and split/finish timing against the
 	/// best recorded results, and reads powerup tokens from the run.
 	/// </summary>
-	public class MiniMode
+	public partial class MiniMode
 	{
 		public enum ResultKind
 		{

@@ -53,6 +53,17 @@ namespace Game2
 			this.serializer = new InventorySerializer(nickname, false);
 		}
 
+		public bool aRA { set { HasChanges = value; } }
+		public InAppInventoryItems A() => this.GetItems();
+		public void A(InAppInventoryItems adminItems) => this.ApplyAdminItems(adminItems);
+		public void A(LogCat logCat) => this.Log(logCat);
+		public bool A(string sourceId, int sourceCount, string destId, int destCount, bool save) => this.TransferItem(sourceId, sourceCount, destId, destCount, save);
+		public bool a(string sourceId, int sourceCount, string destId, int destCount, bool save) => this.TryTransferItem(sourceId, sourceCount, destId, destCount, save);
+		public bool a(string itemId, int amount) => this.ConsumeItem(itemId, amount);
+		public bool a(string productId) => this.HasPurchase(productId);
+		public bool B(string itemId) => this.HasItem(itemId);
+		public void d() => this.Save();
+
 	    public InAppInventoryItems GetItems()
 	    {
 	        return this.items;
@@ -516,6 +527,12 @@ namespace Game2
 
 			[ProtoMember(5)]
 			public long Timestamp;
+
+			public string aRe => DestId;
+			public string Sku => DestId;
+			public string ProductId => DestId;
+			public int aRE => DestCount;
+			public string aRf => SourceId;
 
 			public override string ToString()
 			{

@@ -372,6 +372,8 @@ namespace Game2
 		    return true;
 		}
 
+		public bool A(int frame, out int key, out int value) { return this.ReadKeyEvent(frame, out key, out value); }
+
 		public bool ReadStateEvent(int frame, out DoubleVector3 state)
 		{
 			this.stateFrame = frame;
@@ -440,6 +442,8 @@ namespace Game2
 			}
 			while (searching);
 		}
+
+		public void D(int frame) { this.RewindKey(frame); }
 
 		public void RewindKey(int frame)
 		{

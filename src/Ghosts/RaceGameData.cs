@@ -44,6 +44,16 @@ namespace Ghosts
       gameMode = (int) mode;
     }
 
+    public App.Ui.TimeOffset awo { get { return TimeInfo; } }
+    public App.Ui.EntrantInfo awP { get { return Entrant; } }
+    public App.Ui.EntrantInfo Player { get { return Entrant; } }
+    public int awm { get { return Credit; } }
+    public int WindAffect { get { return Credit; } }
+    public RoundData a() { return GetCurrentRound(); }
+    public RaceGameData Replay { get { return this; } }
+    public long TrackItemCode { get { return Credit; } }
+    public int TrackTypeId { get { return DataType2; } }
+
     public RoundData GetCurrentRound() {
       if (Rounds.Count == 0) {
         Client.Logger.A(string.Empty);
@@ -176,6 +186,14 @@ namespace Ghosts
     public RoundData() {
     }
 
+    public int LL { get { return FinalTime; } set { FinalTime = value; } }
+    public KeyEventStream Ll { get { return KeyEvents; } }
+    public int LM { get { return Placement; } }
+    public int LK { get { return Points; } }
+    public List<int> Lj { get { return CheckPointTimes; } }
+    public int SkierIndex { get { return LaneIndex; } }
+    public int TrackId { get { return LaneIndex; } }
+
     public int GetMaxJumpDistance() {
       return this.MaxJumpDistance;
     }
@@ -220,6 +238,28 @@ namespace Ghosts
 
     public RaceInfo2() {
     }
+
+    public bool IsDuelInfo;
+    public bool Wait { get { return IsComplete; } set { IsComplete = value; } }
+    public bool Lo { get { return IsComplete; } }
+    public List<GhostRequest.GhostData> LO { get { return Results; } }
+    public TournamentInfoRequest.RankingEntry Rank { get { return LeaderRank; } }
+    public TournamentInfoRequest.RankingEntry RankInfo { get { return LeaderRank; } }
+    public TournamentInfoRequest.RankingEntry PlayerRankingInfo { get { return LeaderRank; } }
+    public void Init() { CommitPending(); }
+    public void Init(List<GhostRequest.GhostData> ghosts) { ReplaceResults(ghosts); }
+    public void B() { CommitPending(); }
+    public void a(List<GhostRequest.GhostData> ghosts) { ReplaceResults(ghosts); }
+    public void SetGhosts(List<GhostRequest.GhostData> ghosts) { ReplaceResults(ghosts); }
+    public void SetOpponents(List<GhostRequest.GhostData> ghosts) { ReplaceResults(ghosts); }
+    public void SetReplays(List<GhostRequest.GhostData> ghosts) { ReplaceResults(ghosts); }
+    public void SetReplay(GhostRequest.GhostData ghost) { AddResult(ghost); }
+    public void A(GhostRequest.GhostData ghost) { AddResult(ghost); }
+    public void Apply(GhostRequest.GhostData ghost) { AddResult(ghost); }
+    public void A(TournamentInfoRequest.RankingEntry rank) { SetRank(rank); }
+    public void Apply(TournamentInfoRequest.RankingEntry rank) { SetRank(rank); }
+    public void SetJson(List<GhostRequest.GhostData> ghosts) { SetPending(ghosts); }
+    public void Add(GhostRequest.GhostData ghost) { AddPending(ghost); }
 
     public int GetEntryCount() {
       return entries.Count;

@@ -76,6 +76,13 @@ namespace Ghosts {
         public SkiSettings() {
         }
 
+        public int lB { get { return Speed; } }
+        public int lC { get { return Jump; } }
+        public int lc { get { return Trick; } }
+        public int SkiType { get { return Speed; } }
+        public int SkiModel { get { return Jump; } }
+        public int SkiLength { get { return Trick; } }
+
         public SkiSettings(SkiSettings other) {
             this.Mode = other.Mode;
             this.TrackName = other.TrackName;

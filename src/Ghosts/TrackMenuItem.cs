@@ -1,7 +1,6 @@
 using Client;
 using Game2;
 using System;
-using Magic.Game.Common.Tracks;
 using Magic.Game.Common.User;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
@@ -131,6 +130,8 @@ namespace Ghosts
 		}
 
 		public XmlTrackSetting TrackSetting() => this.Track.Setting;
+		public XmlTrackSetting GetCachedTrackData() => this.TrackSetting();
+		public XmlTrackSetting d() => this.TrackSetting();
 
 		public override string ToString()
 		{

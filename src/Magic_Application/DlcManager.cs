@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using IFacebook;
+
 using Client;
 using Magic_Application.DlcBundles;
 using static Magic_Application.DlcBundles.OneBundleBuildSetup;
@@ -322,6 +322,7 @@ namespace Magic_Application
             Loading,
             Loaded,
             Failed,
+            LoadingSucceeded = Loaded, LoadingFailedNoData = Failed,
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Physics
 	/// One skeleton bone bound to a Unity Transform. It holds local and world poses plus two
 	/// keyframe tracks: LocalCurve for animated control and WorldCurve for blended control.
 	/// </summary>
-	public class BoneNode
+	public partial class BoneNode
 	{
         public List<BoneNode> Children = new List<BoneNode>();
 

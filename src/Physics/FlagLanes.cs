@@ -9,7 +9,6 @@ using UnityEngine;
 
 using Magic;
 using Magic.Game.Common.User;
-using Magic.Game.Service;
 
 using AchievementsAndAds;
 using Controls;

@@ -13,7 +13,7 @@ namespace Physics {
   /// Rigid body state stepped in two stages: IntegrateForces turns accumulated force and torque
   /// into momentum, then IntegratePosition moves and rotates the body from that momentum.
   /// </summary>
-  public class RigidBody {
+  public partial class RigidBody {
     public double Time;
 
     public bool IsActive;

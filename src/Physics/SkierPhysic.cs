@@ -1439,7 +1439,7 @@ namespace Physics
 			private bool _hadFinished;
 			private bool _forceAnimation;
 			private double _animationSeekTarget;
-			private MiniModeState _WiindMemInfo;
+			private MiniMode.MiniModeState _WiindMemInfo;
 			private Ragdoll.PoseStore _AnimationState;
 			private List<int> _CollectedTargets;
 			private int _mRunsWithoutTarget;

@@ -146,7 +146,7 @@ namespace Api.Requests
 		}
 	}
 
-	public class SendDuelRequest : INetworkRequest
+	public partial class SendDuelRequest : INetworkRequest
 	{
 		public bool Accepted;
 
@@ -448,7 +448,7 @@ namespace Api.Requests
 			return this.HasError();
 		}
 	}
-	public class NicknameCodec
+	public partial class NicknameCodec
 	{
 		public ByteCipher encryptionManager;
 
@@ -498,7 +498,7 @@ namespace Api.Requests
 			return Convert.ToBase64String(inArray);
 		}
 	}
-	public class InventorySerializer
+	public partial class InventorySerializer
 	{
 		private NicknameCodec deviceAndPlayerBasedSecure;
 

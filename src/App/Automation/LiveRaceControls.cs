@@ -1,6 +1,5 @@
 using System;
 using Magic.Game.Common.User;
-using Magic.Platform.Sound;
 using Magic.Platform.State;
 using UnityEngine;
 
@@ -100,9 +99,9 @@ namespace App.Automation
 		protected void ReadRawInput()
 		{
 			this.ResetSending().Update();
-			float throttle = this.ResetSending().Throttle();
-			float steering = this.ResetSending().Steering();
-			float keyboardSteer = this.ResetSending().KeyboardSteer();
+			float throttle = this.ResetSending().Throttle;
+			float steering = this.ResetSending().Steering;
+			float keyboardSteer = this.ResetSending().KeyboardSteer;
 			// Values become integers scaled by 1000, so 0.73 throttle is stored as 730 and the
 			// fraction below 0.001 is dropped.
 			base.currentKeys[0] = (int)(throttle * 1000f);
@@ -164,9 +163,9 @@ namespace App.Automation
 		protected void ReadSmoothedInput()
 		{
 			this.ResetSending().Update();
-			float throttle = this.ResetSending().Throttle();
-			float steering = this.ResetSending().Steering();
-			float keyboardSteer = this.ResetSending().KeyboardSteer();
+			float throttle = this.ResetSending().Throttle;
+			float steering = this.ResetSending().Steering;
+			float keyboardSteer = this.ResetSending().KeyboardSteer;
 			if (!this.smoothing)
 			{
 				base.currentKeys[0] = (int)(throttle * 1000f);

@@ -34,6 +34,10 @@ namespace App.Automation
             this.BuildRanges();
         }
 
+		public bool A() => this.HasRemaining();
+
+        public XmlRewardDefRef a() => this.Roll();
+
 		public bool HasRemaining()
         {
             // Drawing stops once the budget is spent or no candidate is left.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Magic.Server; 
-using Magic.Gui.Unity.Core;
 using Magic.Game.Common.User;
 using BuildConfiguration;
 

@@ -15,6 +15,13 @@ namespace App.Experience
         public SteppedInterpolator.TweenCallback updateCallback;
         public float firstDuration;
         public float secondDuration = 0.5f;
+        public Action cx { set { OnFirstFinished = value; } }
+        public Action OnFinished { set { OnFirstFinished = value; } }
+        public float cz { set { firstDuration = value; } }
+        public App.ab.TweenCallback cy { set { updateCallback = new SteppedInterpolator.TweenCallback(value); } }
+        public bool A() => IsFinished();
+        public float a() => GetRange();
+        public float B() => GetTimeFactor();
 
         private bool finished;
         private float startValue;

@@ -1,7 +1,4 @@
 using System;
-using Magic.Game.Common.Battle;
-using Magic.Game.Common.Stimulation;
-using Magic.Game.Logic.Results;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using Client;
 using Magic.Game.Common.User;
-using Magic.Unity;
 
 
 namespace App.Experience

@@ -28,6 +28,19 @@ namespace App.Experience
             this.LoadProfile();
         }
 
+        public int D() => this.XpBid();
+        public void A(int boosterId) => this.SetXpBid(boosterId);
+        public DateTime d() => this.XpBidTimestamp();
+        public void A(DateTime startedAt) => this.SetXpBidTimestamp(startedAt);
+        public int c() => this.Xp();
+        public int PendingXp() => this.ClaimUnclaimedXp();
+        public int PendingXp(int limit) => this.ClaimAchievementXp(limit);
+        public int SessionXp() => this.ClaimUnclaimedSuccessXp();
+        public int PlaytimeSeconds() => this.PlaytimeSummarySec();
+        public void ResetPlaytime() => this.ResetPlaytimeSummarySec();
+        public void g() => this.ResetAchievementTiers();
+        public void H() => this.ClearProgress();
+
         public int PlaytimeLvlSec()
         {
             return this.profile.GameProgress.Get(PlaytimeLvlSecKey);

@@ -19,6 +19,8 @@ namespace App.Experience
 			return Article as XmlInAppItem;
 		}
 
+		public XmlInAppItem GetArticle() { return IsOwned(); }
+
 		public override void ShowArticle()
 		{
 			base.ShowArticle();

@@ -19,6 +19,11 @@ namespace App.Experience
             this.LoadProfile();
         }
 
+        public void g() => this.RecordDuelWon();
+        public void G() => this.RecordDuelLost();
+        public void H() => this.ClearStats();
+        public void AddRaceResult(AdCounter.RaceResult result) => this.SaveRaceResult(result);
+
         public int Crashes()
         {
             return this.profile.Stats.Get("crashes");

@@ -66,6 +66,11 @@ namespace App.Experience
 			this.startedAt = this.progressState.GameProgress().d();
 		}
 
+		public XmlInAppArticle A() => this.Article();
+		public XmlInAppArticle type() => this.Article();
+		public DateTime a() => this.ExpiresAt();
+		public float factor() => this.GetMultiplier();
+
 		public XmlInAppArticle Article()
 		{
 			return this.article;

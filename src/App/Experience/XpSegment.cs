@@ -1,7 +1,6 @@
 using System;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Core;
 using UnityEngine;
 
 namespace App.Experience
@@ -17,6 +16,8 @@ namespace App.Experience
         public Action OnComplete;
         public float TargetWidth;
         public float Speed;
+        public float cW { set { Speed = value; } }
+        public Action cV { set { OnComplete = value; } }
 
         public XpSegment (Image image, float num)
         {

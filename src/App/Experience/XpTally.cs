@@ -1,4 +1,3 @@
-using Magic.Unity;
 using UnityEngine;
 
 
@@ -21,6 +20,9 @@ namespace App.Experience
             this.SuccessXp = successXp;
             this.AchievementXp = achievementXp;
         }
+
+        public int Sum() => this.BoostedTotalXp();
+        public int calcRelativeLevelProgressPercentage() => this.BoostedTotalXp();
 
         public int TotalXp()
         {

@@ -19,6 +19,11 @@ namespace App.Ui
         [ProtoMember(3)] public int Version = 1;
         [ProtoMember(2)] public string Label = string.Empty;
         [ProtoMember(1)] public string Name = string.Empty;
+        public string awl { get { return Name; } }
+        public string awL { get { return Label; } }
+        public int awk { get { return Version; } }
+        public string NameHash { get { return Name; } }
+        public string ExtensionHash { get { return Label; } }
     }
 
     [ProtoContract]

@@ -165,11 +165,11 @@ namespace App.Ui {
         }
 
         public void OpenState<T>( State s ) where T : State {
-            s.IsActive = true;
+            s.IsBusy = true;
             Toggle();
 
             s.Timer.Add( () => {
-                s.IsActive = false;
+                s.IsBusy = false;
                 s.addChild<T>();
             }, FadeToggle.switchTime );
         }
@@ -200,28 +200,28 @@ namespace App.Ui {
         }
 
         public void CloseState<T>( State s ) where T : State {
-            s.IsActive = true;
+            s.IsBusy = true;
             Toggle();
 
             s.Timer.Add( () => {
-                s.IsActive = false;
+                s.IsBusy = false;
                 s.Leave<T>();
             }, FadeToggle.switchTime );
         }
 
         public void ToggleWithCallback( State state, Action call ) {
-            state.IsActive = true;
+            state.IsBusy = true;
 
             // When the panel is open, the callback waits for the close time; otherwise it runs at
             // once.
             if ( this.TryFinishOpen() ) {
                 state.Timer.Add( () => {
-                    state.IsActive = false;
+                    state.IsBusy = false;
                     call();
                 }, FadeToggle.switchTime );
             }
             else {
-                state.IsActive = false;
+                state.IsBusy = false;
                 call();
             }
         }
@@ -259,7 +259,7 @@ namespace App.Ui {
                 // A forced update caches the screen height as the closed y and the panel's y as
                 // the open y; until then both are 0.
                 this.cTime = UnityEngine.Screen.height;
-                this.cY = this.parentTarget.ScreenRect.getPosition().y;
+                this.cY = this.parentTarget.m().y;
                 if ( this.changeY != null ) {
                     changeY( this.cY );
                 }
@@ -273,7 +273,7 @@ namespace App.Ui {
             }
 
             // Position blends from the closed y to the open y as alpha goes from 0 to 1.
-            this.parentTarget.ScreenRect.setPosition( this.cTime * ( 1.0f - this.parentAlpha ) + this.cY * this.parentAlpha );
+            this.parentTarget.SetY( this.cTime * ( 1.0f - this.parentAlpha ) + this.cY * this.parentAlpha );
             this.parentTarget.Enabled = !( parentAlpha == 0.0f );
 
             //apply.

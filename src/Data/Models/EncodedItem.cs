@@ -90,6 +90,12 @@ namespace Data.Models
 		{
 		}
 
+		public DuelPlayerData atu => this.Player1;
+		public DuelPlayerData UpperLeft => this.Player1;
+		public DuelPlayerData atV => this.Player2;
+		public void A() => this.Resolve();
+		public void Initialize() => this.Resolve();
+
 		public void Resolve()
 		{
 			if (this.Player1 != null)
@@ -130,6 +136,12 @@ namespace Data.Models
 
 		[System.Xml.Serialization.XmlIgnore]
 		private bool postDeserializeProcessed;
+
+		public TournamentInfoRequest.RankingEntry atY => this.Model;
+		public TournamentInfoRequest.RankingEntry Vip => this.Model;
+		public string atW => this.Name;
+		public string atv => this.Level;
+		public KeyValuePair<string, int> Score => this.Badge;
 
 		public DuelPlayerData()
 		{

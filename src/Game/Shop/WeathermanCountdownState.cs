@@ -36,7 +36,7 @@ namespace GameShop
 			EconomyManager EconomyManager = State.GetService<EconomyManager>();
 
 			bool Received = State.GetService<StateServerTimeManager>().Received;
-			bool Owned = IsOwned();
+			bool Owned = ((ArticlePanelBase)this).IsOwned();
 			// Availability is only asked of the weatherman once server time has arrived and the
 			// item is not owned; otherwise it counts as unavailable.
 			IsCurrentlyAvailable = !Owned && Received ? EconomyManager.Weatherman.IsAvailable(TrackId) : false;
@@ -68,7 +68,7 @@ namespace GameShop
 		// when user clicks item
 		protected override void ShowPurchaseToast()
 		{
-			if (IsOwned())
+			if (((ArticlePanelBase)this).IsOwned())
 				return;
 
 			// Unavailable items show an info toast instead of the purchase toast, and only when no
@@ -91,7 +91,7 @@ namespace GameShop
 		// when the user tries to buy
 		protected override void TryBuy()
 		{
-			if (IsOwned())
+			if (((ArticlePanelBase)this).IsOwned())
 				return;
 
 			// Buying is blocked while the countdown runs, even if the buy button was reached some

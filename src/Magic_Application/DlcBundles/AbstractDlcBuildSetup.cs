@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
-using Assets.Scripts.Utils;
 using Client;
 using ProtoBuf;
 using UnityEngine;

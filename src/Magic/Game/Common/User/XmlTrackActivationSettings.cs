@@ -41,6 +41,8 @@ public class XmlTrackActivatorEntry
 	/// </summary>
 	private DateTime _epochUtc = new DateTime (1970, 1, 1, 0, 0, 0, 0);
 
+	public string Track => TrackName;
+
 	public string TrackName {
 		get { return State.Get<GameArgumentsBase> ().GetTrackNameById (this.TrackId); }
 	}

@@ -1,0 +1,7 @@
+namespace Client
+{
+	/// <summary>An install/event attribution service (HasOffers).</summary>
+	public interface IAttributionTracker
+	{
+	}
+}

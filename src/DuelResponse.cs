@@ -1,0 +1,46 @@
+using Data.Models;
+using Game2;
+using i;
+
+/// <summary>
+/// "duel": challenges a friend to a duel on the given duel slot. Results: 0 = the friend duel id,
+/// 1 = the opponent's ranking record, 2 = the opponent's replay stream, 3 = the duel's ghost id.
+/// </summary>
+public class DuelResponse : INetworkRequest
+{
+	public readonly string Opponent;
+
+	public DuelInfo Duel;
+
+	public DuelResponse(State state, string opponent, int duelId) : base(state, "duel")
+	{
+		this.Opponent = opponent;
+		this.AddParameter("opponent", opponent);
+		this.AddParameter("duelid", duelId);
+	}
+
+	public DuelInfo atJ { get { return this.Duel; } }
+
+	public string atj { get { return this.Opponent; } }
+
+	public override bool ReadResponse()
+	{
+		if (this.HasError())
+		{
+			return false;
+		}
+		this.Duel = DuelResponse.ReadDuel(this);
+		return true;
+	}
+
+	/// <summary>The duel the results 0 to 3 describe.</summary>
+	public static DuelInfo ReadDuel(INetworkRequest request)
+	{
+		DuelInfo duel = new DuelInfo();
+		request.ReadResult(0, out duel.friendDuelId);
+		duel.aUC = GhostRequest.ReadEntry(request, 1);
+		request.ReadResult(2, out duel.ate);
+		request.ReadResult(3, out duel.atc);
+		return duel;
+	}
+}

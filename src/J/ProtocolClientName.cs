@@ -1,0 +1,3 @@
+// The files call the game server client both as J.ProtocolClient and, without importing J, as
+// ProtocolClient: one class under both names.
+global using ProtocolClient = J.ProtocolClient;

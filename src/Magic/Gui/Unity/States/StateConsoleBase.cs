@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.Text;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+
+namespace Magic.Gui.Unity
+{
+	/// <summary>
+	/// A text console shown over the debug menu: the lines given to Print, newest last, in the
+	/// layout's TextOutput. Back closes it.
+	/// </summary>
+	public class StateConsoleBase : global::State
+	{
+		private const int MaxLines = 100;
+
+		public Text TextOutput;
+
+		private readonly List<string> lines = new List<string>();
+
+		public override void OnEnter()
+		{
+			base.OnEnter();
+			GuiReader.LoadState(this, "StateConsole", null);
+			Refresh();
+		}
+
+		public void Print(string line)
+		{
+			lines.Add(line);
+			if (lines.Count > MaxLines)
+			{
+				lines.RemoveAt(0);
+			}
+			Refresh();
+		}
+
+		private void Refresh()
+		{
+			if (TextOutput == null || !IsActive())
+			{
+				return;
+			}
+			StringBuilder text = new StringBuilder();
+			foreach (string line in lines)
+			{
+				text.AppendLine(line);
+			}
+			TextOutput.Set(text.ToString());
+		}
+
+		public override void HandleEscape(ref bool handled)
+		{
+			base.HandleEscape(ref handled);
+			if (!handled)
+			{
+				Close();
+				handled = true;
+			}
+		}
+	}
+}
