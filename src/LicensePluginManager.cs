@@ -59,5 +59,5 @@ public class LicensePluginManager : PluginManager
 	}
 
 	public void A(string package, string deviceId, string licenseData) { this.Check(package, deviceId, licenseData); }
-	public void d(bool allowCache) { this.Recheck(allowCache); }
+	public override void d(bool allowCache) { this.Recheck(allowCache); }
 }

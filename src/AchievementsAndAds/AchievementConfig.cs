@@ -166,7 +166,8 @@ namespace AchievementsAndAds
         private void LoadStoredConfig()
         {
             string text = State.ar<UserConfigManager>().Config.AchievementConfig.GetDecoded();
-            this.ParseConfig(text);
+            // Data that did not decode gives null: no stored windows.
+            if (text != null) this.ParseConfig(text);
         }
         public void A(string config) => this.UpdateFromServer(config);
 

@@ -60,6 +60,21 @@ public class ControlNode : MagicBehaviour
 		AddChild(node);
 	}
 
+	// A node argument converts better to ControlNode than to bool or object.
+	public void d(ControlNode node)
+	{
+		AddChild(node);
+	}
+
+	/// <summary>
+	/// d(true)/d(false): a flag whose meaning the node type gives (busy on states, shown on menu
+	/// bars). Declared here beside d(ControlNode) so that d(node) never binds to it through Unity's
+	/// Object-to-bool conversion.
+	/// </summary>
+	public virtual void d(bool flag)
+	{
+	}
+
 	/// <summary>
 	/// Sends a message to every active node of the tree, parents before children. Delivery stops
 	/// once a node marks it handled, unless toAll is set.

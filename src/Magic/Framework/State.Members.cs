@@ -53,7 +53,7 @@ public partial class State
 	public static readonly StateNotificationCenter NotificationCenter = new StateNotificationCenter();
 
 	public void E(bool hidden) { IsHidden = hidden; }
-	public void d(bool busy) { IsBusy = busy; }
+	public override void d(bool busy) { IsBusy = busy; }
 
 	// ---- deferred calls ----------------------------------------------------------------------
 

@@ -61,7 +61,7 @@ public class StateMenuBar : State
 		}
 	}
 
-	public new void d(bool visible) { SetMenuVisible(visible); }
+	public override void d(bool visible) { SetMenuVisible(visible); }
 
 	// ---- content -----------------------------------------------------------------------------
 
