@@ -56,7 +56,7 @@ public class StateNetworkMessage : State
 	public override void OnEnter()
 	{
 		base.OnEnter();
-		IsModal = true;
+		SetModal(true);
 		this.Refresh();
 	}
 

@@ -58,7 +58,10 @@ namespace BuildConfiguration
 				{
 					XmlDocument sectionDocument = new XmlDocument();
 					sectionDocument.AppendChild(sectionDocument.ImportNode(element, true));
-					XmlSection section = XmlTools.LoadXml(sectionDocument, null, verbatim, file) as XmlSection;
+					Type named = NamedSectionType(element.LocalName);
+					XmlSection section = (named != null
+						? new System.Xml.Serialization.XmlSerializer(named).Deserialize(new XmlNodeReader(sectionDocument))
+						: XmlTools.LoadXml(sectionDocument, null, verbatim, file)) as XmlSection;
 					if (section != null)
 					{
 						store.Sections.Add(section);
@@ -164,6 +167,16 @@ namespace BuildConfiguration
 				stores[storeType] = store;
 			}
 			return store;
+		}
+
+		/// <summary>
+		/// A section type whose class name lacks the "Xml" prefix XmlTools looks types up by
+		/// (XpTable, element "Xp"): found by its XmlType name; null for all others.
+		/// </summary>
+		private static Type NamedSectionType(string elementName)
+		{
+			return typeof(XmlSection).Assembly.GetTypes().FirstOrDefault(t => typeof(XmlSection).IsAssignableFrom(t) && !t.Name.StartsWith("Xml")
+				&& t.GetCustomAttributes(typeof(System.Xml.Serialization.XmlTypeAttribute), false).OfType<System.Xml.Serialization.XmlTypeAttribute>().Any(a => a.TypeName == elementName));
 		}
 
 		private static string SectionsText(Store store)

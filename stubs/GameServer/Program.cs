@@ -160,6 +160,11 @@ internal static class Program
 					{
 						continue;
 					}
+					if (line.StartsWith("GET ", StringComparison.Ordinal))
+					{
+						Program.ServeUpdate(line, reader, client.GetStream());
+						return;
+					}
 					JsonObject frame = JsonNode.Parse(line).AsObject();
 					string kind = Program.Text(frame["t"]);
 					if (kind == "login")
@@ -185,6 +190,37 @@ internal static class Program
 		{
 			Console.Error.WriteLine("connection closed: " + ex.Message);
 		}
+	}
+
+	/// <summary>
+	/// The update server (the client's -updateserver http://127.0.0.1:PORT) on the same port: an HTTP GET of a
+	/// live-asset archive (liveassets_TYPE.par.bin) gets an archive with no updated assets; anything else is not found.
+	/// </summary>
+	private static void ServeUpdate(string requestLine, StreamReader reader, Stream stream)
+	{
+		string header;
+		while (!string.IsNullOrEmpty(header = reader.ReadLine()))
+		{
+		}
+		string path = requestLine.Split(' ')[1].Split('?')[0];
+		byte[] body = new byte[0];
+		bool found = path.EndsWith(".par.bin", StringComparison.Ordinal);
+		if (found)
+		{
+			// A gzip-packed protobuf archive without entries.
+			using (MemoryStream packed = new MemoryStream())
+			{
+				using (System.IO.Compression.GZipStream zip = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionMode.Compress, true))
+				{
+				}
+				body = packed.ToArray();
+			}
+		}
+		Console.WriteLine("GET " + path + (found ? string.Empty : " -> 404"));
+		byte[] head = Encoding.ASCII.GetBytes((found ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Type: application/octet-stream\r\nContent-Length: "
+			+ body.Length.ToString(CultureInfo.InvariantCulture) + "\r\nConnection: close\r\n\r\n");
+		stream.Write(head, 0, head.Length);
+		stream.Write(body, 0, body.Length);
 	}
 
 	private static JsonObject Login(JsonObject frame, Session session, Settings settings)

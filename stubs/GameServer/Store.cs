@@ -340,13 +340,11 @@ internal sealed class Store
 
 	public void ServerTime(Call c) { c.Add(Store.Now); }
 
+	/// <summary>The server time and the signed calendar given with --calendar; without one the calendar is empty.</summary>
 	public void Calendar(Call c)
 	{
 		c.Add(Store.Now);
-		if (this.settings.Calendar != null)
-		{
-			c.Add(this.settings.Calendar);
-		}
+		c.Add(this.settings.Calendar ?? string.Empty);
 	}
 
 	public void AchievementConfig(Call c) { c.Add(this.settings.AchievementConfig ?? string.Empty); }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: WWW downloads, read for real from file:// and http:// URLs.
+// Stand-in for the Unity engine: WWW downloads, read for real from file:// and loopback http:// URLs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -117,6 +117,11 @@ namespace UnityEngine
 				{
 					string path = uri.LocalPath;
 					this.data = Directory.Exists(path) ? new byte[0] : await File.ReadAllBytesAsync(path).ConfigureAwait(false);
+				}
+				else if ((uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) && !uri.IsLoopback)
+				{
+					// The player reaches only this machine: any other host is not reachable.
+					this.errorText = "Couldn't resolve host '" + uri.Host + "'";
 				}
 				else if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
 				{

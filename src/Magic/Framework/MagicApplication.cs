@@ -107,6 +107,8 @@ public class MagicApplication : State
 		{
 			initialized = true;
 			Initialize();
+			// The live-asset loader runs in the tree: it fetches the archives from the update server.
+			d(GetManager<LiveAssetManager>());
 			if (!string.IsNullOrEmpty(StartMode))
 			{
 				SetMode(Type.GetType(StartMode), 0);

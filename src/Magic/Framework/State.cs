@@ -320,8 +320,24 @@ public partial class State : Magic.State
 
 	public T SwitchState<T>() where T : State { return SwitchState(ar<T>()); }
 	public void SwitchState(State next) { SwitchState<State>(next); }
-	public T TransitionTo<T>() where T : State { return SwitchState<T>(); }
-	public void TransitionTo(State next) { SwitchState(next); }
+	/// <summary>
+	/// Hands over to a step of this state's work: next runs as this state's child, so its result
+	/// comes back here (OnNodeReceived and the other result hooks); to this state itself, it
+	/// enters it anew in its place.
+	/// </summary>
+	public void TransitionTo(State next)
+	{
+		if (next == this)
+		{
+			SwitchState(next);
+		}
+		else
+		{
+			AddState(next);
+		}
+	}
+
+	public T TransitionTo<T>() where T : State { T next = ar<T>(); TransitionTo(next); return next; }
 	public T GoToState<T>() where T : State { return SwitchState<T>(); }
 	public T GotoState<T>() where T : State { return SwitchState<T>(); }
 	public void GotoState(State next) { SwitchState(next); }

@@ -182,6 +182,7 @@ namespace Magic.Game.Common.User
 
 			if (String.IsNullOrEmpty (encoded))
 				encoded = Encoded;
+			if (String.IsNullOrEmpty (encoded)) return new XmlTrackActivator { Tracks = new XmlTrackActivatorEntry[0] }; // no calendar stored yet: an empty one
 			
 			RsaVerifier encr = new RsaVerifier (mExp, mMod, false);
 			var strOut = String.Empty;

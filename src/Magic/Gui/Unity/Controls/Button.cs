@@ -35,6 +35,13 @@ namespace Magic.Gui.Unity.Controls
 			this.TooltipText = other.TooltipText;
 		}
 
+		/// <summary>The label is a string-table key (default "&lt;layout&gt;.&lt;id&gt;"); the button shows its text.</summary>
+		public override void Load()
+		{
+			base.Load();
+			this.Text = global::Client.Localizer.Get(this.TextId);
+		}
+
 		public override void Draw()
 		{
 			base.Draw();

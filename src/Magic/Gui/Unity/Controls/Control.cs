@@ -469,6 +469,10 @@ namespace Magic.Gui.Unity.Controls
 				{
 					label.Set(global::Client.Localizer.Get(label.TextId));
 				}
+				foreach (Button button in state.RootControl.GetAllControlsByType<Button>())
+				{
+					button.Set(global::Client.Localizer.Get(button.TextId));
+				}
 			}
 			foreach (ControlNode child in root.ChildList)
 			{
