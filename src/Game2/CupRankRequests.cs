@@ -3,16 +3,15 @@ using i;
 namespace Game2
 {
 	/// <summary>
-	/// "playercuprank": the cup standing of one player (nickname). Results: 0 = points,
-	/// 1 = position.
+	/// A cup standing asked for by the player's nickname. Results: 0 = points, 1 = position.
 	/// </summary>
-	public class PlayerCupRankRequest : INetworkRequest
+	public abstract class CupRankRequest : INetworkRequest
 	{
 		public int Points;
 
 		public int Position;
 
-		public PlayerCupRankRequest(State state, string nickname) : base(state, "playercuprank")
+		protected CupRankRequest(State state, string command, string nickname) : base(state, command)
 		{
 			this.AddParameter("nickname", nickname);
 		}
@@ -34,35 +33,19 @@ namespace Game2
 		}
 	}
 
-	/// <summary>
-	/// "globalcuprank": the cup standing of the player's whole division (nickname names the
-	/// player). Results: 0 = points, 1 = position.
-	/// </summary>
-	public class GlobalCupRankRequest : INetworkRequest
+	/// <summary>"playercuprank": the cup standing of one player.</summary>
+	public class PlayerCupRankRequest : CupRankRequest
 	{
-		public int Points;
-
-		public int Position;
-
-		public GlobalCupRankRequest(State state, string nickname) : base(state, "globalcuprank")
+		public PlayerCupRankRequest(State state, string nickname) : base(state, "playercuprank", nickname)
 		{
-			this.AddParameter("nickname", nickname);
 		}
+	}
 
-		public bool HasFailed()
+	/// <summary>"globalcuprank": the cup standing of the player's whole division.</summary>
+	public class GlobalCupRankRequest : CupRankRequest
+	{
+		public GlobalCupRankRequest(State state, string nickname) : base(state, "globalcuprank", nickname)
 		{
-			return this.HasError();
-		}
-
-		public override bool ReadResponse()
-		{
-			if (this.HasError())
-			{
-				return false;
-			}
-			this.ReadResult(0, out this.Points);
-			this.ReadResult(1, out this.Position);
-			return true;
 		}
 	}
 }

@@ -13,20 +13,7 @@ namespace Data.Models
 		public LoginRequest(State state, RegisterRequest request) : base(state, "updateplayer")
 		{
 			this.Request = request;
-			this.AddParameter("nickname", request.Nickname);
-			this.AddParameter("password", request.Password);
-			this.AddParameter("email", request.Email);
-			this.AddParameter("name", request.Name);
-			this.AddParameter("surname", request.Surname);
-			this.AddParameter("day", request.Day);
-			this.AddParameter("month", request.Month);
-			this.AddParameter("year", request.Year);
-			this.AddParameter("location", request.Location);
-			this.AddParameter("street", request.Street);
-			this.AddParameter("streetnr", request.Streetnr);
-			this.AddParameter("city", request.City);
-			this.AddParameter("postcode", request.Postcode);
-			this.AddParameter("gender", request.Gender);
+			RegisterCommand.AddAccount(this, request);
 			this.AddParameter("language", request.Language);
 			this.AddParameter("answerboxbits", request.AnswerBoxBits);
 		}

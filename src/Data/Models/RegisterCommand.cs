@@ -13,20 +13,7 @@ namespace Data.Models
 		public RegisterCommand(State state, RegisterRequest request) : base(state, "register")
 		{
 			this.Request = request;
-			this.AddParameter("nickname", request.Nickname);
-			this.AddParameter("password", request.Password);
-			this.AddParameter("email", request.Email);
-			this.AddParameter("name", request.Name);
-			this.AddParameter("surname", request.Surname);
-			this.AddParameter("day", request.Day);
-			this.AddParameter("month", request.Month);
-			this.AddParameter("year", request.Year);
-			this.AddParameter("location", request.Location);
-			this.AddParameter("street", request.Street);
-			this.AddParameter("streetnr", request.Streetnr);
-			this.AddParameter("city", request.City);
-			this.AddParameter("postcode", request.Postcode);
-			this.AddParameter("gender", request.Gender);
+			RegisterCommand.AddAccount(this, request);
 			this.AddParameter("locationcheck", request.LocationCheck);
 			this.AddParameter("edition", request.Edition);
 			this.AddParameter("language", request.Language);
@@ -34,6 +21,25 @@ namespace Data.Models
 			this.AddParameter("fbid", request.fbId);
 			this.AddParameter("fbtoken", request.fbToken);
 			this.AddParameter("socialmediaid", request.socialMediaId);
+		}
+
+		/// <summary>The account fields that registering and editing the account both send.</summary>
+		internal static void AddAccount(INetworkRequest command, RegisterRequest request)
+		{
+			command.AddParameter("nickname", request.Nickname);
+			command.AddParameter("password", request.Password);
+			command.AddParameter("email", request.Email);
+			command.AddParameter("name", request.Name);
+			command.AddParameter("surname", request.Surname);
+			command.AddParameter("day", request.Day);
+			command.AddParameter("month", request.Month);
+			command.AddParameter("year", request.Year);
+			command.AddParameter("location", request.Location);
+			command.AddParameter("street", request.Street);
+			command.AddParameter("streetnr", request.Streetnr);
+			command.AddParameter("city", request.City);
+			command.AddParameter("postcode", request.Postcode);
+			command.AddParameter("gender", request.Gender);
 		}
 
 		public bool Error()
