@@ -56,7 +56,7 @@ namespace Plugins
 
 		private static readonly Dictionary<string, string> answers = new Dictionary<string, string>();
 
-		/// <summary>Makes plugin.call answer with the given message from now on (null: the default).</summary>
+		/// <summary>Makes plugin.call answer with the given message from now on (null: the default); not the licence server.</summary>
 		public static void SetAnswer(string plugin, string call, string answer)
 		{
 			if (answer == null)
@@ -73,7 +73,8 @@ namespace Plugins
 		{
 			NativeHost.Calls.Add(new PluginCall(plugin, call, args ?? new string[0]));
 			string answer;
-			if (NativeHost.answers.TryGetValue(plugin + "." + call, out answer))
+			// The licence server's refusal is not one a test can change.
+			if (plugin != "LicensePlugin" && NativeHost.answers.TryGetValue(plugin + "." + call, out answer))
 			{
 				return answer;
 			}
