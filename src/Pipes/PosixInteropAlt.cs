@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 namespace Pipes
 {
 	/// <summary>
-	/// The same C library calls as PosixInterop, for the layout with 32-bit descriptor-set words
-	/// and a 32-bit microsecond field.
+	/// The C library calls of PosixInterop (forwarded to it), with select bound for the layout with
+	/// 32-bit descriptor-set words and a 32-bit microsecond field.
 	/// </summary>
 	public static class PosixInteropAlt
 	{
@@ -34,31 +34,20 @@ namespace Pipes
 			public int Microseconds;
 		}
 
-		[DllImport("libc", EntryPoint = "fdopen")]
-		public static extern IntPtr A(int fd, string mode);
+		public static IntPtr A(int fd, string mode) { return PosixInterop.A(fd, mode); }
 
-		[DllImport("libc", EntryPoint = "fclose")]
-		public static extern int A(IntPtr stream);
+		public static int A(IntPtr stream) { return PosixInterop.A(stream); }
 
-		[DllImport("libc", EntryPoint = "close")]
-		public static extern int A(int fd);
+		public static int A(int fd) { return PosixInterop.A(fd); }
 
-		[DllImport("libc", EntryPoint = "fgets")]
-		public static extern IntPtr A(byte[] buffer, int size, IntPtr stream);
+		public static IntPtr A(byte[] buffer, int size, IntPtr stream) { return PosixInterop.A(buffer, size, stream); }
 
-		[DllImport("libc", EntryPoint = "fflush")]
-		public static extern int a(IntPtr stream);
+		public static int a(IntPtr stream) { return PosixInterop.a(stream); }
 
-		[DllImport("libc", EntryPoint = "fwrite")]
-		private static extern UIntPtr fwrite(byte[] data, UIntPtr size, UIntPtr count, IntPtr stream);
+		public static int A(byte[] data, int size, int count, IntPtr stream) { return PosixInterop.A(data, size, count, stream); }
 
 		[DllImport("libc", EntryPoint = "select")]
 		private static extern int select(int nfds, int[] readFds, IntPtr writeFds, IntPtr exceptFds, ref SelectSetAlt timeout);
-
-		public static int A(byte[] data, int size, int count, IntPtr stream)
-		{
-			return (int)fwrite(data, (UIntPtr)size, (UIntPtr)count, stream);
-		}
 
 		public static int A(int nfds, PollDescriptorAlt readSet, IntPtr writeSet, IntPtr exceptSet, ref SelectSetAlt timeout)
 		{

@@ -132,36 +132,25 @@ namespace Magic.Game.Common.User
 		}
 	}
 
-	/// <summary>"ghostrange" for the race screen; answers as GhostRangeRequest.</summary>
-	public class ReplayGroupData : INetworkRequest
+	/// <summary>"ghostrange" for the race screen: GhostRangeRequest under the names the race screen reads.</summary>
+	public class ReplayGroupData : Api.Requests.GhostRangeRequest
 	{
-		public TournamentInfoRequest.RankingEntry CurrentPlayers;
-
-		public List<GhostRequest.GhostData> Ghosts = new List<GhostRequest.GhostData>();
-
-		public ReplayGroupData(global::State state, int trackId, int weather, int high, int low, int count, GameMode gameMode) : base(state, "ghostrange")
+		public ReplayGroupData(global::State state, int trackId, int weather, int high, int low, int count, GameMode gameMode) : base(state, trackId, weather, high, low, count, gameMode)
 		{
-			this.AddParameter("trackid", trackId);
-			this.AddParameter("weather", weather);
-			this.AddParameter("high", high);
-			this.AddParameter("low", low);
-			this.AddParameter("count", count);
-			this.AddParameter("gamemode", (int)gameMode);
 		}
 
-		public ReplayGroupData(global::State state, int tournamentId, bool privateTournament, int high, int low, int count) : base(state, "ghostrange")
+		public ReplayGroupData(global::State state, int tournamentId, bool privateTournament, int high, int low, int count) : base(state, tournamentId, privateTournament, high, low, count)
 		{
-			this.AddParameter("tournamentid", tournamentId);
-			this.AddParameter("private", privateTournament);
-			this.AddParameter("high", high);
-			this.AddParameter("low", low);
-			this.AddParameter("count", count);
 		}
 
-		public override bool ReadResponse()
+		public TournamentInfoRequest.RankingEntry CurrentPlayers
 		{
-			this.Ghosts = GhostRangeRequest.ReadGhosts(this, out this.CurrentPlayers);
-			return !this.HasError();
+			get { return this.mPlayerRanking; }
+		}
+
+		public List<GhostRequest.GhostData> Ghosts
+		{
+			get { return this.mReplayData; }
 		}
 	}
 
