@@ -166,8 +166,7 @@ namespace AchievementsAndAds
         private void LoadStoredConfig()
         {
             string text = State.ar<UserConfigManager>().Config.AchievementConfig.GetDecoded();
-            // Data that did not decode gives null: no stored windows.
-            if (text != null) this.ParseConfig(text);
+            this.ParseConfig(text);
         }
         public void A(string config) => this.UpdateFromServer(config);
 

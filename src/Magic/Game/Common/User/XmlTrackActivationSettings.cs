@@ -510,6 +510,7 @@ namespace Magic.Game.Common.User
 		{
 			if (String.IsNullOrEmpty (encoded))
 				encoded = Encoded;
+			if (String.IsNullOrEmpty (encoded)) return String.Empty; // no config stored yet: an empty one
 			
 			RsaVerifier encr = new RsaVerifier (mExp, mMod, false);
 			var strOut = String.Empty;
