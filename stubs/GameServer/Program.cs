@@ -10,7 +10,7 @@ using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
-internal static class Program
+internal static partial class Program
 {
 	private static Store store;
 

@@ -139,7 +139,7 @@ internal sealed class DuelOffer
 	public Result Opponent;
 }
 
-internal sealed class Store
+internal sealed partial class Store
 {
 	private readonly Settings settings;
 	private readonly List<Player> players = new List<Player>();
