@@ -34,6 +34,7 @@ internal static partial class Program
 			case "--server-id": settings.ServerId = value; i++; break;
 			case "--version": settings.Version = value; i++; break;
 			case "--terms-update": settings.TermsUpdate = true; break;
+			case "--files": settings.Files = Path.GetFullPath(value); i++; break;
 			case "--calendar": settings.Calendar = File.ReadAllText(value).Trim(); i++; break;
 			case "--achievements": settings.AchievementConfig = File.ReadAllText(value).Trim(); i++; break;
 			case "--max-challenges": settings.MaxChallenges = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
@@ -162,7 +163,7 @@ internal static partial class Program
 					}
 					if (line.StartsWith("GET ", StringComparison.Ordinal))
 					{
-						Program.ServeUpdate(line, reader, client.GetStream());
+						Program.ServeUpdate(line, reader, client.GetStream(), settings);
 						return;
 					}
 					JsonObject frame = JsonNode.Parse(line).AsObject();
@@ -194,18 +195,24 @@ internal static partial class Program
 
 	/// <summary>
 	/// The update server (the client's -updateserver http://127.0.0.1:PORT) on the same port: an HTTP GET of a
-	/// live-asset archive (liveassets_TYPE.par.bin) gets an archive with no updated assets; anything else is not found.
+	/// file in the folder given with --files (VersionHistory.xml, a news feed, a live-asset archive) gets that file;
+	/// a live-asset archive (liveassets_TYPE.par.bin) not in it gets an archive with no updated assets; anything else is not found.
 	/// </summary>
-	private static void ServeUpdate(string requestLine, StreamReader reader, Stream stream)
+	private static void ServeUpdate(string requestLine, StreamReader reader, Stream stream, Settings settings)
 	{
 		string header;
 		while (!string.IsNullOrEmpty(header = reader.ReadLine()))
 		{
 		}
-		string path = requestLine.Split(' ')[1].Split('?')[0];
+		string path = Uri.UnescapeDataString(requestLine.Split(' ')[1].Split('?')[0]);
 		byte[] body = new byte[0];
-		bool found = path.EndsWith(".par.bin", StringComparison.Ordinal);
+		string file = settings.Files == null ? null : Path.GetFullPath(Path.Combine(settings.Files, path.TrimStart('/')));
+		bool found = file != null && file.StartsWith(settings.Files + Path.DirectorySeparatorChar, StringComparison.Ordinal) && File.Exists(file);
 		if (found)
+		{
+			body = File.ReadAllBytes(file);
+		}
+		else if (found = path.EndsWith(".par.bin", StringComparison.Ordinal))
 		{
 			// A gzip-packed protobuf archive without entries.
 			using (MemoryStream packed = new MemoryStream())

@@ -21,6 +21,8 @@ internal sealed class Settings
 	public string Version;
 	/// <summary>The "agb" flag sent with each log-in (terms changed).</summary>
 	public bool TermsUpdate;
+	/// <summary>The folder whose files the update server's side serves (--files; none: only empty live-asset archives).</summary>
+	public string Files;
 	/// <summary>The signed calendar text getcompetitioncalendar passes on (none: only the time).</summary>
 	public string Calendar;
 	/// <summary>The signed achievement set-up text getachievementconfig passes on (none: empty).</summary>
