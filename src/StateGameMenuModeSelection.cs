@@ -28,6 +28,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
 
   /// Modes that appear in the **GamesmodeSelection** screen.
   [ObfuscatorSkipType]
+  [System.Xml.Serialization.XmlType("GameTypeId")]
   public enum GameType : int
   {
     /// <summary>
@@ -431,8 +432,8 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     remainingGameTypes = new List<GameType>();
     remainingGameTypes.AddRange(edition.GameTypes);
 
-    // add panel as many times as row can hold
-    int amountOfModes = (int) System.Math.Ceiling(remainingGameTypes.Count / 2.0f);
+    // one page a game type: each page holds one card
+    int amountOfModes = remainingGameTypes.Count;
     for (int i = 0; i < amountOfModes; i++) {
       var canvasMode = (Magic.Gui.Unity.Controls.Canvas)CanvasPage.b(true);
       CanvasSwipeContent.A(canvasMode);
@@ -471,6 +472,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     gameTypes.RemoveAt(0);
 
     ModeCard modeInfo = new ModeCard(gameType, page, content);
+    page.aZw = true;
     modeInfo.RefreshTitle();
     modeCards.Add(modeInfo);
 
