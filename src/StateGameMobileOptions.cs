@@ -480,7 +480,11 @@ public class StateGameMobileOptions : StateGameOptions
 	{
 		raceControlUnits = new List<ControlUnit>();
 		string text = string.Empty;
-		controlSettings.TryGetValue("CurrentScheme", out text);
+		// With none stored yet, the scheme the live controls use is the current one.
+		if (!controlSettings.TryGetValue("CurrentScheme", out text))
+		{
+			text = liveControls.ResetSending().controlName;
+		}
 		foreach (DriveControls item in liveControls.Schemes())
 		{
 			ControlUnit unit = default(ControlUnit);
