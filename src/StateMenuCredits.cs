@@ -40,13 +40,13 @@ public class StateMenuCredits
     {
       string url = Client.Localizer.Get( "AgbUrl" );
       FindCommandObject<WebViewPluginManager>().EncodeUrlToCountryCode( ref url );
-      ButtonAgb.ClickHandler = button => SwitchState<WebViewPluginManager>().OpenUrl( url );
+      ButtonAgb.ClickHandler = button => FindCommandObject<WebViewPluginManager>().OpenUrl( url );
     }
     
     // Back buttons
     ButtonBack.ClickHandler    = button => Finish( PreviousState );
-    ButtonFbPage.ClickHandler = button => SwitchState<WebViewPluginManager>().OpenUrl( fbUrl );
-    ButtonWeb.ClickHandler    = button => SwitchState<WebViewPluginManager>().OpenUrl( siteUrl );
+    ButtonFbPage.ClickHandler = button => FindCommandObject<WebViewPluginManager>().OpenUrl( fbUrl );
+    ButtonWeb.ClickHandler    = button => FindCommandObject<WebViewPluginManager>().OpenUrl( siteUrl );
     ButtonMail.ClickHandler = button => SendFeedbackMail();
 
     // build an update string if v1

@@ -8,7 +8,7 @@ public class StateMenuExit
   {
     base.Enter();
 
-    SwitchState<StateConfirm>().Text.SetText( Client.Localizer.Get("StateMenuExit.Text") );
+    AddState<StateConfirm>().Text.SetText( Client.Localizer.Get("StateMenuExit.Text") );
   }
 
   public override void HandleNodeResult( ControlNode commandNode )

@@ -72,7 +72,9 @@ internal static class Program
 			{
 				break;
 			}
-			if (!Run(command, rest))
+			bool go = Run(command, rest);
+			PrintOpened();
+			if (!go)
 			{
 				break;
 			}
@@ -80,6 +82,26 @@ internal static class Program
 		PlayerLoopHost.Shutdown();
 		Console.WriteLine("quit");
 		return 0;
+	}
+
+	private static int urlsShown;
+	private static int pluginCallsSeen;
+
+	// Prints each URL the game opened since the last command: through Application.OpenURL (links, mail) or the web view plugin.
+	private static void PrintOpened()
+	{
+		for (; urlsShown < PlayerLoopHost.OpenedUrls.Count; urlsShown++)
+		{
+			Console.WriteLine("opened " + PlayerLoopHost.OpenedUrls[urlsShown]);
+		}
+		for (; pluginCallsSeen < Plugins.NativeHost.Calls.Count; pluginCallsSeen++)
+		{
+			Plugins.NativeHost.PluginCall call = Plugins.NativeHost.Calls[pluginCallsSeen];
+			if (call.Plugin == "WebViewPlugin" && call.Call == "Open" && call.Args.Length > 0)
+			{
+				Console.WriteLine("opened " + call.Args[0] + " (web view)");
+			}
+		}
 	}
 
 	// Runs one command; false when the game asked to quit.
