@@ -218,14 +218,14 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
             if (siblingEvent.HadError)
             {
                 // Duel request failed, so go back to previous state
-                GetState<StateGameMenuDuel>().NextDuelInfo = new StateGameMenuDuel.DuelInfo(
+                State.GetState<StateGameMenuDuel>().NextDuelInfo = new StateGameMenuDuel.DuelInfo(
                     GetState<ModeGameRace>().CurrentRaceType, false, false);
-                GetState<ModeGameMenu>().ChangeState(GetState<StateGameMenuDuel>());
+                State.GetState<ModeGameMenu>().ChangeState(State.GetState<StateGameMenuDuel>());
                 // ReturnToMenu on ModePlay is only needed when no loading screen is already
                 // active.
-                if (!GetState<StateLoading>().IsActiveInHierarchy())
+                if (!State.GetState<StateLoading>().IsActiveInHierarchy())
                 {
-                    GetState<ModePlay>().ReturnToMenu();
+                    State.GetState<ModePlay>().ReturnToMenu();
                 }
             }
             else
@@ -313,7 +313,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
         if (FriendDuelResult != null)
         {
             raceMode.Duel.IsWon = FriendDuelResult.Won;
-            GetState<StateGameMenuFriendDuel>().UpdateScores(raceMode.Duel.IsWon);
+            State.GetState<StateGameMenuFriendDuel>().UpdateScores(raceMode.Duel.IsWon);
         } 
         summaryMessage = null;
         if (!isPublicDuel)
@@ -452,7 +452,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
             if (!isPublicDuel)
             {
                 // Calculate challenge number
-                int cCount = GetState<StateGameMenuFriendDuel>().CountPendingDuels();
+                int cCount = State.GetState<StateGameMenuFriendDuel>().CountPendingDuels();
                 if (cCount > 0)
                 {
                     leftComponent += "next";
@@ -486,12 +486,12 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
     protected void StartNextDuel(bool reloadFromZero, bool updateFriendTable)
     {
         // Launch game factory
-        GetState<StateGameMenuDuel>().NextDuelInfo = new StateGameMenuDuel.DuelInfo(
+        State.GetState<StateGameMenuDuel>().NextDuelInfo = new StateGameMenuDuel.DuelInfo(
             GetState<ModeGameRace>().CurrentRaceType, reloadFromZero, updateFriendTable);
-        GetState<ModeGameMenu>().ChangeState(GetState<StateGameMenuDuel>());
-        if (!GetState<StateLoading>().IsActiveInHierarchy())
+        State.GetState<ModeGameMenu>().ChangeState(State.GetState<StateGameMenuDuel>());
+        if (!State.GetState<StateLoading>().IsActiveInHierarchy())
         {
-            GetState<ModePlay>().ReturnToMenu();
+            State.GetState<ModePlay>().ReturnToMenu();
         }
     }
 
@@ -513,7 +513,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
 
         if (!isPublicDuel)
         {
-            int iChallenges = GetState<StateGameMenuFriendDuel>().CountPendingDuels();
+            int iChallenges = State.GetState<StateGameMenuFriendDuel>().CountPendingDuels();
             if (LabelInvitations != null)
             {
                 // Counts above 99 are capped in the label. For example, 150 shows as "99+".
@@ -537,7 +537,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
         // button is checked.
         if (ButtonNextReplay != null)
         {
-            CanvasNextDuelReplay.MSetActive(((StateGameFriendDuel)GetState<StateGameMenuFriendDuel>()).HasDuelReplay());
+            CanvasNextDuelReplay.MSetActive(((StateGameFriendDuel)State.GetState<StateGameMenuFriendDuel>()).HasDuelReplay());
             ButtonNextReplay.Callback = OnButtonNextReplayPressed;
         }
 
@@ -625,7 +625,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
         {
             // Start replay
             ModeGameRace mode = GetState<ModeGameRace>();
-            StateGameRaceStartReplay stateStart = GetState<StateGameRaceStartReplay>();
+            StateGameRaceStartReplay stateStart = State.GetState<StateGameRaceStartReplay>();
             // The replay plays the race record that has just been recorded, together with its rank
             // info.
             stateStart.ReplayData = mode.RaceWorld.GetData().Record;

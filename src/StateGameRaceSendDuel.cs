@@ -27,7 +27,7 @@ public class StateGameRaceSendDuel : State
         if (transfer != null && !transfer.HadError)
         {
             // Update ranking data
-            StateGameRaceRanking rankingState = GetState<StateGameRaceRanking>();
+            StateGameRaceRanking rankingState = State.GetState<StateGameRaceRanking>();
             Data.Models.RankingData answerData = transfer.FindCommand<Data.Models.RankingData>();
             if (answerData != null)
             {
@@ -35,7 +35,7 @@ public class StateGameRaceSendDuel : State
                 rankingState.RankingInt = answerData.RankingInt;
 
                 // Transform previous ranking into int
-                GetState<StateGameMenuPublicDuel>().RankingInt =
+                State.GetState<StateGameMenuPublicDuel>().RankingInt =
                     answerData.RankingInt;
             }
 
@@ -44,9 +44,9 @@ public class StateGameRaceSendDuel : State
                 Api.Requests.GetInvitationCountRequest>();
             // A popup appears only when the count has risen above the last known value, so the
             // same invitations are not announced twice.
-            if (answerDataDuel != null && answerDataDuel.InvitationCount > GetState<StateGameMenuFriendDuel>().NewChallenges)
+            if (answerDataDuel != null && answerDataDuel.InvitationCount > State.GetState<StateGameMenuFriendDuel>().NewChallenges)
             {
-                GetState<StateGameMenuFriendDuel>().NewChallenges = answerDataDuel.InvitationCount;
+                State.GetState<StateGameMenuFriendDuel>().NewChallenges = answerDataDuel.InvitationCount;
 
                 // Show message
                 StateNotificationPopup.NotificationEntry info = new StateNotificationPopup.NotificationEntry();

@@ -25,6 +25,13 @@ public class StateInitEconomy : State
     {
         base.OnNodeReceived(command);
 
+        // The push registration is the last step: the set-up has finished and leaves the tree.
+        if(command is StateInitPushMessage)
+        {
+            Finish();
+            return;
+        }
+
         var applyInventory = command as StateApplyInventoryModification;
         if(applyInventory != null)
         {

@@ -108,7 +108,7 @@ public class XmlTools
         if (verbatim)
         {
             xmlSerializer.UnknownElement += (object sender, XmlElementEventArgs args) => Client.Logger.a(string.Format("LoadXml<{0}>: unknown element:{1}", rootType.Name, args.Element.Name), null);
-            xmlSerializer.UnknownNode += (object sender, XmlNodeEventArgs args) => Client.Logger.a(string.Format("LoadXml<{0}>: unknown node:{1}\t{2}", rootType.Name, args.Name, args.Text), null);
+            xmlSerializer.UnknownNode += (object sender, XmlNodeEventArgs args) => { if (args.NodeType != XmlNodeType.Attribute) Client.Logger.a(string.Format("LoadXml<{0}>: unknown node:{1}\t{2}", rootType.Name, args.Name, args.Text), null); };
             xmlSerializer.UnknownAttribute += (object sender, XmlAttributeEventArgs args) => XmlTools.OnUnknownAttribute(rootType, sender, args);
         }
         return xmlSerializer;

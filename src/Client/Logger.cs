@@ -72,6 +72,13 @@ namespace Client
 
 		private static bool readingSettings;
 
+		/// <summary>
+		/// The local settings a run keeps in its data folder (ApplicationSettings.xml, the
+		/// ApplicationSettings element): when present they stand for the shipped ones.
+		/// </summary>
+		private static XmlLocalSettingsApp localSettings;
+		private static bool localSettingsRead;
+
 		private static Device device;
 
 		// ---------------------------------------------------------------- log
@@ -511,6 +518,19 @@ namespace Client
 
 		public static XmlLocalSettingsApp GetSettings()
 		{
+			if (!Logger.localSettingsRead)
+			{
+				Logger.localSettingsRead = true;
+				string file = Path.Combine(Application.persistentDataPath, "ApplicationSettings.xml");
+				if (File.Exists(file))
+				{
+					Logger.localSettings = XmlTools.LoadXmlFromString(File.ReadAllText(file), typeof(XmlLocalSettingsApp), true) as XmlLocalSettingsApp;
+				}
+			}
+			if (Logger.localSettings != null)
+			{
+				return Logger.localSettings;
+			}
 			XmlLocalSettingsDialogApp arguments = Logger.GetArguments();
 			if (arguments.Settings == null)
 			{

@@ -281,6 +281,7 @@ namespace Magic_Application
                     AvailableDlcs.Add(dlcId, GetAvailableWrapper(selectedPackages, dlcId));
                 }
                 Ready = true;
+                ControlNode.Broadcast(new DlcNotice { Refresh = true }, true);
 
                 // DefaultIfEmpty keeps Aggregate from throwing when there are no DLCs.
                 Logger.B(LogCat.DLC, "Locale: " + Locale +
@@ -310,6 +311,7 @@ namespace Magic_Application
             {
                 LoadedDlcs[dlcId] = status;
             }
+            ControlNode.Broadcast(new DlcNotice { BundleName = dlcId }, true);
         }
 
         /// <summary>

@@ -31,6 +31,7 @@ namespace Game.Tests
 				Assert.True(first.Contains("\"Play\""), first);
 				Assert.Contains("\"Settings\"", first);
 				Assert.DoesNotContain("Exception", first);
+				Assert.DoesNotContain("unknown node", first);
 				// The edition's language was chosen, and the installation registered with the server.
 				string userConfig = File.ReadAllText(Path.Combine(data, "UserConfig.xml"));
 				Assert.Contains("Language=\"en\"", userConfig);

@@ -31,7 +31,21 @@ public partial class State : Magic.State
 
 	/// <summary>The one instance of T, created on first use.</summary>
 	public static T ar<T>() where T : class { return ServiceRegistry.Get<T>(); }
-	public static T GetState<T>() where T : class { return ar<T>(); }
+	/// <summary>
+	/// A state's own GetState&lt;T&gt;() opens T as its child when T is a state that is not running,
+	/// and gives the one instance; the qualified form State.GetState&lt;T&gt;() stays the lookup.
+	/// </summary>
+	public T GetState<T>() where T : class
+	{
+		T found = ar<T>();
+		State state = found as State;
+		if (state != null && !state.active)
+		{
+			AddState(state);
+		}
+		return found;
+	}
+	public static T GetState<T>(params object[] none) where T : class { return ar<T>(); }
 	public static T Get<T>() where T : class { return ar<T>(); }
 	public static T GetAs<T>() where T : class { return ar<T>(); }
 	public static T GetInstance<T>() where T : class { return ar<T>(); }
@@ -135,6 +149,7 @@ public partial class State : Magic.State
 		parentNode = parent;
 		parent.children.Add(this);
 		active = true;
+		FinishResult = null;
 		lateEnablePending = true;
 		if (!started)
 		{
@@ -232,7 +247,25 @@ public partial class State : Magic.State
 	public void SwitchOut() { Close(); }
 	public virtual void Leave() { Close(); }
 	public virtual void Finish() { Close(); }
-	public void Finish(object result) { Close(); }
+	/// <summary>
+	/// Closes the state with a result its parent reads in its result hooks (FinishResult); a state
+	/// given as the result is entered in this one's place.
+	/// </summary>
+	public void Finish(object result)
+	{
+		FinishResult = result;
+		State next = result as State;
+		if (next != null && next != this && !next.active)
+		{
+			SwitchState(next);
+		}
+		else
+		{
+			Close();
+		}
+	}
+	/// <summary>What the state was finished with (Finish(result)); null otherwise.</summary>
+	public object FinishResult { get; private set; }
 	public void LeaveState() { Close(); }
 	public void Dismiss() { Close(); }
 	public void PopState() { Close(); }
@@ -487,6 +520,25 @@ public partial class State : Magic.State
 		OnNetworkErrorReceived(message, ref handled);
 		OnLicenseFeedback(message, ref handled);
 		UpdateReplayCounts(message, ref handled);
+		DlcNotice dlc = message as DlcNotice;
+		if (dlc != null)
+		{
+			if (dlc.Refresh)
+			{
+				OnRefresh(dlc.BundleName);
+			}
+			else
+			{
+				OnDlcNameChanged(dlc.BundleName);
+			}
+		}
+	}
+
+	/// <summary>Broadcast by the DLC manager: a DLC's load state changed, or (Refresh) its list was read anew.</summary>
+	public class DlcNotice
+	{
+		public string BundleName;
+		public bool Refresh;
 	}
 
 	/// <summary>Sends a message to this state and, if toChildren, to its entered children.</summary>
@@ -638,5 +690,4 @@ public partial class State : Magic.State
 public static class StateServiceExtensions
 {
 	public static T ar<T>(this State state) where T : class { return State.ar<T>(); }
-	public static T GetState<T>(this State state) where T : class { return State.ar<T>(); }
 }

@@ -295,6 +295,7 @@ public class StateMenuBar : State
 	protected override void OnLateEnable()
 	{
 		base.OnLateEnable();
+		InitializeShopButton();
 		InitializeFinished();
 		OnLayoutChanged();
 		LayoutSwipe();
