@@ -252,6 +252,22 @@ namespace UnityEngine
 			}
 		}
 
+		// Each enabled camera "renders" (nothing is drawn): the scripts on its object get OnPreRender before and OnPostRender after.
+		private static void RenderCameras()
+		{
+			List<MonoBehaviour> scripts = ActiveScripts();
+			foreach (Camera camera in scripts.Select(mb => mb.gameObject).Distinct().Select(go => go.GetComponent<Camera>()).Where(c => c != null && c.enabled).ToList())
+			{
+				foreach (string message in new[] { "OnPreRender", "OnPostRender" })
+				{
+					foreach (MonoBehaviour mb in scripts.Where(s => s.gameObject == camera.gameObject && s.enabled))
+					{
+						CallMessage(mb, message);
+					}
+				}
+			}
+		}
+
 		// One frame: input, time, Start, FixedUpdate, Update, coroutines, LateUpdate, GUI passes, end of frame.
 		internal static void RunFrame()
 		{
@@ -275,6 +291,7 @@ namespace UnityEngine
 			StepCoroutines(false);
 			TickEngineComponents();
 			CallOnActive("LateUpdate");
+			RenderCameras();
 			ProcessDestroys(false);
 			GUI.RunPasses(ActiveScripts().Where(mb => HasMessage(mb, "OnGUI")).ToList());
 			StepCoroutines(true);
