@@ -1,0 +1,97 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 8-22: the menus and info screens, each reached from the player's start with the server stand-in.
+	public class MenuTests : IDisposable
+	{
+		private readonly Process server;
+		private readonly string[] serverArgs;
+
+		public MenuTests()
+		{
+			server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog);
+			serverArgs = new[] { serverArgument, "-updateserver http://" + serverArgument.Substring("-server ".Length) };
+		}
+
+		public void Dispose()
+		{
+			server.Kill();
+			server.Dispose();
+		}
+
+		private string Play(string data, string commands)
+		{
+			string output = PlayerRun.Play(data, "frames 900;" + commands, serverArgs);
+			Assert.DoesNotContain("Exception", output);
+			return output;
+		}
+
+		private static string[] Screens(string output)
+		{
+			return output.Split("ok screen");
+		}
+
+		// Jobs 9 and 14: Play opens the carousel, one card a game type; a locked card toasts its level, Back returns.
+		[Fact]
+		public void PlayShowsTheModeCardsALockedCardToastsItsLevelAndBackReturns()
+		{
+			string[] screens = Screens(Play(PlayerRun.NewDataDir(), "tap 512 290;frames 60;screen;tap 1712 540;frames 2;screen;tap 100 728;frames 30;screen"));
+			foreach (string title in new[] { "Practice", "World Cup", "Bonus Cup", "Friend Duel", "Team Race", "Public Duel" })
+			{
+				Assert.Contains("\"" + title + "\"", screens[0]);
+			}
+			Assert.Contains("\"Reach level 3\"", screens[0]);
+			Assert.DoesNotContain("Reach level 2", screens[0]);
+			Assert.Contains("\"Bonus Cup opens at level 3\"", screens[1]);
+			Assert.Contains("\"Credits\"", screens[2]);
+			Assert.DoesNotContain("\"Practice\"", screens[2]);
+		}
+
+		// Job 15: a toggled option is saved on close and shown so on the next start.
+		[Fact]
+		public void OptionsAreSavedOnCloseAndReadBackOnTheNextStart()
+		{
+			string data = PlayerRun.NewDataDir();
+			string first = Play(data, "tap 412 728;frames 30;screen;tap 400 220;tap 400 380;frames 3;tap 100 728;frames 5");
+			Assert.Contains("Label [612 205 100 30] \"On\"", Screens(first)[0]);
+			string config = File.ReadAllText(Path.Combine(data, "UserConfig.xml"));
+			Assert.Contains("<SgPair Id=\"MUSIC\" Value=\"0\" />", config);
+			Assert.Contains("<Vibration>true</Vibration>", config);
+			Assert.Contains("CurrentScheme:TiltAuto", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+
+			string second = Screens(Play(data, "tap 412 728;frames 30;screen"))[0];
+			Assert.Contains("Label [612 205 100 30] \"Off\"", second);
+			Assert.Contains("Label [612 365 100 30] \"On\"", second);
+		}
+
+		// Job 16: the credits scroll up, the links open in the web view and feedback as mail.
+		[Fact]
+		public void CreditsScrollAndOpenTheirLinksAndTheFeedbackMail()
+		{
+			string output = Play(PlayerRun.NewDataDir(), "tap 612 728;frames 2;screen;frames 60;screen;tap 312 728;tap 712 728;frames 2");
+			string[] screens = Screens(output);
+			float Top(string screen) => float.Parse(screen.Split("Label [262 ")[1].Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
+			Assert.InRange(Top(screens[0]) - Top(screens[1]), 150f, 160f);
+			Assert.Contains("opened https://www.facebook.com/example-ski-game (web view)", output);
+			Assert.Contains("opened mailto:feedback@example.com?subject=Feedback&body=", output);
+			Assert.Contains("Platform%3a%20StandaloneWindows", output);
+		}
+
+		// Job 11: Exit asks first; Cancel keeps the game, Back then OK quits.
+		[Fact]
+		public void ExitAsksAndQuitsOnlyWhenConfirmed()
+		{
+			string output = Play(PlayerRun.NewDataDir(), "tap 918 728;frames 3;screen;tap 632 474;frames 3;screen;key Escape;frames 3;tap 392 474;frames 3");
+			string[] screens = Screens(output);
+			Assert.Contains("\"Do you really want to quit the game?\"", screens[0]);
+			Assert.DoesNotContain("quit the game", screens[1]);
+			Assert.Contains("the game called Application.Quit", output);
+		}
+	}
+}
