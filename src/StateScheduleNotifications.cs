@@ -93,11 +93,10 @@ public class StateScheduleNotifications : State
 				if (indexUnlocked != null)
 				{
 					List<XmlTrackActivatorEntry> listXmlTrackActivatorEntry = xmlTrackSetting.TrackActivatorEntries;
-					// Find returns null when every entry is a qualifier, and reading Track on the
-					// next line would then throw.
+					// Find returns null when every entry is a qualifier (or there are none): no track is next then.
 					XmlTrackActivatorEntry nextTrack = listXmlTrackActivatorEntry.Find(obj => obj.IsQualifier == false);
 		
-					string activatorEntryTrackName = nextTrack.Track;
+					string activatorEntryTrackName = nextTrack != null ? nextTrack.Track : null;
 	
 					List<XmlTrackActivatorEntry> trackActivatorEntriesLeft = listXmlTrackActivatorEntry.FindAll(obj => obj.IsQualifier == false);
 								

@@ -44,6 +44,11 @@ namespace Client
 		public virtual void Execute(string call, params string[] args)
 		{
 			string message = PluginManager.Send(this.GetPluginName(), call, args);
+			// Off a device no native side acts on an unanswered call: the manager answers it itself.
+			if (message == null && Logger.GetPlatform() != MagicPlatform.MOBILE)
+			{
+				this.ForgeCall(call, out message, args);
+			}
 			if (message != null)
 			{
 				this.Deliver(message);
@@ -74,12 +79,10 @@ namespace Client
 
 		/// <summary>
 		/// Answers a call in place of a missing host: message is what the plugin would send back
-		/// (null for nothing), the result what the call would return. By default the call is
-		/// reported as unavailable.
+		/// (null for nothing), the result what the call would return. By default it answers nothing.
 		/// </summary>
 		protected virtual string ForgeCall(string functionName, out string message, params string[] args)
 		{
-			this.ReportUnavailable();
 			message = null;
 			return null;
 		}
@@ -111,6 +114,23 @@ namespace Client
 		public void ReportUnavailable()
 		{
 			Logger.LogWarning(LogCat.PLUGINS, this.GetPluginName() + " is not available on this platform");
+		}
+
+		/// <summary>
+		/// Entering the tree registers the manager: it sets itself up and, if it tracks, listens.
+		/// </summary>
+		public override void OnEnter()
+		{
+			base.OnEnter();
+			this.Setup();
+			this.RegisterTrackingListener();
+		}
+
+		/// <summary>Each message of the node tree reaches the manager as a tracking event.</summary>
+		public override void HandleEvent(object message, ref bool handled)
+		{
+			base.HandleEvent(message, ref handled);
+			this.TrackEvent(message, ref handled);
 		}
 
 		/// <summary>

@@ -1,5 +1,5 @@
 // Stands in for the Unity player: creates the root GameObject with the game's root component, runs the frame loop,
-// and takes commands on standard input (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, quit).
+// and takes commands on standard input (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, plugins [NAME], quit).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -141,12 +141,23 @@ internal static class Program
 				PlayerLoopHost.Key(key);
 				Console.WriteLine("ok key " + key + " (next frame)");
 				return true;
+			case "plugins":
+				// What the plugin hosts were asked so far (events, scheduled notifications, ...), optionally of one plugin.
+				foreach (Plugins.NativeHost.PluginCall call in Plugins.NativeHost.Calls.ToArray())
+				{
+					if (rest.Length == 0 || call.Plugin == rest)
+					{
+						Console.WriteLine(call);
+					}
+				}
+				Console.WriteLine("ok plugins");
+				return true;
 			case "type":
 				PlayerLoopHost.Type(rest);
 				Console.WriteLine("ok type \"" + rest + "\" (next frame)");
 				return true;
 			default:
-				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, quit)");
+				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, plugins [NAME], quit)");
 				return true;
 		}
 	}

@@ -9,7 +9,7 @@ namespace Plugins
 	/// Where every native plugin call ends. Each call is recorded in Calls; the answer is the
 	/// message the plugin sends back (null for none), chosen by plugin and call name. A store
 	/// answers unpaid, the licence server refuses, social sign-in gives the user named in the
-	/// settings below, push gives a token, everything else only acknowledges. A test can set the
+	/// settings below, push gives a token, the audio plugin reports the mute switch, everything else only acknowledges. A test can set the
 	/// answer of any call with SetAnswer.
 	/// </summary>
 	public static class NativeHost
@@ -47,6 +47,9 @@ namespace Plugins
 
 		/// <summary>The token push registration gives.</summary>
 		public static string PushToken = "local-push-token";
+
+		/// <summary>Whether the device's mute switch is on (the audio plugin reports it).</summary>
+		public static bool DeviceMuted;
 
 		/// <summary>What the launcher reports for each key (game, edition, installation, ...).</summary>
 		public static readonly Dictionary<string, string> LauncherValues = new Dictionary<string, string>();
@@ -90,6 +93,8 @@ namespace Plugins
 				return NativeHost.Social(call);
 			case "PushMessagePlugin":
 				return call == "register" ? "register;" + NativeHost.PushToken : null;
+			case "AudioPlugin":
+				return call == "Init" ? "sound;" + (NativeHost.DeviceMuted ? "muted" : "unmuted") : null;
 			case "Launcher":
 				string value;
 				return NativeHost.LauncherValues.TryGetValue(args[0], out value) ? value : string.Empty;
