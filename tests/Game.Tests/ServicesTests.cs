@@ -16,7 +16,7 @@ namespace Game.Tests
 			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
 			{
 				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
-				string output = PlayerRun.Play(data, "frames 400;plugins", "--platform Android", serverArgument, updateServer);
+				string output = PlayerRun.Play(data, "frames 900;plugins", "--platform Android", serverArgument, updateServer);
 				server.Kill();
 				Assert.DoesNotContain("Exception", output);
 				// The tracking plugin is the listener the states log to; attribution tracks the install once.
