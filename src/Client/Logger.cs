@@ -76,17 +76,25 @@ namespace Client
 
 		// ---------------------------------------------------------------- log
 
+		/// <summary>Each message given to the log, at Info and above whatever its channel (the debug console shows them).</summary>
+		public static event Action<string> Written;
+
 		private static void Write(Level level, LogCat? category, object message, object context)
 		{
-			if (level <= Level.Info && category.HasValue && !Logger.IsCategoryEnabled(category.Value))
-			{
-				return;
-			}
 			string text = (category.HasValue ? "[" + category.Value + "] " : string.Empty) + message;
 			UnityEngine.Object unityContext = context as UnityEngine.Object;
 			if (unityContext != null)
 			{
 				text = text + " (" + unityContext.name + ")";
+			}
+			bool channelOff = category.HasValue && !Logger.IsCategoryEnabled(category.Value);
+			if (level >= Level.Info || !channelOff)
+			{
+				Logger.Written?.Invoke(text);
+			}
+			if (level <= Level.Info && channelOff)
+			{
+				return;
 			}
 			switch (level)
 			{

@@ -12,6 +12,7 @@ namespace UnityEngine
 		DownArrow = 274,
 		RightArrow = 275,
 		LeftArrow = 276,
+		F1 = 282,
 		F5 = 286,
 		F9 = 290
 	}

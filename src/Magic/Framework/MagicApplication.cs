@@ -155,6 +155,10 @@ public class MagicApplication : State
 		{
 			HandleBackKey();
 		}
+		if (Input.GetKeyDown(KeyCode.F1))
+		{
+			Magic.Gui.Unity.StateDebugMenu.Toggle();
+		}
 		Tick();
 	}
 

@@ -6,8 +6,8 @@ using Magic.Gui.Unity.Reader;
 namespace Magic.Gui.Unity
 {
 	/// <summary>
-	/// A text console shown over the debug menu: the lines given to Print, newest last, in the
-	/// layout's TextOutput. Back closes it.
+	/// A text console shown over the debug menu: the lines given to Print and, once Listen has run,
+	/// what the log is given, newest last, in the layout's TextOutput. Back closes it.
 	/// </summary>
 	public class StateConsoleBase : global::State
 	{
@@ -17,6 +17,18 @@ namespace Magic.Gui.Unity
 
 		private readonly List<string> lines = new List<string>();
 
+		private bool listening;
+
+		/// <summary>From now on the console also collects the log's messages.</summary>
+		public void Listen()
+		{
+			if (!listening)
+			{
+				Client.Logger.Written += Print;
+				listening = true;
+			}
+		}
+
 		public override void OnEnter()
 		{
 			base.OnEnter();
@@ -24,8 +36,13 @@ namespace Magic.Gui.Unity
 			Refresh();
 		}
 
+		/// <summary>Adds a line; one equal to the last is dropped, so a message logged every frame shows once.</summary>
 		public void Print(string line)
 		{
+			if (lines.Count > 0 && lines[lines.Count - 1] == line)
+			{
+				return;
+			}
 			lines.Add(line);
 			if (lines.Count > MaxLines)
 			{

@@ -1,0 +1,39 @@
+using System.Diagnostics;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 93-95: the developer's tools reached from the player's start.
+	public class DeveloperToolsTests
+	{
+		private static string PlayWithServer(string commands, params string[] args)
+		{
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
+			{
+				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), commands, string.Join(" ", args), serverArgument, updateServer);
+				server.Kill();
+				return output;
+			}
+		}
+
+		[Fact]
+		public void DebugMenuOpensOnF1InTheEditorAndItsFunctionsChangeWhatItPrints()
+		{
+			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up!, back, Console.
+			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 100 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 100 35;frames 3;screen", "--platform WindowsEditor");
+			string console = output.Substring(output.LastIndexOf("ok frames 3"));
+			int before = console.IndexOf("----- Inventory -----");
+			int after = console.IndexOf("----- Inventory -----", before + 1);
+			Assert.True(after > before && before >= 0, output);
+			Assert.DoesNotContain("Key = c Value = 60000", console.Substring(before, after - before));
+			Assert.Contains("Key = c Value = 60000", console.Substring(after));
+			Assert.Contains("Label [152 40 40 24] \"02\"", console);
+			Assert.DoesNotContain("Exception", output);
+
+			// Outside the editor, without the DebugTools flag, F1 opens nothing.
+			Assert.DoesNotContain("\"Functions\"", PlayWithServer("frames 300;key F1;frames 3;screen"));
+		}
+	}
+}
