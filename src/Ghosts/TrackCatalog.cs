@@ -41,8 +41,8 @@ namespace Ghosts
 		}
 
 		/// <summary>
-		/// Runs the action once per page, waiting four frames before each call, so the work is
-		/// spread over frames instead of all at once.
+		/// Shows the pages one by one, binding their tracks and running the action after each, waiting
+		/// four frames before each page, so the work is spread over frames instead of all at once.
 		/// </summary>
 		public IEnumerator EnumerateActions(Action action)
 		{
@@ -52,6 +52,10 @@ namespace Ghosts
 				yield return new WaitForEndOfFrame();
 				yield return new WaitForEndOfFrame();
 				yield return new WaitForEndOfFrame();
+				page.PageCanvas().aZw = true;
+				page.ShowTracks();
+				// The catalog is active once every page has its controls bound.
+				isActive = page == pages[pages.Count - 1];
 				if (action != null)
 				{
 					action();

@@ -35,6 +35,8 @@ internal static partial class Program
 			case "--version": settings.Version = value; i++; break;
 			case "--terms-update": settings.TermsUpdate = true; break;
 			case "--calendar": settings.Calendar = File.ReadAllText(value).Trim(); i++; break;
+			case "--tournaments": settings.TournamentsFile = value; i++; break;
+			case "--results": settings.ResultsFile = value; i++; break;
 			case "--achievements": settings.AchievementConfig = File.ReadAllText(value).Trim(); i++; break;
 			case "--max-challenges": settings.MaxChallenges = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 			case "--credit-seconds": settings.CreditSeconds = int.Parse(value, CultureInfo.InvariantCulture); i++; break;

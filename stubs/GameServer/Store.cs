@@ -25,6 +25,8 @@ internal sealed class Settings
 	public string Calendar;
 	/// <summary>The signed achievement set-up text getachievementconfig passes on (none: empty).</summary>
 	public string AchievementConfig;
+	/// <summary>The race calendar (XML) whose tournaments the server holds, and a file of other players' results.</summary>
+	public string TournamentsFile, ResultsFile;
 	public int MaxChallenges = 3;
 	public int CreditSeconds = 3600;
 	public int TournamentDays = 7;
@@ -160,6 +162,7 @@ internal sealed partial class Store
 	public Store(Settings settings)
 	{
 		this.settings = settings;
+		this.Seed();
 	}
 
 	public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
@@ -696,12 +699,12 @@ internal sealed partial class Store
 
 	// ---- tournaments -----------------------------------------------------------------------------
 
-	/// <summary>The tournament of a track and game mode in the current period (periods of TournamentDays from 1970); weather turns with track and period.</summary>
+	/// <summary>The tournament of a track and game mode running now: a held one (of the calendar), else one of the current period (periods of TournamentDays from 1970) whose weather turns with track and period.</summary>
 	private Tournament CurrentTournament(int track, int mode, bool create)
 	{
 		long period = this.settings.TournamentDays * Store.Day;
 		long start = Store.Now / period * period;
-		Tournament tournament = this.tournaments.Values.FirstOrDefault(t => t.Track == track && t.Mode == mode && t.Start == start);
+		Tournament tournament = this.tournaments.Values.FirstOrDefault(t => t.Track == track && t.Mode == mode && t.Start <= Store.Now && Store.Now < t.End);
 		if (tournament == null && create)
 		{
 			tournament = new Tournament { Id = ++this.nextId, Track = track, Mode = mode, Weather = (int)((track + start / period) % 3), Start = start, End = start + period };
@@ -731,7 +734,7 @@ internal sealed partial class Store
 		}
 	}
 
-	/// <summary>Per tournament the player is in or qualified for: place, best time, qualified, running (protobuf, Base64).</summary>
+	/// <summary>Per tournament the player is in or qualified for: place, best time, qualified, auto entry (a qualified player is entered), running (protobuf, Base64).</summary>
 	public void CompetitionRanks(Call c)
 	{
 		foreach (Tournament t in this.tournaments.Values)
@@ -747,7 +750,7 @@ internal sealed partial class Store
 			Store.Varint(proto, 1, own == null ? 0 : ranking.IndexOf(own) + 1);
 			Store.Varint(proto, 2, own == null ? 0 : own.Time);
 			Store.Varint(proto, 3, qualified ? 1 : 0);
-			Store.Varint(proto, 4, 0);
+			Store.Varint(proto, 4, qualified ? 1 : 0);
 			Store.Varint(proto, 5, t.End > Store.Now ? 1 : 0);
 			c.Named[t.Id.ToString(CultureInfo.InvariantCulture)] = Convert.ToBase64String(proto.ToArray());
 		}
