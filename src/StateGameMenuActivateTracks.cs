@@ -20,8 +20,20 @@ public class StateGameMenuActivateTracks : State
 	/// <summary>Names of the tracks to check on the next entry.</summary>
 	public List<string> TracksToTest = new List<string>();
 
-	/// <summary>Realtime stamp of the last calendar answer; 0 while none has come.</summary>
-	public double RealtimeSinceLastCalendar;
+	/// <summary>Seconds a calendar answer stays current; after that the calendar is asked for again.</summary>
+	public const double CalendarLifetime = 900.0;
+
+	private double lastCalendar;
+
+	/// <summary>
+	/// Realtime stamp of the last calendar answer while it is current; 0 while none has come and
+	/// once CalendarLifetime has passed since it came, so the calendar is due again.
+	/// </summary>
+	public double RealtimeSinceLastCalendar
+	{
+		get { return lastCalendar > 0.0 && UnityEngine.Time.realtimeSinceStartup - lastCalendar < CalendarLifetime ? lastCalendar : 0.0; }
+		set { lastCalendar = value; }
+	}
 
 	/// <summary>Names of the tracks activated by the last run.</summary>
 	public List<string> ActivatedTracks = new List<string>();
@@ -38,9 +50,17 @@ public class StateGameMenuActivateTracks : State
 		return entry.StartDateUtc <= now;
 	}
 
-	/// <summary>Adds the track to the inventory when one of its calendar entries is activated.</summary>
+	/// <summary>
+	/// Adds the track to the inventory when it unlocks over time and one of its calendar entries is
+	/// activated; a premium track is only ever bought.
+	/// </summary>
 	public ActivationResult ActivateTrack(string track)
 	{
+		XmlAppTrack appTrack = State.Get<GameArgumentsBase>().Edition.GetTracks().Find(t => t.Name == track);
+		if (appTrack == null || !appTrack.Setting.IsUnlockedOverTime())
+		{
+			return ActivationResult.RESULT_TRACK_INACTIVE;
+		}
 		int trackId = State.Get<GameArgumentsBase>().GetTrackIdByName(track);
 		XmlTrackActivator calendar = State.Get<UserConfigManager>().Config.TrackActivation.GetDecoded();
 		IEnumerable<XmlTrackActivatorEntry> entries = calendar != null && calendar.Tracks != null ? calendar.Tracks : new XmlTrackActivatorEntry[0];
