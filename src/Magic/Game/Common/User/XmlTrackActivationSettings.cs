@@ -223,6 +223,11 @@ namespace Magic.Game.Common.User
 						xml [ind++] = outbuf [i];
 					}
 				}
+				// A block without the zero separator holds no payload: malformed as well.
+				if (xml == null) {
+					Logger.Error ("decode error 3");
+					return null;
+				}
 				string outstr = System.Text.Encoding.UTF8.GetString (xml);
 
 				strOut += outstr;
