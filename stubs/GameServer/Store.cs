@@ -532,7 +532,9 @@ internal sealed partial class Store
 		string[] parts = key.Split(':');
 		if (parts[0] == "q")
 		{
-			Tournament tournament = this.CurrentTournament(int.Parse(parts[1], CultureInfo.InvariantCulture), int.Parse(parts[3], CultureInfo.InvariantCulture), false);
+			// The tournament the qualifying is for: the track's next one not over yet.
+			int track = int.Parse(parts[1], CultureInfo.InvariantCulture), mode = int.Parse(parts[3], CultureInfo.InvariantCulture);
+			Tournament tournament = this.tournaments.Values.Where(t => t.Track == track && t.Mode == mode && t.End > Store.Now).OrderBy(t => t.Start).FirstOrDefault();
 			if (tournament != null && tournament.Weather.ToString(CultureInfo.InvariantCulture) == parts[2])
 			{
 				ids.Add(tournament.Id.ToString(CultureInfo.InvariantCulture));
