@@ -51,5 +51,39 @@ namespace Pipes
 		{
 			return this.CheckWriteOverlapped(out pending);
 		}
+
+		/// <summary>Opens the channel the launcher passed on the command line; false when there is none.</summary>
+		public bool Open()
+		{
+			return this.Initialize();
+		}
+
+		/// <summary>Writes a line and waits up to timeoutSeconds for the answer line; null on failure or timeout.</summary>
+		public string Ask(string line, double timeoutSeconds)
+		{
+			bool pending;
+			if (!this.Write(line, out pending))
+			{
+				return null;
+			}
+			string answer = string.Empty;
+			System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+			while (waited.Elapsed.TotalSeconds < timeoutSeconds)
+			{
+				string data;
+				if (!this.Read(out data))
+				{
+					return null;
+				}
+				answer += data;
+				int end = answer.IndexOf('\n');
+				if (end >= 0)
+				{
+					return answer.Substring(0, end).TrimEnd('\r');
+				}
+				System.Threading.Thread.Sleep(data.Length > 0 ? 0 : 10);
+			}
+			return null;
+		}
 	}
 }

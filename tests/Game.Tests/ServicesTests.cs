@@ -30,5 +30,34 @@ namespace Game.Tests
 				Assert.Equal(2, Regex.Matches(serverLog.Result, "^registerinstallationdevice", RegexOptions.Multiline).Count);
 			}
 		}
+
+		[Fact]
+		public void StartedByTheLauncherTheGameReadsTheVersionHashOverThePipes()
+		{
+			string data = PlayerRun.NewDataDir();
+			// The default log channel on, to read what the game got.
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsLogCategories><boolean>true</boolean></GsLogCategories></ApplicationSettings>");
+			// bin/CONFIGURATION/net10.0 of each program, as the tests are built.
+			string bin = Path.Combine("bin", new DirectoryInfo(Path.TrimEndingDirectorySeparator(System.AppContext.BaseDirectory)).Parent.Name, "net10.0");
+			string launcherDll = Path.Combine(PlayerRun.Root, "stubs/Launcher", bin, "Launcher.dll");
+			string playerDll = Path.Combine(PlayerRun.Root, "stubs/Player", bin, "Player.dll");
+			var info = new ProcessStartInfo("dotnet", "\"" + launcherDll + "\" --versionhash 0123abcd -- dotnet \"" + playerDll + "\" --data \"" + data + "\" -server 127.0.0.1:9")
+			{
+				RedirectStandardInput = true,
+				RedirectStandardError = true,
+				RedirectStandardOutput = true,
+				WorkingDirectory = PlayerRun.Root,
+			};
+			using (Process launcher = Process.Start(info))
+			{
+				launcher.StandardInput.Write("frames 300\nquit\n");
+				launcher.StandardInput.Close();
+				Task<string> output = launcher.StandardOutput.ReadToEndAsync();
+				string log = launcher.StandardError.ReadToEnd();
+				launcher.WaitForExit();
+				Assert.Contains("launcher: get versionhash -> 0123abcd", log);
+				Assert.Contains("[DEFAULT] got versionhash 0123abcd", log + output.Result);
+			}
+		}
 	}
 }
