@@ -95,6 +95,8 @@ public class ModeMenu : State
 
         Lod.CameraTransform = null;
         Lod.Enabled = true;
+        // The register screen of this platform is the one every StateMenuRegister lookup finds.
+        RegisterPlatformState();
 
         LocalizeToChildControlsSemi(GuiReader.Read(this, "ModeMenu"));
 

@@ -46,7 +46,7 @@ public class StateLoginProcedure
       if (state_result.CanPlayOnline)
       {
         FindCommandObject<StateNetworkTransfer>().Login(Nickname, EncodedPassword);
-        SwitchState<StateNetworkTransfer>();
+        TransitionTo<StateNetworkTransfer>();
       }
       else
       {
@@ -76,7 +76,7 @@ public class StateLoginProcedure
         {
           // With EditData the register screen opens in edit mode instead of loading profile data.
           FindCommandObject<StateMenuRegister>().Register = false;
-          SwitchState<StateMenuRegister>();
+          TransitionTo<StateMenuRegister>();
           return;
         }
         else
@@ -132,7 +132,7 @@ public class StateLoginProcedure
           // Queued commands must be added before the transfer is re-entered; its next result
           // arrives with a non-empty batch.
           OnTransferDone(state_network);
-          SwitchState(state_network);
+          TransitionTo(state_network);
         }
       }
       else
@@ -171,7 +171,7 @@ public class StateLoginProcedure
     }
     else
     {
-      SwitchState<StateCheckVersion>();
+      TransitionTo<StateCheckVersion>();
     }
   }
 
@@ -314,7 +314,7 @@ public class StateLoginProcedure
     {
       // Carries the terms flag into the terms screen so declining there deletes the profile.
       FindCommandObject<StateMenuAgb>().AgbChanged = FindCommandObject<ProfileManager>().CurrentProfile.Player.ShowAgb;
-      SwitchState(FindCommandObject<StateMenuAgb>());
+      TransitionTo(FindCommandObject<StateMenuAgb>());
     }
     else
     {

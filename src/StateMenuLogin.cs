@@ -71,7 +71,7 @@ public class StateMenuLogin
       }
       else
       {
-        ButtonPassword.ClickHandler = button => SwitchState<WebViewPluginManager>().OpenUrl( url );
+        ButtonPassword.ClickHandler = button => TransitionTo<WebViewPluginManager>().OpenUrl( url );
       }
     }
 
@@ -121,6 +121,6 @@ public class StateMenuLogin
     FindCommandObject<StateLoginProcedure>().EncodedPassword = Client.Logger.EncodePassword( TextInputPassword.GetText() );
     FindCommandObject<StateLoginProcedure>().EditData = EditData;
 
-    SwitchState<StateLoginProcedure>();
+    TransitionTo<StateLoginProcedure>();
   }
 }

@@ -57,14 +57,14 @@ public class StateMenuOnline
 
     if ( profile.IsDefaultProfile )
     {
-      SwitchState<StateMenuSignup>();
+      TransitionTo<StateMenuSignup>();
     }
     else if ( profile.Player.ShowAgb )
     {
       //send arguments to the agb controller at navigating to the agb screen (in case when the profile version is older)
       FindCommandObject<StateMenuAgb>().AgbChanged = true;
 
-      SwitchState<StateMenuAgb>();
+      TransitionTo<StateMenuAgb>();
     }
     else
     {

@@ -58,7 +58,7 @@ public class StateMenuProfileDelete : StateMenuBar
     string text = Client.Localizer.Get("StateMenuProfileDelete.Text");
     text = string.Format( text, Profile.Player.Nickname );
 
-    SwitchState<StateConfirm>().Text.SetText( text );
+    TransitionTo<StateConfirm>().Text.SetText( text );
   }
 
   protected virtual void DeleteProfile()
@@ -72,7 +72,7 @@ public class StateMenuProfileDelete : StateMenuBar
     if( !Profile.IsDefaultProfile )
     {
       FindCommandObject<StateNetworkTransfer>().Login( Profile.Player.Nickname, Profile.Player.Password );
-      SwitchState<StateNetworkTransfer>();
+      TransitionTo<StateNetworkTransfer>();
       return;
     }
 

@@ -244,7 +244,7 @@ public class StateMenuRegister : State
 				State.GetInstance<StateLoginProcedure>().Nickname = TextInputNickname.Text;
 				State.GetInstance<StateLoginProcedure>().EncodedPassword = GetEncodedPassword();
 				State.GetInstance<StateLoginProcedure>().WasRegister = network.HasRegisterCommand();
-				GotoState<StateLoginProcedure>();
+				TransitionTo<StateLoginProcedure>();
 			}
 			else if (!Register) // profile update
 			{
@@ -496,7 +496,7 @@ public class StateMenuRegister : State
 	{
 		// change state
 
-		GotoState<StateMultiMessage>();
+		TransitionTo<StateMultiMessage>();
 		State.GetInstance<StateMultiMessage>().Type = StateMultiMessage.MessageType.ERROR;
 		State.GetInstance<StateMultiMessage>().RemoveButtons(StateMultiMessage.MessageId.OK);
 		State.GetInstance<StateMultiMessage>().AddButton(StateMultiMessage.MessageCategory.BACK);

@@ -86,7 +86,7 @@ public class StateMenuRegisterDesktop : StateMenuRegister
 			State.GetInstance<StateNetworkTransfer>().AddCommand(new LoginRequest(null, checkReg));
 		}
 
-		GotoState<StateNetworkTransfer>();
+		TransitionTo<StateNetworkTransfer>();
 	}
 
 	public override RegisterRequest BuildRequest()
@@ -176,7 +176,7 @@ public class StateMenuRegisterDesktop : StateMenuRegister
 			// request the stored registration data
 
 			State.GetInstance<StateNetworkTransfer>().AddCommand(new RegisterData(null));
-			GotoState<StateNetworkTransfer>();
+			TransitionTo<StateNetworkTransfer>();
 		}
 	}
 
@@ -389,7 +389,7 @@ public class StateMenuRegisterDesktop : StateMenuRegister
 	{
 		State.GetInstance<StateMenuSelCountry>().Countries = Countries;
 
-		GotoState<StateMenuSelCountry>();
+		TransitionTo<StateMenuSelCountry>();
 	}
 
 	/// <summary>

@@ -23,7 +23,7 @@ public class StateMenuRegisterMobile : StateMenuRegister
 			State.GetInstance<StateNetworkTransfer>().AddCommand(new LoginRequest(null, checkReg));
 		}
 
-		GotoState<StateNetworkTransfer>();
+		TransitionTo<StateNetworkTransfer>();
 	}
 
 	public override RegisterRequest BuildRequest()
@@ -70,7 +70,7 @@ public class StateMenuRegisterMobile : StateMenuRegister
 			// request the stored registration data
 
 			State.GetInstance<StateNetworkTransfer>().AddCommand(new RegisterData(null));
-			GotoState<StateNetworkTransfer>();
+			TransitionTo<StateNetworkTransfer>();
 		}
 	}
 

@@ -263,7 +263,7 @@ public class StateMenuBar : State
 		OnDataChanged(message, ref handled);
 		OnEventReceived(message, ref handled);
 		MenuBarRequest request = message as MenuBarRequest;
-		if (request != null && request.TargetState != null && IsMenuBarVisible && !IsDisabledByModalState)
+		if (request != null && request.TargetState != null && IsMenuBarVisible && !IsDisabledByModalState && !IsWithin(request.TargetState))
 		{
 			ResolveChildState(request.TargetState);
 			OnChildStateClosed(request.TargetState);
@@ -274,6 +274,19 @@ public class StateMenuBar : State
 		}
 		OnNotified(message, ref handled);
 		ProcessObject(message, ref handled);
+	}
+
+	/// <summary>True when this bar is the state or runs inside it (a request it opened reaches its own content).</summary>
+	private bool IsWithin(State state)
+	{
+		for (State node = this; node != null; node = node.Parent)
+		{
+			if (node == state)
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 
 	public override void OnExit()
