@@ -29,6 +29,7 @@ public class StateLoginProcedure
   public bool WasRegister;
 
   private bool mHadError;
+  private bool mRestart;
 
 
   /// <summary>
@@ -148,12 +149,24 @@ public class StateLoginProcedure
 
   public override void ClearState()
   {
+    // The next entry runs the procedure again from Start (the framework starts a state once).
+    mRestart = true;
     EncodedPassword = null;
     Nickname = null;
     EditData = false;
     WasRegister = false;
 
     base.ClearState();
+  }
+
+  public override void Enter()
+  {
+    base.Enter();
+    if (mRestart)
+    {
+      mRestart = false;
+      Start();
+    }
   }
 
   public override void Start()

@@ -612,16 +612,23 @@ public class StateNetworkTransfer : State
 	void ShowLoadingIndicator ()
 	{
 		// The blocking layout is built only once, on the first call while the state is active;
-		// later calls just keep it modal.
+		// later calls keep it modal. A later transfer shows it again with its sending text.
 		IsModal = true;
-		if(!au() || RootControl != null)
+		if(!au() || !IsHidden)
 		{
 			return;
 		}
 		
 		State.ar<MenuBarManager>().RegisterState(this);
 		
-		base.A((global::Client.GuiLayout)Magic.Gui.Unity.Reader.GuiReader.A(this, "StateNetworkTransfer", null));
+		if(RootControl != null)
+		{
+			Text.A(global::Client.Localizer.C(Text.i()));
+		}
+		else
+		{
+			base.A((global::Client.GuiLayout)Magic.Gui.Unity.Reader.GuiReader.A(this, "StateNetworkTransfer", null));
+		}
 		if(RootControl != null)
 		{
 			RootControl.a();

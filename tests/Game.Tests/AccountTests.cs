@@ -1,0 +1,68 @@
+using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 23-36: the account, profile and social screens, run from the player's start with the server stand-in.
+	public class AccountTests
+	{
+		// From the main menu: Profile, then Login on the profile, then the sign-up chooser.
+		internal const string OpenSignup = "frames 450;tap 40 40;frames 5;tap 100 305;frames 5";
+
+		// Register on the chooser: accept the terms, fill the desktop form, send it.
+		internal static string Register(string nick, string password)
+		{
+			return "tap 650 320;frames 5;tap 300 630;frames 3;tap 900 728;frames 5"
+				+ ";click 300 147;type " + nick + ";click 300 187;type " + nick + "@mail.example"
+				+ ";click 300 227;type " + password + ";click 300 267;type " + password
+				+ ";click 800 147;type Alice;click 800 187;type Smith;tap 780 227"
+				+ ";click 740 267;type 3;click 810 267;type 4;click 900 267;type 1990"
+				+ ";click 800 307;type Main;click 960 307;type 5;click 760 347;type 1010;click 900 347;type Vienna;frames 3"
+				+ ";tap 900 728;frames 200";
+		}
+
+		internal static string Login(string nick, string password)
+		{
+			return "tap 370 320;frames 5;click 600 220;type " + nick + ";click 600 280;type " + password + ";frames 2;tap 900 728;frames 150";
+		}
+
+		// The server stand-in with a version history, so the login's version check lets the player online.
+		internal static Process StartServer(out string[] args, out Task<string> log, string extra = "")
+		{
+			string files = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(files, "VersionHistory.xml"), "<VersionHistory><Version number=\"0\" mainbundle=\"0\"/></VersionHistory>");
+			Process server = PlayerRun.StartServer(out string serverArgument, out log, "--files \"" + files + "\" " + extra);
+			args = new[] { serverArgument, "-updateserver http://" + serverArgument.Substring("-server ".Length) };
+			return server;
+		}
+
+		[Fact]
+		public void NewUserRegistersLogsOutAndLogsInAgainAndAWrongPasswordIsRefused()
+		{
+			string data = PlayerRun.NewDataDir();
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				string output = PlayerRun.Play(data, OpenSignup + ";" + Register("alice_1", "secret1") + ";screen"
+					// Logout deletes the local profile after its confirmation.
+					+ ";tap 100 305;frames 5;tap 390 474;frames 30;screen"
+					+ ";tap 100 305;frames 5;" + Login("alice_1", "wrongpw") + ";screen"
+					+ ";tap 512 454;frames 3;tap 100 728;frames 5;" + Login("alice_1", "secret1") + ";screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [72 148 300 32] \"alice_1\"", screens[0]);
+				Assert.Contains("\"Logout\"", screens[0]);
+				Assert.Contains("Label [72 148 300 32] \"Guest\"", screens[1]);
+				Assert.Contains("wrong nickname or password", screens[2]);
+				Assert.Contains("Label [72 148 300 32] \"alice_1\"", screens[3]);
+				Assert.DoesNotMatch("(?m)^Exception", output);
+				// The account was made once, and the passwords went as the same hash.
+				Assert.Single(Regex.Matches(log.Result, "^register$", RegexOptions.Multiline));
+				Assert.Matches("login alice_1: ok(.|\n)*login alice_1: wrong(.|\n)*login alice_1: ok", log.Result);
+				Assert.Contains("Nickname=\"alice_1\"", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+			}
+		}
+	}
+}
