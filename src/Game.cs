@@ -217,6 +217,11 @@ public class Game : MagicGame
 
 		getManager<StateNotificationPopup>().RecreateDialog();
 
+		if (App.Automation.AutomationRunner.IsRequested())
+		{
+			aK<App.Automation.AutomationRunner>();
+		}
+
 		bool flag = !(Client.Logger.C() == MagicBuildTarget.iPhone
 			|| Client.Logger.C() == MagicBuildTarget.Android);
 

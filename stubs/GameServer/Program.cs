@@ -196,7 +196,8 @@ internal static partial class Program
 	/// <summary>
 	/// The update server (the client's -updateserver http://127.0.0.1:PORT) on the same port: an HTTP GET of a
 	/// file in the folder given with --files (VersionHistory.xml, a news feed, a live-asset archive) gets that file;
-	/// a live-asset archive (liveassets_TYPE.par.bin) not in it gets an archive with no updated assets; anything else is not found.
+	/// a live-asset archive (liveassets_TYPE.par.bin) not in it gets an archive with no updated assets; the root answers
+	/// empty (the server is up); anything else is not found.
 	/// </summary>
 	private static void ServeUpdate(string requestLine, StreamReader reader, Stream stream, Settings settings)
 	{
@@ -211,6 +212,10 @@ internal static partial class Program
 		if (found)
 		{
 			body = File.ReadAllBytes(file);
+		}
+		else if (found = path == "/")
+		{
+			// The root answers empty: a check that the server is up.
 		}
 		else if (found = path.EndsWith(".par.bin", StringComparison.Ordinal))
 		{

@@ -112,7 +112,8 @@ namespace UnityEngine
 		{
 			try
 			{
-				Uri uri = new Uri(this.url);
+				// An address without a scheme is taken as http://, as the engine does.
+				Uri uri = new Uri(this.url.Contains("://") ? this.url : "http://" + this.url);
 				if (uri.IsFile)
 				{
 					string path = uri.LocalPath;

@@ -35,5 +35,55 @@ namespace Game.Tests
 			// Outside the editor, without the DebugTools flag, F1 opens nothing.
 			Assert.DoesNotContain("\"Functions\"", PlayWithServer("frames 300;key F1;frames 3;screen"));
 		}
+
+		[Fact]
+		public void RunCheckChecksTheServersThenItsScriptedStepsDriveTheMenus()
+		{
+			string output = PlayWithServer("frames 700", "-runcheck");
+			Assert.True(output.Contains("RunCheck step 1 done: No State found: check server availability"), output);
+			Assert.Contains("RunCheck step 12 done: IabManager: add whm to inventory", output);
+			Assert.Contains("RunCheck step 13 done: StateGameMenuMain: clicking settings button", output);
+		}
+
+		private sealed class NeverDone : Testing.TestAction
+		{
+			public int Evaluations;
+
+			public NeverDone(float timeout) : base(null, timeout, "never")
+			{
+			}
+
+			protected override void Evaluate(out bool DoSuccess, out bool DoFailure, Testing.jM TRACE)
+			{
+				Evaluations++;
+				DoSuccess = DoFailure = false;
+			}
+		}
+
+		// A check is first evaluated half a second after its start and ends at its timeout: failed, or done when so marked.
+		[Fact]
+		public void TestActionWaitsHalfASecondThenTimesOutAsFailureUnlessMarkedComplete()
+		{
+			foreach (bool completeOnTimeout in new[] { false, true })
+			{
+				NeverDone check = new NeverDone(2f) { CompleteOnTimeout = completeOnTimeout };
+				bool success = false;
+				bool failure = false;
+				int frames = 0;
+				for (; !success && !failure && frames < 200; frames++)
+				{
+					check.Check(out success, out failure, new Testing.jM());
+					if (frames == 10)
+					{
+						Assert.Equal(0, check.Evaluations);
+					}
+					UnityEngine.PlayerLoopHost.RunFrame();
+				}
+				Assert.Equal(completeOnTimeout, success);
+				Assert.Equal(!completeOnTimeout, failure);
+				Assert.InRange(frames, 60, 64);
+				Assert.InRange(check.Evaluations, 44, 47);
+			}
+		}
 	}
 }

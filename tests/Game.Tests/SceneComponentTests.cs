@@ -53,8 +53,7 @@ namespace Game.Tests
 			return go.AddComponent<ControlPointSetup>();
 		}
 
-		[Fact]
-		public void SplineMeasuresArcLengthAndFindsTheClosestPoint()
+		private static SplineSetup StraightSpline()
 		{
 			SplineSetup spline = new GameObject("Spline").AddComponent<SplineSetup>();
 			ControlPointSetup a = Point(new Vector3(0, 0, 0));
@@ -68,6 +67,13 @@ namespace Game.Tests
 				segment.Subdivide();
 				spline.AddSegment(segment);
 			}
+			return spline;
+		}
+
+		[Fact]
+		public void SplineMeasuresArcLengthAndFindsTheClosestPoint()
+		{
+			SplineSetup spline = StraightSpline();
 			Assert.Equal(20f, spline.ArcLength, 2);
 			Assert.Equal(5f, spline.GetPositionConstantSpeed(0.25f).x, 1);
 
@@ -160,6 +166,34 @@ namespace Game.Tests
 			// Instances are dealt round-robin: two to the first type, one to the second, four corners a billboard.
 			Assert.Equal(8, fir.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
 			Object.DestroyImmediate(go);
+		}
+
+		[Fact]
+		public void TestWalkerWalksTheSplineAndProblemSpotFinderMarksVerticesWithNoGroundBelow()
+		{
+			TestWalker walker = new GameObject("Walker").AddComponent<TestWalker>();
+			walker.Spline = StraightSpline();
+			walker.Speed = 6f;
+			for (int i = 0; i < 30; i++)
+			{
+				PlayerLoopHost.RunFrame();
+			}
+			// 30 frames of 1/30 s at 6 m/s along the x axis.
+			Assert.Equal(6f, walker.transform.position.x, 1);
+			Object.DestroyImmediate(walker.gameObject);
+
+			App.Ui.ProblemSpotFinder finder = new GameObject("Finder").AddComponent<App.Ui.ProblemSpotFinder>();
+			GameObject source = new GameObject("Source");
+			finder.SourceCollider = source.AddComponent<MeshCollider>();
+			finder.SourceCollider.sharedMesh = new Mesh { vertices = new[] { new Vector3(1, 0, 1), new Vector3(8, 0, 1), new Vector3(15, 0, 1) }, triangles = new[] { 0, 1, 2 } };
+			GameObject target = new GameObject("Target");
+			finder.TargetCollider = target.AddComponent<MeshCollider>();
+			finder.TargetCollider.sharedMesh = new Mesh { vertices = new[] { new Vector3(0, -1, 0), new Vector3(0, -1, 10), new Vector3(10, -1, 0) }, triangles = new[] { 0, 1, 2 } };
+			finder.GapMarkerPrefab = new GameObject("Gap");
+			finder.markerParent = new GameObject("Markers").transform;
+			finder.FindProblemSpots();
+			Transform marker = Assert.Single(Enumerable.Range(0, finder.markerParent.childCount).Select(i => finder.markerParent.GetChild(i)));
+			Assert.Equal(new Vector3(15, 0.62f, 1), marker.position);
 		}
 	}
 }
