@@ -977,7 +977,7 @@ public partial class AssetBundleManager : State
 			}
 			if (value is DlcBundleEntry)
 			{
-				State.GetInstance<DlcManager>().SetLoadedDlc((!flag) ? DlcManager.LoadState.LoadingFailedNoData : DlcManager.LoadState.LoadingSucceeded, value.bundleName);
+				State.GetInstance<DlcManager>().SetLoadedDlc((!flag) ? DlcManager.LoadState.Failed : DlcManager.LoadState.Loaded, value.bundleName);
 			}
 			if (flag)
 			{
@@ -1079,11 +1079,11 @@ public partial class AssetBundleManager : State
 				}
 			}
 			// With offline DLCs the request is treated as ready right away, and the DLC state is
-			// recorded as Failed.
+			// recorded as Loaded.
 			if (!DlcManager.UseOnlineDlcs && assetRequest is DlcBundleEntry)
 			{
 				Logger.LogDebug(LogCat.DLC, GetType().FullName + "::ExecuteRequest() instantly triggered assetRequest.ReadyHandler() for using offline DLC rightfully: '" + assetRequest.bundleName + "'");
-				State.GetInstance<DlcManager>().SetLoadedDlc(DlcManager.LoadState.Failed, assetRequest.bundleName);
+				State.GetInstance<DlcManager>().SetLoadedDlc(DlcManager.LoadState.Loaded, assetRequest.bundleName);
 				ready.Add(entry.readyHandler);
 				entry.isDispatched = true;
 				continue;

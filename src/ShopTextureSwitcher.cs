@@ -35,11 +35,11 @@ public class ShopTextureSwitcher : MagicBehaviour
         var availableDlcs = Magic_Application.DlcManager.AvailableDlcs;
 
         Magic_Application.DlcManager.LoadState state;
-        // Continues only when the DLC for id is registered with load state Failed; any other state
+        // Continues only when the DLC for id is registered with load state Loaded; any other state
         // returns early.
         if (string.IsNullOrEmpty(id)
             || !Magic_Application.DlcManager.LoadedDlcs.TryGetValue(id, out state)
-	        || state != Magic_Application.DlcManager.LoadState.Failed)
+	        || state != Magic_Application.DlcManager.LoadState.Loaded)
         {
             Logger.Log(LogCat.DIGA, "No DLCs available for the shop. Returning");
             return;

@@ -112,12 +112,12 @@ public class StateGameLoadDlcs : State
                     Logger.A(LogCat.DLC, "Still downloading '" + feedbackReceiver.Name + "'...");
                     break;
 
-                case Magic_Application.DlcManager.LoadState.Loaded:
+                case Magic_Application.DlcManager.LoadState.Failed:
                     Logger.A(LogCat.DLC, "Re-downloading '" + feedbackReceiver.Name + "'");
                     K(feedbackReceiver.Name);
                     break;
 
-                case Magic_Application.DlcManager.LoadState.Failed:
+                case Magic_Application.DlcManager.LoadState.Loaded:
                     Logger.A(LogCat.DLC, "DLC '" + feedbackReceiver.Name + "' downloaded, triggering feedback delegate");
 
                     // A request stays queued while its callback returns false, so the callback

@@ -322,7 +322,7 @@ public class StateGameMenuMain : StateGameMenuBar
   private bool ApplyAdvertisementsFromDlc(string name) {
     DlcManager.LoadState result;
     bool applied = 
-      DlcManager.Ready && DlcManager.LoadedDlcs.TryGetValue(name, out result) && result == DlcManager.LoadState.Failed
+      DlcManager.Ready && DlcManager.LoadedDlcs.TryGetValue(name, out result) && result == DlcManager.LoadState.Loaded
         ;
     if (applied) ShopTextureSwitcher.LoadShopTextures(this, name);
     Client.Logger.A(LogCat.DLC, this.GetType().FullName + "::ApplyAdvertisementsFromDlc() -> " + applied);

@@ -70,12 +70,15 @@ namespace Client
 		private static void ReadTable(string language, Dictionary<string, string> table)
 		{
 			TextAsset asset = Resources.Load(TablePath + language) as TextAsset;
-			if (asset == null)
+			// A table that came as a live asset ("Localization/<language>") is read first, so its texts win.
+			byte[] live = LiveAssetManager.GetAssetBytes(TablePath + language);
+			if (asset == null && live == null)
 			{
 				Logger.LogWarning(LogCat.GUI, "no string table for language '" + language + "'");
 				return;
 			}
-			using (StringReader reader = new StringReader(asset.text))
+			string text = (live != null ? System.Text.Encoding.UTF8.GetString(live) + "\n" : string.Empty) + (asset != null ? asset.text : string.Empty);
+			using (StringReader reader = new StringReader(text))
 			{
 				string line;
 				while ((line = reader.ReadLine()) != null)

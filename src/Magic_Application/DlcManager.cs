@@ -44,6 +44,11 @@ namespace Magic_Application
         {
             get
             {
+                // The -updateserver argument points the update server at this machine.
+                if (!string.IsNullOrEmpty(Logger.Param("-updateserver")))
+                {
+                    return Logger.Param("-updateserver").TrimEnd('/') + "/";
+                }
                 ApplicationArguments appArgs = ar<ApplicationArguments>();
                 switch (Logger.j())
                 {
@@ -72,6 +77,11 @@ namespace Magic_Application
                 // The assertion comes first because a null Edition would throw on the property
                 // access below.
                 Logger.A(Edition != null, "Edition is still null!");
+                // The update server named by -updateserver serves the bundles too.
+                if (!string.IsNullOrEmpty(Logger.Param("-updateserver")))
+                {
+                    return UpdateBaseUrl.TrimEnd('/');
+                }
                 switch (Logger.j())
                 {
                     case MagicUpdateServer.DEV:
@@ -156,7 +166,21 @@ namespace Magic_Application
             // No version file has arrived yet at this point, so Ready stays false until
             // SetVersionXml runs Setup again.
             Setup();
-        } 
+            StartCoroutine(DownloadVersionFile());
+        }
+
+        /// <summary>Fetches the version file from the update server and sets it; without one no DLC is available.</summary>
+        private System.Collections.IEnumerator DownloadVersionFile()
+        {
+            WWW download = new WWW(VersionFileUrl);
+            yield return download;
+            if (download.error != null)
+            {
+                Logger.b(LogCat.DLC, "no version file at " + VersionFileUrl + ": " + download.error, null);
+                yield break;
+            }
+            SetVersionXml(download.text);
+        }
         #endregion
 
         /// <summary>Returns a <see cref="XmlWrapper"/> matching the Application Id, Locale and <see cref="Platform"/>. 
@@ -324,7 +348,6 @@ namespace Magic_Application
             Loading,
             Loaded,
             Failed,
-            LoadingSucceeded = Loaded, LoadingFailedNoData = Failed,
         }
     }
 }

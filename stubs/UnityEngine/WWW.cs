@@ -65,17 +65,29 @@ namespace UnityEngine
 			}
 		}
 
-		// A bundle is a folder of asset files: the URL's folder, or the folder named like the file without its extension.
+		// A bundle is a folder of asset files: the URL's folder, or the folder named like the file without its extension;
+		// a bundle downloaded over http is a zip archive of that folder, unpacked into the temporary cache.
 		public AssetBundle assetBundle
 		{
 			get
 			{
-				if (!this.done || this.errorText != null || !this.url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
+				if (!this.done || this.errorText != null)
 				{
 					return null;
 				}
+				string folder;
+				if (!this.url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
+				{
+					if (this.data == null || this.data.Length < 4 || this.data[0] != (byte)'P' || this.data[1] != (byte)'K')
+					{
+						return null;
+					}
+					folder = Path.Combine(Path.GetTempPath(), "bundles-" + Guid.NewGuid().ToString("N"), Path.GetFileNameWithoutExtension(new Uri(this.url).AbsolutePath));
+					System.IO.Compression.ZipFileExtensions.ExtractToDirectory(new System.IO.Compression.ZipArchive(new MemoryStream(this.data)), folder);
+					return new AssetBundle { root = folder, name = Path.GetFileName(folder) };
+				}
 				string path = new Uri(this.url).LocalPath;
-				string folder = Directory.Exists(path) ? path : Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
+				folder = Directory.Exists(path) ? path : Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
 				if (!Directory.Exists(folder))
 				{
 					return null;

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
@@ -28,6 +29,28 @@ namespace Game.Tests
 				Assert.Contains("PushMessagePlugin.register(local-sender)", output);
 				Assert.Contains("PushMessageToken=\"local-push-token\"", File.ReadAllText(Path.Combine(data, "UserConfig.xml")));
 				Assert.Equal(2, Regex.Matches(serverLog.Result, "^registerinstallationdevice", RegexOptions.Multiline).Count);
+			}
+		}
+
+		[Fact]
+		public void AnAdsDlcAndAStringTableLiveAssetComeFromTheUpdateFolder()
+		{
+			string data = PlayerRun.NewDataDir();
+			// The DLC log channel (LogCat order: DEFAULT, ACHIEVEMENTS, BUILD, DIGA, DLC) on, to read what the menu did.
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsLogCategories>" + string.Concat(Enumerable.Repeat("<boolean>true</boolean>", 5)) + "</GsLogCategories></ApplicationSettings>");
+			string files = Path.Combine(PlayerRun.Root, "tests/Game.Tests/UpdateServer");
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--files \"" + files + "\""))
+			{
+				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
+				string output = PlayerRun.Play(data, "frames 900;screen", serverArgument, updateServer);
+				server.Kill();
+				Assert.DoesNotContain("Exception", output);
+				// The main menu's "Ads" DLC: the version file names it, its bundle is downloaded and applied.
+				Assert.Contains("GET /VersionFile.xml", serverLog.Result);
+				Assert.Contains("GET /StandaloneWindows/DLC/1/Ads.unity3d", serverLog.Result);
+				Assert.Contains("ApplyAdvertisementsFromDlc() -> True", output);
+				// The live string table's text wins over the shipped one.
+				Assert.Contains("Button [312 240 400 100] \"Race\"", output);
 			}
 		}
 

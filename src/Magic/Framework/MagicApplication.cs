@@ -85,7 +85,8 @@ public class MagicApplication : State
 		initialized = false;
 		RegisterServices();
 		InitializeServices();
-		// The bundle loader runs in the tree: the states' bundle requests are served in its updates.
+		// The bundle loader runs in the tree, from its reset state: the states' bundle requests are served in its updates.
+		GetManager<AssetBundleManager>().ResetLoaderState();
 		d(GetManager<AssetBundleManager>());
 		Client.StateInit init = GetManager<Client.StateInit>();
 		init.States = InitStates;
