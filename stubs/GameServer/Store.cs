@@ -27,6 +27,8 @@ internal sealed class Settings
 	public string Calendar;
 	/// <summary>The signed achievement set-up text getachievementconfig passes on (none: empty).</summary>
 	public string AchievementConfig;
+	/// <summary>The race calendar (XML) whose tournaments the server holds, and a file of other players' results.</summary>
+	public string TournamentsFile, ResultsFile;
 	public int MaxChallenges = 3;
 	public int CreditSeconds = 3600;
 	public int TournamentDays = 7;
@@ -162,6 +164,7 @@ internal sealed partial class Store
 	public Store(Settings settings)
 	{
 		this.settings = settings;
+		this.Seed();
 	}
 
 	public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
@@ -529,7 +532,9 @@ internal sealed partial class Store
 		string[] parts = key.Split(':');
 		if (parts[0] == "q")
 		{
-			Tournament tournament = this.CurrentTournament(int.Parse(parts[1], CultureInfo.InvariantCulture), int.Parse(parts[3], CultureInfo.InvariantCulture), false);
+			// The tournament the qualifying is for: the track's next one not over yet.
+			int track = int.Parse(parts[1], CultureInfo.InvariantCulture), mode = int.Parse(parts[3], CultureInfo.InvariantCulture);
+			Tournament tournament = this.tournaments.Values.Where(t => t.Track == track && t.Mode == mode && t.End > Store.Now).OrderBy(t => t.Start).FirstOrDefault();
 			if (tournament != null && tournament.Weather.ToString(CultureInfo.InvariantCulture) == parts[2])
 			{
 				ids.Add(tournament.Id.ToString(CultureInfo.InvariantCulture));
@@ -698,12 +703,12 @@ internal sealed partial class Store
 
 	// ---- tournaments -----------------------------------------------------------------------------
 
-	/// <summary>The tournament of a track and game mode in the current period (periods of TournamentDays from 1970); weather turns with track and period.</summary>
+	/// <summary>The tournament of a track and game mode running now: a held one (of the calendar), else one of the current period (periods of TournamentDays from 1970) whose weather turns with track and period.</summary>
 	private Tournament CurrentTournament(int track, int mode, bool create)
 	{
 		long period = this.settings.TournamentDays * Store.Day;
 		long start = Store.Now / period * period;
-		Tournament tournament = this.tournaments.Values.FirstOrDefault(t => t.Track == track && t.Mode == mode && t.Start == start);
+		Tournament tournament = this.tournaments.Values.FirstOrDefault(t => t.Track == track && t.Mode == mode && t.Start <= Store.Now && Store.Now < t.End);
 		if (tournament == null && create)
 		{
 			tournament = new Tournament { Id = ++this.nextId, Track = track, Mode = mode, Weather = (int)((track + start / period) % 3), Start = start, End = start + period };
@@ -733,7 +738,7 @@ internal sealed partial class Store
 		}
 	}
 
-	/// <summary>Per tournament the player is in or qualified for: place, best time, qualified, running (protobuf, Base64).</summary>
+	/// <summary>Per tournament the player is in or qualified for: place, best time, qualified, auto entry (a qualified player is entered), running (protobuf, Base64).</summary>
 	public void CompetitionRanks(Call c)
 	{
 		foreach (Tournament t in this.tournaments.Values)
@@ -749,7 +754,7 @@ internal sealed partial class Store
 			Store.Varint(proto, 1, own == null ? 0 : ranking.IndexOf(own) + 1);
 			Store.Varint(proto, 2, own == null ? 0 : own.Time);
 			Store.Varint(proto, 3, qualified ? 1 : 0);
-			Store.Varint(proto, 4, 0);
+			Store.Varint(proto, 4, qualified ? 1 : 0);
 			Store.Varint(proto, 5, t.End > Store.Now ? 1 : 0);
 			c.Named[t.Id.ToString(CultureInfo.InvariantCulture)] = Convert.ToBase64String(proto.ToArray());
 		}
