@@ -97,6 +97,7 @@ public class XmlTrackSetting
     }
 
     /// <summary> This track's entries (qualifiers included) in the server track activation calendar </summary>
+    [XmlIgnore]
     public List<XmlTrackActivatorEntry> TrackActivatorEntries => State.Get<UserConfigManager>().Config.TrackActivation.GetDecoded().Tracks.Where(tt => tt.TrackId == State.Get<GameArgumentsBase>().GetTrackIdByName(this.Name)).ToList();
 
     /// <summary> A track has a tournament if it is in the server tracklist </summary>

@@ -1,4 +1,5 @@
 using System;
+using ProtoBuf;
 using UnityEngine;
 
 namespace AchievementsAndAds
@@ -6,10 +7,14 @@ namespace AchievementsAndAds
 	/// <summary>
 	/// Double-precision 3-vector used by the physics code.
 	/// </summary>
+	[ProtoContract]
 	public struct DoubleVector3
 	{
+		[ProtoMember(1)]
 		public double X;
+		[ProtoMember(2)]
 		public double Y;
+		[ProtoMember(3)]
 		public double Z;
 
 		public DoubleVector3(double x, double y, double z)

@@ -1,11 +1,13 @@
 using AchievementsAndAds;
 using Physics;
+using ProtoBuf;
 
 namespace J
 {
 	/// <summary>
 	/// A gate of two flags (left and right) at a distance along the track spline.
 	/// </summary>
+	[ProtoContract(SkipConstructor = true)]
 	public class Co
 	{
 		public enum FlagPassed
@@ -21,11 +23,15 @@ namespace J
 		/// <summary>Ground distance from a flag within which the skier hits it.</summary>
 		private const double FlagRadius = 0.3;
 
+		[ProtoMember(1)]
 		public int Index;
+		[ProtoMember(2)]
 		private readonly DoubleVector3 left;
+		[ProtoMember(3)]
 		private readonly DoubleVector3 right;
 
 		/// <summary>Distance of the gate along the track spline.</summary>
+		[ProtoMember(4)]
 		public double mz { get; set; }
 
 		public Co(int index, DoubleVector3 left, DoubleVector3 right)

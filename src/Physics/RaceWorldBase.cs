@@ -174,6 +174,27 @@ namespace Physics
 				}
 			}
 
+			// A lane the track gives as a chain of points ("Lane0", "Lane1", ...: its children in order).
+			for ( Transform lanePoints = trackRoot.transform.Find( "Lane0" ); lanePoints != null; lanePoints = trackRoot.transform.Find( "Lane" + laneSplines.Count ) )
+			{
+				List<DoubleVector3> points = new List<DoubleVector3>();
+				for ( int i = 0; i < lanePoints.childCount; i++ )
+				{
+					points.Add( new DoubleVector3( lanePoints.GetChild( i ).position ) );
+				}
+				laneSplines.Add( new DuelContext( points ) );
+			}
+
+			// The ground: each box of the track's collision layer ("trackColl"), as large as its scale.
+			Transform ground = trackRoot.transform.Find( "trackColl" );
+			for ( int i = 0; ground != null && i < ground.childCount; i++ )
+			{
+				Transform box = ground.GetChild( i );
+				TrackCollider collider = clock.CreateCollider( clock.CreateShape( new DoubleVector3( box.lossyScale ) ), true, true );
+				collider.SetPose( new DoubleVector3( box.position ), new Orientation( box.rotation ) );
+				clock.Add( collider );
+			}
+
 			flags = new PhysicFlags( clock, trackName, laneSplines, true );
 			if ( flags.LoadOrRegenerate() )
 			{

@@ -68,10 +68,11 @@ namespace UnityEngine
 			PlayerLoop.pendingLevel = name;
 		}
 
-		// An additive load keeps every object; the stand-in has no scene content to add.
+		// An additive load keeps every object and adds the level's content.
 		public static void LoadLevelAdditive(string name)
 		{
 			loadedLevelName = name;
+			LevelFile.Build(name);
 		}
 
 		public static AsyncOperation LoadLevelAsync(string name)
@@ -83,7 +84,7 @@ namespace UnityEngine
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
 		{
-			loadedLevelName = name;
+			LoadLevelAdditive(name);
 			return new AsyncOperation { isDone = true };
 		}
 	}

@@ -116,9 +116,10 @@ namespace UnityEngine
 	{
 		public Mesh sharedMesh { get; set; }
 
+		// As in the engine, reading the mesh of a filter that has none gives it a new empty one.
 		public Mesh mesh
 		{
-			get { return this.sharedMesh; }
+			get { return this.sharedMesh ?? (this.sharedMesh = new Mesh()); }
 			set { this.sharedMesh = value; }
 		}
 	}

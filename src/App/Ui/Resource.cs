@@ -8,6 +8,7 @@ namespace App.Ui
     /// Protobuf contracts; member numbers define the wire format and must stay stable.
     /// </summary>
     [ProtoContract]
+    [ProtoInclude(100, typeof(Ghosts.AvatarCustomization))]
     public class TimeOffset
     {
         [ProtoMember(2)] public float Offset;
@@ -27,6 +28,7 @@ namespace App.Ui
     }
 
     [ProtoContract]
+    [ProtoInclude(100, typeof(Ghosts.RaceGameData))]
     public class RaceData
     {
         /// <summary>

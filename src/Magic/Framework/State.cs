@@ -310,6 +310,13 @@ public partial class State : Magic.State
 	/// <summary>Closes this state and enters next in its place under the same parent.</summary>
 	public TState SwitchState<TState>(TState next) where TState : State
 	{
+		// The current mode is only left when the application changes mode: switching it opens next
+		// as the mode's child (the menu mode's loading screen, which the mode then watches).
+		if (MagicApplication.Instance != null && this == MagicApplication.Instance.CurrentMode && next != this)
+		{
+			AddState(next);
+			return next;
+		}
 		State parent = Parent ?? Root;
 		Close();
 		next.previousState = this;
