@@ -185,13 +185,15 @@ namespace Physics
 				laneSplines.Add( new DuelContext( points ) );
 			}
 
-			// The ground: each box of the track's collision layer ("trackColl"), as large as its scale.
+			// The ground: each box of the track's collision layer ("trackColl"), as large as its scale, of
+			// material 0 (the skiers' area; 1 is an obstacle).
 			Transform ground = trackRoot.transform.Find( "trackColl" );
 			for ( int i = 0; ground != null && i < ground.childCount; i++ )
 			{
 				Transform box = ground.GetChild( i );
 				TrackCollider collider = clock.CreateCollider( clock.CreateShape( new DoubleVector3( box.lossyScale ) ), true, true );
 				collider.SetPose( new DoubleVector3( box.position ), new Orientation( box.rotation ) );
+				collider.A( new JK( 0, 1.0 ) );
 				clock.Add( collider );
 			}
 

@@ -86,6 +86,12 @@ namespace UnityEngine
 			}
 		}
 
+		// A clip without art (a level placeholder's): one second long, not looped.
+		internal void AddPlaceholderClip(string name)
+		{
+			this.states[name] = new AnimationState { clip = new AnimationClip { name = name, length = 1f } };
+		}
+
 		// Advances playing clips; a clip that is not looped stops at its end.
 		internal void Tick(float dt)
 		{

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: a level's content. A loaded level builds the objects its placeholder file
 // Assets/Levels/<level>.txt lists; a level without a file has no content.
 // One object a line: "path [x y z [rx ry rz [sx sy sz]]] [: Component ...]" (local position, Euler angles,
-// scale; "A/B" is child B of A, made once and reused; components by type name).
+// scale; "A/B" is child B of A, made once and reused; components by type name; "UnityEngine.Animation=a,b"
+// gives the animation empty one-second clips of those names, where the art would be).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -45,15 +46,24 @@ namespace UnityEngine
 				}
 				if (halves.Length > 1)
 				{
-					foreach (string typeName in halves[1].Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+					foreach (string token in halves[1].Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
 					{
+						string[] parts = token.Split('=');
+						string typeName = parts[0];
 						Type type = FindType(typeName);
 						if (type == null)
 						{
 							Debug.LogError("level " + level + ": no component type " + typeName);
 							continue;
 						}
-						go.AddComponent(type);
+						Component added = go.AddComponent(type);
+						if (parts.Length > 1 && added is Animation animation)
+						{
+							foreach (string clip in parts[1].Split(','))
+							{
+								animation.AddPlaceholderClip(clip);
+							}
+						}
 					}
 				}
 			}

@@ -346,8 +346,9 @@ public partial class State : Magic.State
 
 	public T TransitionTo<T>() where T : State { T next = ar<T>(); TransitionTo(next); return next; }
 	public T GoToState<T>() where T : State { return SwitchState<T>(); }
-	public T GotoState<T>() where T : State { return SwitchState<T>(); }
-	public void GotoState(State next) { SwitchState(next); }
+	// GotoState opens a step (a hint, a transfer, a popup, the shop) as this state's child.
+	public T GotoState<T>() where T : State { return TransitionTo<T>(); }
+	public void GotoState(State next) { TransitionTo(next); }
 	public T Goto<T>() where T : State { return SwitchState<T>(); }
 	public void Goto(State next) { SwitchState(next); }
 	public T ChangeState<T>() where T : State { return SwitchState<T>(); }
