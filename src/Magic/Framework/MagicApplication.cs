@@ -156,6 +156,10 @@ public class MagicApplication : State
 		{
 			HandleBackKey();
 		}
+		if (Input.GetKeyDown(KeyCode.F1))
+		{
+			Magic.Gui.Unity.StateDebugMenu.Toggle();
+		}
 		Tick();
 	}
 
