@@ -116,7 +116,11 @@ public partial class State
 	public void SetLayout(GuiLayout layout)
 	{
 		RootControl = layout as Magic.Gui.Unity.Controls.Control;
+		OnLayoutSet();
 	}
+
+	/// <summary>A layout was set on this state (by SetLayout and its other names).</summary>
+	protected virtual void OnLayoutSet() { }
 
 	public void LoadWindow(GuiLayout layout) { SetLayout(layout); }
 	public void SetRootControl(GuiLayout layout) { SetLayout(layout); }

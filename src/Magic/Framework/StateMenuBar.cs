@@ -289,14 +289,20 @@ public class StateMenuBar : State
 		RefreshLayout();
 		LayoutPages();
 		RefreshMenuButtons();
-		OnActivated();
 	}
 
 	protected override void OnLateEnable()
 	{
 		base.OnLateEnable();
+		// Activated once entered and opened (the summary's XP bar comes with the layout it opens).
+		OnActivated();
 		InitializeShopButton();
-		InitializeFinished();
+		// A menu whose layout comes later (the race result's, built after a delay) finishes
+		// initializing when the layout is set.
+		if (RootControl != null)
+		{
+			InitializeFinished();
+		}
 		OnLayoutChanged();
 		LayoutSwipe();
 	}
@@ -350,6 +356,14 @@ public class StateMenuBar : State
 	protected virtual void RefreshCatalogState() { }
 	protected virtual void OnActivated() { }
 	protected virtual void InitializeFinished() { }
+
+	protected override void OnLayoutSet()
+	{
+		if (IsLateEnabled)
+		{
+			InitializeFinished();
+		}
+	}
 	protected virtual void OnLayoutChanged() { }
 	protected virtual void UpdateSaleSuggestion() { }
 	protected virtual void OnPop(Action popCall, bool allowTransition = true) { if (popCall != null) popCall(); else Close(); }
