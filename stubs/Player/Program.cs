@@ -1,5 +1,6 @@
 // Stands in for the Unity player: creates the root GameObject with the game's root component, runs the frame loop,
-// and takes commands on standard input (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, plugins [NAME], quit).
+// and takes commands on standard input (frames N, screen, tap X Y, click X Y, key NAME, hold NAME N, tilt X Y Z, type TEXT,
+// plugins [NAME], quit).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -141,6 +142,33 @@ internal static class Program
 				PlayerLoopHost.Key(key);
 				Console.WriteLine("ok key " + key + " (next frame)");
 				return true;
+			case "hold":
+				// A key held down for N frames (then let go), as steering is done.
+				string[] holdArgs = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+				if (holdArgs.Length != 2 || !Enum.TryParse(holdArgs[0], true, out KeyCode heldKey) || !Enum.IsDefined(typeof(KeyCode), heldKey)
+					|| !int.TryParse(holdArgs[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int holdFrames) || holdFrames < 1)
+				{
+					Console.WriteLine("usage: hold KEY N");
+					return true;
+				}
+				PlayerLoopHost.Hold(heldKey);
+				bool running = Run("frames", holdArgs[1]);
+				PlayerLoopHost.Release(heldKey);
+				Console.WriteLine("ok hold " + heldKey + " " + holdFrames);
+				return running;
+			case "tilt":
+				// The device's tilt from now on (Input.acceleration, in g; lying flat is 0 0 -1).
+				float[] g = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+					.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
+					.ToArray();
+				if (g.Length != 3 || g.Any(float.IsNaN))
+				{
+					Console.WriteLine("usage: tilt X Y Z");
+					return true;
+				}
+				PlayerLoopHost.Tilt(g[0], g[1], g[2]);
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ok tilt {0} {1} {2}", g[0], g[1], g[2]));
+				return true;
 			case "plugins":
 				// What the plugin hosts were asked so far (events, scheduled notifications, ...), optionally of one plugin.
 				foreach (Plugins.NativeHost.PluginCall call in Plugins.NativeHost.Calls.ToArray())
@@ -157,7 +185,7 @@ internal static class Program
 				Console.WriteLine("ok type \"" + rest + "\" (next frame)");
 				return true;
 			default:
-				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, plugins [NAME], quit)");
+				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, key NAME, hold KEY N, tilt X Y Z, type TEXT, plugins [NAME], quit)");
 				return true;
 		}
 	}

@@ -20,6 +20,8 @@ namespace UnityEngine
 		// The GUI events (in GUI coordinates, y down) the current frame's OnGUI passes get before Repaint.
 		internal static readonly List<Event> frameEvents = new List<Event>();
 		private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+		// Keys the host holds down over frames until it lets them go.
+		internal static readonly HashSet<KeyCode> sustained = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 		private static readonly List<Touch> touchList = new List<Touch>();
 		private static bool mouseHeld;
@@ -50,7 +52,7 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key)
 		{
-			return held.Contains(key);
+			return held.Contains(key) || sustained.Contains(key);
 		}
 
 		public static bool GetKeyDown(KeyCode key)

@@ -91,6 +91,24 @@ namespace UnityEngine
 			Input.queued.Add(new Input.Request { key = key });
 		}
 
+		// A key held from the next frame on (pressed down on that frame) until Release.
+		public static void Hold(KeyCode key)
+		{
+			Input.queued.Add(new Input.Request { key = key });
+			Input.sustained.Add(key);
+		}
+
+		public static void Release(KeyCode key)
+		{
+			Input.sustained.Remove(key);
+		}
+
+		// The device's tilt (Input.acceleration, in g).
+		public static void Tilt(float x, float y, float z)
+		{
+			Input.acceleration = new Vector3(x, y, z);
+		}
+
 		public static void Type(string text)
 		{
 			Input.queued.Add(new Input.Request { text = text });
