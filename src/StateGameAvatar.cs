@@ -1457,7 +1457,7 @@ public partial class StateGameAvatar : State
 
 			foreach (AvatarItem avatarItem in Items)
 			{
-				avatarItem.Over = avatarItem.Button != null && avatarItem.Button.m().Contains(touchPosition);
+				avatarItem.Over = avatarItem.Button != null && avatarItem.Button.GetScreenRect().Contains(touchPosition);
 			}
 		}
 		else
@@ -1478,7 +1478,7 @@ public partial class StateGameAvatar : State
 		{
 			AvatarItem avatarItem = Items.Find(delegate(AvatarItem item)
 			{
-				return item.Button != null && item.Button.m().Contains(point);
+				return item.Button != null && item.Button.GetScreenRect().Contains(point);
 			});
 
 			if (avatarItem != null)

@@ -86,7 +86,7 @@ public class UpdateManager : State
 	/// True when no download is running (the first one starts here). With the update manager off
 	/// in the settings it is always true.
 	/// </summary>
-	public bool IsInitialized()
+	public override bool IsInitialized()
 	{
 		if (!Logger.GetSettings().GsEnableUpdateManager)
 		{

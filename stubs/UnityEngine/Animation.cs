@@ -1,11 +1,26 @@
 // Stand-in for the Unity engine: legacy animation (clips by name, play state and time; no bones are moved).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
 	public class Animation : Behaviour
 	{
-		private readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+		private Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+
+		// Adds the clip under the name (a clip of that name is replaced).
+		public void AddClip(AnimationClip clip, string newName)
+		{
+			this.states[newName] = new AnimationState { clip = clip };
+		}
+
+		// A copy has its own play states of the same clips.
+		internal override Component CloneFor(GameObject owner)
+		{
+			Animation copy = (Animation)base.CloneFor(owner);
+			copy.states = this.states.ToDictionary(p => p.Key, p => new AnimationState { clip = p.Value.clip, weight = p.Value.weight, speed = p.Value.speed });
+			return copy;
+		}
 
 		// The state of the named clip, or null when the object has no such clip.
 		public AnimationState this[string name]

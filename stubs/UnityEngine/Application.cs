@@ -68,10 +68,11 @@ namespace UnityEngine
 			PlayerLoop.pendingLevel = name;
 		}
 
-		// An additive load keeps every object; the stand-in has no scene content to add.
+		// An additive load keeps every object and adds the level's placeholder content (SceneFiles).
 		public static void LoadLevelAdditive(string name)
 		{
 			loadedLevelName = name;
+			SceneFiles.Load(name);
 		}
 
 		public static AsyncOperation LoadLevelAsync(string name)
@@ -84,6 +85,7 @@ namespace UnityEngine
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
 		{
 			loadedLevelName = name;
+			SceneFiles.Load(name);
 			return new AsyncOperation { isDone = true };
 		}
 	}

@@ -279,6 +279,91 @@ namespace UnityEngine
 			return go;
 		}
 
+		// A copy of the tree as the engine makes it: the scripts' serialized lists and plain classes are copied,
+		// and their references to objects and components of the tree point at the copies.
+		internal static GameObject Instantiate(GameObject original)
+		{
+			GameObject copy = original.Clone(null);
+			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+			Pair(original, copy, map);
+			foreach (KeyValuePair<object, object> pair in map.ToList())
+			{
+				if (pair.Value is MonoBehaviour script)
+				{
+					foreach (System.Reflection.FieldInfo field in SerializedFields(script.GetType()))
+					{
+						field.SetValue(script, CopyValue(field.GetValue(script), map));
+					}
+				}
+			}
+			return copy;
+		}
+
+		private static void Pair(GameObject original, GameObject copy, Dictionary<object, object> map)
+		{
+			map[original] = copy;
+			List<Component> copies = copy.components.Where(c => !(c is Transform)).ToList();
+			List<Component> originals = original.components.Where(c => !(c is Transform) && !c.destroyed).ToList();
+			map[original.transformValue] = copy.transformValue;
+			for (int i = 0; i < originals.Count && i < copies.Count; i++)
+			{
+				map[originals[i]] = copies[i];
+			}
+			for (int i = 0; i < original.transformValue.children.Count; i++)
+			{
+				Pair(original.transformValue.children[i].gameObject, copy.transformValue.children[i].gameObject, map);
+			}
+		}
+
+		private static IEnumerable<System.Reflection.FieldInfo> SerializedFields(Type type)
+		{
+			for (Type t = type; t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+			{
+				foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+				{
+					if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeFieldAttribute), true)))
+					{
+						yield return f;
+					}
+				}
+			}
+		}
+
+		private static object CopyValue(object value, Dictionary<object, object> map)
+		{
+			if (value == null || value is string || value.GetType().IsValueType)
+			{
+				return value;
+			}
+			if (value is Object)
+			{
+				return map.TryGetValue(value, out object mapped) ? mapped : value;
+			}
+			if (value is System.Collections.IList list && (value is Array || value.GetType().IsGenericType))
+			{
+				System.Collections.IList copy = value is Array array ? (System.Collections.IList)array.Clone() : (System.Collections.IList)Activator.CreateInstance(value.GetType(), list);
+				for (int i = 0; i < copy.Count; i++)
+				{
+					copy[i] = CopyValue(copy[i], map);
+				}
+				return copy;
+			}
+			if (!value.GetType().IsSerializable)
+			{
+				return value;
+			}
+			if (!map.TryGetValue(value, out object made))
+			{
+				made = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(value.GetType());
+				map[value] = made;
+				foreach (System.Reflection.FieldInfo f in value.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+				{
+					f.SetValue(made, f.IsNotSerialized ? f.GetValue(value) : CopyValue(f.GetValue(value), map));
+				}
+			}
+			return made;
+		}
+
 		// Copies this object, its components (field by field) and its children, then wakes the copies.
 		internal GameObject Clone(Transform parent)
 		{

@@ -125,11 +125,11 @@ namespace UnityEngine
 		{
 			if (original is GameObject go)
 			{
-				return go.Clone(null);
+				return GameObject.Instantiate(go);
 			}
 			if (original is Component c)
 			{
-				return c.gameObject.Clone(null).GetComponent(c.GetType());
+				return GameObject.Instantiate(c.gameObject).GetComponent(c.GetType());
 			}
 			Object copy = (Object)original.MemberwiseClone();
 			copy.name = original.name + "(Clone)";

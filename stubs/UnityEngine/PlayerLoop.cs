@@ -229,7 +229,7 @@ namespace UnityEngine
 			}
 		}
 
-		// A level load: every root object not kept by DontDestroyOnLoad goes; no scene content is loaded.
+		// A level load: every root object not kept by DontDestroyOnLoad goes, then the level's placeholder content comes (SceneFiles).
 		private static void ProcessLevelLoad()
 		{
 			if (pendingLevel == null)
@@ -245,6 +245,7 @@ namespace UnityEngine
 					go.DestroyNow();
 				}
 			}
+			SceneFiles.Load(Application.loadedLevelName);
 			if (pendingLevelOperation != null)
 			{
 				pendingLevelOperation.isDone = true;

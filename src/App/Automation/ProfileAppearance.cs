@@ -91,7 +91,7 @@ namespace App.Automation
 				}
 
 				object value = stored.GetFeature(id);
-				int count = variationCounts != null ? (int)variationCounts.GetFeature(id) : 0;
+				int count = variationCounts != null && variationCounts.GetFeature(id) is int counted ? counted : 0;
 				if (value is int && count > 0)
 				{
 					value = Mathf.Clamp((int)value, 0, count - 1);

@@ -86,6 +86,7 @@ public class MagicApplication : State
 		RegisterServices();
 		InitializeServices();
 		// The bundle loader runs in the tree: the states' bundle requests are served in its updates.
+		GetManager<AssetBundleManager>().ResetLoaderState();
 		d(GetManager<AssetBundleManager>());
 		Client.StateInit init = GetManager<Client.StateInit>();
 		init.States = InitStates;

@@ -549,10 +549,12 @@ namespace Magic.Gui.Unity.Controls
 		public Vector2 GetPosition() { return new Vector2(localRect.x, localRect.y); }
 		public float Height { get { return localRect.height; } }
 		public float AnchorOffset { get { return localRect.y; } }
-		public float? L() { return localRect.x; }
-		public float? Q() { return localRect.y; }
-		public float? r() { return localRect.width; }
-		public float? J() { return localRect.height; }
+		// The x, y, width and height the layout declares (null where it gives none), whatever the control was moved to since.
+		public float? L() { return ModelValue("x"); }
+		public float? Q() { return ModelValue("y"); }
+		public float? r() { return ModelValue("width"); }
+		public float? J() { return ModelValue("height"); }
+		private float? ModelValue(string name) { float? value; GuiReader.GetFloat(this.Model, name, out value); return value; }
 		public float X { get { return localRect.x; } set { SetX(value); } }
 		public float Y { get { return localRect.y; } set { SetY(value); } }
 		public void C(float? x) { if (x.HasValue) SetX(x.Value); }
