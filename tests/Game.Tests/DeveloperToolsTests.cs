@@ -22,7 +22,7 @@ namespace Game.Tests
 		public void DebugMenuOpensOnF1InTheEditorAndItsFunctionsChangeWhatItPrints()
 		{
 			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up!, back, Console.
-			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 100 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 100 35;frames 3;screen", "--platform WindowsEditor");
+			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 180 35;frames 3;screen", "--platform WindowsEditor");
 			string console = output.Substring(output.LastIndexOf("ok frames 3"));
 			int before = console.IndexOf("----- Inventory -----");
 			int after = console.IndexOf("----- Inventory -----", before + 1);
