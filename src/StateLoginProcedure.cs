@@ -29,6 +29,7 @@ public class StateLoginProcedure
   public bool WasRegister;
 
   private bool mHadError;
+  private bool mRestart;
 
 
   /// <summary>
@@ -46,7 +47,7 @@ public class StateLoginProcedure
       if (state_result.CanPlayOnline)
       {
         FindCommandObject<StateNetworkTransfer>().Login(Nickname, EncodedPassword);
-        SwitchState<StateNetworkTransfer>();
+        TransitionTo<StateNetworkTransfer>();
       }
       else
       {
@@ -76,7 +77,7 @@ public class StateLoginProcedure
         {
           // With EditData the register screen opens in edit mode instead of loading profile data.
           FindCommandObject<StateMenuRegister>().Register = false;
-          SwitchState<StateMenuRegister>();
+          TransitionTo<StateMenuRegister>();
           return;
         }
         else
@@ -132,7 +133,7 @@ public class StateLoginProcedure
           // Queued commands must be added before the transfer is re-entered; its next result
           // arrives with a non-empty batch.
           OnTransferDone(state_network);
-          SwitchState(state_network);
+          TransitionTo(state_network);
         }
       }
       else
@@ -148,12 +149,24 @@ public class StateLoginProcedure
 
   public override void ClearState()
   {
+    // The next entry runs the procedure again from Start (the framework starts a state once).
+    mRestart = true;
     EncodedPassword = null;
     Nickname = null;
     EditData = false;
     WasRegister = false;
 
     base.ClearState();
+  }
+
+  public override void Enter()
+  {
+    base.Enter();
+    if (mRestart)
+    {
+      mRestart = false;
+      Start();
+    }
   }
 
   public override void Start()
@@ -171,7 +184,7 @@ public class StateLoginProcedure
     }
     else
     {
-      SwitchState<StateCheckVersion>();
+      TransitionTo<StateCheckVersion>();
     }
   }
 
@@ -314,7 +327,7 @@ public class StateLoginProcedure
     {
       // Carries the terms flag into the terms screen so declining there deletes the profile.
       FindCommandObject<StateMenuAgb>().AgbChanged = FindCommandObject<ProfileManager>().CurrentProfile.Player.ShowAgb;
-      SwitchState(FindCommandObject<StateMenuAgb>());
+      TransitionTo(FindCommandObject<StateMenuAgb>());
     }
     else
     {

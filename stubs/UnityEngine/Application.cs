@@ -68,10 +68,11 @@ namespace UnityEngine
 			PlayerLoop.pendingLevel = name;
 		}
 
-		// An additive load keeps every object and adds the level's placeholder content (SceneFiles).
+		// An additive load keeps every object and adds the level's content.
 		public static void LoadLevelAdditive(string name)
 		{
 			loadedLevelName = name;
+			LevelFile.Build(name);
 			SceneFiles.Load(name);
 		}
 
@@ -84,8 +85,7 @@ namespace UnityEngine
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
 		{
-			loadedLevelName = name;
-			SceneFiles.Load(name);
+			LoadLevelAdditive(name);
 			return new AsyncOperation { isDone = true };
 		}
 	}

@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine: the content of a loaded level. A level the game loads by name is read from
-// Assets/Scenes/<name>.xml when that file exists (a placeholder of the art: objects, components, field values);
-// without the file the level adds nothing.
+// Stand-in for the Unity engine: the part of a level's content that sets the scripts' fields. After LevelFile has
+// built the objects Assets/Levels/<level>.txt lists, Assets/Levels/<level>.xml (when there is one) adds objects
+// with components and field values (a placeholder of the art); a root it names that the level already has is used.
 //
 // Format: <Scene> holds <GameObject name="" layer="" active="" tag="" position="x,y,z"> elements, nested as the
 // object tree. A <Component type="TypeName"> element adds that component; its child elements set the field or
@@ -28,7 +28,7 @@ namespace UnityEngine
 
 		internal static void Load(string levelName)
 		{
-			string file = Path.Combine(PlayerLoopHost.AssetsRoot, "Scenes", levelName + ".xml");
+			string file = Path.Combine(PlayerLoopHost.AssetsRoot, "Levels", levelName + ".xml");
 			if (string.IsNullOrEmpty(levelName) || !File.Exists(file))
 			{
 				return;
@@ -39,7 +39,7 @@ namespace UnityEngine
 			List<KeyValuePair<Component, XmlElement>> components = new List<KeyValuePair<Component, XmlElement>>();
 			foreach (XmlElement element in document.DocumentElement.ChildNodes.OfType<XmlElement>())
 			{
-				GameObject root = new GameObject(element.GetAttribute("name"));
+				GameObject root = PlayerLoop.AllObjects().FirstOrDefault(g => g.transform.parent == null && g.name == element.GetAttribute("name")) ?? new GameObject(element.GetAttribute("name"));
 				// Built inactive, so that Awake runs once the fields are set, as after a level load.
 				root.SetActive(false);
 				Build(root, element, components);

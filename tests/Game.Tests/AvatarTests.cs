@@ -9,7 +9,7 @@ namespace Game.Tests
 	public class AvatarTests
 	{
 		// Top bar Avatar button, the editor's feature buttons, its OK button.
-		private const string OpenEditor = "frames 300;tap 110 40;frames 30";
+		private const string OpenEditor = "frames 600;tap 110 40;frames 30";
 		private const string Ok = "tap 400 630;frames 5";
 
 		[Fact]
