@@ -21,7 +21,7 @@ namespace Game.Tests
 				+ ";click 800 147;type Alice;click 800 187;type Smith;tap 780 227"
 				+ ";click 740 267;type 3;click 810 267;type 4;click 900 267;type 1990"
 				+ ";click 800 307;type Main;click 960 307;type 5;click 760 347;type 1010;click 900 347;type Vienna;frames 3"
-				+ ";tap 900 728;frames 200";
+				+ ";tap 700 728;frames 200";
 		}
 
 		internal static string Login(string nick, string password)
@@ -62,6 +62,24 @@ namespace Game.Tests
 				Assert.Single(Regex.Matches(log.Result, "^register$", RegexOptions.Multiline));
 				Assert.Matches("login alice_1: ok(.|\n)*login alice_1: wrong(.|\n)*login alice_1: ok", log.Result);
 				Assert.Contains("Nickname=\"alice_1\"", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+			}
+		}
+
+		[Fact]
+		public void EditReadsTheAccountBackFromTheServerAndSavesIt()
+		{
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				// Edit asks for the password again, then shows what the server keeps and saves the change.
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), OpenSignup + ";" + Register("bob_2", "secret2")
+					+ ";tap 280 305;frames 5;click 600 280;type secret2;frames 2;tap 900 728;frames 150;screen"
+					+ ";click 900 347;type X;frames 2;tap 700 728;frames 100;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [16 88 992 36] \"Edit account\"", screens[0]);
+				Assert.Contains("TextField [828 330 170 34] \"Vienna\"", screens[0]);
+				Assert.DoesNotContain("Edit account", screens[1]);
+				Assert.Matches("login bob_2: ok\n(.|\n)*playerdata\n(.|\n)*updateplayer", log.Result);
 			}
 		}
 	}

@@ -405,6 +405,7 @@ namespace Magic.Gui.Unity.Controls
 
         public void SetText(string value)
         {
+            this.Text = value;
             this.textBuffer = value;
         }
 
