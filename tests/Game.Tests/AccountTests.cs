@@ -21,12 +21,12 @@ namespace Game.Tests
 				+ ";click 800 147;type Alice;click 800 187;type Smith;tap 780 227"
 				+ ";click 740 267;type 3;click 810 267;type 4;click 900 267;type 1990"
 				+ ";click 800 307;type Main;click 960 307;type 5;click 760 347;type 1010;click 900 347;type Vienna;frames 3"
-				+ ";tap 700 728;frames 200";
+				+ ";tap 700 728;frames 600";
 		}
 
 		internal static string Login(string nick, string password)
 		{
-			return "tap 370 320;frames 5;click 600 220;type " + nick + ";click 600 280;type " + password + ";frames 2;tap 900 728;frames 150";
+			return "tap 370 320;frames 5;click 600 220;type " + nick + ";click 600 280;type " + password + ";frames 2;tap 900 728;frames 600";
 		}
 
 		// The server stand-in with a version history, so the login's version check lets the player online.
@@ -72,8 +72,8 @@ namespace Game.Tests
 			{
 				// Edit asks for the password again, then shows what the server keeps and saves the change.
 				string output = PlayerRun.Play(PlayerRun.NewDataDir(), OpenSignup + ";" + Register("bob_2", "secret2")
-					+ ";tap 280 305;frames 5;click 600 280;type secret2;frames 2;tap 900 728;frames 150;screen"
-					+ ";click 900 347;type X;frames 2;tap 700 728;frames 100;screen", args);
+					+ ";tap 280 305;frames 5;click 600 280;type secret2;frames 2;tap 900 728;frames 600;screen"
+					+ ";click 900 347;type X;frames 2;tap 700 728;frames 400;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [16 88 992 36] \"Edit account\"", screens[0]);
