@@ -11,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public class AdManagerIga : State
 {
-	/// <summary>The ad contents asset, under Assets/Resources.</summary>
+	/// <summary>The ad contents file on the ad server (the update server named by -updateserver).</summary>
 	public const string AdContentsResource = "adcontents";
 
 	/// <summary>The counts kept besides the per-ad impressions.</summary>
@@ -47,6 +47,8 @@ public class AdManagerIga : State
 
 	private AdManager adManager;
 
+	private WWW contentsDownload;
+
 	private bool autoReload;
 
 	private readonly Statistics statistics = new Statistics();
@@ -62,17 +64,22 @@ public class AdManagerIga : State
 	public override void OnEnter()
 	{
 		base.OnEnter();
-		if (this.adManager == null)
+		if (this.adManager == null && this.contentsDownload == null)
 		{
-			TextAsset contents = Resources.Load(AdContentsResource, typeof(TextAsset)) as TextAsset;
-			this.adManager = new AdManager(contents != null ? contents.text : string.Empty);
-			this.adManager.StartDownloads();
+			this.contentsDownload = new WWW(UpdateManager.UpdateBaseUrl + "/" + AdContentsResource + ".xml");
 		}
 	}
 
 	public override void UpdateOrdered()
 	{
 		base.UpdateOrdered();
+		if (this.adManager == null && this.contentsDownload != null && this.contentsDownload.isDone)
+		{
+			// No ad contents on the server: no ads.
+			this.adManager = new AdManager(this.contentsDownload.error == null ? this.contentsDownload.text : string.Empty);
+			this.contentsDownload = null;
+			this.adManager.StartDownloads();
+		}
 		if (this.adManager != null)
 		{
 			this.adManager.Update();

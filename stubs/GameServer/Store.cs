@@ -396,7 +396,11 @@ internal sealed partial class Store
 	/// <summary>Special offers: none are kept, so the list is empty.</summary>
 	public void SpecialOffers(Call c) { }
 
-	public void Stats(Call c) { this.stats.Add(c.Str("edition") + ":" + c.Str("data")); }
+	public void Stats(Call c)
+	{
+		this.stats.Add(c.Str("edition") + ":" + c.Str("data"));
+		Console.WriteLine("stats " + c.Str("edition") + ": " + c.Str("data"));
+	}
 
 	/// <summary>Answers the error code it is asked for (default ERROR_UNKNOWN).</summary>
 	public void ErrorProducer(Call c)

@@ -33,16 +33,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnAdsDlcAndAStringTableLiveAssetComeFromTheUpdateFolder()
+		public void AnAdsDlcALiveStringTableAndAnAdComeFromTheUpdateServer()
 		{
 			string data = PlayerRun.NewDataDir();
 			// The DLC log channel (LogCat order: DEFAULT, ACHIEVEMENTS, BUILD, DIGA, DLC) on, to read what the menu did.
 			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsLogCategories>" + string.Concat(Enumerable.Repeat("<boolean>true</boolean>", 5)) + "</GsLogCategories></ApplicationSettings>");
-			string files = Path.Combine(PlayerRun.Root, "tests/Game.Tests/UpdateServer");
+			// The update folder, with the ad server's contents (which name the server's own address) and ad image.
+			string files = PlayerRun.NewDataDir();
+			foreach (string file in Directory.GetFiles(Path.Combine(PlayerRun.Root, "tests/Game.Tests/UpdateServer"), "*", SearchOption.AllDirectories))
+			{
+				string copy = Path.Combine(files, Path.GetRelativePath(Path.Combine(PlayerRun.Root, "tests/Game.Tests/UpdateServer"), file));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			File.Copy(Path.Combine(PlayerRun.Root, "Assets/Resources/Splash02.png"), Path.Combine(files, "AdMenu.png"));
 			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--files \"" + files + "\""))
 			{
-				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
-				string output = PlayerRun.Play(data, "frames 900;screen", serverArgument, updateServer);
+				string address = "http://" + serverArgument.Substring("-server ".Length);
+				File.WriteAllText(Path.Combine(files, "adcontents.xml"), "<AdContents><AdContent locationid=\"1\" resourceurl=\"" + address + "/AdMenu.png\" resourceid=\"42\" /></AdContents>");
+				string output = PlayerRun.Play(data, "frames 900;screen", serverArgument, "-updateserver " + address);
 				server.Kill();
 				Assert.DoesNotContain("Exception", output);
 				// The main menu's "Ads" DLC: the version file names it, its bundle is downloaded and applied.
@@ -51,6 +60,9 @@ namespace Game.Tests
 				Assert.Contains("ApplyAdvertisementsFromDlc() -> True", output);
 				// The live string table's text wins over the shipped one.
 				Assert.Contains("Button [312 240 400 100] \"Race\"", output);
+				// The ad of location 1 is downloaded and shown on the menu's ad image.
+				Assert.Contains("GET /AdMenu.png", serverLog.Result);
+				Assert.Contains("Texture [362 580 300 80] \"AdMenu\"", output);
 			}
 		}
 
