@@ -60,7 +60,8 @@ namespace Game2
 				return false;
 			}
 			this.CurrentPlayer = GhostRequest.ReadEntry(this, 0);
-			this.Ghost = GhostRequest.ReadGhost(this, 1);
+			// Without a ghost on the server the answer is a ghost without a race, which is not kept.
+			this.Ghost = GhostRequest.ReadGhost(this, 1) ?? new GhostData();
 			return true;
 		}
 

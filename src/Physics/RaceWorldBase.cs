@@ -286,6 +286,12 @@ namespace Physics
 			{
 				miniMode.flagTimes.Add( flag.mz );
 			}
+			// The run ends at the lane's finish point, past its last gate.
+			Transform finish = FinishTargets.Get( lane );
+			if ( finish != null )
+			{
+				miniMode.flagTimes.Add( spline.a( new DoubleVector3( finish.position ), false ) );
+			}
 			miniMode.requiredLaps = GetNumLaps();
 			miniMode.rewindAllowed = canFlagsBeMissed;
 

@@ -477,6 +477,8 @@ internal sealed partial class Store
 		List<Result> ranking = this.Ranking(key);
 		Result own = Store.Own(ranking, c.Player);
 		c.Add(Store.Record(ranking, own), own == null ? string.Empty : own.Race);
+		// and the credit the new game races on
+		this.Credits(c);
 	}
 
 	/// <summary>A new credit for one race in a ranking, and how many seconds it stays valid.</summary>

@@ -8,7 +8,8 @@ namespace Api.Requests
 	/// <summary>
 	/// "scores": the player's standing before a race of a qualifying (track, weather, game mode) or
 	/// a tournament. Results: 0 = the player's ranking record, 1 = the player's best race there
-	/// (a RaceGameData stream; empty when there is none).
+	/// (a RaceGameData stream; empty when there is none), 2 = the credit of the new game, 3 = the
+	/// seconds it stays valid. The race state it hands on is the player's race in progress.
 	/// </summary>
 	public class TournamentRequest2 : INetworkRequest
 	{
@@ -36,12 +37,14 @@ namespace Api.Requests
 				return false;
 			}
 			this.mPreviousScoreData = GhostRequest.ReadEntry(this, 0);
-			string race;
-			this.ReadResult(1, out race);
-			if (!string.IsNullOrEmpty(race))
-			{
-				RaceGameData.TryLoad(race, out this.mScoreData);
-			}
+			// The new game's race state: the race the player is about to run (its skier is already
+			// on the track and records into it); the best race the server keeps is not raced again.
+			this.mScoreData = State.ar<ModeGameRace>().RaceWorld.GetPlayerSkier().GameData;
+			int credit;
+			string seconds;
+			this.ReadResult(2, out credit);
+			this.ReadResult(3, out seconds);
+			State.ar<ModeGameRace>().SetCredit(credit, float.Parse(seconds, System.Globalization.CultureInfo.InvariantCulture));
 			return true;
 		}
 	}

@@ -55,7 +55,8 @@ public partial class State : Magic.State
 	public static T Manager<T>() where T : class { return ar<T>(); }
 	public static T FindCommandObject<T>() where T : class { return ar<T>(); }
 	public static T Find<T>() where T : class { return ar<T>(); }
-	public T FindAs<T>() where T : class { return ar<T>(); }
+	// Race screens open their steps (the transfer, a message, the leaders, the top bar) under this name.
+	public T FindAs<T>() where T : class { return GetState<T>(); }
 	public T GetArguments<T>() where T : class { return ar<T>(); }
 
 	/// <summary>True once an instance of T exists.</summary>
