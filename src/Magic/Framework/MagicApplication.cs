@@ -155,6 +155,8 @@ public class MagicApplication : State
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			HandleBackKey();
+			// The key bindings hear it too (the race pauses on it).
+			ControlNode.Broadcast(new Client.EscapeKeyBinding { IsPressed = true }, true);
 		}
 		if (Input.GetKeyDown(KeyCode.F1))
 		{

@@ -211,15 +211,18 @@ public partial class State
 		}
 	}
 
-	/// <summary>Suspends node (no frame updates) while top covers it, until UnstackNode.</summary>
+	/// <summary>
+	/// Stacks node onto this state beside top (the pause menu's overlay with its resume button):
+	/// node is entered as this state's child until UnstackNode.
+	/// </summary>
 	public void StackNode(State node, State top)
 	{
-		node.stackedOver = top;
+		AddState(node);
 	}
 
 	public void UnstackNode(State node)
 	{
-		node.stackedOver = null;
+		node.Close();
 	}
 
 	internal bool IsSuspended
