@@ -75,13 +75,11 @@ namespace Ghosts
       track = new SkiSettings(info);
     }
 
-    [ProtoBuf.ProtoBeforeSerialization]
-    private void BeforeSerialization() {
+    protected override void BeforeSerialization() {
       serializedTrack = SkiSettings.EncodeSettings(track);
     }
 
-    [ProtoBuf.ProtoAfterDeserialization]
-    private void AfterDeserialization() {
+    protected override void AfterDeserialization() {
       track = SkiSettings.DecodeSettings(serializedTrack);
     }
 

@@ -69,6 +69,18 @@ namespace App.Ui
             protected set => _serializationVersion = value;
         }
 
+        // protobuf-net calls the serialization callbacks of the contract's root type only; a race
+        // type that packs or unpacks its own fields before or after overrides these.
+        [ProtoBeforeSerialization]
+        protected virtual void BeforeSerialization()
+        {
+        }
+
+        [ProtoAfterDeserialization]
+        protected virtual void AfterDeserialization()
+        {
+        }
+
         public override string ToString()
         {
             // does not include input since this string is transmitted over network
