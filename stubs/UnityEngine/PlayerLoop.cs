@@ -246,6 +246,7 @@ namespace UnityEngine
 				}
 			}
 			LevelFile.Build(Application.loadedLevelName);
+			SceneFiles.Load(Application.loadedLevelName);
 			if (pendingLevelOperation != null)
 			{
 				pendingLevelOperation.isDone = true;
