@@ -10,7 +10,7 @@ namespace Game.Tests
 	// The framework as the game's states use it, in this test process: registry, layouts, taps, closing, config.
 	public class FrameworkTests
 	{
-		private static readonly MagicApplication App;
+		internal static readonly MagicApplication App;
 
 		static FrameworkTests()
 		{
