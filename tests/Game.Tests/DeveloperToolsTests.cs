@@ -22,14 +22,17 @@ namespace Game.Tests
 		public void DebugMenuOpensOnF1InTheEditorAndItsFunctionsChangeWhatItPrints()
 		{
 			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up!, back, Console.
-			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 100 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 100 35;frames 3;screen", "--platform WindowsEditor");
+			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 100 35;frames 3;tap 100 95;frames 3;screen;tap 310 215;frames 5;key Escape;frames 3;tap 100 35;frames 3;screen", "--platform WindowsEditor");
 			string console = output.Substring(output.LastIndexOf("ok frames 3"));
 			int before = console.IndexOf("----- Inventory -----");
 			int after = console.IndexOf("----- Inventory -----", before + 1);
 			Assert.True(after > before && before >= 0, output);
 			Assert.DoesNotContain("Key = c Value = 60000", console.Substring(before, after - before));
 			Assert.Contains("Key = c Value = 60000", console.Substring(after));
-			Assert.Contains("Label [152 40 40 24] \"02\"", console);
+			// Level Up! raises the top bar's level by one.
+			string[] screens = output.Split("ok screen");
+			int level = int.Parse(System.Text.RegularExpressions.Regex.Match(screens[0], "Label \\[152 40 40 24\\] \"(\\d+)\"").Groups[1].Value);
+			Assert.Contains("Label [152 40 40 24] \"" + (level + 1).ToString("00") + "\"", console);
 			Assert.DoesNotContain("Exception", output);
 
 			// Outside the editor, without the DebugTools flag, F1 opens nothing.
