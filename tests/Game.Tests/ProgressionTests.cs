@@ -31,5 +31,44 @@ namespace Game.Tests
 			Assert.Contains("AchievementTriRaceFrenzy", firstTitle);
 			screen.Close();
 		}
+			// The level curve: each level costs ExtraXp*(1+XpMultiplier)^(level-1) and LevelForXp
+		// inverts the sum (job 67).
+		[Fact]
+		public void LevelForXpInvertsTheCostOfTheLevels()
+		{
+			MagicApplication app = FrameworkTests.App;
+			XpManager xp = app.AddState(State.ar<XpManager>());
+			Assert.Equal(0.0, xp.XpToReachLevel(1));
+			for (int level = 2; level <= 50; level++)
+			{
+				Assert.Equal(xp.XpToReachLevel(level - 1) + xp.XpForLevel(level - 1), xp.XpToReachLevel(level), 3);
+				Assert.Equal(level, xp.LevelForXp((int)xp.XpToReachLevel(level) + 10));
+				Assert.Equal(level - 1, xp.LevelForXp((int)xp.XpToReachLevel(level) - 10));
+			}
+			// A booster's multiplier is rounded half up before it multiplies the XP (job 68).
+			Assert.Equal(2, XpManager.RoundHalfUp(1.5f));
+			Assert.Equal(1, XpManager.RoundHalfUp(1.49f));
+		}
+
+		// A counting achievement reaches its first stage at its TriggerAtValue, not before (job 71).
+		[Fact]
+		public void ACountingAchievementReachesItsStageAtItsTriggerValue()
+		{
+			MagicApplication app = FrameworkTests.App;
+			State.ar<GameArgumentsBase>().Edition = BuildConfiguration.AppConfigStore.GetSection<XmlAppSectionEditions>().Editions[0];
+			app.AddState(State.ar<AchievementManager>());
+			AchievementObserver observer = app.AddState(State.ar<AchievementObserver>());
+			AchievementTri crashes = observer.AchInstances.First(a => a.GetName() == "Crashes");
+			int trigger = crashes.GetXml().TriggerAtValue;
+			Assert.True(trigger > 1);
+			for (int i = 1; i < trigger; i++)
+			{
+				State.ar<AchievementManager>().GetStoredValue(crashes.GetId(), 1);
+				Assert.False(crashes.UpdateStage());
+			}
+			State.ar<AchievementManager>().GetStoredValue(crashes.GetId(), 1);
+			Assert.True(crashes.UpdateStage());
+			Assert.Equal(global::App.Ui.AchievementLevel.aWf, crashes.GetStage());
+		}
 	}
 }
