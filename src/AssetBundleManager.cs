@@ -1453,9 +1453,11 @@ public partial class AssetBundleManager : State
 
 	private bool PrepareDlcBundle(DlcBundleEntry dlcInfo)
 	{
-		if (!DlcManager.Ready)
+		// A DLC the manager does not offer (not ready, or not in the version file) is refused.
+		if (!DlcManager.Ready || !DlcManager.AvailableDlcs.ContainsKey(dlcInfo.bundleName))
 		{
-			Logger.LogError(LogCat.STATE, "Can't request for DLC bundle, since DlcManager is not ready yet!", null);
+			Logger.Log(LogCat.DLC, "Can't request DLC bundle " + dlcInfo.bundleName + ", DlcManager is not ready or does not offer it", null);
+			return false;
 		}
 		if (DlcManager.UseOnlineDlcs)
 		{
