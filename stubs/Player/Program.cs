@@ -1,5 +1,5 @@
 // Stands in for the Unity player: creates the root GameObject with the game's root component, runs the frame loop,
-// and takes commands on standard input (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, plugins [NAME], quit).
+// and takes commands on standard input (frames N, screen, tap X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, type TEXT, plugins [NAME], quit).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -132,6 +132,18 @@ internal static class Program
 				}
 				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ok {0} {1} {2} (next frame)", command, point[0], point[1]));
 				return true;
+			case "drag":
+				float[] line = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+					.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
+					.ToArray();
+				if (line.Length != 4 || line.Any(float.IsNaN))
+				{
+					Console.WriteLine("usage: drag X1 Y1 X2 Y2");
+					return true;
+				}
+				PlayerLoopHost.Drag(line[0], line[1], line[2], line[3]);
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ok drag {0} {1} to {2} {3} (released next frame)", line[0], line[1], line[2], line[3]));
+				return true;
 			case "key":
 				if (!Enum.TryParse(rest, true, out KeyCode key) || !Enum.IsDefined(typeof(KeyCode), key))
 				{
@@ -157,7 +169,7 @@ internal static class Program
 				Console.WriteLine("ok type \"" + rest + "\" (next frame)");
 				return true;
 			default:
-				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, key NAME, type TEXT, plugins [NAME], quit)");
+				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, type TEXT, plugins [NAME], quit)");
 				return true;
 		}
 	}

@@ -14,6 +14,9 @@ namespace UnityEngine
 			internal Vector2 guiPoint;
 			internal KeyCode key;
 			internal string text;
+			// A mouse button held at guiPoint (no GUI click) until a request with release comes.
+			internal bool hold;
+			internal bool release;
 		}
 
 		internal static readonly List<Request> queued = new List<Request>();
@@ -109,6 +112,16 @@ namespace UnityEngine
 					}
 					frameEvents.Add(new Event { type = Event.MouseDown, mousePosition = r.guiPoint });
 					frameEvents.Add(new Event { type = Event.MouseUp, mousePosition = r.guiPoint });
+				}
+				if (r.hold)
+				{
+					mousePosition = new Vector3(r.guiPoint.x, Screen.height - r.guiPoint.y, 0f);
+					mouseDown = !mouseHeld;
+					mouseHeld = true;
+				}
+				if (r.release)
+				{
+					mouseHeld = false;
 				}
 				if (r.key != KeyCode.None)
 				{

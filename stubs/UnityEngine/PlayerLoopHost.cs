@@ -86,6 +86,16 @@ namespace UnityEngine
 			Input.queued.Add(new Input.Request { click = true, guiPoint = new Vector2(x, y) });
 		}
 
+		// A drag with the mouse button held: pressed at the first point, moved to the second on the next frame, released on the one after.
+		public static void Drag(float x1, float y1, float x2, float y2)
+		{
+			Input.queued.Add(new Input.Request { hold = true, guiPoint = new Vector2(x1, y1) });
+			RunFrame();
+			Input.queued.Add(new Input.Request { hold = true, guiPoint = new Vector2(x2, y2) });
+			RunFrame();
+			Input.queued.Add(new Input.Request { release = true });
+		}
+
 		public static void Key(KeyCode key)
 		{
 			Input.queued.Add(new Input.Request { key = key });
