@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// Base state for online sessions, holding the server time offsets and the number of pending items.
 /// </summary>
-public class StateGamePt : State
+public partial class StateGamePt : State
 {
 	public long ServerTimeStampPending;
 	public long ServerMsDiffRecv;
