@@ -73,6 +73,7 @@ namespace UnityEngine
 		{
 			loadedLevelName = name;
 			LevelFile.Build(name);
+			SceneFiles.Load(name);
 		}
 
 		public static AsyncOperation LoadLevelAsync(string name)
