@@ -115,9 +115,7 @@ internal static class Program
 				return true;
 			case "tap":
 			case "click":
-				float[] point = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
-					.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
-					.ToArray();
+				float[] point = Numbers(rest);
 				if (point.Length != 2 || point.Any(float.IsNaN))
 				{
 					Console.WriteLine("usage: " + command + " X Y");
@@ -134,9 +132,7 @@ internal static class Program
 				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ok {0} {1} {2} (next frame)", command, point[0], point[1]));
 				return true;
 			case "drag":
-				float[] line = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
-					.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
-					.ToArray();
+				float[] line = Numbers(rest);
 				if (line.Length != 4 || line.Any(float.IsNaN))
 				{
 					Console.WriteLine("usage: drag X1 Y1 X2 Y2");
@@ -170,9 +166,7 @@ internal static class Program
 				return running;
 			case "tilt":
 				// The device's tilt from now on (Input.acceleration, in g; lying flat is 0 0 -1).
-				float[] g = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
-					.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
-					.ToArray();
+				float[] g = Numbers(rest);
 				if (g.Length != 3 || g.Any(float.IsNaN))
 				{
 					Console.WriteLine("usage: tilt X Y Z");
@@ -200,6 +194,14 @@ internal static class Program
 				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, hold KEY N, tilt X Y Z, type TEXT, plugins [NAME], quit)");
 				return true;
 		}
+	}
+
+	// The numbers of a command's arguments (NaN for one that is not a number).
+	private static float[] Numbers(string rest)
+	{
+		return rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+			.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
+			.ToArray();
 	}
 
 	// The folder holding Assets/ or Game.slnx, looking up from the current folder and then from the program's folder.
