@@ -177,7 +177,8 @@ public partial class State
 	}
 
 	public void CallState(State state) { AddState(state); }
-	public void AddStateOnEntry(State state) { SetNextState(state); }
+	/// <summary>Enters state as this one's child: now when this one is entered, else on its next entry.</summary>
+	public void AddStateOnEntry(State state) { if (active) AddState(state); else SetNextState(state); }
 
 	/// <summary>Adds a service state as a child, or registers any other object as a service.</summary>
 	public void Add(object node)

@@ -92,7 +92,7 @@ public class StateMenuBar : State
 		AddState(state);
 	}
 
-	/// <summary>Closes the open content state; false when none is open.</summary>
+	/// <summary>Pops the open content state (OnPop closes it); false when none is open.</summary>
 	protected bool CloseContent()
 	{
 		State current = GetCurrentState();
@@ -106,7 +106,8 @@ public class StateMenuBar : State
 		{
 			return false;
 		}
-		current.Close();
+		// A pop: the game's menu bar closes it after its transition and saves the profile.
+		OnPop(current.Close);
 		return true;
 	}
 
