@@ -140,9 +140,7 @@ namespace BuildConfiguration {
       HudBorder = data.GetBool("gui", "hudborder");
       SimulateInvalidBundles = data.GetValue("debug", "simulateinvalidbundles");
       SimulateLoadDelay = data.GetFloat("debug", "simulateloaddelay");
-      // The key read here differs from the "simulatenetworkdelay" key written by Save, so the
-      // saved value is not read back.
-      SimulateNetworkDelay = data.GetFloat("debug", "GsSimulateNetworkDelay");
+      SimulateNetworkDelay = data.GetFloat("debug", "simulatenetworkdelay");
       GameServer = data.GetInt("general", "gameserver");
       UpdateServer = data.GetInt("general", "updateserver");
       // A missing key yields false, overriding the true defaults of these fields.

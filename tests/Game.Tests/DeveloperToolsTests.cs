@@ -18,11 +18,38 @@ namespace Game.Tests
 			}
 		}
 
+		// In the editor the game keeps its config files in the working folder, so that run starts in its data folder.
+		private static string PlayInEditorWithServer(string commands)
+		{
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
+			{
+				string data = PlayerRun.NewDataDir();
+				string dll = typeof(DeveloperToolsTests).Assembly.Location.Replace("tests/Game.Tests", "stubs/Player").Replace("Game.Tests.dll", "Player.dll");
+				var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" --platform WindowsEditor --data \"" + data + "\" " + serverArgument + " -updateserver http://" + serverArgument.Substring("-server ".Length))
+				{
+					RedirectStandardInput = true,
+					RedirectStandardOutput = true,
+					RedirectStandardError = true,
+					WorkingDirectory = data,
+				};
+				using (Process player = Process.Start(info))
+				{
+					player.StandardInput.Write(commands.Replace(";", "\n") + "\nquit\n");
+					player.StandardInput.Close();
+					Task<string> errors = player.StandardError.ReadToEndAsync();
+					string output = player.StandardOutput.ReadToEnd() + errors.Result;
+					player.WaitForExit();
+					server.Kill();
+					return output;
+				}
+			}
+		}
+
 		[Fact]
 		public void DebugMenuOpensOnF1InTheEditorAndItsFunctionsChangeWhatItPrints()
 		{
 			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up!, back, Console.
-			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 100 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 100 35;frames 3;screen", "--platform WindowsEditor");
+			string output = PlayInEditorWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 100 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 100 35;frames 3;screen");
 			string console = output.Substring(output.LastIndexOf("ok frames 3"));
 			int before = console.IndexOf("----- Inventory -----");
 			int after = console.IndexOf("----- Inventory -----", before + 1);
