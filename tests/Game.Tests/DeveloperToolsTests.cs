@@ -112,5 +112,57 @@ namespace Game.Tests
 				Assert.InRange(check.Evaluations, 44, 47);
 			}
 		}
+
+		[Fact]
+		public void BuildProfileReadsItsIniFileSavesItBackAndSetsTheLocalSettings()
+		{
+			string path = System.IO.Path.Combine(PlayerRun.NewDataDir(), "Release.txt");
+			System.IO.File.WriteAllText(path, "package=root\n[General]\nplatform = Android\npackage = game\nGameServer = 2\n[Build]\nobfuscate = True\nobfuscatetype = 3\nnot a setting\nversionpath = a=b\n"
+				+ "[Debug]\nsimulatenetworkdelay = 1.5\n[UnchangedBundles]\ntracks = True\n[RuntimeFlags]\nDebugTools = True\n");
+			BuildConfiguration.BuildConfigFile file = new BuildConfiguration.BuildConfigFile(path);
+			Assert.Equal("root", file.GetValue("ROOT", "Package"));
+			Assert.Null(file.GetValue("build", "versionpath"));
+
+			BuildConfiguration.BuildProfile profile = new BuildConfiguration.BuildProfile(path);
+			Assert.Equal(MagicBuildTarget.Android, profile.Platform);
+			Assert.Equal("game", profile.PackageName);
+			Assert.Equal(2, profile.GameServer);
+			Assert.True(profile.Obfuscate);
+			Assert.Equal(new[] { "TRACKS" }, profile.UnchangedBundles);
+			Assert.True(profile.GetRuntimeFlag("DebugTools"));
+			// A key the file leaves out reads as false, whatever the field's default.
+			Assert.False(profile.EnableUpdateManager);
+
+			profile.Save(false);
+			BuildConfiguration.BuildProfile reread = new BuildConfiguration.BuildProfile(path);
+			Assert.Equal(1.5f, reread.SimulateNetworkDelay);
+			Assert.Equal(3, reread.ObfuscationType);
+			Assert.Equal("Release", reread.GetProfileName().Substring(reread.GetProfileName().LastIndexOf('/') + 1));
+
+			XmlLocalSettingsDialogApp settings = new XmlLocalSettingsDialogApp();
+			settings.ApplyBuildSettings(reread, reread.FlagGroupIndices);
+			Assert.True(settings.Settings.BsBuildObfuscate);
+			Assert.True(settings.Settings.GsRuntimeFlags[(int)RuntimeFlags.FeatureToggles.DebugTools]);
+			Assert.False(settings.Settings.GsRuntimeFlags[(int)RuntimeFlags.FeatureToggles.DevMode]);
+			Assert.Equal(1.5f, settings.GsSimulateNetworkDelay);
+		}
+
+		[Fact]
+		public void XmlToolsRoundTripsDynamicTypesAndSkipsUnknownOnes()
+		{
+			XmlAppSectionDeviceQuality section = new XmlAppSectionDeviceQuality
+			{
+				Specs = new[] { new XmlAppQualityBySpecs { Cpu = "X64", Quality = new XmlGameQuality { Level = 2, UseLowMaterial = 1 } } }
+			};
+			string xml = XmlTools.SaveXml(section);
+			Assert.Contains("xsi:type=\"GameQuality\"", xml);
+			XmlGameQuality quality = Assert.IsType<XmlGameQuality>(((XmlAppSectionDeviceQuality)XmlTools.LoadXmlFromString(xml)).Specs[0].Quality);
+			Assert.Equal(2, quality.Level);
+			Assert.Equal(1, quality.UseLowMaterial);
+
+			XmlAppSectionDeviceQuality unknown = (XmlAppSectionDeviceQuality)XmlTools.LoadXmlFromString(xml.Replace("GameQuality", "NoSuchQuality"));
+			Assert.Equal("X64", unknown.Specs[0].Cpu);
+			Assert.Null(unknown.Specs[0].Quality);
+		}
 	}
 }
