@@ -7,49 +7,26 @@ namespace Game.Tests
 	// Jobs 93-95: the developer's tools reached from the player's start.
 	public class DeveloperToolsTests
 	{
-		private static string PlayWithServer(string commands, params string[] args)
+		private static string PlayWithServer(string commands, string data, params string[] args)
 		{
 			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
 			{
 				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
-				string output = PlayerRun.Play(PlayerRun.NewDataDir(), commands, string.Join(" ", args), serverArgument, updateServer);
+				string output = PlayerRun.Play(data, commands, string.Join(" ", args), serverArgument, updateServer);
 				server.Kill();
 				return output;
 			}
 		}
 
-		// In the editor the game keeps its config files in the working folder, so that run starts in its data folder.
-		private static string PlayInEditorWithServer(string commands)
-		{
-			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
-			{
-				string data = PlayerRun.NewDataDir();
-				string dll = typeof(DeveloperToolsTests).Assembly.Location.Replace("tests/Game.Tests", "stubs/Player").Replace("Game.Tests.dll", "Player.dll");
-				var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" --platform WindowsEditor --data \"" + data + "\" " + serverArgument + " -updateserver http://" + serverArgument.Substring("-server ".Length))
-				{
-					RedirectStandardInput = true,
-					RedirectStandardOutput = true,
-					RedirectStandardError = true,
-					WorkingDirectory = data,
-				};
-				using (Process player = Process.Start(info))
-				{
-					player.StandardInput.Write(commands.Replace(";", "\n") + "\nquit\n");
-					player.StandardInput.Close();
-					Task<string> errors = player.StandardError.ReadToEndAsync();
-					string output = player.StandardOutput.ReadToEnd() + errors.Result;
-					player.WaitForExit();
-					server.Kill();
-					return output;
-				}
-			}
-		}
-
 		[Fact]
-		public void DebugMenuOpensOnF1InTheEditorAndItsFunctionsChangeWhatItPrints()
+		public void DebugMenuOpensOnF1WithTheDebugToolsFlagAndItsFunctionsChangeWhatItPrints()
 		{
+			// The local settings switch the fourth runtime flag, DebugTools, on.
+			string data = PlayerRun.NewDataDir();
+			System.IO.File.WriteAllText(System.IO.Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags>"
+				+ "<boolean>false</boolean><boolean>false</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
 			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up!, back, Console.
-			string output = PlayInEditorWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 100 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 100 35;frames 3;screen");
+			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 100 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 100 35;frames 3;screen", data);
 			string console = output.Substring(output.LastIndexOf("ok frames 3"));
 			int before = console.IndexOf("----- Inventory -----");
 			int after = console.IndexOf("----- Inventory -----", before + 1);
@@ -59,14 +36,14 @@ namespace Game.Tests
 			Assert.Contains("Label [152 40 40 24] \"02\"", console);
 			Assert.DoesNotContain("Exception", output);
 
-			// Outside the editor, without the DebugTools flag, F1 opens nothing.
-			Assert.DoesNotContain("\"Functions\"", PlayWithServer("frames 300;key F1;frames 3;screen"));
+			// Outside the editor, without the flag, F1 opens nothing.
+			Assert.DoesNotContain("\"Functions\"", PlayWithServer("frames 300;key F1;frames 3;screen", PlayerRun.NewDataDir()));
 		}
 
 		[Fact]
 		public void RunCheckChecksTheServersThenItsScriptedStepsDriveTheMenus()
 		{
-			string output = PlayWithServer("frames 700", "-runcheck");
+			string output = PlayWithServer("frames 700", PlayerRun.NewDataDir(), "-runcheck");
 			Assert.True(output.Contains("RunCheck step 1 done: No State found: check server availability"), output);
 			Assert.Contains("RunCheck step 12 done: IabManager: add whm to inventory", output);
 			Assert.Contains("RunCheck step 13 done: StateGameMenuMain: clicking settings button", output);
