@@ -275,9 +275,27 @@ public partial class ModeGameValidation : ModeValidation
 	protected override void SendLogin()
 	{
 		base.SendLogin();
+		// A transfer still running (the start's edition command) would drop a login asked for now
+		// when it ends, so the login waits until it is done.
+		loginDeferred = ((ControlNode)State.ar<StateNetworkTransfer>()).au();
+		if (loginDeferred)
+		{
+			return;
+		}
 		Client.Logger.B("sending login", null);
 		State.ar<StateNetworkTransfer>().Login(AdminUser, Client.Logger.B(AdminPass));
 		aK<StateNetworkTransfer>();
+	}
+
+	private bool loginDeferred;
+
+	public override void UpdateOrdered()
+	{
+		if (loginDeferred && !((ControlNode)State.ar<StateNetworkTransfer>()).au())
+		{
+			SendLogin();
+		}
+		base.UpdateOrdered();
 	}
 
 	public override void HandleRetry()

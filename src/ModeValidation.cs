@@ -171,6 +171,10 @@ public abstract class ModeValidation : State
                 CurrentTournamentId = -1;
             }
 
+            // The admin account the validation logs in with, when given.
+            AdminUser = Logger.E("adminuser") ?? AdminUser;
+            AdminPass = Logger.E("adminpass") ?? AdminPass;
+
             string LogFileName = Logger.E("log");
 
             if (!string.IsNullOrEmpty(LogFileName))

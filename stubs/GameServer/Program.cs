@@ -38,6 +38,7 @@ internal static partial class Program
 			case "--calendar": settings.Calendar = File.ReadAllText(value).Trim(); i++; break;
 			case "--tournaments": settings.TournamentsFile = value; i++; break;
 			case "--results": settings.ResultsFile = value; i++; break;
+			case "--admin": settings.Admin = value; i++; break;
 			case "--achievements": settings.AchievementConfig = File.ReadAllText(value).Trim(); i++; break;
 			case "--max-challenges": settings.MaxChallenges = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 			case "--credit-seconds": settings.CreditSeconds = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
@@ -64,6 +65,7 @@ internal static partial class Program
 			}
 		}
 		Program.store = new Store(settings);
+		Program.store.AddAdmin();
 		Program.Register(Program.store);
 		TcpListener listener = new TcpListener(IPAddress.Loopback, settings.Port);
 		listener.Start();

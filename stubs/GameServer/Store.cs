@@ -23,6 +23,8 @@ internal sealed class Settings
 	public bool TermsUpdate;
 	/// <summary>The folder whose files the update server's side serves (--files; none: only empty live-asset archives).</summary>
 	public string Files;
+	/// <summary>The account of the race validation, "NICK:PASSWORD".</summary>
+	public string Admin;
 	/// <summary>The signed calendar text getcompetitioncalendar passes on (none: only the time).</summary>
 	public string Calendar;
 	/// <summary>The signed achievement set-up text getachievementconfig passes on (none: empty).</summary>

@@ -17,6 +17,7 @@ internal static class Program
 		string platformName = "WindowsPlayer";
 		string rootName = "MobileGame";
 		List<string> gameArgs = new List<string>();
+		List<string> sceneValues = new List<string>();
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--data" && i + 1 < args.Length)
@@ -30,6 +31,10 @@ internal static class Program
 			else if (args[i] == "--root" && i + 1 < args.Length)
 			{
 				rootName = args[++i];
+			}
+			else if (args[i] == "--set" && i + 1 < args.Length)
+			{
+				sceneValues.Add(args[++i]);
 			}
 			else
 			{
@@ -55,7 +60,19 @@ internal static class Program
 		{
 			Console.WriteLine("root component " + rootName + " is not in the build; running the empty loop");
 		}
-		PlayerLoopHost.CreateRoot(rootName, rootType);
+		GameObject rootObject = PlayerLoopHost.CreateRoot(rootName, rootType);
+		// As the scene's saved values would: --set FIELD=VALUE sets a public field of the root component (e.g. StartMode).
+		foreach (string sceneValue in sceneValues)
+		{
+			string[] pair = sceneValue.Split(new[] { '=' }, 2);
+			FieldInfo field = rootType == null ? null : rootType.GetField(pair[0]);
+			if (field == null || pair.Length < 2)
+			{
+				Console.Error.WriteLine("unknown scene value: " + sceneValue);
+				return 2;
+			}
+			field.SetValue(rootObject.GetComponent(rootType), Convert.ChangeType(pair[1], field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+		}
 		Console.WriteLine("player started: platform " + platform + ", screen " + Screen.width + "x" + Screen.height + ", data " + Application.persistentDataPath);
 
 		string line;

@@ -141,5 +141,24 @@ namespace Game.Tests
 			Assert.Equal("X64", unknown.Specs[0].Cpu);
 			Assert.Null(unknown.Specs[0].Quality);
 		}
+
+		[Fact]
+		public void ValidationModeLogsInAsAdminChecksTheStoredRaceAndSendsItsVerdict()
+		{
+			// A qualifying result another player sent on track 1, sun, default mode, without race data.
+			string results = System.IO.Path.Combine(PlayerRun.NewDataDir(), "results.txt");
+			System.IO.File.WriteAllText(results, "bob,1,q:1:0:0,83500\n");
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--admin admin:secret --results \"" + results + "\""))
+			{
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 600", "--set StartMode=ModeGameValidation", serverArgument,
+					"-updateserver http://" + serverArgument.Substring("-server ".Length), "-batchmode -trackname Track1 -weather 0 -gamemode 0 -armed 1 -adminuser admin -adminpass secret");
+				server.Kill();
+				Assert.Contains("login admin: ok", serverLog.Result);
+				Assert.Contains("could not parse racedata '', disqualifying", output);
+				// The verdict went once, and the polls after it found nothing unchecked.
+				Assert.Single(System.Text.RegularExpressions.Regex.Matches(serverLog.Result, "^setcheckedgame$", System.Text.RegularExpressions.RegexOptions.Multiline));
+				Assert.Matches("setcheckedgame\n(.|\n)*getuncheckedgames", serverLog.Result);
+			}
+		}
 	}
 }
