@@ -26,14 +26,17 @@ namespace Game.Tests
 			System.IO.File.WriteAllText(System.IO.Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags>"
 				+ "<boolean>false</boolean><boolean>false</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
 			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up!, back, Console.
-			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;tap 100 95;frames 3;tap 310 215;frames 5;key Escape;frames 3;tap 180 35;frames 3;screen", data);
+			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;tap 100 95;frames 3;screen;tap 310 215;frames 5;key Escape;frames 3;tap 180 35;frames 3;screen", data);
 			string console = output.Substring(output.LastIndexOf("ok frames 3"));
 			int before = console.IndexOf("----- Inventory -----");
 			int after = console.IndexOf("----- Inventory -----", before + 1);
 			Assert.True(after > before && before >= 0, output);
 			Assert.DoesNotContain("Key = c Value = 60000", console.Substring(before, after - before));
 			Assert.Contains("Key = c Value = 60000", console.Substring(after));
-			Assert.Contains("Label [152 40 40 24] \"02\"", console);
+			// Level Up! raises the top bar's level by one.
+			string[] screens = output.Split("ok screen");
+			int level = int.Parse(System.Text.RegularExpressions.Regex.Match(screens[0], "Label \\[152 40 40 24\\] \"(\\d+)\"").Groups[1].Value);
+			Assert.Contains("Label [152 40 40 24] \"" + (level + 1).ToString("00") + "\"", console);
 			Assert.DoesNotContain("Exception", output);
 
 			// Outside the editor, without the flag, F1 opens nothing.
