@@ -1,5 +1,5 @@
 // Stands in for the Unity player: creates the root GameObject with the game's root component, runs the frame loop,
-// and takes commands on standard input (frames N, screen, tap X Y, click X Y, key NAME, hold NAME N, tilt X Y Z, type TEXT,
+// and takes commands on standard input (frames N, screen, tap X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, hold NAME N, tilt X Y Z, type TEXT,
 // plugins [NAME], quit).
 using System;
 using System.Collections.Generic;
@@ -132,9 +132,7 @@ internal static class Program
 				return true;
 			case "tap":
 			case "click":
-				float[] point = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
-					.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
-					.ToArray();
+				float[] point = Numbers(rest);
 				if (point.Length != 2 || point.Any(float.IsNaN))
 				{
 					Console.WriteLine("usage: " + command + " X Y");
@@ -149,6 +147,16 @@ internal static class Program
 					PlayerLoopHost.Click(point[0], point[1]);
 				}
 				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ok {0} {1} {2} (next frame)", command, point[0], point[1]));
+				return true;
+			case "drag":
+				float[] line = Numbers(rest);
+				if (line.Length != 4 || line.Any(float.IsNaN))
+				{
+					Console.WriteLine("usage: drag X1 Y1 X2 Y2");
+					return true;
+				}
+				PlayerLoopHost.Drag(line[0], line[1], line[2], line[3]);
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ok drag {0} {1} to {2} {3} (released next frame)", line[0], line[1], line[2], line[3]));
 				return true;
 			case "key":
 				if (!Enum.TryParse(rest, true, out KeyCode key) || !Enum.IsDefined(typeof(KeyCode), key))
@@ -175,9 +183,7 @@ internal static class Program
 				return running;
 			case "tilt":
 				// The device's tilt from now on (Input.acceleration, in g; lying flat is 0 0 -1).
-				float[] g = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
-					.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
-					.ToArray();
+				float[] g = Numbers(rest);
 				if (g.Length != 3 || g.Any(float.IsNaN))
 				{
 					Console.WriteLine("usage: tilt X Y Z");
@@ -202,9 +208,17 @@ internal static class Program
 				Console.WriteLine("ok type \"" + rest + "\" (next frame)");
 				return true;
 			default:
-				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, key NAME, hold KEY N, tilt X Y Z, type TEXT, plugins [NAME], quit)");
+				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, hold KEY N, tilt X Y Z, type TEXT, plugins [NAME], quit)");
 				return true;
 		}
+	}
+
+	// The numbers of a command's arguments (NaN for one that is not a number).
+	private static float[] Numbers(string rest)
+	{
+		return rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+			.Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN)
+			.ToArray();
 	}
 
 	// The folder holding Assets/ or Game.slnx, looking up from the current folder and then from the program's folder.
