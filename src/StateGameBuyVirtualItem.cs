@@ -153,7 +153,9 @@ public class StateGameBuyVirtualItem : State
 	{
 		if (CanBuy(xmlInAppItem.Id))
 		{
-			Buy(xmlInAppItem);
+			// The buy runs once the confirm child closes with OK (OnChildResult).
+			State.ar<StateGameShopConfirm>().Item = xmlInAppItem;
+			aK<StateGameShopConfirm>();
 		}
 	}
 

@@ -28,6 +28,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
 
   /// Modes that appear in the **GamesmodeSelection** screen.
   [ObfuscatorSkipType]
+  [System.Xml.Serialization.XmlType("GameTypeId")]
   public enum GameType : int
   {
     /// <summary>

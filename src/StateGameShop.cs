@@ -775,9 +775,7 @@ public partial class StateGameShop : StateGameMenuBar
 
 	private bool IsSelectedRadio(RadioButton o)
 	{
-		// Matches "RadioButton" plus category, which differs from the "ButtonRadio" prefix parsed
-		// in BuildLayout.
-		return o.K().Equals(string.Concat("RadioButton", this.SelectedCategory));
+		return o.K().Equals(string.Concat("ButtonRadio", this.SelectedCategory));
 	}
 
 	private void OnRestoreClicked(Button o)

@@ -25,6 +25,7 @@ public class XmlShop : XmlSection
 	/// Built once and cached; when the product identifier is unavailable, a fresh empty list comes
 	/// back each time and the build is retried on the next read.
 	/// </summary>
+	[XmlIgnore]
 	public List<XmlShopCatalog> Catalogs
 	{
 		get

@@ -27,6 +27,7 @@ public class XmlShopCatalog
 	/// <summary>
 	/// Cached copy taken on first read; later changes to Articles are not seen.
 	/// </summary>
+	[XmlIgnore]
 	public List<XmlShopArticle> ArticleList
 	{
 		get
@@ -39,8 +40,10 @@ public class XmlShopCatalog
 		}
 	}
 
+	[XmlIgnore]
 	public List<XmlShopArticle> ItemList => ArticleList.FindAll((XmlShopArticle a) => a.Item != null);
 
+	[XmlIgnore]
 	public List<XmlShopArticle> ProductList => ArticleList.FindAll((XmlShopArticle a) => a.Product != null);
 
 	/// <summary>

@@ -301,6 +301,16 @@ public partial class State : Magic.State
 	public void ShowModalState(State state) { ShowModalState<State>(state); }
 	public void SwitchModalState(State state) { ShowModalState<State>(state); }
 
+	/// <summary>A state made modal goes on top of the modal states; one made non-modal leaves them.</summary>
+	protected override void OnModalChanged()
+	{
+		modalStack.Remove(this);
+		if (IsModal)
+		{
+			modalStack.Add(this);
+		}
+	}
+
 	/// <summary>The last shown modal state that is still entered, or null.</summary>
 	public static State TopModalState()
 	{
@@ -398,6 +408,9 @@ public partial class State : Magic.State
 		}
 		if (!IsHidden)
 		{
+			// Outside the top modal state the GUI is drawn but takes no input.
+			bool guiEnabled = GUI.enabled;
+			GUI.enabled = guiEnabled && !IsDisabledByModalState;
 			if (RootControl != null)
 			{
 				RootControl.DrawTree();
@@ -405,6 +418,7 @@ public partial class State : Magic.State
 			UpdateDraw();
 			OnGui();
 			DrawSkipButton();
+			GUI.enabled = guiEnabled;
 		}
 		foreach (ControlNode child in children.ToArray())
 		{

@@ -263,7 +263,7 @@ public class StateMenuBar : State
 		OnDataChanged(message, ref handled);
 		OnEventReceived(message, ref handled);
 		MenuBarRequest request = message as MenuBarRequest;
-		if (request != null && request.TargetState != null && IsMenuBarVisible && !IsDisabledByModalState)
+		if (request != null && request.TargetState != null && request.TargetState != this && IsMenuBarVisible && !IsDisabledByModalState)
 		{
 			ResolveChildState(request.TargetState);
 			OnChildStateClosed(request.TargetState);
