@@ -148,14 +148,16 @@ namespace Client
 			this.Execute(IabPlugin.METHOD_CONSUME_PURCHASES, product);
 		}
 
+		/// <summary>The product key StateIab.BuyProduct hands on: the store is asked to sell it.</summary>
 		void IBillingPlugin.SetKey(string key)
 		{
-			this.Execute("setKey", key);
+			this.Purchase(key);
 		}
 
+		/// <summary>StateIab.RestorePurchases: the store is asked for the purchases it restores.</summary>
 		void IBillingPlugin.Reset()
 		{
-			this.Execute("deleteInventory");
+			this.Execute(IabPlugin.METHOD_RESTORE);
 		}
 
 		void IBillingPlugin.Send(string name, string value)

@@ -39,6 +39,8 @@ internal static partial class Program
 			case "--max-challenges": settings.MaxChallenges = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 			case "--credit-seconds": settings.CreditSeconds = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 			case "--tournament-days": settings.TournamentDays = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
+			case "--inventory-modification": settings.InventoryModification = value; i++; break;
+			case "--offer": settings.Offers.Add(value); i++; break;
 			case "--duel-stake": settings.DuelStake = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 			case "--duel-tracks":
 				// "id:name,id:name"
@@ -85,7 +87,7 @@ internal static partial class Program
 		Program.Add("getinventory", false, s.GetInventory);
 		Program.Add("setinventory", false, s.SetInventory);
 		Program.Add("purchase", false, s.Purchase);
-		Program.Add("virtualpurchase", false, s.Purchase);
+		Program.Add("virtualpurchase", false, s.VirtualPurchase);
 		Program.Add("getspecialoffers", false, s.SpecialOffers);
 		Program.Add("register", false, s.Register);
 		Program.Add("edition", false, s.Edition);

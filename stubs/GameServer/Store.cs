@@ -31,6 +31,10 @@ internal sealed class Settings
 	public int DuelStake = 10;
 	/// <summary>Public duel pools and the friend-duel fallback slots: track id and track name.</summary>
 	public List<KeyValuePair<int, string>> DuelTracks = new List<KeyValuePair<int, string>>();
+	/// <summary>The admin change ("key,qty,...") each inventory starts with as pending (none: empty).</summary>
+	public string InventoryModification = string.Empty;
+	/// <summary>Special offers: "title,startMs,endMs,priority" each.</summary>
+	public List<string> Offers = new List<string>();
 }
 
 internal sealed class Session
@@ -144,8 +148,6 @@ internal sealed partial class Store
 	private readonly Settings settings;
 	private readonly List<Player> players = new List<Player>();
 	private readonly Dictionary<string, Dictionary<string, string>> installations = new Dictionary<string, Dictionary<string, string>>();
-	private readonly Dictionary<string, string[]> inventories = new Dictionary<string, string[]>();
-	private readonly List<Dictionary<string, string>> purchases = new List<Dictionary<string, string>>();
 	private readonly List<string> stats = new List<string>();
 	private readonly Dictionary<string, List<Result>> rankings = new Dictionary<string, List<Result>>();
 	private readonly Dictionary<int, KeyValuePair<Player, string>> credits = new Dictionary<int, KeyValuePair<Player, string>>();
@@ -358,38 +360,6 @@ internal sealed partial class Store
 		}
 		this.installations[c.Str("installationid")] = new Dictionary<string, string>(c.Params);
 	}
-
-	/// <summary>The stored inventory (by nickname, else installation) and a pending modification.</summary>
-	public void GetInventory(Call c)
-	{
-		string[] stored;
-		if (!(c.Has("nick") && this.inventories.TryGetValue("n:" + c.Str("nick"), out stored)) && !this.inventories.TryGetValue("i:" + c.Str("installationid"), out stored))
-		{
-			stored = new[] { string.Empty, string.Empty };
-		}
-		c.Add(stored[0], stored[1]);
-	}
-
-	/// <summary>Stores the inventory; a modification upload also clears the pending modification.</summary>
-	public void SetInventory(Call c)
-	{
-		string[] stored = new[] { c.Str("inventory"), string.Empty };
-		this.inventories["i:" + c.Str("installationid")] = stored;
-		if (c.Has("nick"))
-		{
-			this.inventories["n:" + c.Str("nick")] = stored;
-		}
-	}
-
-	public void Purchase(Call c)
-	{
-		Dictionary<string, string> record = new Dictionary<string, string>(c.Params);
-		record["kind"] = c.Has("orderid") ? "purchase" : "virtualpurchase";
-		this.purchases.Add(record);
-	}
-
-	/// <summary>Special offers: none are kept, so the list is empty.</summary>
-	public void SpecialOffers(Call c) { }
 
 	public void Stats(Call c) { this.stats.Add(c.Str("edition") + ":" + c.Str("data")); }
 
