@@ -72,21 +72,36 @@ namespace Client
 
 		private static bool readingSettings;
 
+		/// <summary>
+		/// The local settings a run keeps in its data folder (ApplicationSettings.xml, the
+		/// ApplicationSettings element): when present they stand for the shipped ones.
+		/// </summary>
+		private static XmlLocalSettingsApp localSettings;
+		private static bool localSettingsRead;
+
 		private static Device device;
 
 		// ---------------------------------------------------------------- log
 
+		/// <summary>Each message given to the log, at Info and above whatever its channel (the debug console shows them).</summary>
+		public static event Action<string> Written;
+
 		private static void Write(Level level, LogCat? category, object message, object context)
 		{
-			if (level <= Level.Info && category.HasValue && !Logger.IsCategoryEnabled(category.Value))
-			{
-				return;
-			}
 			string text = (category.HasValue ? "[" + category.Value + "] " : string.Empty) + message;
 			UnityEngine.Object unityContext = context as UnityEngine.Object;
 			if (unityContext != null)
 			{
 				text = text + " (" + unityContext.name + ")";
+			}
+			bool channelOff = category.HasValue && !Logger.IsCategoryEnabled(category.Value);
+			if (level >= Level.Info || !channelOff)
+			{
+				Logger.Written?.Invoke(text);
+			}
+			if (level <= Level.Info && channelOff)
+			{
+				return;
 			}
 			switch (level)
 			{
@@ -511,6 +526,19 @@ namespace Client
 
 		public static XmlLocalSettingsApp GetSettings()
 		{
+			if (!Logger.localSettingsRead)
+			{
+				Logger.localSettingsRead = true;
+				string file = Path.Combine(Application.persistentDataPath, "ApplicationSettings.xml");
+				if (File.Exists(file))
+				{
+					Logger.localSettings = XmlTools.LoadXmlFromString(File.ReadAllText(file), typeof(XmlLocalSettingsApp), true) as XmlLocalSettingsApp;
+				}
+			}
+			if (Logger.localSettings != null)
+			{
+				return Logger.localSettings;
+			}
 			XmlLocalSettingsDialogApp arguments = Logger.GetArguments();
 			if (arguments.Settings == null)
 			{

@@ -1,0 +1,63 @@
+using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 7 and 83-92: the background services (push, analytics, audio, ads, bundles, pipes, ...) from the player's start.
+	public class ServicesTests
+	{
+		[Fact]
+		public void StartOnADeviceRegistersPushAndAudioAndSendsAnalyticsEvents()
+		{
+			string data = PlayerRun.NewDataDir();
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
+			{
+				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
+				string output = PlayerRun.Play(data, "frames 900;plugins", "--platform Android", serverArgument, updateServer);
+				server.Kill();
+				Assert.DoesNotContain("Exception", output);
+				// The tracking plugin is the listener the states log to; attribution tracks the install once.
+				Assert.Contains("FlurryPlugin.onStartSession(local-flurry)", output);
+				Assert.Contains("FlurryPlugin.logEvent(menu_main,)", output);
+				Assert.Contains("HasOffersPlugin.TrackAction(Install)", output);
+				Assert.Contains("AudioPlugin.Init(1000)", output);
+				// The push token from the plugin is kept and registered with the server a second time.
+				Assert.Contains("PushMessagePlugin.register(local-sender)", output);
+				Assert.Contains("PushMessageToken=\"local-push-token\"", File.ReadAllText(Path.Combine(data, "UserConfig.xml")));
+				Assert.Equal(2, Regex.Matches(serverLog.Result, "^registerinstallationdevice", RegexOptions.Multiline).Count);
+			}
+		}
+
+		[Fact]
+		public void StartedByTheLauncherTheGameReadsTheVersionHashOverThePipes()
+		{
+			string data = PlayerRun.NewDataDir();
+			// The default log channel on, to read what the game got.
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsLogCategories><boolean>true</boolean></GsLogCategories></ApplicationSettings>");
+			// bin/CONFIGURATION/net10.0 of each program, as the tests are built.
+			string bin = Path.Combine("bin", new DirectoryInfo(Path.TrimEndingDirectorySeparator(System.AppContext.BaseDirectory)).Parent.Name, "net10.0");
+			string launcherDll = Path.Combine(PlayerRun.Root, "stubs/Launcher", bin, "Launcher.dll");
+			string playerDll = Path.Combine(PlayerRun.Root, "stubs/Player", bin, "Player.dll");
+			var info = new ProcessStartInfo("dotnet", "\"" + launcherDll + "\" --versionhash 0123abcd -- dotnet \"" + playerDll + "\" --data \"" + data + "\" -server 127.0.0.1:9")
+			{
+				RedirectStandardInput = true,
+				RedirectStandardError = true,
+				RedirectStandardOutput = true,
+				WorkingDirectory = PlayerRun.Root,
+			};
+			using (Process launcher = Process.Start(info))
+			{
+				launcher.StandardInput.Write("frames 300\nquit\n");
+				launcher.StandardInput.Close();
+				Task<string> output = launcher.StandardOutput.ReadToEndAsync();
+				string log = launcher.StandardError.ReadToEnd();
+				launcher.WaitForExit();
+				Assert.Contains("launcher: get versionhash -> 0123abcd", log);
+				Assert.Contains("[DEFAULT] got versionhash 0123abcd", log + output.Result);
+			}
+		}
+	}
+}
