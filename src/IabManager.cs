@@ -65,7 +65,11 @@ public class IabAndroidManager : IabManager
 				global::Client.Logger.LogError("IabAndroidManager: Android Public Key is null or empty", null);
 				return;
 			}
-			this.ConsumeProduct(publicKey);
+			// With IsKeyValid false the key is not usable: purchases then fail their signature check.
+			if (global::BuildConfiguration.LicenseKeys.IsKeyValid)
+			{
+				this.ConsumeProduct(publicKey);
+			}
 		}
 		base.Initialize();
 	}

@@ -12,19 +12,8 @@ namespace Magic
 		/// <summary>The root control of the state's GUI layout, set when the layout is read.</summary>
 		public Control RootControl { get; set; }
 
-		private bool isModal;
-
 		/// <summary>Set on a state shown modally; it blocks the input of the states outside it.</summary>
-		public bool IsModal
-		{
-			get { return isModal; }
-			set { isModal = value; OnModalChanged(); }
-		}
-
-		/// <summary>Runs when IsModal is set (the game's states keep their stack of modal states).</summary>
-		protected virtual void OnModalChanged()
-		{
-		}
+		public bool IsModal { get; set; }
 
 		/// <summary>True while an active modal state, entered later and not containing this one, is shown.</summary>
 		public bool IsDisabledByModalState

@@ -334,16 +334,6 @@ public partial class State : Magic.State
 	public void ShowModalState(State state) { ShowModalState<State>(state); }
 	public void SwitchModalState(State state) { ShowModalState<State>(state); }
 
-	/// <summary>A state made modal goes on top of the modal states; one made non-modal leaves them.</summary>
-	protected override void OnModalChanged()
-	{
-		modalStack.Remove(this);
-		if (IsModal)
-		{
-			modalStack.Add(this);
-		}
-	}
-
 	/// <summary>The last shown modal state that is still entered, or null.</summary>
 	public static State TopModalState()
 	{
@@ -353,6 +343,13 @@ public partial class State : Magic.State
 	/// <summary>Closes this state and enters next in its place under the same parent.</summary>
 	public TState SwitchState<TState>(TState next) where TState : State
 	{
+		// The current mode is only left when the application changes mode: switching it opens next
+		// as the mode's child (the menu mode's loading screen, which the mode then watches).
+		if (MagicApplication.Instance != null && this == MagicApplication.Instance.CurrentMode && next != this)
+		{
+			AddState(next);
+			return next;
+		}
 		State parent = Parent ?? Root;
 		Close();
 		next.previousState = this;
@@ -382,8 +379,9 @@ public partial class State : Magic.State
 
 	public T TransitionTo<T>() where T : State { T next = ar<T>(); TransitionTo(next); return next; }
 	public T GoToState<T>() where T : State { return SwitchState<T>(); }
-	public T GotoState<T>() where T : State { return SwitchState<T>(); }
-	public void GotoState(State next) { SwitchState(next); }
+	// GotoState opens a step (a hint, a transfer, a popup, the shop) as this state's child.
+	public T GotoState<T>() where T : State { return TransitionTo<T>(); }
+	public void GotoState(State next) { TransitionTo(next); }
 	public T Goto<T>() where T : State { return SwitchState<T>(); }
 	public void Goto(State next) { SwitchState(next); }
 	public T ChangeState<T>() where T : State { return SwitchState<T>(); }
@@ -441,9 +439,6 @@ public partial class State : Magic.State
 		}
 		if (!IsHidden)
 		{
-			// Outside the top modal state the GUI is drawn but takes no input.
-			bool guiEnabled = GUI.enabled;
-			GUI.enabled = guiEnabled && !IsDisabledByModalState;
 			if (RootControl != null)
 			{
 				RootControl.DrawTree();
@@ -451,7 +446,6 @@ public partial class State : Magic.State
 			UpdateDraw();
 			OnGui();
 			DrawSkipButton();
-			GUI.enabled = guiEnabled;
 		}
 		foreach (ControlNode child in children.ToArray())
 		{
