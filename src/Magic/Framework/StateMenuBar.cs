@@ -263,7 +263,7 @@ public class StateMenuBar : State
 		OnDataChanged(message, ref handled);
 		OnEventReceived(message, ref handled);
 		MenuBarRequest request = message as MenuBarRequest;
-		if (request != null && request.TargetState != null && request.TargetState != this && IsMenuBarVisible && !IsDisabledByModalState)
+		if (request != null && request.TargetState != null && IsMenuBarVisible && !IsDisabledByModalState && !IsWithin(request.TargetState))
 		{
 			ResolveChildState(request.TargetState);
 			OnChildStateClosed(request.TargetState);
@@ -274,6 +274,19 @@ public class StateMenuBar : State
 		}
 		OnNotified(message, ref handled);
 		ProcessObject(message, ref handled);
+	}
+
+	/// <summary>True when this bar is the state or runs inside it (a request it opened reaches its own content).</summary>
+	private bool IsWithin(State state)
+	{
+		for (State node = this; node != null; node = node.Parent)
+		{
+			if (node == state)
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 
 	public override void OnExit()
@@ -289,14 +302,20 @@ public class StateMenuBar : State
 		RefreshLayout();
 		LayoutPages();
 		RefreshMenuButtons();
-		OnActivated();
 	}
 
 	protected override void OnLateEnable()
 	{
 		base.OnLateEnable();
+		// Activated once entered and opened (the summary's XP bar comes with the layout it opens).
+		OnActivated();
 		InitializeShopButton();
-		InitializeFinished();
+		// A menu whose layout comes later (the race result's, built after a delay) finishes
+		// initializing when the layout is set.
+		if (RootControl != null)
+		{
+			InitializeFinished();
+		}
 		OnLayoutChanged();
 		LayoutSwipe();
 	}
@@ -350,6 +369,14 @@ public class StateMenuBar : State
 	protected virtual void RefreshCatalogState() { }
 	protected virtual void OnActivated() { }
 	protected virtual void InitializeFinished() { }
+
+	protected override void OnLayoutSet()
+	{
+		if (IsLateEnabled)
+		{
+			InitializeFinished();
+		}
+	}
 	protected virtual void OnLayoutChanged() { }
 	protected virtual void UpdateSaleSuggestion() { }
 	protected virtual void OnPop(Action popCall, bool allowTransition = true) { if (popCall != null) popCall(); else Close(); }
