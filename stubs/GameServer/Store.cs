@@ -366,7 +366,11 @@ internal sealed partial class Store
 		this.installations[c.Str("installationid")] = new Dictionary<string, string>(c.Params);
 	}
 
-	public void Stats(Call c) { this.stats.Add(c.Str("edition") + ":" + c.Str("data")); }
+	public void Stats(Call c)
+	{
+		this.stats.Add(c.Str("edition") + ":" + c.Str("data"));
+		Console.WriteLine("stats " + c.Str("edition") + ": " + c.Str("data"));
+	}
 
 	/// <summary>Answers the error code it is asked for (default ERROR_UNKNOWN).</summary>
 	public void ErrorProducer(Call c)
