@@ -789,7 +789,7 @@ public abstract partial class IabManager : State, IBillingListener
         var inventory = new List<Purchase>();
         if (fields != null)
         {
-            for (int i = 1; i < fields.Length; i += 3)
+            for (int i = 1; i + 2 < fields.Length; i += 3)
             {
                 string productId = fields[i];
                 string json = fields[i + 1];
