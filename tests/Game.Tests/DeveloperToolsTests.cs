@@ -7,22 +7,26 @@ namespace Game.Tests
 	// Jobs 93-95: the developer's tools reached from the player's start.
 	public class DeveloperToolsTests
 	{
-		private static string PlayWithServer(string commands, params string[] args)
+		private static string PlayWithServer(string commands, string data, params string[] args)
 		{
 			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
 			{
 				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
-				string output = PlayerRun.Play(PlayerRun.NewDataDir(), commands, string.Join(" ", args), serverArgument, updateServer);
+				string output = PlayerRun.Play(data, commands, string.Join(" ", args), serverArgument, updateServer);
 				server.Kill();
 				return output;
 			}
 		}
 
 		[Fact]
-		public void DebugMenuOpensOnF1InTheEditorAndItsFunctionsChangeWhatItPrints()
+		public void DebugMenuOpensOnF1WithTheDebugToolsFlagAndItsFunctionsChangeWhatItPrints()
 		{
+			// The local settings switch the fourth runtime flag, DebugTools, on.
+			string data = PlayerRun.NewDataDir();
+			System.IO.File.WriteAllText(System.IO.Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags>"
+				+ "<boolean>false</boolean><boolean>false</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
 			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up!, back, Console.
-			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;tap 100 95;frames 3;screen;tap 310 215;frames 5;key Escape;frames 3;tap 180 35;frames 3;screen", "--platform WindowsEditor");
+			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;tap 100 95;frames 3;screen;tap 310 215;frames 5;key Escape;frames 3;tap 180 35;frames 3;screen", data);
 			string console = output.Substring(output.LastIndexOf("ok frames 3"));
 			int before = console.IndexOf("----- Inventory -----");
 			int after = console.IndexOf("----- Inventory -----", before + 1);
@@ -35,14 +39,14 @@ namespace Game.Tests
 			Assert.Contains("Label [152 40 40 24] \"" + (level + 1).ToString("00") + "\"", console);
 			Assert.DoesNotContain("Exception", output);
 
-			// Outside the editor, without the DebugTools flag, F1 opens nothing.
-			Assert.DoesNotContain("\"Functions\"", PlayWithServer("frames 300;key F1;frames 3;screen"));
+			// Outside the editor, without the flag, F1 opens nothing.
+			Assert.DoesNotContain("\"Functions\"", PlayWithServer("frames 300;key F1;frames 3;screen", PlayerRun.NewDataDir()));
 		}
 
 		[Fact]
 		public void RunCheckChecksTheServersThenItsScriptedStepsDriveTheMenus()
 		{
-			string output = PlayWithServer("frames 700", "-runcheck");
+			string output = PlayWithServer("frames 700", PlayerRun.NewDataDir(), "-runcheck");
 			Assert.True(output.Contains("RunCheck step 1 done: No State found: check server availability"), output);
 			Assert.Contains("RunCheck step 12 done: IabManager: add whm to inventory", output);
 			Assert.Contains("RunCheck step 13 done: StateGameMenuMain: clicking settings button", output);
@@ -86,6 +90,77 @@ namespace Game.Tests
 				Assert.Equal(!completeOnTimeout, failure);
 				Assert.InRange(frames, 60, 64);
 				Assert.InRange(check.Evaluations, 44, 47);
+			}
+		}
+
+		[Fact]
+		public void BuildProfileReadsItsIniFileSavesItBackAndSetsTheLocalSettings()
+		{
+			string path = System.IO.Path.Combine(PlayerRun.NewDataDir(), "Release.txt");
+			System.IO.File.WriteAllText(path, "package=root\n[General]\nplatform = Android\npackage = game\nGameServer = 2\n[Build]\nobfuscate = True\nobfuscatetype = 3\nnot a setting\nversionpath = a=b\n"
+				+ "[Debug]\nsimulatenetworkdelay = 1.5\n[UnchangedBundles]\ntracks = True\n[RuntimeFlags]\nDebugTools = True\n");
+			BuildConfiguration.BuildConfigFile file = new BuildConfiguration.BuildConfigFile(path);
+			Assert.Equal("root", file.GetValue("ROOT", "Package"));
+			Assert.Null(file.GetValue("build", "versionpath"));
+
+			BuildConfiguration.BuildProfile profile = new BuildConfiguration.BuildProfile(path);
+			Assert.Equal(MagicBuildTarget.Android, profile.Platform);
+			Assert.Equal("game", profile.PackageName);
+			Assert.Equal(2, profile.GameServer);
+			Assert.True(profile.Obfuscate);
+			Assert.Equal(new[] { "TRACKS" }, profile.UnchangedBundles);
+			Assert.True(profile.GetRuntimeFlag("DebugTools"));
+			// A key the file leaves out reads as false, whatever the field's default.
+			Assert.False(profile.EnableUpdateManager);
+
+			profile.Save(false);
+			BuildConfiguration.BuildProfile reread = new BuildConfiguration.BuildProfile(path);
+			Assert.Equal(1.5f, reread.SimulateNetworkDelay);
+			Assert.Equal(3, reread.ObfuscationType);
+			Assert.Equal("Release", reread.GetProfileName().Substring(reread.GetProfileName().LastIndexOf('/') + 1));
+
+			XmlLocalSettingsDialogApp settings = new XmlLocalSettingsDialogApp();
+			settings.ApplyBuildSettings(reread, reread.FlagGroupIndices);
+			Assert.True(settings.Settings.BsBuildObfuscate);
+			Assert.True(settings.Settings.GsRuntimeFlags[(int)RuntimeFlags.FeatureToggles.DebugTools]);
+			Assert.False(settings.Settings.GsRuntimeFlags[(int)RuntimeFlags.FeatureToggles.DevMode]);
+			Assert.Equal(1.5f, settings.GsSimulateNetworkDelay);
+		}
+
+		[Fact]
+		public void XmlToolsRoundTripsDynamicTypesAndSkipsUnknownOnes()
+		{
+			XmlAppSectionDeviceQuality section = new XmlAppSectionDeviceQuality
+			{
+				Specs = new[] { new XmlAppQualityBySpecs { Cpu = "X64", Quality = new XmlGameQuality { Level = 2, UseLowMaterial = 1 } } }
+			};
+			string xml = XmlTools.SaveXml(section);
+			Assert.Contains("xsi:type=\"GameQuality\"", xml);
+			XmlGameQuality quality = Assert.IsType<XmlGameQuality>(((XmlAppSectionDeviceQuality)XmlTools.LoadXmlFromString(xml)).Specs[0].Quality);
+			Assert.Equal(2, quality.Level);
+			Assert.Equal(1, quality.UseLowMaterial);
+
+			XmlAppSectionDeviceQuality unknown = (XmlAppSectionDeviceQuality)XmlTools.LoadXmlFromString(xml.Replace("GameQuality", "NoSuchQuality"));
+			Assert.Equal("X64", unknown.Specs[0].Cpu);
+			Assert.Null(unknown.Specs[0].Quality);
+		}
+
+		[Fact]
+		public void ValidationModeLogsInAsAdminChecksTheStoredRaceAndSendsItsVerdict()
+		{
+			// A qualifying result another player sent on track 1, sun, default mode, without race data.
+			string results = System.IO.Path.Combine(PlayerRun.NewDataDir(), "results.txt");
+			System.IO.File.WriteAllText(results, "bob,1,q:1:0:0,83500\n");
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--admin admin:secret --results \"" + results + "\""))
+			{
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 600", "--set StartMode=ModeGameValidation", serverArgument,
+					"-updateserver http://" + serverArgument.Substring("-server ".Length), "-batchmode -trackname Track1 -weather 0 -gamemode 0 -armed 1 -adminuser admin -adminpass secret");
+				server.Kill();
+				Assert.Contains("login admin: ok", serverLog.Result);
+				Assert.Contains("could not parse racedata '', disqualifying", output);
+				// The verdict went once, and the polls after it found nothing unchecked.
+				Assert.Single(System.Text.RegularExpressions.Regex.Matches(serverLog.Result, "^setcheckedgame$", System.Text.RegularExpressions.RegexOptions.Multiline));
+				Assert.Matches("setcheckedgame\n(.|\n)*getuncheckedgames", serverLog.Result);
 			}
 		}
 	}
