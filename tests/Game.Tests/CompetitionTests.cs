@@ -82,6 +82,28 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 37: the profile shows the player's cup rank and the nation's, asked for once per nickname.
+		[Fact]
+		public void ProfileShowsCupRanksAskedForOncePerNickname()
+		{
+			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
+			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--tournaments " + Calendar() + " --results " + results))
+			{
+				// Registered, the profile shows; Back, and the profile again.
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), AccountTests.OpenSignup + ";" + AccountTests.Register("zed_1", "secret1")
+					+ ";screen;tap 100 728;frames 30;tap 40 40;frames 60;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				// No points yet: behind Anna and Ben, third; the nation (none chosen) has none either: behind 2 and 1.
+				Assert.Contains("\"World cup\"", screens[0]);
+				Assert.Contains("\"Rank 3\"", screens[0]);
+				Assert.Contains("\"Rank 3\"", screens[1]);
+				Assert.Single(Regex.Matches(log.Result, "^playercuprank", RegexOptions.Multiline));
+				Assert.Single(Regex.Matches(log.Result, "^globalcuprank", RegexOptions.Multiline));
+			}
+		}
+
 		// One connection to the server stand-in: one JSON line a message, one answer line per command.
 		private sealed class Wire : IDisposable
 		{
