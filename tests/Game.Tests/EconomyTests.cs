@@ -24,7 +24,7 @@ namespace Game.Tests
 		}
 
 		// From the start: the shop opens; too few coins lead to the coins page; a store purchase is refused;
-		// a coin buy is confirmed and spends coins on the client and the server; the bought pack opens.
+		// coin buys (a pack, the premium track) are confirmed and spend coins on the client and the server; the pack opens.
 		[Fact]
 		public void ShopFromTheStartBuysWithCoinsRefusesTheStoreAndOpensAPack()
 		{
@@ -33,7 +33,8 @@ namespace Game.Tests
 				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
 				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 300;tap 512 420;frames 30;click 580 395;frames 30;screen"
 					+ ";click 512 584;frames 30;screen;click 212 455;frames 30;screen;click 512 584;frames 10"
-					+ ";tap 602 105;frames 30;click 280 395;frames 30;screen;click 360 594;frames 60;screen;click 220 255;frames 60;screen",
+					+ ";tap 602 105;frames 30;click 280 395;frames 30;screen;click 360 594;frames 60;screen"
+					+ ";click 580 395;frames 30;click 360 594;frames 60;screen;click 220 255;frames 60;screen",
 					serverArgument, updateServer);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
@@ -44,10 +45,13 @@ namespace Game.Tests
 				Assert.Contains("Label [242 414 200 40] \"200\"", screens[3]);
 				Assert.Contains("Label [788 24 120 32] \"300\"", screens[4]);
 				Assert.Contains("\"Owned: 1\"", screens[4]);
-				Assert.Contains("You opened Outfit pack", screens[5]);
-				Assert.Contains("\"Owned: 0\"", screens[5]);
+				// The premium track is an item named as the track, bought with coins.
+				Assert.Contains("Label [788 24 120 32] \"50\"", screens[5]);
+				Assert.Contains("You opened Outfit pack", screens[6]);
+				Assert.Contains("\"Owned: 0\"", screens[6]);
 				Assert.DoesNotContain("Exception", output);
 				Assert.Contains("c,300,OutfitPack2,1,", serverLog.Result);
+				Assert.Contains("c,50,OutfitPack2,1,Track3,1,", serverLog.Result);
 				Assert.Contains("virtualpurchase", serverLog.Result);
 			}
 		}
