@@ -141,5 +141,47 @@ namespace Game.Tests
 			Assert.Equal(8, poly.points3D.Count);
 			Assert.False(poly.TryMergeWith(ref far));
 		}
+	
+		private static State BarState(string name)
+		{
+			// The framework tests' application (their static constructor makes it) reads layouts.
+			new FrameworkTests();
+			State state = new GameObject(name).AddComponent<State>();
+			Magic.Gui.Unity.Reader.GuiReader.LoadState(state, "StateMenuMain", null);
+			return state;
+		}
+
+		private static bool BarShown(State state)
+		{
+			return state.RootControl.GetControlById<Magic.Gui.Unity.Controls.Canvas>("CanvasMenuBar").aZw;
+		}
+
+		[Fact]
+		public void OnlyTheNewestMenuBarShowsUnlessAModalOrLastBarHoldsTheScreen()
+		{
+			MenuBarManager bars = new GameObject("bars").AddComponent<MenuBarManager>();
+			bars.a();
+			State first = BarState("first"), second = BarState("second"), modal = BarState("modal"), later = BarState("later");
+			bars.RegisterState(first);
+			bars.RegisterState(second);
+			Assert.False(BarShown(first));
+			Assert.True(BarShown(second));
+			bars.UnregisterState(second);
+			Assert.True(BarShown(first));
+			// A modal bar keeps the bars registered after it hidden; so does a last bar.
+			modal.IsModal = true;
+			bars.RegisterState(modal);
+			bars.RegisterState(later);
+			Assert.True(BarShown(modal));
+			Assert.False(BarShown(later));
+			bars.UnregisterState(modal);
+			bars.UnregisterState(later);
+			bars.UnregisterState(first);
+			first.LastMenuBar = true;
+			bars.RegisterState(first);
+			bars.RegisterState(later);
+			Assert.True(BarShown(first));
+			Assert.False(BarShown(later));
+		}
 	}
 }
