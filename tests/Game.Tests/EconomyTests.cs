@@ -83,6 +83,13 @@ namespace Game.Tests
 			Assert.Equal(coins + 1000, iab.Inventory.GetItems().Get("c"));
 			Assert.Contains(iab.Inventory.GetPurchases(), p => p.ProductId == "coins1000");
 			Assert.Contains(Plugins.NativeHost.Calls, c => c.Plugin == "IabAndroidPlugin" && c.Call == "purchase" && c.Args[0] == "coins1000");
+
+			// A restore asks the store, which restores nothing.
+			int purchases = iab.Inventory.GetPurchases().Count;
+			iab.ResetPlugin();
+			Assert.Contains(Plugins.NativeHost.Calls, c => c.Plugin == "IabAndroidPlugin" && c.Call == "restore");
+			Assert.Equal(purchases, iab.Inventory.GetPurchases().Count);
+			Assert.Equal(coins + 1000, iab.Inventory.GetItems().Get("c"));
 		}
 
 		[Fact]
