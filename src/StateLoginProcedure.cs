@@ -124,8 +124,9 @@ public class StateLoginProcedure
             state_network.AddCommand(new Game2.PlayerCommand());
           }
 
-          // get settings, controls and/or progress
-          if (profile.IsDefaultProfile || profile.Controls.OnlineSaved != false || profile.Settings.OnlineSaved != false)
+          // get settings, controls and/or progress (also when nothing else is queued: an empty batch
+          // would come straight back here)
+          if (profile.IsDefaultProfile || profile.Controls.OnlineSaved != false || profile.Settings.OnlineSaved != false || state_network.IsBatchEmpty())
           {
             state_network.AddCommand(new Data.Models.PropertiesCommand());
           }
