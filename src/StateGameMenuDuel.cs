@@ -94,8 +94,12 @@ public class StateGameMenuDuel : StateGameMenuBar
 	public void OpenOnlineWithState(State state)
 	{
 		pendingState = state;
-		aK<StateMenuOnline>();
+		// The mode selection calls this before the hub is entered: the gate opens with the hub.
+		SetNextState(State.Manager<StateMenuOnline>());
 	}
+
+	/// <summary>Opens the public or friend duel list as the hub's content.</summary>
+	public void A(State state) { ShowContent(state); }
 
 	private void OnBackClicked(Button button)
 	{

@@ -40,7 +40,7 @@ public class StateGameMenuUpdateDuelTracks : State
 					if (values.Count > 0 && values[0].Equals(Property.TRACKLIST.ToString(), StringComparison.CurrentCultureIgnoreCase))
 					{
 						profile.TrackList.OnlineSaved = true;
-						this.Exit();
+						this.Finish();
 					}
 				}
 			}
@@ -138,7 +138,7 @@ public class StateGameMenuUpdateDuelTracks : State
 
 		if (!this.TrackSendToServer())
 		{
-			this.Exit();
+			this.Finish();
 		}
 	}
 }
