@@ -40,7 +40,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NewUserRegistersLogsOutAndLogsInAgainAndAWrongPasswordIsRefused()
+		public void NewUserRegistersLogsOutAndLogsInAgainAWrongPasswordIsRefusedAndTheNextStartLogsIn()
 		{
 			string data = PlayerRun.NewDataDir();
 			using (Process server = StartServer(out string[] args, out Task<string> log))
@@ -50,7 +50,13 @@ namespace Game.Tests
 					+ ";tap 100 305;frames 5;tap 390 474;frames 30;screen"
 					+ ";tap 100 305;frames 5;" + Login("alice_1", "wrongpw") + ";screen"
 					+ ";tap 512 454;frames 3;tap 100 728;frames 5;" + Login("alice_1", "secret1") + ";screen", args);
+				// The next start logs the stored profile in from the main menu, in the background (job 26),
+				// and the nation picked on the profile is kept (job 28).
+				string next = PlayerRun.Play(data, "frames 900;screen;tap 40 40;frames 5;tap 100 385;frames 5;tap 600 295;frames 2;tap 900 728;frames 5", args);
 				server.Kill();
+				Assert.Contains("Label [152 8 300 24] \"alice_1\"", next);
+				Assert.Contains("Location=\"2\"", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+				Assert.Equal(3, Regex.Matches(log.Result, "^login alice_1: ok", RegexOptions.Multiline).Count);
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [72 148 300 32] \"alice_1\"", screens[0]);
 				Assert.Contains("\"Logout\"", screens[0]);
@@ -60,7 +66,7 @@ namespace Game.Tests
 				Assert.DoesNotMatch("(?m)^Exception", output);
 				// The account was made once, and the passwords went as the same hash.
 				Assert.Single(Regex.Matches(log.Result, "^register$", RegexOptions.Multiline));
-				Assert.Matches("login alice_1: ok(.|\n)*login alice_1: wrong(.|\n)*login alice_1: ok", log.Result);
+				Assert.Matches("login alice_1: ok(.|\n)*login alice_1: wrong(.|\n)*login alice_1: ok(.|\n)*login alice_1: ok", log.Result);
 				Assert.Contains("Nickname=\"alice_1\"", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
 			}
 		}
