@@ -177,7 +177,8 @@ public partial class State
 	}
 
 	public void CallState(State state) { AddState(state); }
-	public void AddStateOnEntry(State state) { SetNextState(state); }
+	/// <summary>Enters state as this one's child: now when this one is entered, else on its next entry.</summary>
+	public void AddStateOnEntry(State state) { if (active) AddState(state); else SetNextState(state); }
 
 	/// <summary>Adds a service state as a child, or registers any other object as a service.</summary>
 	public void Add(object node)
@@ -211,15 +212,18 @@ public partial class State
 		}
 	}
 
-	/// <summary>Suspends node (no frame updates) while top covers it, until UnstackNode.</summary>
+	/// <summary>
+	/// Stacks node onto this state beside top (the pause menu's overlay with its resume button):
+	/// node is entered as this state's child until UnstackNode.
+	/// </summary>
 	public void StackNode(State node, State top)
 	{
-		node.stackedOver = top;
+		AddState(node);
 	}
 
 	public void UnstackNode(State node)
 	{
-		node.stackedOver = null;
+		node.Close();
 	}
 
 	internal bool IsSuspended
