@@ -183,5 +183,24 @@ namespace Game.Tests
 			Assert.True(BarShown(first));
 			Assert.False(BarShown(later));
 		}
-	}
+	
+		[Fact]
+		public void ScheduledNotificationsGoToThePushHostOneEntryAnIdAndAreCancelledByPrefix()
+		{
+			new FrameworkTests();
+			State.ar<UserConfigManager>().SelectDefaultUserConfig();
+			PushMessageAndroidManager push = new GameObject("push").AddComponent<PushMessageAndroidManager>();
+			int before = Plugins.NativeHost.Calls.Count;
+			push.ScheduleNotification("saleend1", 60, "ticker", "title", "message");
+			push.ScheduleNotification("newtrack2", 120, "ticker", "title", "message");
+			push.ScheduleNotification("saleend1", 30, "ticker", "title", "again");
+			var config = State.ar<UserConfigManager>().Config;
+			Assert.Equal(new[] { "saleend1", "newtrack2" }, config.ScheduledNotifications.Select(n => n.Id));
+			// The same id keeps its request code.
+			Assert.Equal("PushMessagePlugin.schedule(1,ticker,title,again,30)", Plugins.NativeHost.Calls.Last().ToString());
+			push.CancelNotificationsWithPrefix("sale");
+			Assert.Equal("PushMessagePlugin.cancelSchedule(1,ticker,title,again)", Plugins.NativeHost.Calls.Last().ToString());
+			Assert.Equal(4, Plugins.NativeHost.Calls.Count - before);
+		}
+}
 }
