@@ -315,7 +315,8 @@ public partial class State : Magic.State
 		}
 	}
 	public void AddState(State state) { AddState<State>(state); }
-	public void ShowState(State state) { AddState(state); }
+	/// <summary>Shows the state in this one's place (the level-up screen pops to its unlock overview).</summary>
+	public void ShowState(State state) { SwitchState(state); }
 	public void StartNode(State state) { AddState(state); }
 
 	/// <summary>Enters the state as a modal child: states outside it lose their input.</summary>
