@@ -18,9 +18,19 @@ namespace Game.Tests
 			Assert.Equal("coins=120;items=3", codec.Decode(sealedText));
 			Assert.Equal(string.Empty, codec.Decode(string.Empty));
 
-			// Another player's key cannot read it back.
+			// Another player's key cannot read it back: it fails, or (when the padding happens to
+			// look valid) gives other text.
 			var other = new NicknameCodec("player-8", true);
-			Assert.ThrowsAny<CryptographicException>(() => other.Decode(sealedText));
+			string read;
+			try
+			{
+				read = other.Decode(sealedText);
+			}
+			catch (CryptographicException)
+			{
+				read = null;
+			}
+			Assert.NotEqual("coins=120;items=3", read);
 		}
 
 		[Fact]
