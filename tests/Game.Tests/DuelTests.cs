@@ -16,7 +16,7 @@ namespace Game.Tests
 			{
 				string data = PlayerRun.NewDataDir();
 				PlayerRun.Play(data, AccountTests.OpenSignup + ";" + AccountTests.Register("duelist_1", "secret1"), args);
-				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 2312 540;frames 400;screen"
+				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 2312 540;frames 900;screen"
 					+ ";tap 667 645;frames 20;click 412 225;type duelist_1;frames 2;tap 720 225;frames 10;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
