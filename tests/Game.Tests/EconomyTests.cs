@@ -31,7 +31,7 @@ namespace Game.Tests
 			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
 			{
 				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
-				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 300;tap 512 420;frames 30;click 580 395;frames 30;screen"
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 512 420;frames 30;click 580 395;frames 30;screen"
 					+ ";click 512 584;frames 30;screen;click 212 455;frames 30;screen;click 512 584;frames 10"
 					+ ";tap 602 105;frames 30;click 280 395;frames 30;screen;click 360 594;frames 60;screen"
 					+ ";click 580 395;frames 30;click 360 594;frames 60;screen;click 220 255;frames 60;screen",
