@@ -6,7 +6,8 @@ using i;
 /// "friendduel": accepts (accept) or declines a friend duel challenge. Results when accepted:
 /// 0 = 1 if the duel starts, 1 and 2 = the duel's keys, 3 = the challenger's replay stream,
 /// 4 = the duel's ghost id, 5 = the player's ranking record, 6 = the challenger's ranking record,
-/// 7 = the challenger's time in milliseconds (empty if none).
+/// 7 = the challenger's time in milliseconds (empty if none), 8 = the credit the race is sent with,
+/// 9 = the seconds the duel stays open.
 /// </summary>
 public class DuelChallengeRequest : INetworkRequest
 {
@@ -25,6 +26,10 @@ public class DuelChallengeRequest : INetworkRequest
 	public TournamentInfoRequest.RankingEntry Challenger;
 
 	public int? ChallengerTime;
+
+	public int Credit;
+
+	public int Deadline;
 
 	public DuelChallengeRequest(State state, int friendDuelId, bool accept) : base(state, "friendduel")
 	{
@@ -67,6 +72,8 @@ public class DuelChallengeRequest : INetworkRequest
 		this.ReadResult(7, out time);
 		int value;
 		this.ChallengerTime = int.TryParse(time, out value) ? value : (int?)null;
+		this.ReadResult(8, out this.Credit);
+		this.ReadResult(9, out this.Deadline);
 		return true;
 	}
 

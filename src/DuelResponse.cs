@@ -4,7 +4,8 @@ using i;
 
 /// <summary>
 /// "duel": challenges a friend to a duel on the given duel slot. Results: 0 = the friend duel id,
-/// 1 = the opponent's ranking record, 2 = the opponent's replay stream, 3 = the duel's ghost id.
+/// 1 = the opponent's ranking record, 2 = the opponent's replay stream, 3 = the duel's ghost id,
+/// 4 = the duel slot "track,mode,weather", 5 = the credit the race is sent with, 6 = the seconds the duel stays open.
 /// </summary>
 public class DuelResponse : INetworkRequest
 {
@@ -33,7 +34,7 @@ public class DuelResponse : INetworkRequest
 		return true;
 	}
 
-	/// <summary>The duel the results 0 to 3 describe.</summary>
+	/// <summary>The duel the results 0 to 6 describe.</summary>
 	public static DuelInfo ReadDuel(INetworkRequest request)
 	{
 		DuelInfo duel = new DuelInfo();
@@ -41,6 +42,11 @@ public class DuelResponse : INetworkRequest
 		duel.aUC = GhostRequest.ReadEntry(request, 1);
 		request.ReadResult(2, out duel.ate);
 		request.ReadResult(3, out duel.atc);
+		string slot;
+		request.ReadResult(4, out slot);
+		duel.SetSlot(slot);
+		request.ReadResult(5, out duel.credit);
+		request.ReadResult(6, out duel.turnDeadline);
 		return duel;
 	}
 }

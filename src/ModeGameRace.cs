@@ -276,6 +276,7 @@ public class ModeGameRace : ModeRace
 		if (this.IsDuel && this.Duel != null)
 		{
 			this.SetRaceState(this.Duel.RaceData, this.Duel.Ranking);
+			this.SetCredit(this.Duel.credit, this.Duel.turnDeadline);
 		}
 		// Any non-default game mode replaces the configured weather: snow for extreme ice, sun
 		// otherwise.

@@ -227,6 +227,9 @@ public class StateGameFriendDuel : State
                     CurrentDuel.aUc = createDue.atB;
                     CurrentDuel.aUC = createDue.atb;
                     CurrentDuel.aUC.art = createDue.ata.Value;
+                    CurrentDuel.SetSlot(createDue.aTZ);
+                    CurrentDuel.credit = createDue.Credit;
+                    CurrentDuel.turnDeadline = createDue.Deadline;
 
                     // Clamped at zero so the badge count never goes negative when the counter was
                     // already consumed elsewhere.
@@ -655,6 +658,7 @@ public class StateGameFriendDuel : State
         // Watch mode (o true) and accept mode (p true) are passed on unchanged to the delayed
         // retry below.
         CurrentDuel.atg = o;
+        CurrentDuel.SetPlayers(State.ar<XpManager>().CurrentLevel(), !p);
 
         userConfig.GameMode = (Magic.Game.Common.User.GameMode)CurrentDuel.atE;
         // Race type 10 is the value this screen always sets for a duel race.

@@ -129,18 +129,18 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
         //update dynamically according to mode
         if (oldState is StateGameRaceSummary)
         {
-            GetState<StateGameRaceSummary>().Message = summaryMessage;
-            GetState<StateGameRaceSummary>().MakeModal = false;
+            State.GetState<StateGameRaceSummary>().Message = summaryMessage;
+            State.GetState<StateGameRaceSummary>().MakeModal = false;
             // The first summary shown after Show gets OpenLastSummary false, because
             // mOpenLastSummary starts true. Every later summary gets true, since the flag is
             // cleared on the next line.
-            GetState<StateGameRaceSummary>().OpenLastSummary = !mOpenLastSummary;
+            State.GetState<StateGameRaceSummary>().OpenLastSummary = !mOpenLastSummary;
             mOpenLastSummary = false;
         }
         else if (oldState is StateGameRaceDuelDisplay)
         {
-            GetState<StateGameRaceDuelDisplay>().FriendDuelResult = FriendDuelResult;
-            GetState<StateGameRaceDuelDisplay>().CallbackRevenge = OnButtonActionRevengePressed;
+            State.GetState<StateGameRaceDuelDisplay>().FriendDuelResult = FriendDuelResult;
+            State.GetState<StateGameRaceDuelDisplay>().CallbackRevenge = OnButtonActionRevengePressed;
         }
 
         // Update menu bar data
@@ -151,7 +151,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
         {
             CanvasContent.MVisible = true;
             RadioButtonRanking.SetPressed(true);
-            mContentCanvas = GetState<StateGameRaceRanking>().CanvasRankingRoot;
+            mContentCanvas = State.GetState<StateGameRaceRanking>().CanvasRankingRoot;
         }
         else if (oldState is StateGameRaceSummary)
         {
@@ -160,13 +160,13 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
             {
                 RadioButtonSummary.SetPressed(true);
             }
-            mContentCanvas = GetState<StateGameRaceSummary>().CanvasSummary;
+            mContentCanvas = State.GetState<StateGameRaceSummary>().CanvasSummary;
         }
         else if (oldState is StateGameRaceDuelDisplay)
         {
             CanvasContent.MVisible = true;
             RadioButtonDuelDisplay.SetPressed(true);
-            mContentCanvas = GetState<StateGameRaceDuelDisplay>().CanvasDisplay;
+            mContentCanvas = State.GetState<StateGameRaceDuelDisplay>().CanvasDisplay;
         }
         else
         {
@@ -302,7 +302,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
         ModeGameRace mode = GetState<ModeGameRace>();
         appEdition = GetState<GameArgumentsBase>().Edition;
         GetState<MenuBarManager>().RegisterState(this);
-        mPreviouslyCalledState = GetState<StateTopBar>();
+        mPreviouslyCalledState = State.GetState<StateTopBar>();
         raceMode = mode;
         hud = GetState<Hud>();
         isPublicDuel = raceMode.CurrentRaceType == Magic.Game.Common.User.RaceType.DUEL_PUBLIC;
@@ -599,15 +599,15 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
         // Check if the new state is opened
         if (RadioButtonRanking != null && RadioButtonRanking.MGetPressed())
         {
-            return GetState<StateGameRaceRanking>();
+            return State.GetState<StateGameRaceRanking>();
         }
         else if (RadioButtonDuelDisplay != null && RadioButtonDuelDisplay.MGetPressed())
         {
-            return GetState<StateGameRaceDuelDisplay>();
+            return State.GetState<StateGameRaceDuelDisplay>();
         }
         else
         {
-            return GetState<StateGameRaceSummary>();
+            return State.GetState<StateGameRaceSummary>();
         }
     }
     /// <summary>
@@ -644,7 +644,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
     /// </summary>
     private void OpenRankingAfterWaitFinished()
     {
-        ShowStateScreen(GetState<StateGameRaceRanking>());
+        ShowStateScreen(State.GetState<StateGameRaceRanking>());
     }
 
     /// <summary>
@@ -654,7 +654,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
     {
         if (isPublicDuel || hasFriendDuelResult)
         {
-            ShowStateScreen(GetState<StateGameRaceDuelDisplay>());
+            ShowStateScreen(State.GetState<StateGameRaceDuelDisplay>());
         }
     }
 
@@ -676,8 +676,8 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
             }
 
             // Call summary and set next step
-            GetState<StateGameRaceSummary>().CallbackFinishedAnimation = OnSummaryAnimationFinished;
-            ShowStateScreen(GetState<StateGameRaceSummary>());
+            State.GetState<StateGameRaceSummary>().CallbackFinishedAnimation = OnSummaryAnimationFinished;
+            ShowStateScreen(State.GetState<StateGameRaceSummary>());
         }
     }
 
@@ -842,15 +842,15 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
     /// </summary>
     private void OnRadioButtonDuelDisplayPressed(Magic.Gui.Unity.Controls.Button button)
     {
-        ShowStateScreen(GetState<StateGameRaceDuelDisplay>());
+        ShowStateScreen(State.GetState<StateGameRaceDuelDisplay>());
     }
     private void OnRadioButtonRankingPressed(Magic.Gui.Unity.Controls.Button button)
     {
-        ShowStateScreen(GetState<StateGameRaceRanking>());
+        ShowStateScreen(State.GetState<StateGameRaceRanking>());
     }
     private void OnRadioButtonSummaryPressed(Magic.Gui.Unity.Controls.Button button)
     {
-        ShowStateScreen(GetState<StateGameRaceSummary>());
+        ShowStateScreen(State.GetState<StateGameRaceSummary>());
     }
 
     #endregion

@@ -63,6 +63,7 @@ public class StateGameRaceSendDuel : State
             if (answerDataNewSend != null)
             {
                 GetState<ModeGameRace>().Duel.IsWon = answerDataNewSend.Accepted;
+                GetState<ModeGameRace>().Duel.shouldShowDuelResult = true;
                 // The broadcast reaches StateGameRaceFinishedDuel.ProcessObject. Without
                 // hasFriendResult set, it does not change the friend result state.
                 ControlNode.Broadcast(new DuelMessage
@@ -82,6 +83,7 @@ public class StateGameRaceSendDuel : State
                 if (answerDataResultSend.Result != null)
                 {
                     GetState<ModeGameRace>().Duel.IsWon = answerDataResultSend.Result.Won;
+                    GetState<ModeGameRace>().Duel.shouldShowDuelResult = true;
                     ControlNode.Broadcast(new DuelMessage
                     {
                         hasFriendResult = true,
@@ -148,7 +150,7 @@ public class StateGameRaceSendDuel : State
             Api.Requests.SendDuelRequest commandSend = new Api.Requests.SendDuelRequest(this,
                 data.UserNickname, record.Credit, record.CreateSerializedString(), reward);
 
-            GetState<StateNetworkTransfer>().AddCommand(commandSend);
+            State.GetState<StateNetworkTransfer>().AddCommand(commandSend);
 
             // Get new duel data
             XmlGameEdition edition = (XmlGameEdition)GetState<GameArgumentsBase>().Edition;
@@ -162,7 +164,7 @@ public class StateGameRaceSendDuel : State
             Data.Models.RankingData command = new Data.Models.RankingData(
                 this, mode.GetMaxGhostCount(), target);
             // Get number of games
-            GetState<StateNetworkTransfer>().AddCommand(command);
+            State.GetState<StateNetworkTransfer>().AddCommand(command);
         }
         else
         {
@@ -174,10 +176,10 @@ public class StateGameRaceSendDuel : State
             Api.Requests.SendFriendDuelRequest commandSend = new Api.Requests.SendFriendDuelRequest(this,
                 data.UserNickname, record.Credit, record.CreateSerializedString(), reward, false);
 
-            GetState<StateNetworkTransfer>().AddCommand(commandSend);
+            State.GetState<StateNetworkTransfer>().AddCommand(commandSend);
         }
 
-        GetState<StateNetworkTransfer>().AddCommand(new Api.Requests.GetInvitationCountRequest(this));
+        State.GetState<StateNetworkTransfer>().AddCommand(new Api.Requests.GetInvitationCountRequest(this));
     }
     #endregion
 

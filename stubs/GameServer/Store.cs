@@ -974,14 +974,20 @@ internal sealed partial class Store
 		this.NewDuel(c, other, slot);
 	}
 
-	/// <summary>Results: the duel id, the opponent's record and best race on that slot's qualifying, its game id.</summary>
+	/// <summary>Results: the duel id, the opponent's record and best race on that slot's qualifying, its game id, the slot, a credit and the seconds the duel stays open.</summary>
 	private void NewDuel(Call c, Player other, int[] slot)
 	{
 		FriendDuel duel = new FriendDuel { Id = ++this.nextId, Challenger = c.Player, Challenged = other, Track = slot[0], Mode = slot[1], Weather = slot[2], Since = Store.Now };
 		this.duels.Add(duel);
 		List<Result> ranking = this.Ranking("q:" + slot[0] + ":" + slot[2] + ":" + slot[1]);
 		Result best = Store.Own(ranking, other);
-		c.Add(duel.Id, best != null ? Store.Record(ranking, best) : Store.Record(other, 0, string.Empty, 0, 0), best == null ? string.Empty : best.Race, best == null ? string.Empty : best.GameId.ToString(CultureInfo.InvariantCulture));
+		c.Add(duel.Id, best != null ? Store.Record(ranking, best) : Store.Record(other, 0, string.Empty, 0, 0), best == null ? string.Empty : best.Race, best == null ? string.Empty : best.GameId.ToString(CultureInfo.InvariantCulture), string.Join(",", slot), ++this.nextId, Store.SecondsLeft(duel));
+	}
+
+	/// <summary>The seconds until a duel runs out (three days after it was made).</summary>
+	private static long SecondsLeft(FriendDuel d)
+	{
+		return Math.Max(0, (d.Since + 3 * Store.Day - Store.Now) / 1000);
 	}
 
 	private FriendDuel DuelOf(Call c)
@@ -1014,7 +1020,7 @@ internal sealed partial class Store
 		}
 		duel.State = FriendDuel.Accepted;
 		c.Add(1, duel.Id, duel.Track + "," + duel.Mode + "," + duel.Weather, duel.ChallengerRace, duel.Id);
-		c.Add(Store.Record(c.Player, duel.Since, string.Empty, 0, 0), Store.Record(duel.Challenger, duel.Since, string.Empty, duel.ChallengerTime, 0), duel.ChallengerTime);
+		c.Add(Store.Record(c.Player, duel.Since, string.Empty, 0, 0), Store.Record(duel.Challenger, duel.Since, string.Empty, duel.ChallengerTime, 0), duel.ChallengerTime, ++this.nextId, Store.SecondsLeft(duel));
 	}
 
 	/// <summary>
@@ -1070,8 +1076,7 @@ internal sealed partial class Store
 		foreach (FriendDuel d in this.duels.Where(d => Store.Open(d) && (d.Challenger == c.Player || (d.Challenged == c.Player && d.State != FriendDuel.Created))))
 		{
 			Player other = d.Challenger == c.Player ? d.Challenged : d.Challenger;
-			long deadline = Math.Max(0, (d.Since + 3 * Store.Day - Store.Now) / 1000);
-			records.Add(string.Format(CultureInfo.InvariantCulture, "({0},{1},{2},{3},{4},{5},{6},{7},{8},{9})", d.Id, d.Challenger.Nick, d.Challenged.Nick, deadline, d.Challenger == c.Player ? 0 : 1, d.State, c.Player.Friends.Contains(other.Nick) ? 1 : 0, new[] { "CREATED", "WAITING", "ACCEPTED" }[d.State], this.Wins(d.Challenger, d.Challenged), this.Wins(d.Challenged, d.Challenger)));
+			records.Add(string.Format(CultureInfo.InvariantCulture, "({0},{1},{2},{3},{4},{5},{6},{7},{8},{9})", d.Id, d.Challenger.Nick, d.Challenged.Nick, Store.SecondsLeft(d), d.Challenger == c.Player ? 0 : 1, d.State, c.Player.Friends.Contains(other.Nick) ? 1 : 0, new[] { "CREATED", "WAITING", "ACCEPTED" }[d.State], this.Wins(d.Challenger, d.Challenged), this.Wins(d.Challenged, d.Challenger)));
 		}
 		if (records.Count > 0)
 		{

@@ -123,6 +123,7 @@ namespace Api.Requests
 				this.Status = array[7];
 				this.pool = Convert.ToInt32(array[8]);
 				this.myWins = Convert.ToInt32(array[9]);
+				this.Launched = this.state == 2;
 				return true;
 			}
 		}

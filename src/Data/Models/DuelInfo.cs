@@ -28,6 +28,7 @@ namespace Data.Models
 		public int role;
 		public int state;
 		public int turnDeadline;
+		public int credit;
 		public bool isFriend;
 		public int myWins;
 		public int aUB;
@@ -67,6 +68,36 @@ namespace Data.Models
 
 		/// <summary>The id the result is sent under: the pool of a public duel, else the friend duel.</summary>
 		public int UserNickname => this is DuelInfo2 ? pool : friendDuelId;
+
+		/// <summary>
+		/// The sides the duel screens show: player one the local player (aUc, at the given level, with
+		/// the wins aUb), player two the opponent (aUC, its level, the wins aUB, its time to beat).
+		/// </summary>
+		public void SetPlayers(int level, bool challenger)
+		{
+			m_playerOne.displayName = aUc.arr;
+			m_playerOne.level = level;
+			m_playerOne.winsCount = myWins;
+			m_playerTwo.displayName = aUC.arr;
+			m_playerTwo.level = aUC.arV;
+			m_playerTwo.winsCount = aUB;
+			Player2Profile = aUC;
+			CompetitionData.UserName = aUC.arr;
+			CompetitionData.CompetitionTimeMs = aUC.art;
+			amIPlayerOne = challenger;
+		}
+
+		/// <summary>Track, mode and weather from a duel slot "track,mode,weather"; unchanged when it is not one.</summary>
+		public void SetSlot(string slot)
+		{
+			DuelEntry entry = new DuelEntry();
+			if (entry.TryParse(slot))
+			{
+				atf = entry.TrackId;
+				atE = (int)entry.Mode;
+				atG = (int)entry.Weather;
+			}
+		}
 
 		/// <summary>The opponent's race, read from the ghost string (null when there is none).</summary>
 		public RaceGameData RaceData

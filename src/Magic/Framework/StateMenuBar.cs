@@ -292,6 +292,7 @@ public class StateMenuBar : State
 
 	public override void OnExit()
 	{
+		Hide();
 		RestoreTopBar();
 		ClearPages();
 		base.OnExit();
@@ -303,6 +304,7 @@ public class StateMenuBar : State
 		RefreshLayout();
 		LayoutPages();
 		RefreshMenuButtons();
+		Show();
 	}
 
 	protected override void OnLateEnable()
@@ -328,6 +330,7 @@ public class StateMenuBar : State
 
 	// ---- hooks -------------------------------------------------------------------------------
 
+	/// <summary>The state is shown (on entering, and when its hidden menu bar comes back) and hidden (on leaving, and with its menu bar).</summary>
 	public virtual void Show() { }
 	public virtual void Hide() { }
 	public virtual void OnHideMenu() { }
