@@ -1054,6 +1054,7 @@ internal sealed partial class Store
 		duel.State = FriendDuel.Finished;
 		duel.Winner = !c.Flag("surrender") && time > 0 && time < duel.ChallengerTime ? duel.Challenged : duel.Challenger;
 		bool won = duel.Winner == c.Player;
+		Console.WriteLine("duel " + duel.Id + ": " + duel.Winner.Nick + " wins");
 		c.Add(won ? 1 : 0, duel.ChallengerRace, this.Wins(c.Player, duel.Challenger), won ? 1 : 0);
 	}
 

@@ -1,12 +1,20 @@
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Threading.Tasks;
+using Api.Requests;
+using Caching;
+using Data.Models;
+using Magic.Game.Common.User;
 using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 46-50: the duel hub, the friend duel list and a new challenge, run from the player's start with the server stand-in.
+	// Jobs 46-53: the duel hub, the friend duel list, a new challenge and the duel race, run from the player's start with the server stand-in.
 	public class DuelTests
 	{
+		private const string DevFlags = "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>";
+
 		// Play, then the "Friend Duel" card's Play button: the hub opens the online gate, syncs the duel tracks and lists the friend duels;
 		// Players asks for a nickname, and the player's own is refused.
 		[Fact]
@@ -26,6 +34,74 @@ namespace Game.Tests
 				Assert.Matches("setproperty(.|\n)*getfriendduels(.|\n)*friendgroup", log.Result);
 				Assert.DoesNotContain("searchplayers", log.Result);
 			}
+		}
+
+		// A challenges B on the first track card and races it; B accepts from its friend duel list and races the same track:
+		// the server settles the duel from the two stored times (a tie goes to the challenger).
+		[Fact]
+		public void AChallengeIsRacedByBothPlayersAndTheServerNamesTheWinner()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string a = PlayerRun.NewDataDir(), b = PlayerRun.NewDataDir();
+				File.WriteAllText(Path.Combine(a, "ApplicationSettings.xml"), DevFlags);
+				File.WriteAllText(Path.Combine(b, "ApplicationSettings.xml"), DevFlags);
+				string hub = "frames 900;tap 512 290;frames 30;tap 2312 540;frames 900";
+				Task registerA = Task.Run(() => PlayerRun.Play(a, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("racer_a", "secret1"), args));
+				PlayerRun.Play(b, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("racer_b", "secret2"), args);
+				PlayerRun.Play(b, hub, args);
+				registerA.Wait();
+				string race = ";tap 512 350;frames 300;key Space;frames 1200;screen";
+				string challenger = PlayerRun.Play(a, hub + ";tap 667 645;frames 20;click 412 225;type racer_b;frames 2;tap 720 225;frames 900;screen"
+					+ ";tap 257 525;frames 900;screen" + race, args);
+				string challenged = PlayerRun.Play(b, hub + ";tap 552 140;frames 900;screen" + race, args);
+				server.Kill();
+				string[] screens = challenger.Split("ok screen");
+				Assert.Contains("Label [57 110 400 40] \"Track1, DEFAULT\"", screens[0]);
+				Assert.Contains("Button [362 300 300 100] \"Start duel\"", screens[1]);
+				Assert.Contains("Label [612 100 300 40] \"racer_b\"", screens[1]);
+				Assert.Contains("now racer_b races it.", screens[2]);
+				Assert.Contains("Label [612 100 300 40] \"racer_a\"", challenged.Split("ok screen")[0]);
+				Assert.Matches("acceptduel(.|\n)*sendfriendduel(.|\n)*friendduel\n(.|\n)*duel \\d+: racer_a wins\nsendfriendduel", log.Result);
+			}
+		}
+
+		// Job 52's winner rule: a time race (the default mode) goes to the lower time, a points mode to the higher score,
+		// and a player without a result loses to one with a result.
+		[Theory]
+		[InlineData(GameMode.DEFAULT, 41000, 42000, true)]
+		[InlineData(GameMode.DEFAULT, 42000, 41000, false)]
+		[InlineData(GameMode.DEFAULT, 42000, 0, true)]
+		[InlineData(GameMode.MINIMODE_TIMEATTACK, 900, 700, true)]
+		[InlineData(GameMode.MINIMODE_TIMEATTACK, 700, 900, false)]
+		public void AReplayNamesTheWinnerByTheModesRule(GameMode mode, int first, int second, bool firstWins)
+		{
+			DuelReplay replay = new DuelReplay { GameMode = (int)mode, Scores = new DuelPairData { Player1 = Score(first), Player2 = Score(second) } };
+			Assert.Equal(firstWins, replay.HasPlayer1Won());
+			Assert.False(new DuelReplay().HasPlayer1Won());
+		}
+
+		private static DuelPlayerData Score(int value)
+		{
+			return new DuelPlayerData { Badge = new KeyValuePair<string, int>("time_ms", value) };
+		}
+
+		// A friend duel line: id, challenger, challenged, seconds left, role, state, friend flag, status and both wins; an accepted one is launched.
+		[Fact]
+		public void AFriendDuelLineIsReadAndAnAcceptedDuelCountsAsLaunched()
+		{
+			GetFriendDuelsRequest.FriendDuelEntry waiting = new GetFriendDuelsRequest.FriendDuelEntry();
+			Assert.True(waiting.Parse("(1001,racer_a,racer_b,259200,1,1,0,WAITING,2,3)"));
+			Assert.Equal(1001, waiting.atF);
+			Assert.Equal("racer_a", waiting.Opponent);
+			Assert.Equal("racer_b", waiting.OpponentName);
+			Assert.Equal(259200, waiting.turnDeadline);
+			Assert.False(waiting.isFriend);
+			Assert.False(waiting.Launched);
+			GetFriendDuelsRequest.FriendDuelEntry accepted = new GetFriendDuelsRequest.FriendDuelEntry();
+			accepted.Parse("(1002,racer_a,racer_b,100,1,2,1,ACCEPTED,0,0)");
+			Assert.True(accepted.Launched);
+			Assert.True(accepted.atI);
 		}
 	}
 }
