@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using AchievementsAndAds;
 using Game2;
 using Ghosts;
@@ -12,6 +14,39 @@ namespace Game.Tests
 	// Jobs 54-66: the rules the race rests on (replays, ski settings, times, gates), through the game's own code.
 	public class RacingTests
 	{
+		// The local track calendar (the runtime flags DevMode and DevModeUseLocalTrackActivationXml), for the track lists.
+		internal static string DataWithLocalCalendar()
+		{
+			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+			return data;
+		}
+
+		// Jobs 54, 55, 59, 60, 63 and 65 from the start: Practice, Track1's Start, the start menu's Start, Space; paused
+		// on the way and resumed, the race ends in the time the physics gives, then the summary, the training ranking
+		// and the replay of the run.
+		[Fact]
+		public void APracticeRaceFromTheStartPausesFinishesRanksAndReplays()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string output = PlayerRun.Play(DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300"
+					+ ";tap 512 350;frames 300;key Space;frames 200;key Escape;frames 60;screen;tap 512 120;frames 60;screen;frames 640;screen;frames 120"
+					+ ";tap 512 640;frames 30;tap 717 100;frames 60;screen;tap 592 728;frames 300;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("\"Resume\"", screens[0]);
+				Assert.DoesNotContain("\"Resume\"", screens[1]);
+				Assert.Contains("\"New training best!\"", screens[2]);
+				Assert.Contains("Label [132 190 370 36] \"0:18.414\"", screens[2]);
+				Assert.Contains("\"Training Track1\"", screens[3]);
+				Assert.Matches("\"Guest\"\\s+Label [^\\n]*\\s+Label \\[692 200 200 36\\] \"0:18.414\"", screens[3]);
+				// The replay runs the recorded keys at the replay speed shown.
+				Assert.Contains("\"1x\"", screens[4]);
+				Assert.DoesNotMatch("(?m)^Exception", output);
+			}
+		}
+
 		private static KeyEventStream Keys(params int[] frameKeyValue)
 		{
 			KeyEventStream keys = new KeyEventStream();
