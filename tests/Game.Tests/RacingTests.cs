@@ -47,6 +47,24 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 62 from the start: Track3, bought for 250 of the starting coins, is a parallel track, raced once a lane; after
+		// the first round the round-finished screen shows its time, Next round races the second lane, the race time is both.
+		[Fact]
+		public void AParallelTrackIsRacedOnceALaneWithTheRoundFinishedScreenBetween()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string output = PlayerRun.Play(DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap 792 585;frames 60;tap 362 594"
+					+ ";frames 300;tap -108 585;frames 300;tap 512 350;frames 300;key Space;frames 900;screen;tap 512 420;frames 1200;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [312 250 400 40] \"0:18.414\"", screens[0]);
+				Assert.Contains("\"Next round\"", screens[0]);
+				Assert.Contains("\"Training Track3\"", screens[1]);
+				Assert.Contains("Label [692 200 200 36] \"0:36.828\"", screens[1]);
+			}
+		}
+
 		private static KeyEventStream Keys(params int[] frameKeyValue)
 		{
 			KeyEventStream keys = new KeyEventStream();
