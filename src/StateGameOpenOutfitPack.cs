@@ -509,7 +509,8 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
 
     private void OnOkClicked(Magic.Gui.Unity.Controls.Button aButton)
     {
-        this.ClearPages();
+        // Closing clears the pages (OnExit); cleared alone, the screen would stay with every button dead.
+        this.Close();
     }
 
     private void OnOpenMoreClicked(Magic.Gui.Unity.Controls.Button aButton)

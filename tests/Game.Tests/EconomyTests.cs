@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using BuildConfiguration;
@@ -24,18 +26,16 @@ namespace Game.Tests
 		}
 
 		// From the start: the shop opens; too few coins lead to the coins page; a store purchase is refused;
-		// coin buys (a pack, the premium track) are confirmed and spend coins on the client and the server; the pack opens.
+		// a pack bought with coins spends them on the client and the server; it opens, and OK goes back to the shop.
 		[Fact]
 		public void ShopFromTheStartBuysWithCoinsRefusesTheStoreAndOpensAPack()
 		{
-			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> serverLog))
 			{
-				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
 				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 512 420;frames 30;click 580 395;frames 30;screen"
 					+ ";click 512 584;frames 30;screen;click 212 455;frames 30;screen;click 512 584;frames 10"
 					+ ";tap 602 105;frames 30;click 280 395;frames 30;screen;click 360 594;frames 60;screen"
-					+ ";click 580 395;frames 30;click 360 594;frames 60;screen;click 220 255;frames 60;screen",
-					serverArgument, updateServer);
+					+ ";click 220 255;frames 60;screen;click 512 640;frames 30;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [372 370 130 40] \"960\"", screens[0]);
@@ -45,14 +45,32 @@ namespace Game.Tests
 				Assert.Contains("Label [242 414 200 40] \"200\"", screens[3]);
 				Assert.Contains("Label [788 24 120 32] \"300\"", screens[4]);
 				Assert.Contains("\"Owned: 1\"", screens[4]);
-				// The premium track is an item named as the track, bought with coins.
-				Assert.Contains("Label [788 24 120 32] \"50\"", screens[5]);
-				Assert.Contains("You opened Outfit pack", screens[6]);
+				Assert.Contains("You opened Outfit pack", screens[5]);
+				Assert.DoesNotContain("You opened Outfit pack", screens[6]);
 				Assert.Contains("\"Owned: 0\"", screens[6]);
+				// Page two of the items (one page, 900, along): its first card where the first page's is.
+				Assert.Contains("Label [972 275 280 30] \"Early-access track\"", screens[6]);
 				Assert.DoesNotContain("Exception", output);
 				Assert.Contains("c,300,OutfitPack2,1,", serverLog.Result);
-				Assert.Contains("c,50,OutfitPack2,1,Track3,1,", serverLog.Result);
 				Assert.Contains("virtualpurchase", serverLog.Result);
+			}
+		}
+
+		// Job 79 from the track list (local calendar): the locked premium track's Buy asks, and a yes buys it with coins.
+		[Fact]
+		public void APremiumTrackIsBoughtWithCoinsFromTheTrackList()
+		{
+			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> serverLog))
+			{
+				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 1112 540;frames 150;tap 792 585;frames 30;screen;tap 362 594;frames 150;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("\"Premium track\"", screens[0]);
+				Assert.Contains("Label [242 414 200 40] \"250\"", screens[0]);
+				Assert.Contains("Label [788 24 120 32] \"250\"", screens[1]);
+				Assert.Contains("c,250,Track1,1,Track2,1,Track3,1,", serverLog.Result);
 			}
 		}
 
@@ -90,6 +108,54 @@ namespace Game.Tests
 			Assert.Contains(Plugins.NativeHost.Calls, c => c.Plugin == "IabAndroidPlugin" && c.Call == "restore");
 			Assert.Equal(purchases, iab.Inventory.GetPurchases().Count);
 			Assert.Equal(coins + 1000, iab.Inventory.GetItems().Get("c"));
+		}
+
+		// Job 78's draw: the pack's "items" count of unowned outfits, none twice; what is missing comes as coins,
+		// the pack's price split over its items (200 / 2 = 100 each).
+		[Fact]
+		public void AnOutfitPackDrawsUnownedOutfitsOnceAndTopsUpWithCoins()
+		{
+			State.ar<ProfileManager>().SelectDefaultProfile();
+			IabAndroidManager iab = State.ar<IabAndroidManager>();
+			iab.Setup();
+			iab.Initialize();
+			EconomyManager economy = State.ar<EconomyManager>();
+			bool handled = false;
+			economy.HandleMessage(new LiveAssetManager.ArchiveLoadedMessage(), ref handled);
+			State.ar<GameArgumentsBase>().Edition = AppConfigStore.GetSection<XmlAppSectionEditions>().Editions[0];
+			State.ar<UserConfigManager>().SelectDefaultUserConfig();
+			State.ar<UserConfigManager>().Config.Language = "en";
+			Game2.InAppInventory inventory = iab.Inventory;
+			string[] outfits = AppConfigStore.GetSection<XmlInAppBilling>().GetItems().FindAll(it => it.HasParameter("avatar")).ConvertAll(it => it.Id).ToArray();
+			Assert.Equal(4, outfits.Length);
+			foreach (string outfit in outfits)
+			{
+				inventory.ConsumeItem(outfit, inventory.GetItems().Get(outfit));
+			}
+			inventory.TransferItem("c", 0, "OutfitPack2", 3, false);
+
+			StateGameOpenOutfitPack pack = State.ar<StateGameOpenOutfitPack>();
+			typeof(StateGameOpenOutfitPack).GetField("Economy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pack, economy);
+			typeof(StateGameOpenOutfitPack).GetField("Billing", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pack, iab);
+			// The framework tests' application (their static constructor makes it) reads layouts.
+			new FrameworkTests();
+			Magic.Gui.Unity.Reader.GuiReader.LoadState(pack, "StateGameOpenOutfitPack", null);
+			int coins = inventory.GetItems().Get("c");
+			Func<int> open = delegate
+			{
+				pack.SetSelectedItem(AppConfigStore.GetSection<XmlInAppBilling>().GetItems().Find(it => it.Id == "OutfitPack2"));
+				typeof(StateGameOpenOutfitPack).GetMethod("PurchaseSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pack, null);
+				return outfits.Count(inventory.HasItem);
+			};
+			Assert.Equal(2, open());
+			Assert.Equal(coins, inventory.GetItems().Get("c"));
+			// One outfit left: it comes with 100 coins; then only coins.
+			inventory.TransferItem("c", 0, outfits.First(it => !inventory.HasItem(it)), 1, false);
+			Assert.Equal(4, open());
+			Assert.Equal(coins + 100, inventory.GetItems().Get("c"));
+			Assert.Equal(4, open());
+			Assert.Equal(coins + 300, inventory.GetItems().Get("c"));
+			Assert.Equal(0, inventory.GetItems().Get("OutfitPack2"));
 		}
 
 		[Fact]

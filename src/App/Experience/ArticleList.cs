@@ -107,14 +107,14 @@ namespace App.Experience
 
 		public void SetScale(int page)
 		{
-			// Content width becomes one page width times the page count, then each article canvas
-			// is offset by its own width times its index.
+			// The page sits one page width times its index along; each article canvas (placed within
+			// the page) is offset by its own width times its index.
 			float width = contentCanvas.m().width * page;
 			contentCanvas.C(width);
 			for (int i = 0; i < articleCanvases.Count; i++)
 			{
 				Canvas canvas = articleCanvases[i];
-				canvas.C(contentCanvas.m().x + canvas.m().width * i);
+				canvas.C(canvas.m().width * i);
 			}
 		}
 
