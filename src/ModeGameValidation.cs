@@ -276,8 +276,9 @@ public partial class ModeGameValidation : ModeValidation
 	{
 		base.SendLogin();
 		// A transfer still running (the start's edition command) would drop a login asked for now
-		// when it ends, so the login waits until it is done.
-		loginDeferred = ((ControlNode)State.ar<StateNetworkTransfer>()).au();
+		// when it ends, so the login waits until it is done; the first race is replayed on the loaded
+		// track and skier, so it also waits for the loading.
+		loginDeferred = ((ControlNode)State.ar<StateNetworkTransfer>()).au() || ((ControlNode)State.ar<StateLoading>()).au();
 		if (loginDeferred)
 		{
 			return;
@@ -291,7 +292,7 @@ public partial class ModeGameValidation : ModeValidation
 
 	public override void UpdateOrdered()
 	{
-		if (loginDeferred && !((ControlNode)State.ar<StateNetworkTransfer>()).au())
+		if (loginDeferred && !((ControlNode)State.ar<StateNetworkTransfer>()).au() && !((ControlNode)State.ar<StateLoading>()).au())
 		{
 			SendLogin();
 		}

@@ -24,10 +24,10 @@ public class StateInitPushMessage : State
 
     #region State methods
 
-    public override void OnNodeAdded(ControlNode node)
+    public override void OnTransferCompleted(ControlNode node)
     {
-        base.OnNodeAdded(node);
-        // The transfer state added by TokenSuccessReceived closes this state when it is added.
+        base.OnTransferCompleted(node);
+        // The transfer state added by TokenSuccessReceived closes this state once it has its answer.
         var stateMultiMessage = node as StateNetworkTransferShop;
         if (stateMultiMessage != null)
         {

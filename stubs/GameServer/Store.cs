@@ -677,6 +677,7 @@ internal sealed partial class Store
 		result.Checked = true;
 		result.Disqualified = c.Int("rank") == -1;
 		result.Comment = c.Str("comment");
+		Console.WriteLine("checked game " + result.GameId + " of " + result.Player.Nick + ": rank " + c.Int("rank"));
 	}
 
 	// ---- tournaments -----------------------------------------------------------------------------
