@@ -46,10 +46,12 @@ namespace Game.Tests
 		[Fact]
 		public void RunCheckChecksTheServersThenItsScriptedStepsDriveTheMenus()
 		{
-			string output = PlayWithServer("frames 700", PlayerRun.NewDataDir(), "-runcheck");
+			string output = PlayWithServer("frames 1500", PlayerRun.NewDataDir(), "-runcheck");
 			Assert.True(output.Contains("RunCheck step 1 done: No State found: check server availability"), output);
 			Assert.Contains("RunCheck step 12 done: IabManager: add whm to inventory", output);
-			Assert.Contains("RunCheck step 13 done: StateGameMenuMain: clicking settings button", output);
+			// The options screen's buttons, then back to the main menu.
+			Assert.Contains("RunCheck step 20 done: StateGameOptions: clicking vibration button", output);
+			Assert.Contains("RunCheck step 25 done: StateGameMenuMain: clicking back button, back to main menu", output);
 		}
 
 		private sealed class NeverDone : Testing.TestAction
