@@ -12,6 +12,18 @@ public partial class StateGameAvatar
 		InAppItems = new List<XmlInAppItem>(Economy.AvailableAvatarItems);
 	}
 
+	/// <summary>After an item is bought with coins (OnPurchaseRequested), its lock goes and OK replaces Buy.</summary>
+	public override void OnChildResult(ControlNode controlNode)
+	{
+		base.OnChildResult(controlNode);
+		StateGameBuyVirtualItem buy = controlNode as StateGameBuyVirtualItem;
+		if (buy != null && buy.Success && SelectedItem != null)
+		{
+			RefreshAllItems();
+			UpdateConfirmButtons(true, SelectedItem.InAppItem != null);
+		}
+	}
+
 	/// <summary>Releases the assets (textures, models) this state loaded.</summary>
 	protected void aG()
 	{

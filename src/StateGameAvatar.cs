@@ -1794,6 +1794,8 @@ public partial class StateGameAvatar : State
 
 	protected virtual void OnPurchaseRequested()
 	{
+		State.ar<StateGameBuyVirtualItem>().Item = SelectedItem.InAppItem;
+		this.aK<StateGameBuyVirtualItem>();
 	}
 
 	protected void RandomizeAvatar()

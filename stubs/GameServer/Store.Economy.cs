@@ -100,9 +100,14 @@ internal sealed partial class Store
 		Store.Log(c, inventory);
 	}
 
-	/// <summary>A coin buy: the source items are taken (refused when too few are held), the bought ones added.</summary>
+	/// <summary>A coin buy: the source items are taken (refused when too few are held), the bought ones added.
+	/// A transfer sent again (same installation and timestamp: the client keeps it until its inventory is next saved) counts once.</summary>
 	public void VirtualPurchase(Call c)
 	{
+		if (this.purchases.Any(p => p["kind"] == "virtualpurchase" && p["installationid"] == c.Str("installationid") && p["timestamp"] == c.Str("timestamp")))
+		{
+			return;
+		}
 		Inventory inventory = this.InventoryOf(c);
 		int cost = c.Int("sourcequantity");
 		if (cost > 0 && inventory.Get(c.Str("sourceitem")) < cost)

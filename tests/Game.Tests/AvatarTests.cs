@@ -9,7 +9,7 @@ namespace Game.Tests
 	public class AvatarTests
 	{
 		// Top bar Avatar button, the editor's feature buttons, its OK button.
-		private const string OpenEditor = "frames 600;tap 110 40;frames 30";
+		private const string OpenEditor = "frames 900;tap 110 40;frames 30";
 		private const string Ok = "tap 400 630;frames 5";
 
 		[Fact]
@@ -28,11 +28,18 @@ namespace Game.Tests
 				Assert.Contains("PlayerModel:1,", profiles);
 				Assert.Contains("StartingNumber:4,", profiles);
 
-				string second = PlayerRun.Play(data, OpenEditor + ";screen;tap 90 140;frames 3;screen", serverArgument, updateServer);
+				// Then the locked red helmet: Buy, the shop's confirm, Buy; the lock goes, OK keeps it.
+				string second = PlayerRun.Play(data, OpenEditor + ";screen;tap 90 140;frames 3;screen;" + Ok + ";tap 90 240;frames 30;tap 196 156;frames 10"
+					+ ";tap 410 630;frames 30;click 362 594;frames 90;screen;" + Ok, serverArgument, updateServer);
 				server.Kill();
 				Assert.DoesNotContain("Exception", second);
 				Assert.Contains("Label [386 100 40 24] \"4\"", second);
 				Assert.Contains("\"(*) Female\"", second);
+				string bought = second.Split("ok screen")[2];
+				Assert.Contains("Label [788 24 120 32] \"350\"", bought);
+				Assert.Contains("Button [336 600 150 60] \"OK\"", bought);
+				Assert.Contains("Helmet:1,", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+				Assert.Contains("c,350,HlmRed,1,", serverLog.Result);
 			}
 		}
 	}
