@@ -10,7 +10,7 @@ namespace Game.Tests
 	public class AccountTests
 	{
 		// From the main menu: Profile, then Login on the profile, then the sign-up chooser.
-		internal const string OpenSignup = "frames 450;tap 40 40;frames 5;tap 100 305;frames 5";
+		internal const string OpenSignup = "frames 900;tap 40 40;frames 5;tap 100 305;frames 5";
 
 		// Register on the chooser: accept the terms, fill the desktop form, send it.
 		internal static string Register(string nick, string password)
