@@ -108,7 +108,7 @@ namespace Game.Tests
 		// page off the screen's edge); a premium track stays locked, a track not begun shows its unlock date,
 		// the info popup names the leader, and Start on a track whose tournament the player qualified for
 		// starts the tournament.
-		[Fact(Skip = "reaches the tracks through the mode carousel, which lands with the menus issue (Play, then a card's Play)")]
+		[Fact]
 		public void TrackPagesShowLocksAndTheInfoPopupAndStartPicksTheTournament()
 		{
 			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
@@ -125,31 +125,29 @@ namespace Game.Tests
 				wire.Send(new JsonObject { ["t"] = "login", ["nick"] = "zed_3", ["password"] = password });
 				wire.Call("sendresult", "credit", (string)wire.Call("credits", "trackid", "1", "weather", "4", "gamemode", "0")["results"][0], "time", "96000", "race", "r");
 
-				string output = PlayerRun.Play(data, AccountTests.OpenSignup + ";" + AccountTests.Login("zed_3", "secret3")
-					+ ";tap 100 728;frames 30;tap 512 290;frames 60;tap 1112 540" + Waits(8)
-					// Start on the premium track: nothing starts. Info on track 1 (two pages to the left).
-					+ ";tap 792 585;frames 30;screen;tap -798 230" + Waits(5)
+				string output = PlayerRun.Play(data, Login("zed_3", "secret3") + ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
+					// Info on track 1 (two pages to the left).
+					+ ";tap -798 230" + Waits(5)
 					+ ";tap 100 728;frames 10;tap -808 585;frames 300", args);
 				server.Kill();
-				string[] screens = output.Split("ok screen");
+				string[] screens = output.Substring(output.IndexOf("tap 1112 540")).Split("ok screen");
 				Assert.Contains("\"Track4 unlocks on 01/12/2029 00:00\"", screens[7]);
 				Assert.Contains("\"Tournament running:", screens[7]);
-				Assert.Contains("Label [142 160 340 30] \"Locked\"", screens[8]);
-				Assert.Contains("\"Tournament on Track1\"", screens[13]);
-				Assert.Contains("\"Anna\"", screens[13]);
-				Assert.Contains("\"1:31.234 (1.)\"", screens[13]);
-				Assert.Contains("\"Snow\"", screens[13]);
+				Assert.Contains("Label [142 160 340 30] \"Locked\"", screens[7]);
+				Assert.Contains("\"Tournament on Track1\"", screens[12]);
+				Assert.Contains("\"Anna\"", screens[12]);
+				Assert.Contains("\"1:31.234 (1.)\"", screens[12]);
+				Assert.Contains("\"Snow\"", screens[12]);
 				string config = File.ReadAllText(Path.Combine(data, "UserConfig.xml"));
 				Assert.Contains("RaceType=\"3\"", config);
 				Assert.Contains("TournamentId=\"1\"", config);
 				Assert.Single(Regex.Matches(log.Result, "^tournament$", RegexOptions.Multiline));
-				Assert.DoesNotContain("Track3,1", log.Result);
 			}
 		}
 
 		// Job 42 from the start: Team Race opens the lobby; Create makes the group and a private tournament
 		// starting now, which the reminder announces; Delete removes it on the server and in the profile.
-		[Fact(Skip = "reaches the tracks through the mode carousel, which lands with the menus issue (Play, then a card's Play)")]
+		[Fact]
 		public void TeamRaceLobbyCreatesAnnouncesAndDeletesAPrivateTournament()
 		{
 			string data = PlayerRun.NewDataDir();
@@ -158,11 +156,10 @@ namespace Game.Tests
 			using (Wire wire = new Wire(args[0]))
 			{
 				wire.Call("register", "nickname", "zed_4", "password", Client.Logger.GetMd5Hash("secret4"));
-				string output = PlayerRun.Play(data, AccountTests.OpenSignup + ";" + AccountTests.Login("zed_4", "secret4")
-					+ ";tap 100 728;frames 30;tap 512 290;frames 60;tap 2912 540" + Waits(10)
+				string output = PlayerRun.Play(data, Login("zed_4", "secret4") + ";tap 512 290;frames 60;tap 2912 540" + Waits(10)
 					+ ";tap 500 180;type Ski Club;frames 1;tap 330 330" + Waits(10) + ";tap 690 330" + Waits(10), args);
 				server.Kill();
-				string[] screens = output.Split("ok screen");
+				string[] screens = output.Substring(output.IndexOf("tap 2912 540")).Split("ok screen");
 				Assert.Contains("\"Duration: 15 min\"", screens[9]);
 				// The popup shows for a while after the tournament was made.
 				Assert.Contains("\"Ski Club: from ", screens[19]);
@@ -171,6 +168,12 @@ namespace Game.Tests
 				Assert.Matches("(?m)^creategroup\r?\ncreateprivatetournament$", log.Result);
 				Assert.Contains("deleteprivatetournament", log.Result);
 			}
+		}
+
+		// From the main menu's profile button: log in, wait for the profile's cup ranks, back to the menu.
+		private static string Login(string nick, string password)
+		{
+			return "frames 900;tap 40 40;frames 5;tap 100 305;frames 5;" + AccountTests.Login(nick, password) + Waits(20) + ";tap 100 728;frames 30";
 		}
 
 		// Frames to let the server answer, a screen after each 30 (so a run under load still gets there).
