@@ -105,14 +105,15 @@ public class ProfileManager : GameConfigManager<XmlProfiles>
 	{
 		XmlProfile profile = CurrentProfile;
 		bool renamed = profile.Player.Nickname != nickname;
-		if (profile.IsDefaultProfile)
+		bool converted = profile.IsDefaultProfile;
+		if (converted)
 		{
 			ConvertDefaultProfile();
 		}
 		Rename(profile, nickname);
 		profile.Player.Password = password;
 		SaveConfig();
-		ControlNode.PostNotification(new ProfileChangedEvent { HasValidProfile = true, Changed = renamed, CacheSuccess = true }, true);
+		ControlNode.PostNotification(new ProfileChangedEvent { HasValidProfile = true, Changed = renamed, CacheSuccess = true, ProfileConversionSuccess = converted }, true);
 	}
 
 	/// <summary>Binds the current profile to the server account; a default profile becomes an account profile.</summary>
@@ -199,7 +200,9 @@ public class ProfileManager : GameConfigManager<XmlProfiles>
 			Profiles.CurrentProfile = Profiles.ProfilList.IndexOf(current);
 		}
 		SaveConfig();
-		ControlNode.PostNotification(new ProfileChangedEvent { HasValidProfile = !CurrentProfile.IsDefaultProfile, CacheSuccess = true }, true);
+		// A profile connected to the social network leaves it with its deletion.
+		bool disconnected = profile.Player.SocialNetworkType == 2 && !string.IsNullOrEmpty(profile.Player.SocialId);
+		ControlNode.PostNotification(new ProfileChangedEvent { HasValidProfile = !CurrentProfile.IsDefaultProfile, CacheSuccess = true, FacebookDisconnected = disconnected }, true);
 	}
 
 	public void DeleteCurrentProfile()

@@ -151,7 +151,7 @@ public class StateFriends : State
 
 	private bool OnFriendPredicate(FriendGroup.FriendEntry Friend)
 	{
-		// search for facebook id
-		return Friend.FacebookId == FriendName;
+		// the friend is named by its nickname
+		return Friend.nick == FriendName;
 	}
 }

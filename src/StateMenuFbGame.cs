@@ -51,6 +51,7 @@ public class StateMenuFbGame : State
             profile.Player.SocialId = State.ar<FbSession>().UserInfo.UserId;
             profile.Player.SocialName = State.ar<FbSession>().UserInfo.UserName;
             State.ar<ProfileManager>().aM();
+            ControlNode.PostNotification( new ProfileManager.ProfileChangedEvent { HasValidProfile = true, FacebookImportSuccess = true }, true );
 
             b();
         }

@@ -15,6 +15,11 @@ public class StateMenuOnline
   public override void HandleNodeResult( ControlNode commandNode )
   {
     base.HandleNodeResult(commandNode);
+    // A step that hands over to the next one (signup to login or terms, terms to register) is no result yet.
+    if ( commandNode is State && (commandNode as State).IsBeingReplaced )
+    {
+      return;
+    }
     // Results are only taken over from signup, login or register; any other child still finishes
     // this state with the values set on entry.
     if ( HandleKindOfState( commandNode ) )

@@ -62,14 +62,12 @@ public class StateMultiMessage : State
 		float height = Screen.height * 0.4f;
 		Rect box = new Rect((Screen.width - width) / 2f, (Screen.height - height) / 2f, width, height);
 		GUI.Box(box, text);
-		if (buttons.Count == 0)
+		// With no button added the message offers OK (callers remove it to show others instead).
+		List<object> shown = buttons.Count > 0 ? buttons : new List<object> { MessageId.OK };
+		float buttonWidth = width / shown.Count;
+		for (int i = 0; i < shown.Count; i++)
 		{
-			return;
-		}
-		float buttonWidth = width / buttons.Count;
-		for (int i = 0; i < buttons.Count; i++)
-		{
-			object button = buttons[i];
+			object button = shown[i];
 			Rect rect = new Rect(box.x + i * buttonWidth, box.y + height * 0.75f, buttonWidth, height * 0.25f);
 			if (GUI.Button(rect, Client.Localizer.C("StateMultiMessage." + button)))
 			{

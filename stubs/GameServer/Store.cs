@@ -854,7 +854,7 @@ internal sealed partial class Store
 		}
 	}
 
-	/// <summary>Results: 1 if done, 1 if the friend was already in the list.</summary>
+	/// <summary>Results: 1 if the friend is in the list afterwards (StateFriends drops a 0 from its list), 1 if it already was.</summary>
 	public void Friend(Call c)
 	{
 		Player other = this.Find(c.Str("friend"));
@@ -865,11 +865,12 @@ internal sealed partial class Store
 		else if (c.Flag("add"))
 		{
 			bool added = c.Player.Friends.Add(other.Nick);
-			c.Add(added ? 1 : 0, added ? 0 : 1);
+			c.Add(1, added ? 0 : 1);
 		}
 		else
 		{
-			c.Add(c.Player.Friends.Remove(other.Nick) ? 1 : 0, 0);
+			c.Player.Friends.Remove(other.Nick);
+			c.Add(0, 0);
 		}
 	}
 

@@ -136,10 +136,8 @@ namespace Plugins
 				NativeHost.SocialSignedIn = false;
 				return "logout;";
 			case "getUserInfo":
-				if (!NativeHost.SocialSignedIn)
-				{
-					return "general;error";
-				}
+				// Signed out, the service first signs in the user of the settings (its login dialog).
+				NativeHost.SocialSignedIn = true;
 				return "getUserInfo;" + NativeHost.SocialUserId + ";" + NativeHost.SocialUserName + ";" + NativeHost.SocialAccessToken;
 			}
 			return call + ";";

@@ -12,8 +12,9 @@ namespace Game.Tests
 		// From the main menu: Profile, then Login on the profile, then the sign-up chooser.
 		internal const string OpenSignup = "frames 450;tap 40 40;frames 5;tap 100 305;frames 5";
 
-		// Register on the chooser: accept the terms, fill the desktop form, send it.
-		internal static string Register(string nick, string password)
+		// Register on the chooser: accept the terms, fill the desktop form, send it; on the profile, "Not now"
+		// on the social connect offered after the registration.
+		internal static string Register(string nick, string password, bool fromProfile = true)
 		{
 			return "tap 650 320;frames 5;tap 300 630;frames 3;tap 900 728;frames 5"
 				+ ";click 300 147;type " + nick + ";click 300 187;type " + nick + "@mail.example"
@@ -21,7 +22,7 @@ namespace Game.Tests
 				+ ";click 800 147;type Alice;click 800 187;type Smith;tap 780 227"
 				+ ";click 740 267;type 3;click 810 267;type 4;click 900 267;type 1990"
 				+ ";click 800 307;type Main;click 960 307;type 5;click 760 347;type 1010;click 900 347;type Vienna;frames 3"
-				+ ";tap 700 728;frames 600";
+				+ ";tap 700 728;frames 600" + (fromProfile ? ";tap 632 474;frames 5" : string.Empty);
 		}
 
 		internal static string Login(string nick, string password)
@@ -86,6 +87,72 @@ namespace Game.Tests
 				Assert.Contains("TextField [828 330 170 34] \"Vienna\"", screens[0]);
 				Assert.DoesNotContain("Edit account", screens[1]);
 				Assert.Matches("login bob_2: ok\n(.|\n)*playerdata\n(.|\n)*updateplayer", log.Result);
+			}
+		}
+			// Play, then the "Friend Duel" card's Play button, from the main menu.
+		internal const string OpenFriendDuel = "frames 900;tap 512 290;frames 30;tap 2312 540";
+
+		[Fact]
+		public void OnlineGateOpensTheGiftCoinChooserForAGuestAndPassesOnceRegistered()
+		{
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				// Register from the chooser the gate opens; the gate then lets the duel hub open.
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), OpenFriendDuel + ";frames 300;screen;"
+					+ Register("gate_1", "secret1", false).Replace("frames 600", "frames 900") + ";screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [242 364 260 30] \"+ 100\"", screens[0]);
+				Assert.Contains("Label [522 364 260 30] \"+ 100\"", screens[0]);
+				Assert.Contains("Label [152 8 300 24] \"gate_1\"", screens[1]);
+				Assert.Contains("\"Friends\"", screens[1]);
+				Assert.Matches("register\n(.|\n)*login gate_1: ok(.|\n)*getfriendduels", log.Result);
+			}
+		}
+
+		[Fact]
+		public void SocialConnectStoresTheSocialIdGrantsItsBonusAndOpensTheInvite()
+		{
+			string data = PlayerRun.NewDataDir();
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				// Connect on the profile (the offer after the registration was put off), OK on the offer, then on its success.
+				string output = PlayerRun.Play(data, OpenSignup + ";" + Register("social_1", "secret1")
+					+ ";tap 100 465;frames 30;screen;tap 392 474;frames 400;screen;tap 512 499;frames 30;screen;plugins FbPlugin", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [292 384 440 40] \"+ 200\"", screens[0]);
+				Assert.Contains("\"Connected as Test User.\"", screens[1]);
+				Assert.Contains("Label [788 24 120 32] \"300\"", screens[1]);
+				Assert.Contains("\"Invite friends\"", screens[2]);
+				Assert.Contains("FbPlugin.inviteFriends(", screens[3]);
+				Assert.Contains("facebookconnect", log.Result);
+				Assert.Contains("SocialId=\"100000000000001\"", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+			}
+		}
+
+		[Fact]
+		public void PlayersAreFoundAddedAsFriendsAndRemoved()
+		{
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				foreach (string nick in new[] { "pal_1", "pal_2" })
+				{
+					PlayerRun.Play(PlayerRun.NewDataDir(), OpenSignup + ";" + Register(nick, "secret1"), args);
+				}
+				string data = PlayerRun.NewDataDir();
+				PlayerRun.Play(data, OpenSignup + ";" + Register("seeker_1", "secret1"), args);
+				// Friends, a pattern matching both, pick the second, remove it, then a pattern nobody matches.
+				string output = PlayerRun.Play(data, OpenFriendDuel + ";frames 900;tap 357 645;frames 20;click 412 125;type pal;frames 2;tap 720 125;frames 600;screen"
+					+ ";tap 512 195;frames 600;screen;tap 752 200;frames 600;screen;click 412 125;type zzz;frames 2;tap 720 125;frames 600;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Button [212 110 600 50] \"pal_1\"", screens[0]);
+				Assert.Contains("Button [212 170 600 50] \"pal_2\"", screens[0]);
+				Assert.Contains("Label [222 180 300 40] \"pal_2\"", screens[1]);
+				Assert.DoesNotContain("pal_2", screens[2]);
+				Assert.Contains("No new player found by that name.", screens[3]);
+				Assert.Equal(2, Regex.Matches(log.Result, "^friend$", RegexOptions.Multiline).Count);
 			}
 		}
 	}

@@ -117,6 +117,9 @@ public partial class State : Magic.State
 		get { return previousState; }
 	}
 
+	/// <summary>True while this state is closing to be replaced by SwitchState (its parent hears of it as a result all the same).</summary>
+	public bool IsBeingReplaced { get; private set; }
+
 	public bool HasBeenStarted() { return started; }
 	public bool IsLateEnabled { get { return active && !lateEnablePending; } }
 	public bool IsEnabledOrEnabling() { return active; }
@@ -353,7 +356,9 @@ public partial class State : Magic.State
 			return next;
 		}
 		State parent = Parent ?? Root;
+		IsBeingReplaced = next != this;
 		Close();
+		IsBeingReplaced = false;
 		next.previousState = this;
 		next.EnterUnder(parent);
 		parent.OnChildStateChanged(this, next);
