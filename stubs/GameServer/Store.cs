@@ -1044,6 +1044,10 @@ internal sealed partial class Store
 			duel.ChallengerRace = c.Str("gamestream");
 			duel.State = c.Flag("surrender") ? FriendDuel.Finished : FriendDuel.Waiting;
 			duel.Winner = c.Flag("surrender") ? duel.Challenged : null;
+			if (duel.Winner != null)
+			{
+				Console.WriteLine("duel " + duel.Id + ": " + duel.Winner.Nick + " wins");
+			}
 			return;
 		}
 		if (duel.Challenged != c.Player || duel.State != FriendDuel.Accepted)

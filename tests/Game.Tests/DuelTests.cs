@@ -37,7 +37,8 @@ namespace Game.Tests
 		}
 
 		// A challenges B on the first track card and races it; B accepts from its friend duel list and races the same track:
-		// the server settles the duel from the two stored times (a tie goes to the challenger).
+		// the server settles the duel from the two stored times (a tie goes to the challenger). A's next challenge, from the
+		// friend line, is surrendered on its start screen: it goes to B.
 		[Fact]
 		public void AChallengeIsRacedByBothPlayersAndTheServerNamesTheWinner()
 		{
@@ -55,6 +56,7 @@ namespace Game.Tests
 				string challenger = PlayerRun.Play(a, hub + ";tap 667 645;frames 20;click 412 225;type racer_b;frames 2;tap 720 225;frames 900;screen"
 					+ ";tap 257 525;frames 900;screen" + race, args);
 				string challenged = PlayerRun.Play(b, hub + ";tap 552 140;frames 900;screen" + race, args);
+				string surrender = PlayerRun.Play(a, hub + ";tap 552 140;frames 900;tap 257 525;frames 900;tap 106 728;frames 30;screen;tap 392 474;frames 600;screen", args);
 				server.Kill();
 				string[] screens = challenger.Split("ok screen");
 				Assert.Contains("Label [57 110 400 40] \"Track1, DEFAULT\"", screens[0]);
@@ -62,7 +64,10 @@ namespace Game.Tests
 				Assert.Contains("Label [612 100 300 40] \"racer_b\"", screens[1]);
 				Assert.Contains("now racer_b races it.", screens[2]);
 				Assert.Contains("Label [612 100 300 40] \"racer_a\"", challenged.Split("ok screen")[0]);
-				Assert.Matches("acceptduel(.|\n)*sendfriendduel(.|\n)*friendduel\n(.|\n)*duel \\d+: racer_a wins\nsendfriendduel", log.Result);
+				Assert.Contains("Label [112 100 300 40] \"racer_b\"", challenged.Split("ok screen")[0]);
+				Assert.Contains("Label [292 264 440 160] \"Surrender this duel?", surrender);
+				Assert.Contains("Button [8 698 160 60] \"Home\"", surrender.Split("ok screen")[1]);
+				Assert.Matches("acceptduel(.|\n)*sendfriendduel(.|\n)*friendduel\n(.|\n)*duel (\\d+): racer_a wins\nsendfriendduel(.|\n)*acceptduel(.|\n)*duel \\d+: racer_b wins\nsendfriendduel", log.Result);
 			}
 		}
 

@@ -47,17 +47,9 @@ public class StateMenuBar : State
 	{
 		bool changed = menuVisible != visible;
 		menuVisible = visible;
-		if (changed)
+		if (changed && !visible)
 		{
-			if (visible)
-			{
-				Show();
-			}
-			else
-			{
-				Hide();
-				OnHideMenu();
-			}
+			OnHideMenu();
 		}
 	}
 
@@ -330,7 +322,7 @@ public class StateMenuBar : State
 
 	// ---- hooks -------------------------------------------------------------------------------
 
-	/// <summary>The state is shown (on entering, and when its hidden menu bar comes back) and hidden (on leaving, and with its menu bar).</summary>
+	/// <summary>The state is shown on entering and hidden on leaving (its menu bar's visibility is OnHideMenu's).</summary>
 	public virtual void Show() { }
 	public virtual void Hide() { }
 	public virtual void OnHideMenu() { }
