@@ -1123,7 +1123,8 @@ internal sealed partial class Store
 
 	/// <summary>
 	/// A public duel (default game mode): the pool (configured duel track) turning with the player's duel count, its weather by
-	/// day, and as opponent another player's best race in that pool (else on that track's qualifying).
+	/// day, and as opponent another player's best race in that pool (else on that track's qualifying); then the player's own
+	/// record, a credit and its seconds.
 	/// </summary>
 	public void DuelInfo(Call c)
 	{
@@ -1147,6 +1148,7 @@ internal sealed partial class Store
 		c.Player.Offer = offer;
 		c.Add(offer.Pool, offer.Key, offer.Stake, offer.Stake * 2, offer.Name, offer.Track, 0, offer.Weather);
 		c.Add(Store.Record(offer.Opponent.Player, offer.Opponent.At, string.Empty, offer.Opponent.Time, 0), offer.Opponent.Race);
+		c.Add(Store.Record(c.Player, Store.Now, string.Empty, 0, 0), ++this.nextId, this.settings.CreditSeconds);
 	}
 
 	/// <summary>A public duel race "(key,ms)": beating the offered opponent wins the money; the race joins the pool.</summary>
@@ -1162,6 +1164,7 @@ internal sealed partial class Store
 		c.Player.Offer = null;
 		int time = Store.ResultTime(result);
 		bool won = time > 0 && time < offer.Opponent.Time;
+		Console.WriteLine("public duel " + c.Player.Nick + ": " + time + " against " + offer.Opponent.Player.Nick + " " + offer.Opponent.Time + (won ? ", won" : ", lost"));
 		c.Player.DuelPoints = Math.Max(0, c.Player.DuelPoints + (won ? offer.Stake : -offer.Stake));
 		if (won)
 		{

@@ -71,6 +71,28 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 51: the Public Duel card's board, Start asks for a public duel (track, stake, the opponent's race) and loads it with both
+		// players; the race's time goes back with sendduel and the duel ranking lists the player.
+		[Fact]
+		public void APublicDuelIsRacedAgainstAnotherPlayersRaceAndRanked()
+		{
+			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
+			File.WriteAllText(results, "ghost_1,1,q:1:0:0,60000\nghost_1,1,q:1:1:0,60000\nghost_1,1,q:1:2:0,60000\n");
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--duel-tracks 1:Track1 --results \"" + results + "\""))
+			{
+				string data = PlayerRun.NewDataDir();
+				File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), DevFlags);
+				PlayerRun.Play(data, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("public_1", "secret1"), args);
+				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;tap 512 645;frames 900;screen"
+					+ ";tap 512 350;frames 300;key Space;frames 1200;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [612 100 300 40] \"ghost_1\"", screens[0]);
+				Assert.Contains("Label [252 200 300 36] \"public_1\"", screens[1]);
+				Assert.Matches("duelinfo(.|\n)*public duel public_1: \\d+ against ghost_1 60000, won\nsendduel\nduelranking", log.Result);
+			}
+		}
+
 		// Job 52's winner rule: a time race (the default mode) goes to the lower time, a points mode to the higher score,
 		// and a player without a result loses to one with a result.
 		[Theory]

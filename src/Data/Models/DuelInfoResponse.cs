@@ -8,7 +8,8 @@ namespace Data.Models
 	/// "duelinfo": asks the server for a public duel to race. Results: 0 = the duel's pool id,
 	/// 1 = the bet key, 2 = the stake, 3 = the money to win, 4 = the track name, 5 = the track id,
 	/// 6 = the game mode, 7 = the weather, 8 = the opponent's ranking record, 9 = the opponent's
-	/// replay stream.
+	/// replay stream, 10 = the player's own ranking record, 11 = the credit the race is sent with,
+	/// 12 = the seconds it stays valid.
 	/// </summary>
 	public class DuelInfoResponse : INetworkRequest
 	{
@@ -46,6 +47,10 @@ namespace Data.Models
 			duel.atf = duel.m_TrackId;
 			duel.atE = duel.m_Mode;
 			duel.atG = duel.m_Weather;
+			duel.aUc = GhostRequest.ReadEntry(this, 10);
+			this.ReadResult(11, out duel.credit);
+			this.ReadResult(12, out duel.turnDeadline);
+			duel.SetPlayers(duel.aUc.arV, true);
 			this.Duel = duel;
 			return true;
 		}
