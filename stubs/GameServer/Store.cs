@@ -341,6 +341,7 @@ internal sealed partial class Store
 			c.Player.Achievements.TryGetValue(id, out value);
 			c.Player.Achievements[id] = value + int.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
 		}
+		Console.WriteLine("achievements " + c.Player.Nick + ": " + string.Join(",", c.Player.Achievements.Select(a => a.Key + "=" + a.Value)));
 	}
 
 	// ---- device and shop (sessionless) -------------------------------------------------------------
