@@ -1,4 +1,7 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using AchievementsAndAds;
 using UnityEngine;
 using Xunit;
@@ -8,6 +11,63 @@ namespace Game.Tests
 	// Jobs 67-72: XP, levels, rewards, unlocks and achievements, through the game's own classes.
 	public class ProgressionTests
 	{
+		// The dev-mode local track calendar, as the README's start uses it.
+		private static string DataDir()
+		{
+			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+			return data;
+		}
+
+		// Jobs 67-70 from the start: the booster bought in the shop and activated counts down in the top bar;
+		// the next start's training race gives twice the XP (605), two level-ups, the rewards of levels 2
+		// and 3 on one level-up screen, and on OK the unlock overview with the mode level 3 opens.
+		[Fact]
+		public void ABoostedRaceDoublesTheXpAndLevelsUpToTheUnlock()
+		{
+			string data = DataDir();
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string shop = PlayerRun.Play(data, "frames 900;tap 710 40;frames 60;tap 282 395;frames 60;tap 362 594;frames 300;tap 282 255;frames 100;screen", args);
+				string race = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300;tap 512 350;frames 300;key Space"
+					+ ";frames 1500;screen;click 512 640;frames 60;screen", args);
+				server.Kill();
+				Assert.Matches("inventory [0-9a-f]+: c,400,XpBooster1,1", log.Result);
+				Assert.Matches("Label \\[550 40 100 24\\] \"00h 59m \\d\\ds\"", shop);
+				string[] screens = race.Split("ok screen");
+				Assert.Contains("\"+1210 XP\"", screens[0]);
+				Assert.Matches("Label \\[550 40 100 24\\] \"00h 5\\dm \\d\\ds\"", screens[0]);
+				Assert.Contains("\"Level up!\"", screens[0]);
+				Assert.Contains("Label [162 180 700 60] \"03\"", screens[0]);
+				Assert.Contains("\"50x\"", screens[0]);
+				Assert.Contains("\"250x\"", screens[0]);
+				Assert.Contains("\"Unlocked\"", screens[1]);
+				Assert.Contains("\"Bonus Cup\"", screens[1]);
+			}
+		}
+
+		// Jobs 71 and 72 from the start: a registered player's qualifying race reaches achievements, which
+		// go to the server with the race's credit; the profile's achievements tab lists them.
+		[Fact]
+		public void AchievementsOfAQualifyingRaceGoToTheServerAndShowOnTheProfile()
+		{
+			string data = DataDir();
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				PlayerRun.Play(data, AccountTests.OpenSignup + ";" + AccountTests.Register("ach_1", "secret1"), args);
+				string output = PlayerRun.Play(data, "frames 1500;tap 512 290;frames 60;tap 1112 540;frames 300;tap -808 585;frames 300;tap 512 350;frames 1200"
+					+ ";key Space;frames 1800;click 512 640;frames 60;tap 40 40;frames 60;tap 324 110;frames 120;screen", args);
+				server.Kill();
+				// Completed (7) and Explorer (12) among them.
+				Assert.Matches("achievements ach_1: (\\d+=\\d+,)*7=1\\b", log.Result);
+				Assert.Matches("achievements ach_1: (\\d+=\\d+,)*12=1\\b", log.Result);
+				Assert.Contains("\"(*) Achievements\"", output);
+				Assert.Matches("Label \\[112 150 800 30\\] \"[1-9]\\d* / 41\"", output);
+				Assert.Contains("\"Completed\"", output);
+				Assert.Contains("\"Finish 1 races.\"", output);
+			}
+		}
+
 		[Fact]
 		public void AchievementsScreenListsTheConfiguredAchievementsWithStartedOnesFirst()
 		{
@@ -26,9 +86,11 @@ namespace Game.Tests
 				PlayerLoopHost.RunFrame();
 			}
 			// Every achievement is listed, the started one first (the most progress).
-			Assert.EndsWith(" / " + observer.AchInstances.Count, screen.LabelCount.Text);
-			string firstTitle = PlayerLoopHost.LastFrameGui.Select(r => r.ToString()).First(r => r.Contains("AchievementTri"));
-			Assert.Contains("AchievementTriRaceFrenzy", firstTitle);
+			// All 41, Explorer and Worldcup with the edition's modes and tracks.
+			Assert.Equal(41, observer.AchInstances.Count);
+			Assert.EndsWith(" / 41", screen.LabelCount.Text);
+			string firstTitle = PlayerLoopHost.LastFrameGui.Select(r => r.ToString()).First(r => r.Contains("[208 198 "));
+			Assert.Contains("\"Race frenzy\"", firstTitle);
 			screen.Close();
 		}
 			// The level curve: each level costs ExtraXp*(1+XpMultiplier)^(level-1) and LevelForXp
@@ -48,6 +110,19 @@ namespace Game.Tests
 			// A booster's multiplier is rounded half up before it multiplies the XP (job 68).
 			Assert.Equal(2, XpManager.RoundHalfUp(1.5f));
 			Assert.Equal(1, XpManager.RoundHalfUp(1.49f));
+		}
+
+		// Level rewards (job 69): a level with fixed rewards gets them, coins merged (50 + 200); any other
+		// level rolls rewards until its points (level - 1) are spent: three small ones or one large one.
+		[Fact]
+		public void LevelRewardsAreFixedOrRolledWithinTheLevelsPoints()
+		{
+			MagicApplication app = FrameworkTests.App;
+			XmlRewards rewards = BuildConfiguration.AppConfigStore.GetSection<XmlRewards>();
+			State.ar<ApplicationArguments>().SelectSavedApplicationArguments();
+			Assert.Equal(250, Assert.Single(rewards.GetRewards(3)).Quantity);
+			int[] rolled = Enumerable.Range(0, 60).Select(i => Assert.Single(rewards.GetRewards(4)).Quantity).Distinct().OrderBy(q => q).ToArray();
+			Assert.Equal(new[] { 150, 200 }, rolled);
 		}
 
 		// A counting achievement reaches its first stage at its TriggerAtValue, not before (job 71).
