@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AchievementsAndAds;
@@ -11,21 +10,13 @@ namespace Game.Tests
 	// Jobs 67-72: XP, levels, rewards, unlocks and achievements, through the game's own classes.
 	public class ProgressionTests
 	{
-		// The dev-mode local track calendar, as the README's start uses it.
-		private static string DataDir()
-		{
-			string data = PlayerRun.NewDataDir();
-			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
-			return data;
-		}
-
 		// Jobs 67-70 from the start: the booster bought in the shop and activated counts down in the top bar;
 		// the next start's training race gives twice the XP (605), two level-ups, the rewards of levels 2
 		// and 3 on one level-up screen, and on OK the unlock overview with the mode level 3 opens.
 		[Fact]
 		public void ABoostedRaceDoublesTheXpAndLevelsUpToTheUnlock()
 		{
-			string data = DataDir();
+			string data = RacingTests.DataWithLocalCalendar();
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
 				string shop = PlayerRun.Play(data, "frames 900;tap 710 40;frames 60;tap 282 395;frames 60;tap 362 594;frames 300;tap 282 255;frames 100;screen", args);
@@ -51,7 +42,7 @@ namespace Game.Tests
 		[Fact]
 		public void AchievementsOfAQualifyingRaceGoToTheServerAndShowOnTheProfile()
 		{
-			string data = DataDir();
+			string data = RacingTests.DataWithLocalCalendar();
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
 				PlayerRun.Play(data, AccountTests.OpenSignup + ";" + AccountTests.Register("ach_1", "secret1"), args);
