@@ -170,6 +170,49 @@ namespace Game.Tests
 			}
 		}
 
+		// Jobs 43 and 44 from the start: Start on the race menu asks for the world leaders before the new game;
+		// after the tournament race the ranking marks the cup leader and the chasing pack, highlights the player,
+		// and Next ranking turns from the international page to the national one (the player's flag).
+		[Fact]
+		public void ATournamentRaceShowsTheWorldLeadersOnTheInternationalAndNationalRankings()
+		{
+			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
+			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
+			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--tournaments \"" + calendar + "\" --results " + results))
+			using (Wire wire = new Wire(args[0]))
+			{
+				// Qualified (100 cup points, as many as Anna, who leads by name), from Germany.
+				string password = Client.Logger.GetMd5Hash("secret5");
+				wire.Call("register", "nickname", "zed_5", "password", password, "location", "2");
+				wire.Send(new JsonObject { ["t"] = "login", ["nick"] = "zed_5", ["password"] = password });
+				wire.Call("sendresult", "credit", (string)wire.Call("credits", "trackid", "1", "weather", "4", "gamemode", "0")["results"][0], "time", "96000", "race", "r");
+
+				string output = PlayerRun.Play(data, Login("zed_5", "secret5") + ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
+					+ ";tap -808 585" + Waits(8) + ";tap 512 350" + Waits(10) + ";key Space;frames 900" + Waits(8)
+					+ ";tap 512 640;frames 30;screen;tap 300 640;frames 30;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				string international = screens[screens.Length - 3], national = screens[screens.Length - 2];
+				Assert.Matches("(?m)^worldleaders\r?\n(.|\n)*^scores", log.Result);
+				Assert.Contains("Label [132 150 560 36] \"Tournament Track1\"", international);
+				Assert.Contains("Texture [702 150 36 36] \"INT\"", international);
+				Assert.Contains("Label [252 200 300 36] \"zed_5\"", international);
+				Assert.Contains("Texture [132 200 760 36] \"Highlight\"", international);
+				Assert.Contains("Texture [132 200 36 36] \"RankYellow\"", international);
+				Assert.Contains("Texture [202 204 40 28] \"GER\"", international);
+				Assert.Contains("Texture [132 236 36 36] \"RankRed\"", international);
+				Assert.Contains("Label [252 236 300 36] \"Anna\"", international);
+				Assert.Contains("Label [252 272 300 36] \"Ben\"", international);
+				Assert.Contains("\"Web ranking\"", international);
+				Assert.Contains("Texture [702 150 36 36] \"GER\"", national);
+				Assert.Contains("Label [252 236 300 36] \"Anna\"", national);
+				Assert.DoesNotContain("\"Ben\"", national);
+			}
+		}
+
 		// From the main menu's profile button: log in, wait for the profile's cup ranks, back to the menu.
 		private static string Login(string nick, string password)
 		{

@@ -103,11 +103,14 @@ public partial class State : Magic.State
 
 	// ---- tree --------------------------------------------------------------------------------
 
-	/// <summary>The state this one is entered under; null while it is not entered.</summary>
+	/// <summary>The state this one is entered under; null while it is not entered (while its result is
+	/// reported, the state it was closed under).</summary>
 	public State Parent
 	{
-		get { return parentNode as State; }
+		get { return (parentNode ?? reportingTo) as State; }
 	}
+
+	private State reportingTo;
 
 	public bool HasParent() { return parentNode != null; }
 
@@ -240,7 +243,9 @@ public partial class State : Magic.State
 		parentNode = null;
 		if (parent != null)
 		{
+			reportingTo = parent;
 			parent.ReportChildResult(this);
+			reportingTo = null;
 		}
 	}
 
