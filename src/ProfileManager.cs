@@ -109,6 +109,11 @@ public class ProfileManager : GameConfigManager<XmlProfiles>
 		{
 			ConvertDefaultProfile();
 		}
+		if (renamed)
+		{
+			// The inventory is keyed by the nickname as well: re-keyed first, so no state reading it on the event below reloads it under the new name.
+			State.ar<IabManager>().Inventory.RenameInventory(nickname);
+		}
 		Rename(profile, nickname);
 		profile.Player.Password = password;
 		SaveConfig();

@@ -17,7 +17,7 @@ namespace Game.Tests
 				// The guest picks the female skier, registers (the guest's profile becomes the account's), and Esc pops the profile.
 				string firstData = PlayerRun.NewDataDir();
 				string first = PlayerRun.Play(firstData, "frames 900;tap 110 40;frames 30;tap 90 140;frames 3;tap 250 510;frames 3;tap 400 630;frames 5;tap 100 728;frames 30"
-					+ ";tap 40 40;frames 5;tap 100 305;frames 5;" + AccountTests.Register("sync_15", "secret1") + ";frames 200;key Escape;frames 60", args);
+					+ ";tap 40 40;frames 5;tap 100 305;frames 5;" + AccountTests.Register("sync_15", "secret1") + ";frames 200;key Escape;frames 60;screen", args);
 				string second = PlayerRun.NewDataDir();
 				PlayerRun.Play(second, AccountTests.OpenSignup + ";" + AccountTests.Login("sync_15", "secret1") + ";frames 150", args);
 				// The first device sends its gift-coin transfer (bonus bo) again on each start until its inventory is next saved: it counts once.
@@ -25,6 +25,8 @@ namespace Game.Tests
 				PlayerRun.Play(firstData, "frames 900", args);
 				server.Kill();
 				Assert.DoesNotMatch("(?m)^Exception", first);
+				// The guest's coins stay with the account, with the gift coins on top.
+				Assert.Contains("Label [788 24 120 32] \"600\"", first);
 				Assert.Matches("(?m)^setproperty$", log.Result);
 				Assert.Matches("(?m)^setlocation$", log.Result);
 				Assert.Matches("login sync_15: ok(.|\n)*getproperties", log.Result);
