@@ -123,7 +123,7 @@ namespace Game.Tests
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [292 384 440 40] \"+ 200\"", screens[0]);
 				Assert.Contains("\"Connected as Test User.\"", screens[1]);
-				Assert.Contains("Label [788 24 120 32] \"300\"", screens[1]);
+				Assert.Contains("Label [788 24 120 32] \"800\"", screens[1]);
 				Assert.Contains("\"Invite friends\"", screens[2]);
 				Assert.Contains("FbPlugin.inviteFriends(", screens[3]);
 				Assert.Contains("facebookconnect", log.Result);
