@@ -167,20 +167,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ValidationModeReplaysARaceAPlayerRanThroughThePhysicsAndRanksIt()
+		public void ARaceAPlayerRanSendsTheAdStatsAndTheValidationReplaysItThroughThePhysicsAndRanksIt()
 		{
-			string racer = PlayerRun.NewDataDir(), admin = PlayerRun.NewDataDir();
+			string racer = PlayerRun.NewDataDir(), admin = PlayerRun.NewDataDir(), files = PlayerRun.NewDataDir();
 			// The racer with the local calendar (track 1's qualifying in snow), the validation with its log on.
 			System.IO.File.WriteAllText(System.IO.Path.Combine(racer, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
 			System.IO.File.WriteAllText(System.IO.Path.Combine(admin, "ApplicationSettings.xml"), "<ApplicationSettings><GsLogCategories><boolean>true</boolean></GsLogCategories></ApplicationSettings>");
-			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> serverLog, "--admin admin:secret"))
+			// The update folder: the version history the login checks, the main menu's ad and its image.
+			System.IO.File.WriteAllText(System.IO.Path.Combine(files, "VersionHistory.xml"), "<VersionHistory><Version number=\"0\" mainbundle=\"0\"/></VersionHistory>");
+			System.IO.File.Copy(System.IO.Path.Combine(PlayerRun.Root, "Assets/Resources/Splash02.png"), System.IO.Path.Combine(files, "AdMenu.png"));
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--admin admin:secret --files \"" + files + "\""))
 			{
+				string address = "http://" + serverArgument.Substring("-server ".Length);
+				System.IO.File.WriteAllText(System.IO.Path.Combine(files, "adcontents.xml"), "<AdContents><AdContent locationid=\"1\" resourceurl=\"" + address + "/AdMenu.png\" resourceid=\"42\" /></AdContents>");
+				string[] args = { serverArgument, "-updateserver " + address };
 				// Registered, World Cup, Start on track 1 (not qualified: its qualifying), race to the finish.
 				PlayerRun.Play(racer, AccountTests.OpenSignup + ";" + AccountTests.Register("racer_93", "secret1")
 					+ ";key Escape;frames 30;tap 512 290;frames 60;tap 1112 540;frames 600;tap -808 585;frames 600;tap 512 350;frames 300;key Space;frames 1200", args);
 				string output = PlayerRun.Play(admin, "frames 1500", "--set StartMode=ModeGameValidation " + string.Join(" ", args),
 					"-batchmode -trackname Track1 -weather 3 -gamemode 0 -armed 1 -adminuser admin -adminpass secret");
 				server.Kill();
+				// Entering the race, the menu views and the ad's impression went with the next transfer.
+				Assert.Contains("stats standard: views=1;1,42,1,0\nstats_diga", serverLog.Result);
 				Assert.Contains("validation succeeded, nick=racer_93", output);
 				Assert.Matches("checked game \\d+ of racer_93: rank 2", serverLog.Result);
 			}

@@ -14,6 +14,9 @@ namespace Game.Tests
 		public void StartOnADeviceRegistersPushAndAudioAndSendsAnalyticsEvents()
 		{
 			string data = PlayerRun.NewDataDir();
+			// The DEFAULT and STATE log channels on (LogCat order), to read the mute state and the menu bar's rules.
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsLogCategories><boolean>true</boolean>"
+				+ string.Concat(Enumerable.Repeat("<boolean>false</boolean>", 15)) + "<boolean>true</boolean></GsLogCategories></ApplicationSettings>");
 			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
 			{
 				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
@@ -25,6 +28,10 @@ namespace Game.Tests
 				Assert.Contains("FlurryPlugin.logEvent(menu_main,)", output);
 				Assert.Contains("HasOffersPlugin.TrackAction(Install)", output);
 				Assert.Contains("AudioPlugin.Init(1000)", output);
+				// The audio plugin's answer sets the mute state; the main menu's bar waits while a modal state holds the screen, then shows.
+				Assert.Contains("[DEFAULT] sound unmuted", output);
+				Assert.Contains("[STATE] MenuBarManager state StateGameMobileMenuMain is disabled by modal state", output);
+				Assert.Contains("[STATE] MenuBarManager show bar of state StateGameMobileMenuMain: True", output);
 				// The push token from the plugin is kept and registered with the server a second time.
 				Assert.Contains("PushMessagePlugin.register(local-sender)", output);
 				Assert.Contains("PushMessageToken=\"local-push-token\"", File.ReadAllText(Path.Combine(data, "UserConfig.xml")));
