@@ -8,7 +8,7 @@ namespace AchievementsAndAds
 	/// Sends the achievement progress gained since the last send, with the race credit that
 	/// vouches for it: "achievements" lists "(id,value)" per achievement.
 	/// </summary>
-	public class SendAchievementsCommand : INetworkRequest
+	public class SendAchievementsCommand : Data.Models.AchievementCommand
 	{
 		public SendAchievementsCommand(int credit, Dictionary<int, int> gained) : base(null, "sendachievements")
 		{
