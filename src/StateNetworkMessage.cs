@@ -5,7 +5,7 @@ using Magic.Gui.Unity.Reader;
 /// <summary>
 /// A modal message about the connection (layout "StateNetworkMessage"): a text and up to three
 /// buttons, OK, Cancel and Retry, each calling back the action the owner set. Every SetX(ok,
-/// cancel, retry) form sets which of the buttons show.
+/// cancel, retry) form sets which of the buttons show (B: see there).
 /// </summary>
 public class StateNetworkMessage : State
 {
@@ -90,7 +90,11 @@ public class StateNetworkMessage : State
 
 	public void a(bool ok, bool cancel, bool retry) { this.SetButtonStates(ok, cancel, retry); }
 
-	public void B(bool ok, bool cancel, bool retry) { this.SetButtonStates(ok, cancel, retry); }
+	/// <summary>
+	/// The form its one caller gives a finished message (StateApplyInventoryModification, whose OK
+	/// closes it and lets the states waiting on it go on): OK shows unless still busy.
+	/// </summary>
+	public void B(bool busy, bool cancel, bool retry) { this.SetButtonStates(!busy, cancel, retry); }
 
 	private void Refresh()
 	{

@@ -54,6 +54,22 @@ namespace Game.Tests
 			Assert.Contains("RunCheck step 25 done: StateGameMenuMain: clicking back button, back to main menu", output);
 		}
 
+		[Fact]
+		public void AnAdminInventoryChangeAppliedAtTheStartEndsOnAMessageWhoseOkLetsTheMenuGoOn()
+		{
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--inventory-modification c,100,"))
+			{
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;screen;tap 317 454;frames 300;screen", serverArgument,
+					"-updateserver http://" + serverArgument.Substring("-server ".Length));
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("\"Your items have been updated.\"", screens[0]);
+				Assert.Contains("Button [232 424 170 60] \"OK\"", screens[0]);
+				Assert.DoesNotContain("Your items", screens[1]);
+				Assert.Contains("Button [312 240 400 100] \"Play\"", screens[1]);
+			}
+		}
+
 		private sealed class NeverDone : Testing.TestAction
 		{
 			public int Evaluations;
