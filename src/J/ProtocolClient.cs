@@ -569,6 +569,26 @@ namespace J
 			}
 		}
 
+		/// <summary>
+		/// For a host that steps frames faster than real time (the player stand-in): waits, at most
+		/// maxMilliseconds, while an open client awaits an answer that has not arrived yet.
+		/// </summary>
+		public static void WaitForAnswers(int maxMilliseconds)
+		{
+			Stopwatch waited = Stopwatch.StartNew();
+			while (waited.ElapsedMilliseconds < maxMilliseconds)
+			{
+				lock (ProtocolClient.openClients)
+				{
+					if (!ProtocolClient.openClients.Exists(c => !c.disposed && c.Awaiting() && c.events.IsEmpty))
+					{
+						return;
+					}
+				}
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
 		/// <summary>Closes every open client.</summary>
 		public static void CloseAll()
 		{

@@ -136,6 +136,8 @@ internal static class Program
 				for (int i = 0; i < count; i++)
 				{
 					PlayerLoopHost.RunFrame();
+					// Frames run faster than real time: a frame waits a little for the game server's answers, as WWW waits for HTTP.
+					J.ProtocolClient.WaitForAnswers(20);
 					if (PlayerLoopHost.QuitRequested)
 					{
 						Console.WriteLine("ok frames: the game called Application.Quit at frame " + Time.frameCount);
