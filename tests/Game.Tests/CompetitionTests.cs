@@ -183,7 +183,7 @@ namespace Game.Tests
 		}
 
 		// One connection to the server stand-in: one JSON line a message, one answer line per command.
-		private sealed class Wire : IDisposable
+		internal sealed class Wire : IDisposable
 		{
 			private readonly TcpClient client;
 			private readonly StreamReader reader;

@@ -65,6 +65,36 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 64: each mini mode runs a straight run (no keys) to its finish through the physics, as the validation
+		// replays a race sent with that mode: the modes racing down the track score its time; time attack scores how long
+		// its countdown (14 s, grown at each checkpoint by a bonus shrinking per lap, none on the second) lasts.
+		[Theory]
+		[InlineData(GameMode.MINIMODE_ROWDY, 18414)]
+		[InlineData(GameMode.MINIMODE_EXTREMEICE, 18414)]
+		[InlineData(GameMode.MINIMODE_TIMEATTACK, 31678)]
+		[InlineData(GameMode.MINIMODE_ARCADE, 18414)]
+		[InlineData(GameMode.MINIMODE_EXTREME, 18414)]
+		public void EachMiniModeRunsToItsFinishAndScores(GameMode mode, int time)
+		{
+			SkiSettings ski = new SkiSettings(mode, "Track1", Weather.SUN, SkiSettings.Preset.CLASSIC);
+			RaceGameData race = new RaceGameData(App.Ui.RaceData.DataType.DATATYPE_QUALIFYING, 0, new App.Ui.EntrantInfo { Name = "bob" }, null, ski, mode);
+			race.Rounds.Add(new RoundData { FinalTime = time });
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--admin admin:secret"))
+			{
+				using (CompetitionTests.Wire wire = new CompetitionTests.Wire(args[0]))
+				{
+					wire.Call("register", "nickname", "bob", "password", "pw");
+					wire.Send(new System.Text.Json.Nodes.JsonObject { ["t"] = "login", ["nick"] = "bob", ["password"] = "pw" });
+					string credit = (string)wire.Call("credits", "trackid", "1", "weather", "0", "gamemode", ((int)mode).ToString())["results"][0];
+					wire.Call("sendresult", "credit", credit, "time", time.ToString(), "race", race.CreateSerializedString());
+				}
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 1500", "--set StartMode=ModeGameValidation " + string.Join(" ", args),
+					"-batchmode -trackname Track1 -weather 0 -gamemode " + (int)mode + " -armed 1 -adminuser admin -adminpass secret");
+				server.Kill();
+				Assert.True(System.Text.RegularExpressions.Regex.IsMatch(log.Result, "checked game \\d+ of bob: rank 2"), output);
+			}
+		}
+
 		private static KeyEventStream Keys(params int[] frameKeyValue)
 		{
 			KeyEventStream keys = new KeyEventStream();
