@@ -47,6 +47,26 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 59's control settings from the start: the start menu's Settings, the controls page (swiped to), the scheme
+		// arrows; the race steers by the scheme saved in the profile: a tilt steers the first scheme (tilt, automatic),
+		// not the on-screen buttons two schemes on.
+		[Fact]
+		public void TheControlSchemePickedInTheSettingsSteersTheRace()
+		{
+			const string Race = ";tap 512 350;frames 300;key Space;frames 100;tilt 0.3 0 -0.95;frames 60;tilt 0 0 -1;frames 800;screen";
+			const string Practice = "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300";
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string tilt = PlayerRun.Play(DataWithLocalCalendar(), Practice + Race, args);
+				string data = DataWithLocalCalendar();
+				string buttons = PlayerRun.Play(data, Practice + ";tap 918 728;frames 30;drag 900 300 300 300;frames 30;tap 702 230;frames 30;tap 702 230;frames 30;tap 100 728;frames 30" + Race, args);
+				server.Kill();
+				Assert.Matches("\"Guest: +0:[23]\\d\\.\\d{3}\"", tilt);
+				Assert.Contains("\"0:18.414\"", buttons);
+				Assert.Contains("CurrentScheme:Digital", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+			}
+		}
+
 		// Job 62 from the start: Track3, bought for 250 of the starting coins, is a parallel track, raced once a lane; after
 		// the first round the round-finished screen shows its time, Next round races the second lane, the race time is both.
 		[Fact]
