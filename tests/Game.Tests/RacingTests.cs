@@ -47,6 +47,30 @@ namespace Game.Tests
 			}
 		}
 
+		// Jobs 55, 58 and 63 in the World Cup from the start (the local calendar, the server holding its tournaments): a new
+		// player races Track2's qualifying and qualifies; at the next start Track2's Start opens its tournament with the
+		// tournament message, and the result goes to the server and comes back in the tournament's ranking.
+		[Fact]
+		public void AWorldCupQualifyingQualifiesForTheTournamentWhoseResultComesBackRanked()
+		{
+			const string Race = ";tap 512 350;frames 900;key Space;frames 1500";
+			string data = DataWithLocalCalendar();
+			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--tournaments \"" + calendar + "\""))
+			{
+				PlayerRun.Play(data, AccountTests.OpenSignup + ";" + AccountTests.Register("cup_1", "secret1")
+					+ ";key Escape;frames 30;tap 512 290;frames 60;tap 1112 540;frames 900;tap -108 585;frames 600" + Race, args);
+				string tournament = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 1112 540;frames 900;tap 692 585;frames 600;screen" + Race
+					+ ";tap 512 640;frames 30;tap 717 100;frames 60;screen", args);
+				server.Kill();
+				string[] screens = tournament.Split("ok screen");
+				Assert.Contains("\"Tournament on Track2\"", screens[0]);
+				Assert.Contains("\"Tournament Track2\"", screens[1]);
+				Assert.Matches("\"cup_1\"\\s+Label [^\\n]*\\s+Label \\[692 200 200 36\\] \"0:18.414\"", screens[1]);
+				Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(log.Result, "^sendresult", System.Text.RegularExpressions.RegexOptions.Multiline).Count);
+			}
+		}
+
 		// Job 59's control settings from the start: the start menu's Settings, the controls page (swiped to), the scheme
 		// arrows; the race steers by the scheme saved in the profile: a tilt steers the first scheme (tilt, automatic),
 		// not the on-screen buttons two schemes on.
