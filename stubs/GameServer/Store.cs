@@ -139,6 +139,8 @@ internal sealed class FriendDuel
 	public Player Challenger, Challenged, Winner;
 	public string ChallengerRace = string.Empty, ChallengedRace = string.Empty;
 	public long Since;
+	/// <summary>The challenger has fetched the settled duel (its replay).</summary>
+	public bool Fetched;
 }
 
 internal sealed class DuelOffer
@@ -1077,14 +1079,20 @@ internal sealed partial class Store
 		return this.Between(player, against).Count(d => d.State == FriendDuel.Finished && d.Winner == player);
 	}
 
-	/// <summary>"(id,challenger,challenged,deadline,role,state,isfriend,status,challengerwins,challengedwins)" per open duel the player sees.</summary>
+	/// <summary>A settled duel the friend raced, listed to its challenger until its replay is fetched.</summary>
+	private static bool ToWatch(FriendDuel d, Player player)
+	{
+		return d.State == FriendDuel.Finished && d.Challenger == player && d.ChallengedRace.Length > 0 && !d.Fetched;
+	}
+
+	/// <summary>"(id,challenger,challenged,deadline,role,state,isfriend,status,challengerwins,challengedwins,track,mode,weather)" per open duel the player sees (and per settled one to watch).</summary>
 	public void FriendDuels(Call c)
 	{
 		List<string> records = new List<string>();
-		foreach (FriendDuel d in this.duels.Where(d => Store.Open(d) && (d.Challenger == c.Player || (d.Challenged == c.Player && d.State != FriendDuel.Created))))
+		foreach (FriendDuel d in this.duels.Where(d => (Store.Open(d) && (d.Challenger == c.Player || (d.Challenged == c.Player && d.State != FriendDuel.Created))) || Store.ToWatch(d, c.Player)))
 		{
 			Player other = d.Challenger == c.Player ? d.Challenged : d.Challenger;
-			records.Add(string.Format(CultureInfo.InvariantCulture, "({0},{1},{2},{3},{4},{5},{6},{7},{8},{9})", d.Id, d.Challenger.Nick, d.Challenged.Nick, Store.SecondsLeft(d), d.Challenger == c.Player ? 0 : 1, d.State, c.Player.Friends.Contains(other.Nick) ? 1 : 0, new[] { "CREATED", "WAITING", "ACCEPTED" }[d.State], this.Wins(d.Challenger, d.Challenged), this.Wins(d.Challenged, d.Challenger)));
+			records.Add(string.Format(CultureInfo.InvariantCulture, "({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12})", d.Id, d.Challenger.Nick, d.Challenged.Nick, Store.SecondsLeft(d), d.Challenger == c.Player ? 0 : 1, d.State, c.Player.Friends.Contains(other.Nick) ? 1 : 0, new[] { "CREATED", "WAITING", "ACCEPTED", "FINISHED" }[d.State], this.Wins(d.Challenger, d.Challenged), this.Wins(d.Challenged, d.Challenger), d.Track, d.Mode, d.Weather));
 		}
 		if (records.Count > 0)
 		{
@@ -1108,7 +1116,7 @@ internal sealed partial class Store
 		c.Add(this.Wins(c.Player, other), this.Wins(other, c.Player), Store.Record(c.Player, Store.Now, string.Empty, 0, 0), Store.Record(other, Store.Now, string.Empty, 0, 0));
 	}
 
-	/// <summary>Both sides of a duel: name, level, "wins;count", then each one's record (time, place 1 for the winner).</summary>
+	/// <summary>Both sides of a duel: race, ghost id, "time_ms;ms", then each one's record (time, place 1 for the winner).</summary>
 	public void GetFriendDuel(Call c)
 	{
 		FriendDuel d = this.DuelOf(c);
@@ -1116,7 +1124,8 @@ internal sealed partial class Store
 		{
 			return;
 		}
-		c.Add(d.Challenger.Nick, d.Challenger.Level, "wins;" + this.Wins(d.Challenger, d.Challenged), d.Challenged.Nick, d.Challenged.Level, "wins;" + this.Wins(d.Challenged, d.Challenger));
+		d.Fetched |= d.Challenger == c.Player && d.State == FriendDuel.Finished;
+		c.Add(d.ChallengerRace, d.Id, "time_ms;" + d.ChallengerTime, d.ChallengedRace, d.Id, "time_ms;" + d.ChallengedTime);
 		c.Add(Store.Record(d.Challenger, d.Since, string.Empty, d.ChallengerTime, d.Winner == null ? 0 : d.Winner == d.Challenger ? 1 : 2), Store.Record(d.Challenged, d.Since, string.Empty, d.ChallengedTime, d.Winner == null ? 0 : d.Winner == d.Challenged ? 1 : 2));
 	}
 

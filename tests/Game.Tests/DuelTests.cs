@@ -37,8 +37,8 @@ namespace Game.Tests
 		}
 
 		// A challenges B on the first track card and races it; B accepts from its friend duel list and races the same track:
-		// the server settles the duel from the two stored times (a tie goes to the challenger). A's next challenge, from the
-		// friend line, is surrendered on its start screen: it goes to B.
+		// the server settles the duel from the two stored times (a tie goes to the challenger). A fetches B's race and watches
+		// its replay from the friend line (job 52); A's next challenge, from that line, is surrendered on its start screen: it goes to B.
 		[Fact]
 		public void AChallengeIsRacedByBothPlayersAndTheServerNamesTheWinner()
 		{
@@ -56,6 +56,7 @@ namespace Game.Tests
 				string challenger = PlayerRun.Play(a, hub + ";tap 667 645;frames 20;click 412 225;type racer_b;frames 2;tap 720 225;frames 900;screen"
 					+ ";tap 257 525;frames 900;screen" + race, args);
 				string challenged = PlayerRun.Play(b, hub + ";tap 552 140;frames 900;screen" + race, args);
+				string watch = PlayerRun.Play(a, hub + ";tap 732 140;frames 300;screen;tap 767 180;frames 1200;screen", args);
 				string surrender = PlayerRun.Play(a, hub + ";tap 552 140;frames 900;tap 257 525;frames 900;tap 106 728;frames 30;screen;tap 392 474;frames 600;screen", args);
 				server.Kill();
 				string[] screens = challenger.Split("ok screen");
@@ -65,9 +66,11 @@ namespace Game.Tests
 				Assert.Contains("now racer_b races it.", screens[2]);
 				Assert.Contains("Label [612 100 300 40] \"racer_a\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [112 100 300 40] \"racer_b\"", challenged.Split("ok screen")[0]);
+				Assert.Contains("Label [122 160 400 40] \"StateMenuModeSelection.DEFAULT Track1, DEFAULT\"", watch.Split("ok screen")[0]);
+				Assert.Contains("Button [680 698 336 60] \"Next replay\"", watch.Split("ok screen")[1]);
 				Assert.Contains("Label [292 264 440 160] \"Surrender this duel?", surrender);
 				Assert.Contains("Button [8 698 160 60] \"Home\"", surrender.Split("ok screen")[1]);
-				Assert.Matches("acceptduel(.|\n)*sendfriendduel(.|\n)*friendduel\n(.|\n)*duel (\\d+): racer_a wins\nsendfriendduel(.|\n)*acceptduel(.|\n)*duel \\d+: racer_b wins\nsendfriendduel", log.Result);
+				Assert.Matches("acceptduel(.|\n)*sendfriendduel(.|\n)*friendduel\n(.|\n)*duel (\\d+): racer_a wins\nsendfriendduel(.|\n)*getfriendduel\n(.|\n)*acceptduel(.|\n)*duel \\d+: racer_b wins\nsendfriendduel", log.Result);
 			}
 		}
 
@@ -113,22 +116,28 @@ namespace Game.Tests
 			return new DuelPlayerData { Badge = new KeyValuePair<string, int>("time_ms", value) };
 		}
 
-		// A friend duel line: id, challenger, challenged, seconds left, role, state, friend flag, status and both wins; an accepted one is launched.
+		// A friend duel line: id, challenger, challenged, seconds left, role, state, friend flag, status, both wins and the slot;
+		// an accepted one is launched, a finished one is a replay to fetch.
 		[Fact]
 		public void AFriendDuelLineIsReadAndAnAcceptedDuelCountsAsLaunched()
 		{
 			GetFriendDuelsRequest.FriendDuelEntry waiting = new GetFriendDuelsRequest.FriendDuelEntry();
-			Assert.True(waiting.Parse("(1001,racer_a,racer_b,259200,1,1,0,WAITING,2,3)"));
+			Assert.True(waiting.Parse("(1001,racer_a,racer_b,259200,1,1,0,WAITING,2,3,4,0,1)"));
 			Assert.Equal(1001, waiting.atF);
 			Assert.Equal("racer_a", waiting.Opponent);
 			Assert.Equal("racer_b", waiting.OpponentName);
 			Assert.Equal(259200, waiting.turnDeadline);
 			Assert.False(waiting.isFriend);
 			Assert.False(waiting.Launched);
+			Assert.Equal(new[] { 4, 0, 1 }, new[] { waiting.atf, waiting.atE, waiting.atG });
 			GetFriendDuelsRequest.FriendDuelEntry accepted = new GetFriendDuelsRequest.FriendDuelEntry();
 			accepted.Parse("(1002,racer_a,racer_b,100,1,2,1,ACCEPTED,0,0)");
 			Assert.True(accepted.Launched);
 			Assert.True(accepted.atI);
+			Assert.False(accepted.IsReplay);
+			GetFriendDuelsRequest.FriendDuelEntry finished = new GetFriendDuelsRequest.FriendDuelEntry();
+			finished.Parse("(1003,racer_a,racer_b,0,0,3,1,FINISHED,1,0,1,0,2)");
+			Assert.True(finished.IsReplay);
 		}
 	}
 }

@@ -124,6 +124,11 @@ namespace Api.Requests
 				this.pool = Convert.ToInt32(array[8]);
 				this.myWins = Convert.ToInt32(array[9]);
 				this.Launched = this.state == 2;
+				this.atH = this.state == 3;
+				if (array.Length >= 13)
+				{
+					this.SetSlot(string.Join(",", array, 10, 3));
+				}
 				return true;
 			}
 		}
