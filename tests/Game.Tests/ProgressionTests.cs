@@ -11,29 +11,31 @@ namespace Game.Tests
 	public class ProgressionTests
 	{
 		// Jobs 67-70 from the start: the booster bought in the shop and activated counts down in the top bar;
-		// the next start's training race gives twice the XP (605), two level-ups, the rewards of levels 2
-		// and 3 on one level-up screen, and on OK the unlock overview with the mode level 3 opens.
+		// on the next start a training race gives twice its XP (505), a level-up with the level-2 reward; a
+		// second race (Restart) reaches level 3 with its reward, and on OK the unlock overview shows the mode
+		// level 3 opens.
 		[Fact]
-		public void ABoostedRaceDoublesTheXpAndLevelsUpToTheUnlock()
+		public void BoostedRacesDoubleTheXpAndLevelUpToTheUnlock()
 		{
 			string data = RacingTests.DataWithLocalCalendar();
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
 				string shop = PlayerRun.Play(data, "frames 900;tap 710 40;frames 60;tap 282 395;frames 60;tap 362 594;frames 300;tap 282 255;frames 100;screen", args);
 				string race = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300;tap 512 350;frames 300;key Space"
-					+ ";frames 1500;screen;click 512 640;frames 60;screen", args);
+					+ ";frames 1500;screen;click 512 640;frames 60;tap 760 728;frames 300;key Space;frames 1500;screen;click 512 640;frames 60;screen", args);
 				server.Kill();
 				Assert.Matches("inventory [0-9a-f]+: c,400,XpBooster1,1", log.Result);
 				Assert.Matches("Label \\[550 40 100 24\\] \"00h 59m \\d\\ds\"", shop);
 				string[] screens = race.Split("ok screen");
-				Assert.Contains("\"+1210 XP\"", screens[0]);
+				Assert.Contains("\"+1010 XP\"", screens[0]);
 				Assert.Matches("Label \\[550 40 100 24\\] \"00h 5\\dm \\d\\ds\"", screens[0]);
 				Assert.Contains("\"Level up!\"", screens[0]);
-				Assert.Contains("Label [162 180 700 60] \"03\"", screens[0]);
+				Assert.Contains("Label [162 180 700 60] \"02\"", screens[0]);
 				Assert.Contains("\"50x\"", screens[0]);
-				Assert.Contains("\"250x\"", screens[0]);
-				Assert.Contains("\"Unlocked\"", screens[1]);
-				Assert.Contains("\"Bonus Cup\"", screens[1]);
+				Assert.Contains("Label [162 180 700 60] \"03\"", screens[1]);
+				Assert.Contains("\"250x\"", screens[1]);
+				Assert.Contains("\"Unlocked\"", screens[2]);
+				Assert.Contains("\"Bonus Cup\"", screens[2]);
 			}
 		}
 
@@ -49,13 +51,14 @@ namespace Game.Tests
 				string output = PlayerRun.Play(data, "frames 1500;tap 512 290;frames 60;tap 1112 540;frames 300;tap -808 585;frames 300;tap 512 350;frames 1200"
 					+ ";key Space;frames 1800;click 512 640;frames 60;tap 40 40;frames 60;tap 324 110;frames 120;screen", args);
 				server.Kill();
-				// Completed (7) and Explorer (12) among them.
+				// Completed (7) and Professional (30) among them.
 				Assert.Matches("achievements ach_1: (\\d+=\\d+,)*7=1\\b", log.Result);
-				Assert.Matches("achievements ach_1: (\\d+=\\d+,)*12=1\\b", log.Result);
+				Assert.Matches("achievements ach_1: (\\d+=\\d+,)*30=1\\b", log.Result);
 				Assert.Contains("\"(*) Achievements\"", output);
 				Assert.Matches("Label \\[112 150 800 30\\] \"[1-9]\\d* / 41\"", output);
-				Assert.Contains("\"Completed\"", output);
 				Assert.Contains("\"Finish 1 races.\"", output);
+				// Explorer, one of the edition's two modes (default and parallel) done, is the most advanced of the started ones.
+				Assert.Contains("Label [208 198 500 28] \"Explorer\"", output);
 			}
 		}
 
