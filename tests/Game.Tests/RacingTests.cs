@@ -47,6 +47,50 @@ namespace Game.Tests
 			}
 		}
 
+		// Jobs 55, 58 and 63 in the World Cup from the start (the local calendar, the server holding its tournaments): a new
+		// player races Track2's qualifying and qualifies; at the next start Track2's Start opens its tournament with the
+		// tournament message, and the result goes to the server and comes back in the tournament's ranking.
+		[Fact]
+		public void AWorldCupQualifyingQualifiesForTheTournamentWhoseResultComesBackRanked()
+		{
+			const string Race = ";tap 512 350;frames 900;key Space;frames 1500";
+			string data = DataWithLocalCalendar();
+			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--tournaments \"" + calendar + "\""))
+			{
+				PlayerRun.Play(data, AccountTests.OpenSignup + ";" + AccountTests.Register("cup_1", "secret1")
+					+ ";key Escape;frames 30;tap 512 290;frames 60;tap 1112 540;frames 900;tap -108 585;frames 600" + Race, args);
+				string tournament = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 1112 540;frames 900;tap 692 585;frames 600;screen" + Race
+					+ ";tap 512 640;frames 30;tap 717 100;frames 60;screen", args);
+				server.Kill();
+				string[] screens = tournament.Split("ok screen");
+				Assert.Contains("\"Tournament on Track2\"", screens[0]);
+				Assert.Contains("\"Tournament Track2\"", screens[1]);
+				Assert.Matches("\"cup_1\"\\s+Label [^\\n]*\\s+Label \\[692 200 200 36\\] \"0:18.414\"", screens[1]);
+				Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(log.Result, "^sendresult", System.Text.RegularExpressions.RegexOptions.Multiline).Count);
+			}
+		}
+
+		// Job 59's control settings from the start: the start menu's Settings, the controls page (swiped to), the scheme
+		// arrows; the race steers by the scheme saved in the profile: a tilt steers the first scheme (tilt, automatic),
+		// not the on-screen buttons two schemes on.
+		[Fact]
+		public void TheControlSchemePickedInTheSettingsSteersTheRace()
+		{
+			const string Race = ";tap 512 350;frames 300;key Space;frames 100;tilt 0.3 0 -0.95;frames 60;tilt 0 0 -1;frames 800;screen";
+			const string Practice = "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300";
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string tilt = PlayerRun.Play(DataWithLocalCalendar(), Practice + Race, args);
+				string data = DataWithLocalCalendar();
+				string buttons = PlayerRun.Play(data, Practice + ";tap 918 728;frames 30;drag 900 300 300 300;frames 30;tap 702 230;frames 30;tap 702 230;frames 30;tap 100 728;frames 30" + Race, args);
+				server.Kill();
+				Assert.Matches("\"Guest: +0:[23]\\d\\.\\d{3}\"", tilt);
+				Assert.Contains("\"0:18.414\"", buttons);
+				Assert.Contains("CurrentScheme:Digital", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+			}
+		}
+
 		// Job 62 from the start: Track3, bought for 250 of the starting coins, is a parallel track, raced once a lane; after
 		// the first round the round-finished screen shows its time, Next round races the second lane, the race time is both.
 		[Fact]
@@ -62,6 +106,36 @@ namespace Game.Tests
 				Assert.Contains("\"Next round\"", screens[0]);
 				Assert.Contains("\"Training Track3\"", screens[1]);
 				Assert.Contains("Label [692 200 200 36] \"0:36.828\"", screens[1]);
+			}
+		}
+
+		// Job 64: each mini mode runs a straight run (no keys) to its finish through the physics, as the validation
+		// replays a race sent with that mode: the modes racing down the track score its time; time attack scores how long
+		// its countdown (14 s, grown at each checkpoint by a bonus shrinking per lap, none on the second) lasts.
+		[Theory]
+		[InlineData(GameMode.MINIMODE_ROWDY, 18414)]
+		[InlineData(GameMode.MINIMODE_EXTREMEICE, 18414)]
+		[InlineData(GameMode.MINIMODE_TIMEATTACK, 31678)]
+		[InlineData(GameMode.MINIMODE_ARCADE, 18414)]
+		[InlineData(GameMode.MINIMODE_EXTREME, 18414)]
+		public void EachMiniModeRunsToItsFinishAndScores(GameMode mode, int time)
+		{
+			SkiSettings ski = new SkiSettings(mode, "Track1", Weather.SUN, SkiSettings.Preset.CLASSIC);
+			RaceGameData race = new RaceGameData(App.Ui.RaceData.DataType.DATATYPE_QUALIFYING, 0, new App.Ui.EntrantInfo { Name = "bob" }, null, ski, mode);
+			race.Rounds.Add(new RoundData { FinalTime = time });
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--admin admin:secret"))
+			{
+				using (CompetitionTests.Wire wire = new CompetitionTests.Wire(args[0]))
+				{
+					wire.Call("register", "nickname", "bob", "password", "pw");
+					wire.Send(new System.Text.Json.Nodes.JsonObject { ["t"] = "login", ["nick"] = "bob", ["password"] = "pw" });
+					string credit = (string)wire.Call("credits", "trackid", "1", "weather", "0", "gamemode", ((int)mode).ToString())["results"][0];
+					wire.Call("sendresult", "credit", credit, "time", time.ToString(), "race", race.CreateSerializedString());
+				}
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 1500", "--set StartMode=ModeGameValidation " + string.Join(" ", args),
+					"-batchmode -trackname Track1 -weather 0 -gamemode " + (int)mode + " -armed 1 -adminuser admin -adminpass secret");
+				server.Kill();
+				Assert.True(System.Text.RegularExpressions.Regex.IsMatch(log.Result, "checked game \\d+ of bob: rank 2"), output);
 			}
 		}
 
