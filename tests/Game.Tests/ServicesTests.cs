@@ -74,6 +74,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheServerTimeComesWithTheCalendarAtTheStartAndIsWhatTheDebugMenuPrints()
+		{
+			// The DebugTools flag (fourth) and the IN_APP_PURCHASE log channel (eleventh) on.
+			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>false</boolean><boolean>false</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags>"
+				+ "<GsLogCategories>" + string.Concat(Enumerable.Repeat("<boolean>false</boolean>", 10)) + "<boolean>true</boolean></GsLogCategories></ApplicationSettings>");
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog))
+			{
+				// F1, Functions, Print Sales.
+				string output = PlayerRun.Play(data, "frames 900;key F1;frames 3;tap 100 95;frames 3;tap 100 395;frames 3", serverArgument,
+					"-updateserver http://" + serverArgument.Substring("-server ".Length));
+				server.Kill();
+				Assert.Contains("getcompetitioncalendar", serverLog.Result);
+				// Without the server's time it would be the default date (year 1).
+				Assert.Matches("Current server time utc: \\d\\d/\\d\\d/2\\d\\d\\d", output);
+			}
+		}
+
+		[Fact]
 		public void StartedByTheLauncherTheGameReadsTheVersionHashOverThePipes()
 		{
 			string data = PlayerRun.NewDataDir();
