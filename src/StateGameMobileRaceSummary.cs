@@ -121,6 +121,17 @@ public class StateGameMobileRaceSummary : StateGameRaceSummary
 		}
 	}
 
+	/// <inheritdoc />
+	public override void OnChildClosed(ControlNode node)
+	{
+		base.OnChildClosed(node);
+		// A post that went out earns the share bonus shown beside the button, once.
+		if (node is StateFbPost && (node as StateFbPost).WasSuccess)
+		{
+			State.GetManager<EconomyManager>().GrantBonusForItem(EconomyManager.BONUS_FB_POST);
+		}
+	}
+
 	/// <summary>
 	/// Method describes reaction on pressing of faceboock button.
 	/// </summary>

@@ -155,5 +155,22 @@ namespace Game.Tests
 				Assert.Equal(2, Regex.Matches(log.Result, "^friend$", RegexOptions.Multiline).Count);
 			}
 		}
+			[Fact]
+		public void AConnectedPlayerSharesATrainingBest()
+		{
+			string data = RacingTests.DataWithLocalCalendar();
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				// OK on the connect offered after the registration, then on its success; then a practice race on Track1 and Share.
+				PlayerRun.Play(data, OpenSignup + ";" + Register("share_1", "secret1", false) + ";tap 392 474;frames 400;tap 512 499;frames 30", args);
+				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300;tap 512 350;frames 300"
+					+ ";key Space;frames 900;screen;tap 742 585;frames 300;screen;plugins FbPlugin", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [822 560 70 50] \"+ 50\"", screens[0]);
+				Assert.Contains("FbPlugin.post({\"fbid\":\"100000000000001\"", screens[2]);
+				Assert.Contains("\"description\":\"Test User trained 0:18.414 on Track1 (Sunny", screens[2]);
+			}
+		}
 	}
 }
