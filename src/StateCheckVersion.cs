@@ -254,6 +254,11 @@ public partial class StateCheckVersion : State
 
 	private void OnUpdateCheckConnection()
 	{
+		// A check that ended first has shown its own message (with its retry action) already.
+		if(this.UpdateManager == null)
+		{
+			return;
+		}
 		this.ShowTransferMessage();
 	}
 }

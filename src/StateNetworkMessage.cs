@@ -80,9 +80,9 @@ public class StateNetworkMessage : State
 		this.Refresh();
 	}
 
-	public void SetButtonActivity(bool okActivated, bool cancelActivated, bool refreshed) { this.SetButtonStates(okActivated, cancelActivated, refreshed); }
+	public void SetButtonActivity(bool okActivated, bool cancelActivated, bool refreshed) { this.SetButtonStates(okActivated, cancelActivated, false); }
 
-	public void SetButtonActivityWithRetry(bool okActivated, bool cancelActivated, bool refreshed) { this.SetButtonStates(okActivated, cancelActivated, refreshed); }
+	public void SetButtonActivityWithRetry(bool okActivated, bool cancelActivated, bool refreshed) { this.SetButtonStates(okActivated, cancelActivated, true); }
 
 	public void SetParam(bool ok, bool cancel, bool retry) { this.SetButtonStates(ok, cancel, retry); }
 

@@ -93,5 +93,29 @@ namespace Game.Tests
 			Assert.DoesNotContain("quit the game", screens[1]);
 			Assert.Contains("the game called Application.Quit", output);
 		}
+
+		// Job 8: a stored profile's login checks the version first; a history that needs a newer main
+		// bundle shows the update prompt, and Retry opens the store page.
+		[Fact]
+		public void ANewerRequiredVersionShowsTheUpdatePromptWhoseRetryOpensTheStorePage()
+		{
+			string files = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(files, "VersionHistory.xml"), "<VersionHistory><Version number=\"7\" mainbundle=\"5\"/></VersionHistory>");
+			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "UserConfig.xml"), "<GameUserConfig InstallationDeviceRegistered=\"true\" />");
+			File.WriteAllText(Path.Combine(data, "Profiles.xml"), "<Profiles xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" CurrentProfile=\"0\">"
+				+ "<ProfilList><Profile xsi:type=\"GameProfile\"><Player Nickname=\"vera_9\" Password=\"0\" /></Profile></ProfilList></Profiles>");
+			using (Process updates = PlayerRun.StartServer(out string serverArgument, out Task<string> log, "--files \"" + files + "\""))
+			{
+				string output = PlayerRun.Play(data, "frames 900;screen;tap 500 450;frames 3", "--platform Android", serverArgument,
+					"-updateserver http://" + serverArgument.Substring("-server ".Length));
+				updates.Kill();
+				string prompt = Screens(output)[0];
+				Assert.Contains("\"A newer version of the game is required. Tap Retry to open the store and update.\"", prompt);
+				Assert.Contains("Button [427 424 170 60] \"Retry\"", prompt);
+				Assert.Contains("opened market://details?id=com.example.skigame", output);
+				Assert.DoesNotContain("login vera_9", log.Result);
+			}
+		}
 	}
 }

@@ -116,7 +116,7 @@ public class ControlNode : MagicBehaviour
 	public virtual bool IsInitialized()
 	{
 		State state = this as State;
-		return state == null || state.HasBeenStarted();
+		return state == null || state.started;
 	}
 
 	public static void DispatchEvent(object message)

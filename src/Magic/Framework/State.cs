@@ -16,7 +16,7 @@ public partial class State : Magic.State
 {
 	private static readonly List<State> modalStack = new List<State>();
 
-	private bool started;
+	internal bool started;
 	internal bool lateEnablePending;
 	private State previousState;
 
@@ -117,7 +117,8 @@ public partial class State : Magic.State
 		get { return previousState; }
 	}
 
-	public bool HasBeenStarted() { return started; }
+	/// <summary>Whether the state has been started and runs now (entered, not closed since).</summary>
+	public bool HasBeenStarted() { return active; }
 	public bool IsLateEnabled { get { return active && !lateEnablePending; } }
 	public bool IsEnabledOrEnabling() { return active; }
 	public bool IsActiveInHierarchy() { return active && (parentNode == null || ((State)parentNode).IsActiveInHierarchy()); }
