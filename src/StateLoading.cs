@@ -63,6 +63,9 @@ public partial class StateLoading : State
         loadingTitle = string.Empty;
         preparingTitle = string.Empty;
 
+        // The next loading screen builds its layout anew when shown (ShowLoadingUi).
+        RootControl = null;
+
         base.OnExit();
     }
 

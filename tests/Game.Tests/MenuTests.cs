@@ -101,8 +101,9 @@ namespace Game.Tests
 		{
 			string files = PlayerRun.NewDataDir();
 			File.WriteAllText(Path.Combine(files, "VersionHistory.xml"), "<VersionHistory><Version number=\"7\" mainbundle=\"5\"/></VersionHistory>");
+			// A first start registers the installation and its country, then the profile is stored.
 			string data = PlayerRun.NewDataDir();
-			File.WriteAllText(Path.Combine(data, "UserConfig.xml"), "<GameUserConfig InstallationDeviceRegistered=\"true\" />");
+			Play(data, "frames 1");
 			File.WriteAllText(Path.Combine(data, "Profiles.xml"), "<Profiles xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" CurrentProfile=\"0\">"
 				+ "<ProfilList><Profile xsi:type=\"GameProfile\"><Player Nickname=\"vera_9\" Password=\"0\" /></Profile></ProfilList></Profiles>");
 			using (Process updates = PlayerRun.StartServer(out string serverArgument, out Task<string> log, "--files \"" + files + "\""))
@@ -116,6 +117,37 @@ namespace Game.Tests
 				Assert.Contains("opened market://details?id=com.example.skigame", output);
 				Assert.DoesNotContain("login vera_9", log.Result);
 			}
+		}
+
+		// Jobs 12, 22 and 20: a track's Start shows the loading screen (track, mode and weather, a hint) while the
+		// race loads; the due rate prompt is put off with Later; Back shows the loading screen again on the way
+		// to the menu's track list.
+		[Fact]
+		public void TheLoadingScreenShowsBetweenMenuAndRaceAndTheDueRatePromptIsPutOff()
+		{
+			string data = RacingTests.DataWithLocalCalendar();
+			File.WriteAllText(Path.Combine(data, "UserConfig.xml"), "<GameUserConfig><RateDialog><AppStarts>6</AppStarts><Enabled>true</Enabled></RateDialog></GameUserConfig>");
+			string output = Play(data, "tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 2;screen;tap 300 460;frames 40;screen"
+				+ ";tap 100 728;frames 2;screen;frames 60;screen");
+			string[] screens = Screens(output);
+			Assert.Contains("Label [112 32 600 40] \"Track1", screens[0]);
+			Assert.Contains("\"Classic, Sunny", screens[0]);
+			Assert.Matches("Label \\[112 560 800 80\\] \"[A-Z][^\"]+\\.", screens[0]);
+			Assert.Contains("\"Do you enjoy the game? Please take a moment to rate it in the store.\"", screens[0]);
+			Assert.Contains("<Later>1</Later>", File.ReadAllText(Path.Combine(data, "UserConfig.xml")));
+			Assert.Contains("\"Ski setup\"", screens[1]);
+			Assert.DoesNotContain("rate it", screens[1]);
+			Assert.Contains("Label [112 32 600 40] \"Track1\"", screens[2]);
+			Assert.Contains("\"Practice on a sunny, grippy slope.\"", screens[3]);
+			Assert.DoesNotContain("Label [112 32 600 40]", screens[3]);
+		}
+
+		// The rate prompt's thresholds grow along the series seeded with the first ones at each postponement.
+		[Fact]
+		public void RatePromptThresholdsFollowTheSeededSeries()
+		{
+			Assert.Equal(new[] { 7, 14, 21, 35 }, new[] { 1, 2, 3, 4 }.Select(later => PromptManager.Fibonacci(7, later)));
+			Assert.Equal(20, PromptManager.Fibonacci(10, 2));
 		}
 	}
 }

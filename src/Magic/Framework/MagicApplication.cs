@@ -137,7 +137,8 @@ public class MagicApplication : State
 			return mode;
 		}
 		pendingMode = null;
-		if (currentMode != null && currentMode != mode)
+		// A loading screen under the mode stays until the loading has finished; it closes the mode then (RemoveParent).
+		if (currentMode != null && currentMode != mode && !currentMode.ChildList.Exists(child => child is StateLoading && ((State)child).au()))
 		{
 			currentMode.Close();
 		}
