@@ -105,14 +105,20 @@ public class ProfileManager : GameConfigManager<XmlProfiles>
 	{
 		XmlProfile profile = CurrentProfile;
 		bool renamed = profile.Player.Nickname != nickname;
-		if (profile.IsDefaultProfile)
+		bool converted = profile.IsDefaultProfile;
+		if (converted)
 		{
 			ConvertDefaultProfile();
+		}
+		if (renamed)
+		{
+			// The inventory is keyed by the nickname as well: re-keyed first, so no state reading it on the event below reloads it under the new name.
+			State.ar<IabManager>().Inventory.RenameInventory(nickname);
 		}
 		Rename(profile, nickname);
 		profile.Player.Password = password;
 		SaveConfig();
-		ControlNode.PostNotification(new ProfileChangedEvent { HasValidProfile = true, Changed = renamed, CacheSuccess = true }, true);
+		ControlNode.PostNotification(new ProfileChangedEvent { HasValidProfile = true, Changed = renamed, CacheSuccess = true, ProfileConversionSuccess = converted }, true);
 	}
 
 	/// <summary>Binds the current profile to the server account; a default profile becomes an account profile.</summary>
@@ -199,7 +205,9 @@ public class ProfileManager : GameConfigManager<XmlProfiles>
 			Profiles.CurrentProfile = Profiles.ProfilList.IndexOf(current);
 		}
 		SaveConfig();
-		ControlNode.PostNotification(new ProfileChangedEvent { HasValidProfile = !CurrentProfile.IsDefaultProfile, CacheSuccess = true }, true);
+		// A profile connected to the social network leaves it with its deletion.
+		bool disconnected = profile.Player.SocialNetworkType == 2 && !string.IsNullOrEmpty(profile.Player.SocialId);
+		ControlNode.PostNotification(new ProfileChangedEvent { HasValidProfile = !CurrentProfile.IsDefaultProfile, CacheSuccess = true, FacebookDisconnected = disconnected }, true);
 	}
 
 	public void DeleteCurrentProfile()

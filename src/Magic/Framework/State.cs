@@ -103,11 +103,14 @@ public partial class State : Magic.State
 
 	// ---- tree --------------------------------------------------------------------------------
 
-	/// <summary>The state this one is entered under; null while it is not entered.</summary>
+	/// <summary>The state this one is entered under; null while it is not entered (while its result is
+	/// reported, the state it was closed under).</summary>
 	public State Parent
 	{
-		get { return parentNode as State; }
+		get { return (parentNode ?? reportingTo) as State; }
 	}
+
+	private State reportingTo;
 
 	public bool HasParent() { return parentNode != null; }
 
@@ -116,6 +119,9 @@ public partial class State : Magic.State
 	{
 		get { return previousState; }
 	}
+
+	/// <summary>True while this state is closing to be replaced by SwitchState (its parent hears of it as a result all the same).</summary>
+	public bool IsBeingReplaced { get; private set; }
 
 	/// <summary>Whether the state has been started and runs now (entered, not closed since).</summary>
 	public bool HasBeenStarted() { return active; }
@@ -241,7 +247,9 @@ public partial class State : Magic.State
 		parentNode = null;
 		if (parent != null)
 		{
+			reportingTo = parent;
 			parent.ReportChildResult(this);
+			reportingTo = null;
 		}
 	}
 
@@ -354,7 +362,9 @@ public partial class State : Magic.State
 			return next;
 		}
 		State parent = Parent ?? Root;
+		IsBeingReplaced = next != this;
 		Close();
+		IsBeingReplaced = false;
 		next.previousState = this;
 		next.EnterUnder(parent);
 		parent.OnChildStateChanged(this, next);
