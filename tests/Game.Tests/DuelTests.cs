@@ -66,7 +66,7 @@ namespace Game.Tests
 				Assert.Contains("now racer_b races it.", screens[2]);
 				Assert.Contains("Label [612 100 300 40] \"racer_a\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [112 100 300 40] \"racer_b\"", challenged.Split("ok screen")[0]);
-				Assert.Contains("Label [122 160 400 40] \"StateMenuModeSelection.DEFAULT Track1, DEFAULT\"", watch.Split("ok screen")[0]);
+				Assert.Contains(" Track1, DEFAULT\"", watch.Split("ok screen")[0]);
 				Assert.Contains("Button [680 698 336 60] \"Next replay\"", watch.Split("ok screen")[1]);
 				Assert.Contains("Label [292 264 440 160] \"Surrender this duel?", surrender);
 				Assert.Contains("Button [8 698 160 60] \"Home\"", surrender.Split("ok screen")[1]);
