@@ -149,5 +149,32 @@ namespace Game.Tests
 			Assert.Equal(new[] { 7, 14, 21, 35 }, new[] { 1, 2, 3, 4 }.Select(later => PromptManager.Fibonacci(7, later)));
 			Assert.Equal(20, PromptManager.Fibonacci(10, 2));
 		}
+
+		// Job 17: the menu's help button opens the quick help of the screen under it; OK closes it.
+		[Fact]
+		public void HelpShowsTheQuickHelpOfTheScreenUnderIt()
+		{
+			string[] screens = Screens(Play(PlayerRun.NewDataDir(), "tap 980 110;frames 3;screen;tap 500 500;frames 3;screen"));
+			Assert.Contains("\"Play starts a race: pick a game mode, then a track.", screens[0]);
+			Assert.DoesNotContain("\"Credits\"", screens[0]);
+			Assert.DoesNotContain("Play starts a race", screens[1]);
+			Assert.Contains("\"Credits\"", screens[1]);
+		}
+
+		// Job 18: the terms page through their pages; accepting shows Next, Back returns to the sign-up chooser.
+		[Fact]
+		public void TermsPageThroughAndShowNextOnlyOnceAccepted()
+		{
+			string[] screens = Screens(Play(PlayerRun.NewDataDir(), "tap 40 40;frames 5;tap 100 305;frames 5;tap 650 320;frames 5;screen"
+				+ ";tap 850 555;frames 3;screen;tap 300 630;frames 3;screen;tap 100 728;frames 5;screen"));
+			Assert.Contains("Label [452 530 120 50] \"1/2\"", screens[0]);
+			Assert.Contains("\"These are the terms of use. By registering you accept them.\"", screens[0]);
+			Assert.DoesNotContain("\"Next\"", screens[0]);
+			Assert.Contains("Label [452 530 120 50] \"2/2\"", screens[1]);
+			Assert.Contains("\"Your nickname and race results are shown to other players in the rankings.\"", screens[1]);
+			Assert.Contains("Button [828 698 180 60] \"Next\"", screens[2]);
+			Assert.DoesNotContain("\"2/2\"", screens[3]);
+			Assert.Contains("\"Log in with your account or register a new one to race online.\"", screens[3]);
+		}
 	}
 }

@@ -395,8 +395,9 @@ public partial class State : Magic.State
 	// GotoState opens a step (a hint, a transfer, a popup, the shop) as this state's child.
 	public T GotoState<T>() where T : State { return TransitionTo<T>(); }
 	public void GotoState(State next) { TransitionTo(next); }
-	public T Goto<T>() where T : State { return SwitchState<T>(); }
-	public void Goto(State next) { SwitchState(next); }
+	// Goto opens a step as this state's child, which hands its result back here (the login's version check, the quick help).
+	public T Goto<T>() where T : State { return TransitionTo<T>(); }
+	public void Goto(State next) { TransitionTo(next); }
 	public T ChangeState<T>() where T : State { return SwitchState<T>(); }
 	public void ChangeState(State next) { SwitchState(next); }
 	public T ChangeToState<T>() where T : State { return SwitchState<T>(); }
