@@ -176,5 +176,26 @@ namespace Game.Tests
 			Assert.DoesNotContain("\"2/2\"", screens[3]);
 			Assert.Contains("\"Log in with your account or register a new one to race online.\"", screens[3]);
 		}
+
+		// Job 10: the top bar shows the nickname, level and coins; added coins count up; Profile and the coins
+		// button open their screens.
+		[Fact]
+		public void TopBarCountsCoinsUpAndOpensProfileAndCoinsShop()
+		{
+			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags>"
+				+ "<boolean>false</boolean><boolean>false</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+			// The debug menu's Add 60k Coins, then Profile, Back, and the coins button.
+			string[] screens = Screens(Play(data, "screen;key F1;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;key F1;frames 15;screen;frames 200;screen"
+				+ ";tap 40 40;frames 5;screen;tap 100 728;frames 5;tap 960 40;frames 30;screen"));
+			Assert.Contains("Label [152 8 300 24] \"Guest\"", screens[0]);
+			Assert.Contains("Label [152 40 40 24] \"01\"", screens[0]);
+			Assert.Contains("Label [788 24 120 32] \"500\"", screens[0]);
+			Assert.Contains("\"Get booster\"", screens[0]);
+			Assert.Matches("Label \\[788 24 120 32\\] \"[0-9],[0-9]{3}\"", screens[1]);
+			Assert.Contains("Label [788 24 120 32] \"60,500\"", screens[2]);
+			Assert.Contains("\"(*) Profile\"", screens[3]);
+			Assert.Contains("\"(*) Coins\"", screens[4]);
+		}
 	}
 }
