@@ -71,6 +71,23 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 61 from the start: a World Cup race whose credit (10 s on the server) runs out during the race is disqualified;
+		// the screen names the reason, Back returns to the race start menu.
+		[Fact]
+		public void ARaceWhoseCreditRunsOutIsDisqualified()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--credit-seconds 10"))
+			{
+				string output = PlayerRun.Play(DataWithLocalCalendar(), AccountTests.OpenSignup + ";" + AccountTests.Register("late_1", "secret1")
+					+ ";key Escape;frames 30;tap 512 290;frames 60;tap 1112 540;frames 900;tap -108 585;frames 600;tap 512 350;frames 900"
+					+ ";key Space;frames 600;screen;tap 88 728;frames 300;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("\"Disqualified: the time for this race ran out.\"", screens[0]);
+				Assert.Contains("Button [362 300 300 100] \"Start\"", screens[1]);
+			}
+		}
+
 		// Job 59's control settings from the start: the start menu's Settings, the controls page (swiped to), the scheme
 		// arrows; the race steers by the scheme saved in the profile: a tilt steers the first scheme (tilt, automatic),
 		// not the on-screen buttons two schemes on.
