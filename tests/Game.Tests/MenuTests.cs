@@ -93,5 +93,88 @@ namespace Game.Tests
 			Assert.DoesNotContain("quit the game", screens[1]);
 			Assert.Contains("the game called Application.Quit", output);
 		}
+
+		// Job 8: a stored profile's login checks the version first; a history that needs a newer main
+		// bundle shows the update prompt, and Retry opens the store page.
+		[Fact]
+		public void ANewerRequiredVersionShowsTheUpdatePromptWhoseRetryOpensTheStorePage()
+		{
+			string files = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(files, "VersionHistory.xml"), "<VersionHistory><Version number=\"7\" mainbundle=\"5\"/></VersionHistory>");
+			// A first start registers the installation and its country, then the profile is stored.
+			string data = PlayerRun.NewDataDir();
+			Play(data, "frames 1");
+			File.WriteAllText(Path.Combine(data, "Profiles.xml"), "<Profiles xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" CurrentProfile=\"0\">"
+				+ "<ProfilList><Profile xsi:type=\"GameProfile\"><Player Nickname=\"vera_9\" Password=\"0\" /></Profile></ProfilList></Profiles>");
+			using (Process updates = PlayerRun.StartServer(out string serverArgument, out Task<string> log, "--files \"" + files + "\""))
+			{
+				string output = PlayerRun.Play(data, "frames 900;screen;tap 500 450;frames 3", "--platform Android", serverArgument,
+					"-updateserver http://" + serverArgument.Substring("-server ".Length));
+				updates.Kill();
+				string prompt = Screens(output)[0];
+				Assert.Contains("\"A newer version of the game is required. Tap Retry to open the store and update.\"", prompt);
+				Assert.Contains("Button [427 424 170 60] \"Retry\"", prompt);
+				Assert.Contains("opened market://details?id=com.example.skigame", output);
+				Assert.DoesNotContain("login vera_9", log.Result);
+			}
+		}
+
+		// Jobs 12, 22 and 20: a track's Start shows the loading screen (track, mode and weather, a hint) while the
+		// race loads; the due rate prompt is put off with Later; Back shows the loading screen again on the way
+		// to the menu's track list.
+		[Fact]
+		public void TheLoadingScreenShowsBetweenMenuAndRaceAndTheDueRatePromptIsPutOff()
+		{
+			string data = RacingTests.DataWithLocalCalendar();
+			File.WriteAllText(Path.Combine(data, "UserConfig.xml"), "<GameUserConfig><RateDialog><AppStarts>6</AppStarts><Enabled>true</Enabled></RateDialog></GameUserConfig>");
+			string output = Play(data, "tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 2;screen;tap 300 460;frames 40;screen"
+				+ ";tap 100 728;frames 2;screen;frames 60;screen");
+			string[] screens = Screens(output);
+			Assert.Contains("Label [112 32 600 40] \"Track1", screens[0]);
+			Assert.Contains("\"Classic, Sunny", screens[0]);
+			Assert.Matches("Label \\[112 560 800 80\\] \"[A-Z][^\"]+\\.", screens[0]);
+			Assert.Contains("\"Do you enjoy the game? Please take a moment to rate it in the store.\"", screens[0]);
+			Assert.Contains("<Later>1</Later>", File.ReadAllText(Path.Combine(data, "UserConfig.xml")));
+			Assert.Contains("\"Ski setup\"", screens[1]);
+			Assert.DoesNotContain("rate it", screens[1]);
+			Assert.Contains("Label [112 32 600 40] \"Track1\"", screens[2]);
+			Assert.Contains("\"Practice on a sunny, grippy slope.\"", screens[3]);
+			Assert.DoesNotContain("Label [112 32 600 40]", screens[3]);
+		}
+
+		// The rate prompt's thresholds grow along the series seeded with the first ones at each postponement.
+		[Fact]
+		public void RatePromptThresholdsFollowTheSeededSeries()
+		{
+			Assert.Equal(new[] { 7, 14, 21, 35 }, new[] { 1, 2, 3, 4 }.Select(later => PromptManager.Fibonacci(7, later)));
+			Assert.Equal(20, PromptManager.Fibonacci(10, 2));
+		}
+
+		// Job 17: the menu's help button opens the quick help of the screen under it; OK closes it.
+		[Fact]
+		public void HelpShowsTheQuickHelpOfTheScreenUnderIt()
+		{
+			string[] screens = Screens(Play(PlayerRun.NewDataDir(), "tap 980 110;frames 3;screen;tap 500 500;frames 3;screen"));
+			Assert.Contains("\"Play starts a race: pick a game mode, then a track.", screens[0]);
+			Assert.DoesNotContain("\"Credits\"", screens[0]);
+			Assert.DoesNotContain("Play starts a race", screens[1]);
+			Assert.Contains("\"Credits\"", screens[1]);
+		}
+
+		// Job 18: the terms page through their pages; accepting shows Next, Back returns to the sign-up chooser.
+		[Fact]
+		public void TermsPageThroughAndShowNextOnlyOnceAccepted()
+		{
+			string[] screens = Screens(Play(PlayerRun.NewDataDir(), "tap 40 40;frames 5;tap 100 305;frames 5;tap 650 320;frames 5;screen"
+				+ ";tap 850 555;frames 3;screen;tap 300 630;frames 3;screen;tap 100 728;frames 5;screen"));
+			Assert.Contains("Label [452 530 120 50] \"1/2\"", screens[0]);
+			Assert.Contains("\"These are the terms of use. By registering you accept them.\"", screens[0]);
+			Assert.DoesNotContain("\"Next\"", screens[0]);
+			Assert.Contains("Label [452 530 120 50] \"2/2\"", screens[1]);
+			Assert.Contains("\"Your nickname and race results are shown to other players in the rankings.\"", screens[1]);
+			Assert.Contains("Button [828 698 180 60] \"Next\"", screens[2]);
+			Assert.DoesNotContain("\"2/2\"", screens[3]);
+			Assert.Contains("\"Log in with your account or register a new one to race online.\"", screens[3]);
+		}
 	}
 }

@@ -16,7 +16,7 @@ public partial class State : Magic.State
 {
 	private static readonly List<State> modalStack = new List<State>();
 
-	private bool started;
+	internal bool started;
 	internal bool lateEnablePending;
 	private State previousState;
 
@@ -123,7 +123,8 @@ public partial class State : Magic.State
 	/// <summary>True while this state is closing to be replaced by SwitchState (its parent hears of it as a result all the same).</summary>
 	public bool IsBeingReplaced { get; private set; }
 
-	public bool HasBeenStarted() { return started; }
+	/// <summary>Whether the state has been started and runs now (entered, not closed since).</summary>
+	public bool HasBeenStarted() { return active; }
 	public bool IsLateEnabled { get { return active && !lateEnablePending; } }
 	public bool IsEnabledOrEnabling() { return active; }
 	public bool IsActiveInHierarchy() { return active && (parentNode == null || ((State)parentNode).IsActiveInHierarchy()); }
@@ -394,8 +395,9 @@ public partial class State : Magic.State
 	// GotoState opens a step (a hint, a transfer, a popup, the shop) as this state's child.
 	public T GotoState<T>() where T : State { return TransitionTo<T>(); }
 	public void GotoState(State next) { TransitionTo(next); }
-	public T Goto<T>() where T : State { return SwitchState<T>(); }
-	public void Goto(State next) { SwitchState(next); }
+	// Goto opens a step as this state's child, which hands its result back here (the login's version check, the quick help).
+	public T Goto<T>() where T : State { return TransitionTo<T>(); }
+	public void Goto(State next) { TransitionTo(next); }
 	public T ChangeState<T>() where T : State { return SwitchState<T>(); }
 	public void ChangeState(State next) { SwitchState(next); }
 	public T ChangeToState<T>() where T : State { return SwitchState<T>(); }
