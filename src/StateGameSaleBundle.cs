@@ -3,7 +3,7 @@ using Magic.Gui.Unity.Reader;
 
 /// <summary>
 /// Popup offering the sale bundles, shown after the sale suggestion when the sale prompt is due:
-/// Ok opens the shop on its bundles page, Cancel closes it.
+/// Ok opens the shop on its bundles page in the menu bar, Cancel closes it.
 /// </summary>
 public class StateGameSaleBundle : State
 {
@@ -20,14 +20,11 @@ public class StateGameSaleBundle : State
 
 	private void OnButtonOk(Button button)
 	{
-		State parent = Parent;
 		Close();
 		StateGameShop shop = State.Get<StateGameShop>();
 		shop.SelectedCategory = XmlShopCategory.BUNDLES;
-		if (parent != null)
-		{
-			parent.ShowModalState(shop);
-		}
+		// The menu bar opens it as its Shop button does (with the top bar and Back).
+		ControlNode.A(new StateMenuBar.MenuBarRequest { TargetState = shop }, true);
 	}
 
 	private void OnButtonCancel(Button button)

@@ -53,12 +53,8 @@ public class StateGameSaleSuggestion : State
 	private void OnButtonShop(Button button)
 	{
 		MarkSuggested();
-		State parent = Parent;
 		Close();
-		if (parent != null)
-		{
-			parent.ShowModalState(State.Get<StateGameShop>());
-		}
+		ControlNode.A(new StateMenuBar.MenuBarRequest { TargetState = State.Get<StateGameShop>() }, true);
 	}
 
 	private void OnButtonCancel(Button button)

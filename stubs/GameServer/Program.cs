@@ -45,6 +45,7 @@ internal static partial class Program
 			case "--tournament-days": settings.TournamentDays = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 			case "--inventory-modification": settings.InventoryModification = value; i++; break;
 			case "--offer": settings.Offers.Add(value); i++; break;
+			case "--time": Store.ClockOffset = DateTimeOffset.Parse(value, CultureInfo.InvariantCulture).ToUnixTimeMilliseconds() - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); i++; break;
 			case "--duel-stake": settings.DuelStake = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 			case "--duel-tracks":
 				// "id:name,id:name"

@@ -81,6 +81,9 @@ internal sealed partial class Store
 		Console.WriteLine("inventory " + (c.Has("nick") ? c.Str("nick") : c.Str("installationid")) + ": " + inventory + (inventory.Pending.Length > 0 ? " pending " + inventory.Pending : string.Empty));
 	}
 
+	/// <summary>How far the server's clock runs ahead of this machine's (ms; --time sets it): a sale window on server time can be reached.</summary>
+	public static long ClockOffset;
+
 	/// <summary>The held inventory (empty while none was uploaded) and the pending admin change.</summary>
 	public void GetInventory(Call c)
 	{

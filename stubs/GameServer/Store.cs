@@ -171,7 +171,7 @@ internal sealed partial class Store
 		this.Seed();
 	}
 
-	public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
+	public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + Store.ClockOffset; } }
 
 	private static long Day { get { return 86400000L; } }
 

@@ -74,6 +74,23 @@ namespace Game.Tests
 			}
 		}
 
+		// On a server whose clock is inside the config's sale window (Track4, 30%), the menu suggests the new sale;
+		// Shop opens the shop in the menu bar and its Back returns to the main menu.
+		[Fact]
+		public void ASaleRunningOnServerTimeIsSuggestedAndTheShopGoesBack()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> serverLog, "--time 2030-06-02T00:00:00Z"))
+			{
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;screen;tap 392 474;frames 30;screen;tap 106 728;frames 30;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("\"New sales in the shop: up to 30% off!\"", screens[0]);
+				Assert.Contains("\"(*) Bundles\"", screens[1]);
+				Assert.Contains("Button [312 370 400 70] \"Shop\"", screens[2]);
+				Assert.DoesNotContain("Bundles", screens[2]);
+			}
+		}
+
 		// The store stand-in takes no payment; when this test's own call makes it answer paid, the product's items are granted.
 		[Fact]
 		public void AStorePurchaseIsGrantedOnlyWhenTheStoreAnswersPaid()

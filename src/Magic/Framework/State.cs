@@ -121,7 +121,7 @@ public partial class State : Magic.State
 	public bool IsLateEnabled { get { return active && !lateEnablePending; } }
 	public bool IsEnabledOrEnabling() { return active; }
 	public bool IsActiveInHierarchy() { return active && (parentNode == null || ((State)parentNode).IsActiveInHierarchy()); }
-	public bool IsTransitioned { get { return !active; } }
+	public bool IsTransitioned { get { return active; } }
 
 	/// <summary>Delayed calls bound to the frame loop.</summary>
 	public StateTimer Timer
