@@ -2,7 +2,7 @@ using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 
 /// <summary>
-/// Popup offering the sale bundles, shown after the sale suggestion when the sale prompt is due:
+/// Popup offering the sale bundles, shown after the sale suggestion when the sale prompt is due and new sales run:
 /// Ok opens the shop on its bundles page in the menu bar, Cancel closes it.
 /// </summary>
 public class StateGameSaleBundle : State
@@ -12,6 +12,12 @@ public class StateGameSaleBundle : State
 	public override void OnEnter()
 	{
 		base.OnEnter();
+		// As the suggestion it follows: nothing new on sale, nothing to offer.
+		if (State.Get<EconomyManager>().NewRunningSaleCount == 0)
+		{
+			Close();
+			return;
+		}
 		IsModal = true;
 		GuiReader.LoadState(this, "StateGameSaleBundle", null);
 		ButtonOk.OnStateDone = OnButtonOk;
