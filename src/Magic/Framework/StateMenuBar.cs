@@ -273,11 +273,6 @@ public class StateMenuBar : State
 			ShowStateScreen(request.TargetState);
 			handled = true;
 		}
-		// A Back button's request (the shop's): the bar whose content is open goes back as on the back key.
-		if (message is Api.Requests.StateLinkA && !IsDisabledByModalState && GetCurrentState() != null)
-		{
-			handled = HandleBackKey();
-		}
 		OnNotified(message, ref handled);
 		ProcessObject(message, ref handled);
 	}
