@@ -195,6 +195,10 @@ public class StateScheduleNotifications : State
 				}
 			}
 		}
+
+		// Attached: the state completes (it is shown modally over the track list), and a later activation completes at once.
+		mAttachHasBeenCalled = true;
+		AttachCompleted();
 	}
 	
 

@@ -10,6 +10,19 @@ namespace Game.Tests
 	// Jobs 7 and 83-92: the background services (push, analytics, audio, ads, bundles, pipes, ...) from the player's start.
 	public class ServicesTests
 	{
+		// Job 84 on a phone: the notification scheduler is shown modally over the World Cup track list and completes once it has scheduled.
+		[Fact]
+		public void OnAPhoneTheTrackListTakesTapsOnceTheNotificationsAreScheduled()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string output = PlayerRun.Play(RacingTests.DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 1112 540;frames 300;screen", args.Append("--platform Android").ToArray());
+				server.Kill();
+				Assert.Contains("\"Track1\"", output);
+				Assert.DoesNotContain("(disabled)", output);
+			}
+		}
+
 		[Fact]
 		public void StartOnADeviceRegistersPushAndAudioAndSendsAnalyticsEvents()
 		{
