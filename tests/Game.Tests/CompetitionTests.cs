@@ -111,20 +111,9 @@ namespace Game.Tests
 		[Fact]
 		public void TrackPagesShowLocksAndTheInfoPopupAndStartPicksTheTournament()
 		{
-			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
-			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
 			string data = PlayerRun.NewDataDir();
-			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
-			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
-			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--tournaments \"" + calendar + "\" --results " + results))
-			using (Wire wire = new Wire(args[0]))
+			using (Process server = StartWithAQualifiedPlayer("zed_3", "secret3", data, out string[] args, out Task<string> log))
 			{
-				// The player qualified for the tournament on track 1 (snow) before.
-				string password = Client.Logger.GetMd5Hash("secret3");
-				wire.Call("register", "nickname", "zed_3", "password", password, "location", "2");
-				wire.Send(new JsonObject { ["t"] = "login", ["nick"] = "zed_3", ["password"] = password });
-				wire.Call("sendresult", "credit", (string)wire.Call("credits", "trackid", "1", "weather", "4", "gamemode", "0")["results"][0], "time", "96000", "race", "r");
-
 				string output = PlayerRun.Play(data, Login("zed_3", "secret3") + ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
 					// Info on track 1 (two pages to the left).
 					+ ";tap -798 230" + Waits(5)
@@ -176,20 +165,9 @@ namespace Game.Tests
 		[Fact]
 		public void ATournamentRaceShowsTheWorldLeadersOnTheInternationalAndNationalRankings()
 		{
-			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
-			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
 			string data = PlayerRun.NewDataDir();
-			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
-			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
-			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--tournaments \"" + calendar + "\" --results " + results))
-			using (Wire wire = new Wire(args[0]))
+			using (Process server = StartWithAQualifiedPlayer("zed_5", "secret5", data, out string[] args, out Task<string> log))
 			{
-				// Qualified (100 cup points, as many as Anna, who leads by name), from Germany.
-				string password = Client.Logger.GetMd5Hash("secret5");
-				wire.Call("register", "nickname", "zed_5", "password", password, "location", "2");
-				wire.Send(new JsonObject { ["t"] = "login", ["nick"] = "zed_5", ["password"] = password });
-				wire.Call("sendresult", "credit", (string)wire.Call("credits", "trackid", "1", "weather", "4", "gamemode", "0")["results"][0], "time", "96000", "race", "r");
-
 				string output = PlayerRun.Play(data, Login("zed_5", "secret5") + ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
 					+ ";tap -808 585" + Waits(8) + ";tap 512 350" + Waits(10) + ";key Space;frames 900" + Waits(8)
 					+ ";tap 512 640;frames 30;screen;tap 300 640;frames 30;screen", args);
@@ -211,6 +189,25 @@ namespace Game.Tests
 				Assert.Contains("Label [252 236 300 36] \"Anna\"", national);
 				Assert.DoesNotContain("\"Ben\"", national);
 			}
+		}
+
+		// The local calendar (switched on in the data folder), Anna's and Ben's tournament results, and the player,
+		// from Germany, who qualified for the tournament on track 1 (snow) before: 100 cup points, as many as Anna.
+		private static Process StartWithAQualifiedPlayer(string nick, string secret, string data, out string[] args, out Task<string> log)
+		{
+			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
+			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
+			Process server = AccountTests.StartServer(out args, out log, "--tournaments \"" + calendar + "\" --results " + results);
+			using (Wire wire = new Wire(args[0]))
+			{
+				string password = Client.Logger.GetMd5Hash(secret);
+				wire.Call("register", "nickname", nick, "password", password, "location", "2");
+				wire.Send(new JsonObject { ["t"] = "login", ["nick"] = nick, ["password"] = password });
+				wire.Call("sendresult", "credit", (string)wire.Call("credits", "trackid", "1", "weather", "4", "gamemode", "0")["results"][0], "time", "96000", "race", "r");
+			}
+			return server;
 		}
 
 		// From the main menu's profile button: log in, wait for the profile's cup ranks, back to the menu.
