@@ -191,6 +191,34 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 45 from the start: the shop's booster page offers the weather forecast of the next tournament's
+		// track and counts down to the one after; bought (with the debug menu's coins), the next start shows
+		// the tournament's weather on it.
+		[Fact]
+		public void TheWeatherForecastIsOfferedCountedDownAndOnceBoughtShowsTheWeather()
+		{
+			string data = PlayerRun.NewDataDir();
+			using (Process server = StartWithAQualifiedPlayer("zed_6", "secret6", data, out string[] args, out Task<string> log))
+			{
+				// The debug tools flag as well, for the coins.
+				File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+				string output = PlayerRun.Play(data, Login("zed_6", "secret6") + ";key F1;frames 5;tap 110 95;frames 5;tap 170 30;frames 5;key F1;frames 5"
+					+ ";tap 512 405" + Waits(5) + ";tap 822 105" + Waits(5) + ";tap 582 395;frames 30;tap 362 594" + Waits(5), args);
+				string next = PlayerRun.Play(data, "frames 900" + Waits(5) + ";tap 512 405" + Waits(5) + ";tap 822 105" + Waits(5), args);
+				server.Kill();
+				string offered = output.Substring(output.IndexOf("tap 822 105")).Split("ok screen")[4];
+				Assert.Contains("Label [372 275 280 30] \"Weather forecast Track1\"", offered);
+				Assert.Contains("Label [372 370 130 40] \"100\"", offered);
+				Assert.Contains("Button [512 370 140 50] \"Buy\"", offered);
+				Assert.Contains("Label [672 275 280 30] \"Weather forecast Track4\"", offered);
+				Assert.Matches("Label \\[812 200 140 30\\] \"Available in \\d+d \\d\\dh \\d\\dm \\d\\ds\"", offered);
+				Assert.Contains("WeatherTrack1,1,", log.Result);
+				string owned = next.Substring(next.IndexOf("tap 822 105")).Split("ok screen")[4];
+				Assert.Contains("Label [372 370 280 30] \"Snow\"", owned);
+				Assert.DoesNotContain("Button [512 370 140 50] \"Buy\"", owned);
+			}
+		}
+
 		// The local calendar (switched on in the data folder), Anna's and Ben's tournament results, and the player,
 		// from Germany, who qualified for the tournament on track 1 (snow) before: 100 cup points, as many as Anna.
 		private static Process StartWithAQualifiedPlayer(string nick, string secret, string data, out string[] args, out Task<string> log)
