@@ -142,14 +142,6 @@ namespace Game.Tests
 			Assert.DoesNotContain("Label [112 32 600 40]", screens[3]);
 		}
 
-		// The rate prompt's thresholds grow along the series seeded with the first ones at each postponement.
-		[Fact]
-		public void RatePromptThresholdsFollowTheSeededSeries()
-		{
-			Assert.Equal(new[] { 7, 14, 21, 35 }, new[] { 1, 2, 3, 4 }.Select(later => PromptManager.Fibonacci(7, later)));
-			Assert.Equal(20, PromptManager.Fibonacci(10, 2));
-		}
-
 		// Job 17: the menu's help button opens the quick help of the screen under it; OK closes it.
 		[Fact]
 		public void HelpShowsTheQuickHelpOfTheScreenUnderIt()
@@ -196,6 +188,46 @@ namespace Game.Tests
 			Assert.Contains("Label [788 24 120 32] \"60,500\"", screens[2]);
 			Assert.Contains("\"(*) Profile\"", screens[3]);
 			Assert.Contains("\"(*) Coins\"", screens[4]);
+		}
+	}
+
+	// The rules the menu screens rest on, through the game's own classes.
+	public class MenuRuleTests
+	{
+		// Job 20: the rate prompt's thresholds grow along the series seeded with the first ones at each postponement.
+		[Fact]
+		public void RatePromptThresholdsFollowTheSeededSeries()
+		{
+			Assert.Equal(new[] { 7, 14, 21, 35 }, new[] { 1, 2, 3, 4 }.Select(later => PromptManager.Fibonacci(7, later)));
+			Assert.Equal(20, PromptManager.Fibonacci(10, 2));
+		}
+
+		// Job 19: a feed keeps its first ten items; content that is not the expected RSS becomes the one error
+		// item, linking to the website.
+		[Fact]
+		public void NewsFeedKeepsTenItemsAndABadFeedBecomesTheErrorItem()
+		{
+			string items = string.Concat(Enumerable.Range(1, 12).Select(i => "<item><title>News " + i + "</title><link>http://127.0.0.1/news/" + i + "</link></item>"));
+			var good = ParseNews("<rss version=\"2.0\" xmlns:atom=\"http://www.w3.org/2005/Atom\"><channel>" + items + "</channel></rss>");
+			Assert.Equal(10, good.Count);
+			Assert.Equal("News 10", good[9].Title);
+			Assert.Equal("http://127.0.0.1/news/1", good[0].Url);
+
+			var bad = ParseNews("<html>down for maintenance</html>");
+			Assert.Single(bad);
+			Assert.Equal(Client.Localizer.Get("StateMenuMain.NewsContentError"), bad[0].Title);
+			Assert.Equal(Client.Localizer.Get("WebsiteUrl"), bad[0].Url);
+		}
+
+		private static System.Collections.Generic.List<StateGameMenuLoadingNews.NewsItem> ParseNews(string content)
+		{
+			string file = Path.Combine(PlayerRun.NewDataDir(), "news.xml");
+			File.WriteAllText(file, content);
+			StateGameMenuLoadingNews news = new StateGameMenuLoadingNews();
+			news.Load(new Uri(file).AbsoluteUri);
+			UnityEngine.PlayerLoopHost.RunFrame();
+			news.ParseNews();
+			return news.NewsItems;
 		}
 	}
 }
