@@ -111,20 +111,9 @@ namespace Game.Tests
 		[Fact]
 		public void TrackPagesShowLocksAndTheInfoPopupAndStartPicksTheTournament()
 		{
-			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
-			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
 			string data = PlayerRun.NewDataDir();
-			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
-			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
-			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--tournaments \"" + calendar + "\" --results " + results))
-			using (Wire wire = new Wire(args[0]))
+			using (Process server = StartWithAQualifiedPlayer("zed_3", "secret3", data, out string[] args, out Task<string> log))
 			{
-				// The player qualified for the tournament on track 1 (snow) before.
-				string password = Client.Logger.GetMd5Hash("secret3");
-				wire.Call("register", "nickname", "zed_3", "password", password, "location", "2");
-				wire.Send(new JsonObject { ["t"] = "login", ["nick"] = "zed_3", ["password"] = password });
-				wire.Call("sendresult", "credit", (string)wire.Call("credits", "trackid", "1", "weather", "4", "gamemode", "0")["results"][0], "time", "96000", "race", "r");
-
 				string output = PlayerRun.Play(data, Login("zed_3", "secret3") + ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
 					// Info on track 1 (two pages to the left).
 					+ ";tap -798 230" + Waits(5)
@@ -176,22 +165,13 @@ namespace Game.Tests
 		[Fact]
 		public void ATournamentRaceShowsTheWorldLeadersOnTheInternationalAndNationalRankings()
 		{
-			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
-			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
 			string data = PlayerRun.NewDataDir();
-			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
-			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
-			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--tournaments \"" + calendar + "\" --results " + results))
-			using (Wire wire = new Wire(args[0]))
+			using (Process server = StartWithAQualifiedPlayer("zed_5", "secret5", data, out string[] args, out Task<string> log))
 			{
-				// Qualified (100 cup points, as many as Anna, who leads by name), from Germany.
-				string password = Client.Logger.GetMd5Hash("secret5");
-				wire.Call("register", "nickname", "zed_5", "password", password, "location", "2");
-				wire.Send(new JsonObject { ["t"] = "login", ["nick"] = "zed_5", ["password"] = password });
-				wire.Call("sendresult", "credit", (string)wire.Call("credits", "trackid", "1", "weather", "4", "gamemode", "0")["results"][0], "time", "96000", "race", "r");
-
 				string output = PlayerRun.Play(data, Login("zed_5", "secret5") + ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
-					+ ";tap -808 585" + Waits(8) + ";tap 512 350" + Waits(10) + ";key Space;frames 900" + Waits(8)
+					+ ";tap -808 585" + Waits(8) + ";tap 512 350" + Waits(10)
+					// Space starts the race once the new game is made (pressed again, as that may take a while under load).
+					+ string.Concat(Enumerable.Repeat(";key Space;frames 30;screen", 10)) + ";frames 900" + Waits(8)
 					+ ";tap 512 640;frames 30;screen;tap 300 640;frames 30;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
@@ -211,6 +191,53 @@ namespace Game.Tests
 				Assert.Contains("Label [252 236 300 36] \"Anna\"", national);
 				Assert.DoesNotContain("\"Ben\"", national);
 			}
+		}
+
+		// Job 45 from the start: the shop's booster page offers the weather forecast of the next tournament's
+		// track and counts down to the one after; bought (with the debug menu's coins), the next start shows
+		// the tournament's weather on it.
+		[Fact]
+		public void TheWeatherForecastIsOfferedCountedDownAndOnceBoughtShowsTheWeather()
+		{
+			string data = PlayerRun.NewDataDir();
+			using (Process server = StartWithAQualifiedPlayer("zed_6", "secret6", data, out string[] args, out Task<string> log))
+			{
+				// The debug tools flag as well, for the coins.
+				File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+				string output = PlayerRun.Play(data, Login("zed_6", "secret6") + ";key F1;frames 5;tap 110 95;frames 5;tap 170 30;frames 5;key F1;frames 5"
+					+ ";tap 512 405" + Waits(5) + ";tap 822 105" + Waits(5) + ";tap 582 395;frames 30;tap 362 594" + Waits(5), args);
+				string next = PlayerRun.Play(data, "frames 900" + Waits(5) + ";tap 512 405" + Waits(5) + ";tap 822 105" + Waits(5), args);
+				server.Kill();
+				string offered = output.Substring(output.IndexOf("tap 822 105")).Split("ok screen")[4];
+				Assert.Contains("Label [372 275 280 30] \"Weather forecast Track1\"", offered);
+				Assert.Contains("Label [372 370 130 40] \"100\"", offered);
+				Assert.Contains("Button [512 370 140 50] \"Buy\"", offered);
+				Assert.Contains("Label [672 275 280 30] \"Weather forecast Track4\"", offered);
+				Assert.Matches("Label \\[812 200 140 30\\] \"Available in \\d+d \\d\\dh \\d\\dm \\d\\ds\"", offered);
+				Assert.Contains("WeatherTrack1,1,", log.Result);
+				string owned = next.Substring(next.IndexOf("tap 822 105")).Split("ok screen")[4];
+				Assert.Contains("Label [372 370 280 30] \"Snow\"", owned);
+				Assert.DoesNotContain("Button [512 370 140 50] \"Buy\"", owned);
+			}
+		}
+
+		// The local calendar (switched on in the data folder), Anna's and Ben's tournament results, and the player,
+		// from Germany, who qualified for the tournament on track 1 (snow) before: 100 cup points, as many as Anna.
+		private static Process StartWithAQualifiedPlayer(string nick, string secret, string data, out string[] args, out Task<string> log)
+		{
+			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
+			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
+			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
+			Process server = AccountTests.StartServer(out args, out log, "--tournaments \"" + calendar + "\" --results " + results);
+			using (Wire wire = new Wire(args[0]))
+			{
+				string password = Client.Logger.GetMd5Hash(secret);
+				wire.Call("register", "nickname", nick, "password", password, "location", "2");
+				wire.Send(new JsonObject { ["t"] = "login", ["nick"] = nick, ["password"] = password });
+				wire.Call("sendresult", "credit", (string)wire.Call("credits", "trackid", "1", "weather", "4", "gamemode", "0")["results"][0], "time", "96000", "race", "r");
+			}
+			return server;
 		}
 
 		// From the main menu's profile button: log in, wait for the profile's cup ranks, back to the menu.
