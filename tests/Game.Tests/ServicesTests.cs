@@ -10,16 +10,19 @@ namespace Game.Tests
 	// Jobs 7 and 83-92: the background services (push, analytics, audio, ads, bundles, pipes, ...) from the player's start.
 	public class ServicesTests
 	{
-		// Job 84 on a phone: the notification scheduler is shown modally over the World Cup track list and completes once it has scheduled.
+		// Job 84 on a phone: with the server's clock 12 days before the shipped Track4 sale, the start schedules its notification;
+		// the scheduler, shown modally over the World Cup track list too, completes once it has scheduled, so the list takes taps.
 		[Fact]
-		public void OnAPhoneTheTrackListTakesTapsOnceTheNotificationsAreScheduled()
+		public void OnAPhoneASaleNotificationIsScheduledAndTheTrackListTakesTaps()
 		{
-			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--time 2030-05-20T00:00:00Z"))
 			{
-				string output = PlayerRun.Play(RacingTests.DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 1112 540;frames 300;screen", args.Append("--platform Android").ToArray());
+				string output = PlayerRun.Play(RacingTests.DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 1112 540;frames 300;screen;plugins PushMessagePlugin",
+					args.Append("--platform Android").ToArray());
 				server.Kill();
 				Assert.Contains("\"Track1\"", output);
 				Assert.DoesNotContain("(disabled)", output);
+				Assert.Matches(@"PushMessagePlugin\.schedule\(1,Sale: Early-access track 30%25 off,A sale starts,Early-access track is 30%25 off for 72 hours\.,10\d{5}\)", output);
 			}
 		}
 
