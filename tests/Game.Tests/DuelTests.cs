@@ -74,6 +74,27 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 49's error branch: with no more challenges allowed against that player, the server refuses the pending duels:
+		// the player reads why over the hub, and no duel starts.
+		[Fact]
+		public void AChallengeOverTheMaximumClosesTheChooserAndReloadsTheList()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--max-challenges 0"))
+			{
+				string a = PlayerRun.NewDataDir();
+				PlayerRun.Play(PlayerRun.NewDataDir(), AccountTests.OpenSignup + ";" + AccountTests.Register("capped_b", "secret2"), args);
+				PlayerRun.Play(a, AccountTests.OpenSignup + ";" + AccountTests.Register("capped_a", "secret1"), args);
+				string output = PlayerRun.Play(a, "frames 900;tap 512 290;frames 30;tap 2312 540;frames 900"
+					+ ";tap 667 645;frames 20;click 412 225;type capped_b;frames 2;tap 720 225;frames 900;screen", args);
+				server.Kill();
+				Assert.DoesNotContain("Exception", output);
+				Assert.DoesNotContain("\"Start duel\"", output);
+				Assert.Contains("Label [232 284 560 120] \"too many challenges\"", output);
+				Assert.Contains("\"Friends\"", output);
+				Assert.Contains("getpendingduels -> error 5", log.Result);
+			}
+		}
+
 		// Job 51: the Public Duel card's board, Start asks for a public duel (track, stake, the opponent's race) and loads it with both
 		// players; the race's time goes back with sendduel and the duel ranking lists the player.
 		[Fact]
