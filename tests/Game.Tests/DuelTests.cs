@@ -77,7 +77,7 @@ namespace Game.Tests
 		// Job 49's error branch: with no more challenges allowed against that player, the server refuses the pending duels:
 		// the player reads why over the hub, and no duel starts.
 		[Fact]
-		public void AChallengeOverTheMaximumClosesTheChooserAndReloadsTheList()
+		public void AChallengeOverTheMaximumIsRefusedWithItsReason()
 		{
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--max-challenges 0"))
 			{
