@@ -292,7 +292,8 @@ public partial class ModeGameValidation : ModeValidation
 
 	public override void UpdateOrdered()
 	{
-		if (loginDeferred && !((ControlNode)State.ar<StateNetworkTransfer>()).au() && !((ControlNode)State.ar<StateLoading>()).au())
+		// SendLogin defers again while the transfer or the loading still runs.
+		if (loginDeferred)
 		{
 			SendLogin();
 		}

@@ -131,14 +131,6 @@ public class StateLoginProcedure
             state_network.AddCommand(new Data.Models.PropertiesCommand());
           }
 
-          // Nothing to upload or download (the local settings are newer): the login is done.
-          if (state_network.IsBatchEmpty())
-          {
-            FindCommandObject<ProfileManager>().WriteCurrentProfile();
-            OnRegisterSuccess();
-            return;
-          }
-
           // Queued commands must be added before the transfer is re-entered; its next result
           // arrives with a non-empty batch.
           OnTransferDone(state_network);
