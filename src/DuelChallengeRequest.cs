@@ -7,7 +7,7 @@ using i;
 /// 0 = 1 if the duel starts, 1 and 2 = the duel's keys, 3 = the challenger's replay stream,
 /// 4 = the duel's ghost id, 5 = the player's ranking record, 6 = the challenger's ranking record,
 /// 7 = the challenger's time in milliseconds (empty if none), 8 = the credit the race is sent with,
-/// 9 = the seconds the duel stays open.
+/// 9 = the seconds the duel stays open, 10 = the challenger's level.
 /// </summary>
 public class DuelChallengeRequest : INetworkRequest
 {
@@ -74,6 +74,12 @@ public class DuelChallengeRequest : INetworkRequest
 		this.ChallengerTime = int.TryParse(time, out value) ? value : (int?)null;
 		this.ReadResult(8, out this.Credit);
 		this.ReadResult(9, out this.Deadline);
+		if (this.Challenger != null)
+		{
+			int level;
+			this.ReadResult(10, out level);
+			this.Challenger.arV = level;
+		}
 		return true;
 	}
 

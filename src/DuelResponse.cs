@@ -5,7 +5,8 @@ using i;
 /// <summary>
 /// "duel": challenges a friend to a duel on the given duel slot. Results: 0 = the friend duel id,
 /// 1 = the opponent's ranking record, 2 = the opponent's replay stream, 3 = the duel's ghost id,
-/// 4 = the duel slot "track,mode,weather", 5 = the credit the race is sent with, 6 = the seconds the duel stays open.
+/// 4 = the duel slot "track,mode,weather", 5 = the credit the race is sent with, 6 = the seconds the duel stays open,
+/// 7 = the opponent's level.
 /// </summary>
 public class DuelResponse : INetworkRequest
 {
@@ -34,7 +35,7 @@ public class DuelResponse : INetworkRequest
 		return true;
 	}
 
-	/// <summary>The duel the results 0 to 6 describe.</summary>
+	/// <summary>The duel the results 0 to 7 describe.</summary>
 	public static DuelInfo ReadDuel(INetworkRequest request)
 	{
 		DuelInfo duel = new DuelInfo();
@@ -47,6 +48,12 @@ public class DuelResponse : INetworkRequest
 		duel.SetSlot(slot);
 		request.ReadResult(5, out duel.credit);
 		request.ReadResult(6, out duel.turnDeadline);
+		if (duel.aUC != null)
+		{
+			int level;
+			request.ReadResult(7, out level);
+			duel.aUC.arV = level;
+		}
 		return duel;
 	}
 }

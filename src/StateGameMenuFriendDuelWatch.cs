@@ -62,7 +62,7 @@ public class StateGameMenuFriendDuelWatch : State
     this.offlineProfile = (XmlGameOfflineProfile)State.Get<OfflineProfileManager>().CurrentProfile;
     this.nickname = State.Get<ProfileManager>().CurrentProfile.Player.Nickname;
     // Title
-    string title = Client.Localizer.C(this.LabelTitle.Name);
+    string title = Client.Localizer.C(this.LabelTitle.TextKey);
     // The localized title can hold %p% for the friend's nickname and %me% for the local player's
     // nickname.
     title = title.Replace("%p%", this.FriendNick);

@@ -105,7 +105,9 @@ internal sealed class Player
 	public int Id;
 	public string Nick, Password, FbId = string.Empty, FbName = string.Empty, Edition = string.Empty;
 	public Dictionary<string, string> Account = new Dictionary<string, string>();
-	public int Location, Level, DuelPoints, DuelWins, DuelLosses;
+	public int Location, DuelPoints, DuelWins, DuelLosses;
+	/// <summary>The level the game last synced (xpsync); a player starts at level 1.</summary>
+	public int Level = 1;
 	public bool LocationSet;
 	public Dictionary<string, string> Properties = new Dictionary<string, string>();
 	public HashSet<string> Friends = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -979,14 +981,14 @@ internal sealed partial class Store
 		this.NewDuel(c, other, slot);
 	}
 
-	/// <summary>Results: the duel id, the opponent's record and best race on that slot's qualifying, its game id, the slot, a credit and the seconds the duel stays open.</summary>
+	/// <summary>Results: the duel id, the opponent's record and best race on that slot's qualifying, its game id, the slot, a credit, the seconds the duel stays open and the opponent's level.</summary>
 	private void NewDuel(Call c, Player other, int[] slot)
 	{
 		FriendDuel duel = new FriendDuel { Id = ++this.nextId, Challenger = c.Player, Challenged = other, Track = slot[0], Mode = slot[1], Weather = slot[2], Since = Store.Now };
 		this.duels.Add(duel);
 		List<Result> ranking = this.Ranking("q:" + slot[0] + ":" + slot[2] + ":" + slot[1]);
 		Result best = Store.Own(ranking, other);
-		c.Add(duel.Id, best != null ? Store.Record(ranking, best) : Store.Record(other, 0, string.Empty, 0, 0), best == null ? string.Empty : best.Race, best == null ? string.Empty : best.GameId.ToString(CultureInfo.InvariantCulture), string.Join(",", slot), ++this.nextId, Store.SecondsLeft(duel));
+		c.Add(duel.Id, best != null ? Store.Record(ranking, best) : Store.Record(other, 0, string.Empty, 0, 0), best == null ? string.Empty : best.Race, best == null ? string.Empty : best.GameId.ToString(CultureInfo.InvariantCulture), string.Join(",", slot), ++this.nextId, Store.SecondsLeft(duel), other.Level);
 	}
 
 	/// <summary>The seconds until a duel runs out (three days after it was made).</summary>
@@ -1025,7 +1027,7 @@ internal sealed partial class Store
 		}
 		duel.State = FriendDuel.Accepted;
 		c.Add(1, duel.Id, duel.Track + "," + duel.Mode + "," + duel.Weather, duel.ChallengerRace, duel.Id);
-		c.Add(Store.Record(c.Player, duel.Since, string.Empty, 0, 0), Store.Record(duel.Challenger, duel.Since, string.Empty, duel.ChallengerTime, 0), duel.ChallengerTime, ++this.nextId, Store.SecondsLeft(duel));
+		c.Add(Store.Record(c.Player, duel.Since, string.Empty, 0, 0), Store.Record(duel.Challenger, duel.Since, string.Empty, duel.ChallengerTime, 0), duel.ChallengerTime, ++this.nextId, Store.SecondsLeft(duel), duel.Challenger.Level);
 	}
 
 	/// <summary>
@@ -1134,7 +1136,7 @@ internal sealed partial class Store
 	/// <summary>
 	/// A public duel (default game mode): the pool (configured duel track) turning with the player's duel count, its weather by
 	/// day, and as opponent another player's best race in that pool (else on that track's qualifying); then the player's own
-	/// record, a credit and its seconds.
+	/// record, a credit, its seconds and the opponent's level.
 	/// </summary>
 	public void DuelInfo(Call c)
 	{
@@ -1158,7 +1160,7 @@ internal sealed partial class Store
 		c.Player.Offer = offer;
 		c.Add(offer.Pool, offer.Key, offer.Stake, offer.Stake * 2, offer.Name, offer.Track, 0, offer.Weather);
 		c.Add(Store.Record(offer.Opponent.Player, offer.Opponent.At, string.Empty, offer.Opponent.Time, 0), offer.Opponent.Race);
-		c.Add(Store.Record(c.Player, Store.Now, string.Empty, 0, 0), ++this.nextId, this.settings.CreditSeconds);
+		c.Add(Store.Record(c.Player, Store.Now, string.Empty, 0, 0), ++this.nextId, this.settings.CreditSeconds, offer.Opponent.Player.Level);
 	}
 
 	/// <summary>A public duel race "(key,ms)": beating the offered opponent wins the money; the race joins the pool.</summary>

@@ -39,23 +39,40 @@ namespace Game.Tests
 		// A challenges B on the first track card and races it; B accepts from its friend duel list and races the same track:
 		// the server settles the duel from the two stored times (a tie goes to the challenger). A fetches B's race and watches
 		// its replay from the friend line (job 52); A's next challenge, from that line, is surrendered on its start screen: it goes to B.
+		// B's second installation, its list loaded before B took the duel, accepts it again: the server refuses, the player reads why
+		// and drops the invitation. Each start screen shows the opponent's level from the duel's answer.
 		[Fact]
 		public void AChallengeIsRacedByBothPlayersAndTheServerNamesTheWinner()
 		{
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
-				string a = PlayerRun.NewDataDir(), b = PlayerRun.NewDataDir();
+				string a = PlayerRun.NewDataDir(), b = PlayerRun.NewDataDir(), b2 = PlayerRun.NewDataDir();
 				File.WriteAllText(Path.Combine(a, "ApplicationSettings.xml"), DevFlags);
 				File.WriteAllText(Path.Combine(b, "ApplicationSettings.xml"), DevFlags);
+				File.WriteAllText(Path.Combine(b2, "ApplicationSettings.xml"), DevFlags);
 				string hub = "frames 900;tap 512 290;frames 30;tap 2312 540;frames 900";
 				Task registerA = Task.Run(() => PlayerRun.Play(a, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("racer_a", "secret1"), args));
 				PlayerRun.Play(b, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("racer_b", "secret2"), args);
 				PlayerRun.Play(b, hub, args);
 				registerA.Wait();
+				Task loginB2 = Task.Run(() => PlayerRun.Play(b2, AccountTests.OpenSignup + ";" + AccountTests.Login("racer_b", "secret2"), args));
 				string race = ";tap 512 350;frames 300;key Space;frames 1200;screen";
 				string challenger = PlayerRun.Play(a, hub + ";tap 667 645;frames 20;click 412 225;type racer_b;frames 2;tap 720 225;frames 900;screen"
 					+ ";tap 257 525;frames 900;screen" + race, args);
-				string challenged = PlayerRun.Play(b, hub + ";tap 552 140;frames 900;screen" + race, args);
+				loginB2.Wait();
+				string challenged, stale;
+				using (Process other = PlayerRun.Begin(b2, args))
+				{
+					other.StandardInput.WriteLine((hub + ";screen").Replace(";", "\n"));
+					string line;
+					while ((line = other.StandardOutput.ReadLine()) != null && !line.StartsWith("ok screen"))
+					{
+					}
+					challenged = PlayerRun.Play(b, hub + ";tap 552 140;frames 900;screen" + race, args);
+					other.StandardInput.WriteLine("tap 552 140;frames 900;screen;tap 512 454;frames 30;screen;quit".Replace(";", "\n"));
+					stale = other.StandardOutput.ReadToEnd();
+					other.WaitForExit();
+				}
 				string watch = PlayerRun.Play(a, hub + ";tap 732 140;frames 300;screen;tap 767 180;frames 1200;screen", args);
 				string surrender = PlayerRun.Play(a, hub + ";tap 552 140;frames 900;tap 257 525;frames 900;tap 106 728;frames 30;screen;tap 392 474;frames 600;screen", args);
 				server.Kill();
@@ -66,7 +83,13 @@ namespace Game.Tests
 				Assert.Contains("now racer_b races it.", screens[2]);
 				Assert.Contains("Label [612 100 300 40] \"racer_a\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [112 100 300 40] \"racer_b\"", challenged.Split("ok screen")[0]);
+				Assert.Contains("Label [612 150 140 30] \"1\"", challenged.Split("ok screen")[0]);
+				Assert.Contains("Label [637 110 40 40] \"1\"", stale.Split("ok screen")[0]);
+				Assert.Contains("Label [232 284 560 120] \"duel already taken\"", stale.Split("ok screen")[0]);
+				Assert.DoesNotContain("Label [637 110 40 40]", stale.Split("ok screen")[1]);
+				Assert.Contains("friendduel -> error 6", log.Result);
 				Assert.Contains(" Track1, DEFAULT\"", watch.Split("ok screen")[0]);
+				Assert.Contains("Label [112 90 800 40] \"racer_a against racer_b\"", watch.Split("ok screen")[0]);
 				Assert.Contains("Button [680 698 336 60] \"Next replay\"", watch.Split("ok screen")[1]);
 				Assert.Contains("Label [292 264 440 160] \"Surrender this duel?", surrender);
 				Assert.Contains("Button [8 698 160 60] \"Home\"", surrender.Split("ok screen")[1]);
@@ -96,7 +119,7 @@ namespace Game.Tests
 		}
 
 		// Job 51: the Public Duel card's board, Start asks for a public duel (track, stake, the opponent's race) and loads it with both
-		// players; the race's time goes back with sendduel and the duel ranking lists the player.
+		// players; the race's time goes back with sendduel and the duel ranking lists the player, on the board with the points won.
 		[Fact]
 		public void APublicDuelIsRacedAgainstAnotherPlayersRaceAndRanked()
 		{
@@ -109,10 +132,12 @@ namespace Game.Tests
 				PlayerRun.Play(data, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("public_1", "secret1"), args);
 				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;tap 512 645;frames 900;screen"
 					+ ";tap 512 350;frames 300;key Space;frames 1200;screen", args);
+				string board = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [612 100 300 40] \"ghost_1\"", screens[0]);
 				Assert.Contains("Label [252 200 300 36] \"public_1\"", screens[1]);
+				Assert.Contains("Label [712 104 190 36] \"10\"", board);
 				Assert.Matches("duelinfo(.|\n)*public duel public_1: \\d+ against ghost_1 60000, won\nsendduel\nduelranking", log.Result);
 			}
 		}

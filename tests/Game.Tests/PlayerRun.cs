@@ -22,7 +22,7 @@ namespace Game.Tests
 		// Feeds the commands to the player and returns everything it printed.
 		public static string Play(string dataDir, string commands, params string[] gameArgs)
 		{
-			using (Process player = Start("stubs/Player/bin/{0}/net10.0/Player.dll", "--data " + Quote(dataDir) + " " + string.Join(" ", gameArgs)))
+			using (Process player = Begin(dataDir, gameArgs))
 			{
 				player.StandardInput.Write(commands.Replace(";", "\n") + "\nquit\n");
 				player.StandardInput.Close();
@@ -30,6 +30,12 @@ namespace Game.Tests
 				player.WaitForExit();
 				return output;
 			}
+		}
+
+		// Starts the player with its input open: it waits for each command the caller writes.
+		public static Process Begin(string dataDir, params string[] gameArgs)
+		{
+			return Start("stubs/Player/bin/{0}/net10.0/Player.dll", "--data " + Quote(dataDir) + " " + string.Join(" ", gameArgs));
 		}
 
 		// Starts the server stand-in on a free port; the port is in the returned "-server" argument,

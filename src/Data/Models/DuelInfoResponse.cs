@@ -9,7 +9,7 @@ namespace Data.Models
 	/// 1 = the bet key, 2 = the stake, 3 = the money to win, 4 = the track name, 5 = the track id,
 	/// 6 = the game mode, 7 = the weather, 8 = the opponent's ranking record, 9 = the opponent's
 	/// replay stream, 10 = the player's own ranking record, 11 = the credit the race is sent with,
-	/// 12 = the seconds it stays valid.
+	/// 12 = the seconds it stays valid, 13 = the opponent's level.
 	/// </summary>
 	public class DuelInfoResponse : INetworkRequest
 	{
@@ -50,6 +50,9 @@ namespace Data.Models
 			duel.aUc = GhostRequest.ReadEntry(this, 10);
 			this.ReadResult(11, out duel.credit);
 			this.ReadResult(12, out duel.turnDeadline);
+			int level;
+			this.ReadResult(13, out level);
+			duel.aUC.arV = level;
 			duel.SetPlayers(duel.aUc.arV, true);
 			this.Duel = duel;
 			return true;

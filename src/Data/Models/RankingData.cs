@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Game2;
 using i;
 
@@ -6,7 +7,8 @@ namespace Data.Models
 {
 	/// <summary>
 	/// "duelranking": the public duel ranking, count rows, grouped by kind. Results: 0 = the ranking
-	/// records, 1 = the international ranking records (as TournamentInfoRequest reads them).
+	/// records, 1 = the international ranking records (as TournamentInfoRequest reads them; a record's
+	/// time field carries the player's duel points).
 	/// </summary>
 	public class RankingData : INetworkRequest
 	{
@@ -40,6 +42,10 @@ namespace Data.Models
 			}
 			this.Ranking = TournamentInfoRequest.ReadRanking(this, 0);
 			this.RankingInt = TournamentInfoRequest.ReadRanking(this, 1);
+			foreach (TournamentInfoRequest.RankingEntry entry in this.Ranking.Concat(this.RankingInt))
+			{
+				entry.Value = entry.Time;
+			}
 			return true;
 		}
 	}
