@@ -233,5 +233,6 @@ public class MagicGame : MagicApplication {
 		global::Client.Localizer.A("edition", edition.Id);
 		global::Client.Localizer.A("platform", Enum.GetName(typeof(MagicBuildTarget), global::Client.Logger.C()));
 		global::Client.Localizer.A("package", gameArguments.PackageTemplateId);
+		global::Client.Localizer.A("updateserver", UpdateManager.UpdateBaseUrl);
 	}
 }

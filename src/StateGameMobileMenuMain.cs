@@ -3,6 +3,7 @@ using Magic.Gui.Unity.Controls;
 public class StateGameMobileMenuMain : StateGameMenuMain
 {
   public Button                   ButtonShop;
+  public Button                   ButtonNews;
   protected XmlGameEdition        edition;
 
   public StateGameMobileMenuMain()
@@ -49,6 +50,8 @@ public class StateGameMobileMenuMain : StateGameMenuMain
 
     ButtonShop.OnButtonClick = this.EvtButtonClickShop;
     ButtonShop.Visible = edition.InAppBilling;
+    ButtonNews.OnButtonClick = this.EvtButtonClickNews;
+    ButtonNews.Visible = edition.NewsFeed;
 
     State.GetState<EconomyManager>()
       .RegisterState(this);
@@ -75,5 +78,10 @@ public class StateGameMobileMenuMain : StateGameMenuMain
     State.GetState<StateGameSaleSuggestion>().CloseIfActive();
 
     OnChildStateOpened(State.GetState<StateGameShop>());
+  }
+
+  private void EvtButtonClickNews(Button button)
+  {
+    OnChildStateOpened(State.GetState<StateGameMobileMenuNews>());
   }
 }

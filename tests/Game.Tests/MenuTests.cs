@@ -169,6 +169,50 @@ namespace Game.Tests
 			Assert.Contains("\"Log in with your account or register a new one to race online.\"", screens[3]);
 		}
 
+		// Job 18: a stored player whose login brings changed terms sees them; declining deletes the profile.
+		[Fact]
+		public void DecliningChangedTermsAtLoginDeletesTheProfile()
+		{
+			string files = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(files, "VersionHistory.xml"), "<VersionHistory><Version number=\"0\" mainbundle=\"0\"/></VersionHistory>");
+			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "Profiles.xml"), "<Profiles xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" CurrentProfile=\"0\"><ProfilList>"
+				+ "<Profile xsi:type=\"GameProfile\"><Player Nickname=\"vera_9\" Password=\"e52d98c459819a11775936d8dfbb7929\" /></Profile></ProfilList></Profiles>");
+			using (Process terms = PlayerRun.StartServer(out string serverArgument, out Task<string> log, "--terms-update --admin vera_9:secret1 --files \"" + files + "\""))
+			{
+				string[] screens = Screens(PlayerRun.Play(data, "frames 900;screen;tap 100 728;frames 10;screen", serverArgument,
+					"-updateserver http://" + serverArgument.Substring("-server ".Length)));
+				terms.Kill();
+				Assert.Contains("login vera_9: ok", log.Result);
+				Assert.Contains("Label [452 530 120 50] \"1/2\"", screens[0]);
+				Assert.Contains("Label [152 8 300 24] \"Guest\"", screens[1]);
+				Assert.DoesNotContain("vera_9", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
+			}
+		}
+
+		// Job 19: News on the main menu fetches the feed from the update server and shows its first ten titles;
+		// a bad feed shows the error item instead.
+		[Fact]
+		public void NewsShowsTheFeedsFirstTenTitlesAndABadFeedTheErrorItem()
+		{
+			string files = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(files, "news.xml"), "<rss version=\"2.0\" xmlns:atom=\"http://www.w3.org/2005/Atom\"><channel>"
+				+ string.Concat(Enumerable.Range(1, 11).Select(i => "<item><title>Story " + i + "</title><link>http://127.0.0.1/" + i + "</link></item>")) + "</channel></rss>");
+			using (Process news = PlayerRun.StartServer(out string serverArgument, out Task<string> log, "--files \"" + files + "\""))
+			{
+				string[] args = { serverArgument, "-updateserver http://" + serverArgument.Substring("-server ".Length) };
+				string good = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 880 290;frames 30;screen", args);
+				File.WriteAllText(Path.Combine(files, "news.xml"), "<html>down for maintenance</html>");
+				string bad = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 880 290;frames 30;screen", args);
+				news.Kill();
+				Assert.Contains("GET /news.xml", log.Result);
+				Assert.Contains("Label [112 100 800 570] \"Story 1\n", good);
+				Assert.Contains("Story 10\n", good);
+				Assert.DoesNotContain("Story 11", good);
+				Assert.Contains("Label [112 100 800 570] \"The news could not be loaded.", bad);
+			}
+		}
+
 		// Job 10: the top bar shows the nickname, level and coins; added coins count up; Profile and the coins
 		// button open their screens.
 		[Fact]
