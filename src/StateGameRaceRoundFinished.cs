@@ -71,8 +71,11 @@ public class StateGameRaceRoundFinished : State
         int ghostDataDelta = ghostDataPlayerTime - ghostDataTrainingTime;
 
 
-        LabelPlayerRed.A(ghostDataWinner ? ghostDataPlayer.awP.awl : ghostDataTraining != null ? ghostDataTraining.awP.awl : string.Empty);
-        LabelPlayerBlue.A(!ghostDataWinner ? ghostDataPlayer.awP.awl : ghostDataTraining != null ? ghostDataTraining.awP.awl : string.Empty);
+        // Names show as the ranking shows them: a guest's default nickname is a text key.
+        string playerName = Localizer.a(ghostDataPlayer.awP.awl, ghostDataPlayer.awP.awl);
+        string ghostName = ghostDataTraining != null ? Localizer.a(ghostDataTraining.awP.awl, ghostDataTraining.awP.awl) : string.Empty;
+        LabelPlayerRed.A(ghostDataWinner ? playerName : ghostName);
+        LabelPlayerBlue.A(!ghostDataWinner ? playerName : ghostName);
 
         LabelTimeRed.A(ghostDataWinner ? ModeGameRace.FormatLapTime(ghostDataPlayerTime) : ghostDataTrainingTime > 0 ? ModeGameRace.FormatLapTime(ghostDataTrainingTime) : string.Empty);
         LabelTimeBlue.A(!ghostDataWinner ? ModeGameRace.FormatLapTime(ghostDataPlayerTime) : ghostDataTrainingTime > 0 ? ModeGameRace.FormatLapTime(ghostDataTrainingTime) : string.Empty);

@@ -88,6 +88,22 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 59's gates from the start: steering left through Track2's first gate in the World Cup qualifying misses it
+		// (the miss is not retried), so at the finish the race is disqualified and no result goes to the server.
+		[Fact]
+		public void AQualifyingThatMissesAGateIsDisqualifiedAtTheFinish()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string output = PlayerRun.Play(DataWithLocalCalendar(), AccountTests.OpenSignup + ";" + AccountTests.Register("gate_1", "secret1")
+					+ ";key Escape;frames 30;tap 512 290;frames 60;tap 1112 540;frames 900;tap -108 585;frames 600;tap 512 350;frames 900"
+					+ ";key Space;frames 100;hold LeftArrow 150;frames 1500;screen", args);
+				server.Kill();
+				Assert.Contains("\"Disqualified: you missed a gate.\"", output);
+				Assert.DoesNotMatch("(?m)^sendresult", log.Result);
+			}
+		}
+
 		// Job 59's control settings from the start: the start menu's Settings, the controls page (swiped to), the scheme
 		// arrows; the race steers by the scheme saved in the profile: a tilt steers the first scheme (tilt, automatic),
 		// not the on-screen buttons two schemes on.
@@ -109,7 +125,7 @@ namespace Game.Tests
 		}
 
 		// Job 62 from the start: Track3, bought for 250 of the starting coins, is a parallel track, raced once a lane; after
-		// the first round the round-finished screen shows its time, Next round races the second lane, the race time is both.
+		// the first round the round-finished screen shows the guest's name and time, Next round races the second lane, the race time is both.
 		[Fact]
 		public void AParallelTrackIsRacedOnceALaneWithTheRoundFinishedScreenBetween()
 		{
@@ -119,6 +135,7 @@ namespace Game.Tests
 					+ ";frames 300;tap -108 585;frames 300;tap 512 350;frames 300;key Space;frames 900;screen;tap 512 420;frames 1200;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [312 200 400 40] \"Guest\"", screens[0]);
 				Assert.Contains("Label [312 250 400 40] \"0:18.414\"", screens[0]);
 				Assert.Contains("\"Next round\"", screens[0]);
 				Assert.Contains("\"Training Track3\"", screens[1]);
