@@ -59,6 +59,12 @@ namespace Magic.Gui.Unity.Controls
 		public void Set(string text)
 		{
 			this.Text = text ?? string.Empty;
+			this.OnTextChanged();
+		}
+
+		/// <summary>Called after the text is set.</summary>
+		protected virtual void OnTextChanged()
+		{
 		}
 
 		public void SetTextColor(Color color)
