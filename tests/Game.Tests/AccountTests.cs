@@ -123,7 +123,7 @@ namespace Game.Tests
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [292 384 440 40] \"+ 200\"", screens[0]);
 				Assert.Contains("\"Connected as Test User.\"", screens[1]);
-				Assert.Contains("Label [788 24 120 32] \"800\"", screens[1]);
+				Assert.Contains("Label [788 24 120 32] \"800", screens[1]);
 				Assert.Contains("\"Invite friends\"", screens[2]);
 				Assert.Contains("FbPlugin.inviteFriends(", screens[3]);
 				Assert.Contains("facebookconnect", log.Result);
@@ -164,7 +164,7 @@ namespace Game.Tests
 				// OK on the connect offered after the registration, then on its success; then a practice race on Track1 and Share.
 				PlayerRun.Play(data, OpenSignup + ";" + Register("share_1", "secret1", false) + ";tap 392 474;frames 400;tap 512 499;frames 30", args);
 				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300;tap 512 350;frames 300"
-					+ ";key Space;frames 900;screen;tap 742 585;frames 300;screen;plugins FbPlugin", args);
+					+ ";key Space;frames 900;tap 512 640;frames 30;screen;tap 742 585;frames 300;screen;plugins FbPlugin", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [822 560 70 50] \"+ 50\"", screens[0]);

@@ -169,10 +169,10 @@ namespace Game.Tests
 			using (Process server = StartWithAQualifiedPlayer("zed_5", "secret5", data, out string[] args, out Task<string> log))
 			{
 				string output = PlayerRun.Play(data, Login("zed_5", "secret5") + ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
-					+ ";tap -808 585" + Waits(8) + ";tap 512 350" + Waits(10)
+					+ ";tap -808 585" + Waits(8) + ";key Escape;frames 5;tap 512 350" + Waits(10)
 					// Space starts the race once the new game is made (pressed again, as that may take a while under load).
 					+ string.Concat(Enumerable.Repeat(";key Space;frames 30;screen", 10)) + ";frames 900" + Waits(8)
-					+ ";tap 512 640;frames 30;screen;tap 300 640;frames 30;screen", args);
+					+ ";tap 512 640;frames 30;tap 717 100;frames 60;screen;tap 300 640;frames 30;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				string international = screens[screens.Length - 3], national = screens[screens.Length - 2];

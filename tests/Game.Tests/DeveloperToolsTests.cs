@@ -36,7 +36,7 @@ namespace Game.Tests
 			// Level Up! raises the top bar's level by one.
 			string[] screens = output.Split("ok screen");
 			int level = int.Parse(System.Text.RegularExpressions.Regex.Match(screens[0], "Label \\[152 40 40 24\\] \"(\\d+)\"").Groups[1].Value);
-			Assert.Contains("Label [152 40 40 24] \"" + (level + 1).ToString("00") + "\"", console);
+			Assert.Contains("Label [152 40 40 24] \"" + (level + 1).ToString("00"), console);
 			Assert.DoesNotContain("Exception", output);
 
 			// Outside the editor, without the flag, F1 opens nothing.

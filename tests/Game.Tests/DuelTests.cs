@@ -84,7 +84,7 @@ namespace Game.Tests
 				Assert.Contains("Label [612 100 300 40] \"racer_a\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [112 100 300 40] \"racer_b\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [612 150 140 30] \"1\"", challenged.Split("ok screen")[0]);
-				Assert.Contains("Label [637 110 40 40] \"1\"", stale.Split("ok screen")[0]);
+				Assert.Contains("Label [637 110 40 40] \"1 (disabled)\"", stale.Split("ok screen")[0]);
 				Assert.Contains("Label [232 284 560 120] \"duel already taken\"", stale.Split("ok screen")[0]);
 				Assert.DoesNotContain("Label [637 110 40 40]", stale.Split("ok screen")[1]);
 				Assert.Contains("friendduel -> error 6", log.Result);
@@ -113,7 +113,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("Exception", output);
 				Assert.DoesNotContain("\"Start duel\"", output);
 				Assert.Contains("Label [232 284 560 120] \"too many challenges\"", output);
-				Assert.Contains("\"Friends\"", output);
+				Assert.Contains("\"Friends (disabled)\"", output);
 				Assert.Contains("getpendingduels -> error 5", log.Result);
 			}
 		}
@@ -131,7 +131,7 @@ namespace Game.Tests
 				File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), DevFlags);
 				PlayerRun.Play(data, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("public_1", "secret1"), args);
 				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;tap 512 645;frames 900;screen"
-					+ ";tap 512 350;frames 300;key Space;frames 1200;screen", args);
+					+ ";tap 512 350;frames 300;key Space;frames 1200;tap 512 640;frames 30;tap 782 100;frames 60;screen", args);
 				string board = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");

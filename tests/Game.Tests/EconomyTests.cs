@@ -38,7 +38,7 @@ namespace Game.Tests
 					+ ";click 220 255;frames 60;screen;click 512 640;frames 30;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
-				Assert.Contains("Label [372 370 130 40] \"960\"", screens[0]);
+				Assert.Contains("Label [372 370 130 40] \"960 (disabled)\"", screens[0]);
 				Assert.Contains("Not enough coins", screens[0]);
 				Assert.Contains("\"(*) Coins\"", screens[1]);
 				Assert.Contains("Payment is not available.", screens[2]);

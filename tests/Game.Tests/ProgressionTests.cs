@@ -27,8 +27,9 @@ namespace Game.Tests
 				Assert.Matches("inventory [0-9a-f]+: c,400,XpBooster1,1", log.Result);
 				Assert.Matches("Label \\[550 40 100 24\\] \"00h 59m \\d\\ds\"", shop);
 				string[] screens = race.Split("ok screen");
-				Assert.Contains("\"+1010 XP\"", screens[0]);
-				Assert.Matches("Label \\[550 40 100 24\\] \"00h 5\\dm \\d\\ds\"", screens[0]);
+				// The level-up is modal: the summary and the top bar behind it are shown disabled.
+				Assert.Contains("\"+1010 XP (disabled)\"", screens[0]);
+				Assert.Matches("Label \\[550 40 100 24\\] \"00h 5\\dm \\d\\ds \\(disabled\\)\"", screens[0]);
 				Assert.Contains("\"Level up!\"", screens[0]);
 				Assert.Contains("Label [162 180 700 60] \"02\"", screens[0]);
 				Assert.Contains("\"50x\"", screens[0]);

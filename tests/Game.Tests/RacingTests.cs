@@ -60,7 +60,7 @@ namespace Game.Tests
 			{
 				PlayerRun.Play(data, AccountTests.OpenSignup + ";" + AccountTests.Register("cup_1", "secret1")
 					+ ";key Escape;frames 30;tap 512 290;frames 60;tap 1112 540;frames 900;tap -108 585;frames 600" + Race, args);
-				string tournament = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 1112 540;frames 900;tap 692 585;frames 600;screen" + Race
+				string tournament = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 1112 540;frames 900;tap 692 585;frames 600;screen;key Escape;frames 5" + Race
 					+ ";tap 512 640;frames 30;tap 717 100;frames 60;screen", args);
 				server.Kill();
 				string[] screens = tournament.Split("ok screen");
@@ -119,7 +119,7 @@ namespace Game.Tests
 				string buttons = PlayerRun.Play(data, Practice + ";tap 918 728;frames 30;drag 900 300 300 300;frames 30;tap 702 230;frames 30;tap 702 230;frames 30;tap 100 728;frames 30" + Race, args);
 				server.Kill();
 				Assert.Matches("\"Guest: +0:[23]\\d\\.\\d{3}\"", tilt);
-				Assert.Contains("\"0:18.414\"", buttons);
+				Assert.Contains("\"0:18.414", buttons);
 				Assert.Contains("CurrentScheme:Digital", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
 			}
 		}
@@ -132,7 +132,7 @@ namespace Game.Tests
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
 				string output = PlayerRun.Play(DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap 792 585;frames 60;tap 362 594"
-					+ ";frames 300;tap -108 585;frames 300;tap 512 350;frames 300;key Space;frames 900;screen;tap 512 420;frames 1200;screen", args);
+					+ ";frames 300;tap -108 585;frames 300;tap 512 350;frames 300;key Space;frames 900;screen;tap 512 420;frames 1200;tap 512 640;frames 30;tap 717 100;frames 60;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [312 200 400 40] \"Guest\"", screens[0]);

@@ -48,7 +48,8 @@ namespace Game.Tests
 		[Fact]
 		public void WithoutServerTheCountryGateOffersRetry()
 		{
-			string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 450;screen", "-server 127.0.0.1:9 -updateserver http://127.0.0.1:9");
+			// The transfer's own error comes first, over the gate; its OK leaves the gate's Retry.
+			string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 450;tap 512 454;frames 5;screen", "-server 127.0.0.1:9 -updateserver http://127.0.0.1:9");
 			Assert.Contains("Could not connect to the server", output);
 			Assert.Contains("\"Retry\"", output);
 		}

@@ -12,8 +12,23 @@ namespace Magic
 		/// <summary>The root control of the state's GUI layout, set when the layout is read.</summary>
 		public Control RootControl { get; set; }
 
+		private bool isModal;
+
 		/// <summary>Set on a state shown modally; it blocks the input of the states outside it.</summary>
-		public bool IsModal { get; set; }
+		public bool IsModal
+		{
+			get { return this.isModal; }
+			set
+			{
+				this.isModal = value;
+				this.OnModalChanged();
+			}
+		}
+
+		/// <summary>Called after IsModal is set.</summary>
+		protected virtual void OnModalChanged()
+		{
+		}
 
 		/// <summary>True while an active modal state, entered later and not containing this one, is shown.</summary>
 		public bool IsDisabledByModalState

@@ -12,9 +12,14 @@ public partial class State
 	/// </summary>
 	public void SetModal(bool modal)
 	{
-		modalStack.Remove(this);
 		IsModal = modal && active;
-		if (IsModal)
+	}
+
+	/// <summary>A state entered and set modal is the top modal state until it is set back or closed.</summary>
+	protected override void OnModalChanged()
+	{
+		modalStack.Remove(this);
+		if (IsModal && active)
 		{
 			modalStack.Add(this);
 		}

@@ -230,7 +230,6 @@ public partial class State : Magic.State
 		ResetState();
 		active = false;
 		IsModal = false;
-		modalStack.Remove(this);
 		if (timer != null)
 		{
 			timer.Clear();
@@ -335,8 +334,6 @@ public partial class State : Magic.State
 		if (state.active)
 		{
 			state.IsModal = true;
-			modalStack.Remove(state);
-			modalStack.Add(state);
 		}
 		return state;
 	}
