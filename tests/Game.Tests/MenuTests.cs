@@ -191,7 +191,7 @@ namespace Game.Tests
 		}
 
 		// Job 19: News on the main menu fetches the feed from the update server and shows its first ten titles,
-		// a tap on a title opens its link; a bad feed shows the error item instead.
+		// dragged up to the last, a tap on a title opens its link; a bad feed shows the error item instead.
 		[Fact]
 		public void NewsShowsTheFeedsFirstTenTitlesAndABadFeedTheErrorItem()
 		{
@@ -201,7 +201,7 @@ namespace Game.Tests
 			using (Process news = PlayerRun.StartServer(out string serverArgument, out Task<string> log, "--files \"" + files + "\""))
 			{
 				string[] args = { serverArgument, "-updateserver http://" + serverArgument.Substring("-server ".Length) };
-				string good = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 880 290;frames 30;screen;tap 200 202;frames 5", args);
+				string good = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 880 290;frames 30;screen;drag 500 600 500 300;frames 10;tap 200 630;frames 5", args);
 				File.WriteAllText(Path.Combine(files, "news.xml"), "<html>down for maintenance</html>");
 				string bad = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 880 290;frames 30;screen", args);
 				news.Kill();
@@ -209,7 +209,7 @@ namespace Game.Tests
 				Assert.Contains("Label [112 100 800 720] \"Story 1\n", good);
 				Assert.Contains("Story 10\n", good);
 				Assert.DoesNotContain("Story 11", good);
-				Assert.Contains("opened http://127.0.0.1/2 (web view)", good);
+				Assert.Contains("opened http://127.0.0.1/10 (web view)", good);
 				Assert.Contains("Label [112 100 800 72] \"The news could not be loaded.", bad);
 			}
 		}

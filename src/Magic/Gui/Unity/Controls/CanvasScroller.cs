@@ -28,7 +28,7 @@ namespace Magic.Gui.Unity.Controls
 			this.Refresh();
 		}
 
-		/// <summary>The largest scroll: how far the children reach past the canvas along the axis.</summary>
+		/// <summary>The largest scroll: how far the children, and what they hold, reach past the canvas along the axis.</summary>
 		private float MaxScroll()
 		{
 			float extent = 0f;
@@ -36,12 +36,27 @@ namespace Magic.Gui.Unity.Controls
 			{
 				if (child.Visible)
 				{
-					Rect r = child.LocalRect;
-					extent = Mathf.Max(extent, this.direction == TouchState.Horizontal ? r.x + r.width : r.y + r.height);
+					extent = Mathf.Max(extent, this.Reach(child));
 				}
 			}
 			Rect own = this.canvas.LocalRect;
 			return Mathf.Max(0f, extent - (this.direction == TouchState.Horizontal ? own.width : own.height));
+		}
+
+		/// <summary>How far a control and its visible children reach along the axis, in its parent's coordinates.</summary>
+		private float Reach(Control control)
+		{
+			Rect r = control.LocalRect;
+			float start = this.direction == TouchState.Horizontal ? r.x : r.y;
+			float reach = start + (this.direction == TouchState.Horizontal ? r.width : r.height);
+			foreach (Control child in control.Childs)
+			{
+				if (child.Visible)
+				{
+					reach = Mathf.Max(reach, start + this.Reach(child));
+				}
+			}
+			return reach;
 		}
 
 		/// <summary>Keeps the scroll position within the content (after the content changed).</summary>
