@@ -76,9 +76,7 @@ public class DuelChallengeRequest : INetworkRequest
 		this.ReadResult(9, out this.Deadline);
 		if (this.Challenger != null)
 		{
-			int level;
-			this.ReadResult(10, out level);
-			this.Challenger.arV = level;
+			this.Challenger.arV = GhostRequest.ReadLevel(this, 10);
 		}
 		return true;
 	}

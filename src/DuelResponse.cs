@@ -50,9 +50,7 @@ public class DuelResponse : INetworkRequest
 		request.ReadResult(6, out duel.turnDeadline);
 		if (duel.aUC != null)
 		{
-			int level;
-			request.ReadResult(7, out level);
-			duel.aUC.arV = level;
+			duel.aUC.arV = GhostRequest.ReadLevel(request, 7);
 		}
 		return duel;
 	}

@@ -72,6 +72,14 @@ namespace Game2
 			return string.IsNullOrEmpty(record) ? null : DuelChallengeRequest.Decode(record);
 		}
 
+		/// <summary>The player level a duel answer carries at index (0 when it has none).</summary>
+		public static int ReadLevel(INetworkRequest request, int index)
+		{
+			int level;
+			request.ReadResult(index, out level);
+			return level;
+		}
+
 		/// <summary>A ghost from two results: its ranking record at index, its replay stream after it.</summary>
 		public static GhostData ReadGhost(INetworkRequest request, int index)
 		{

@@ -50,9 +50,7 @@ namespace Data.Models
 			duel.aUc = GhostRequest.ReadEntry(this, 10);
 			this.ReadResult(11, out duel.credit);
 			this.ReadResult(12, out duel.turnDeadline);
-			int level;
-			this.ReadResult(13, out level);
-			duel.aUC.arV = level;
+			duel.aUC.arV = GhostRequest.ReadLevel(this, 13);
 			duel.SetPlayers(duel.aUc.arV, true);
 			this.Duel = duel;
 			return true;
