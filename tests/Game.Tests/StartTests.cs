@@ -46,6 +46,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ACountryOutsideTheAllowListIsRefused()
+		{
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--country XX"))
+			{
+				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 450;screen", serverArgument, updateServer);
+				server.Kill();
+				Assert.Contains("Sorry, the game is not available in your country.", output);
+				Assert.DoesNotContain("registerinstallationdevice", serverLog.Result);
+			}
+		}
+
+		[Fact]
 		public void WithoutServerTheCountryGateOffersRetry()
 		{
 			// The transfer's own error comes first, over the gate; its OK leaves the gate's Retry.
