@@ -125,8 +125,10 @@ public class StateGameMobileMenuNews : State
       // The first link whose bounds contain the tap opens; a tap between links does nothing.
       if(_newsLocators[i].bounds.Contains(position))
       {
+        string url = _newsLocators[i].url;
+        FindCommandObject<WebViewPluginManager>().ConvertUrl(ref url);
         ShowModalState<WebViewPluginManager>().InvokeMessage("Open",
-          new string[] { _newsLocators[i].url });
+          new string[] { url });
         return;
       }
     }

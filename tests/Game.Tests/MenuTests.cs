@@ -80,7 +80,7 @@ namespace Game.Tests
 			Assert.InRange(Top(screens[0]) - Top(screens[1]), 150f, 160f);
 			Assert.Contains("opened https://www.facebook.com/example-ski-game (web view)", output);
 			Assert.Contains("opened mailto:feedback@example.com?subject=Feedback&body=", output);
-			Assert.Contains("Platform%3a%20StandaloneWindows", output);
+			Assert.Contains("body=Product%3a%20com.example.skigame%0aPlatform%3a%20StandaloneWindows", output);
 		}
 
 		// Job 11: Exit asks first; Cancel keeps the game, Back then OK quits.
@@ -162,6 +162,7 @@ namespace Game.Tests
 			Assert.Contains("Label [452 530 120 50] \"1/2\"", screens[0]);
 			Assert.Contains("\"These are the terms of use. By registering you accept them.\"", screens[0]);
 			Assert.DoesNotContain("\"Next\"", screens[0]);
+			Assert.Contains("Button [712 605 200 50] \"Save\"", screens[0]);
 			Assert.Contains("Label [452 530 120 50] \"2/2\"", screens[1]);
 			Assert.Contains("\"Your nickname and race results are shown to other players in the rankings.\"", screens[1]);
 			Assert.Contains("Button [828 698 180 60] \"Next\"", screens[2]);
@@ -203,7 +204,7 @@ namespace Game.Tests
 				string[] args = { serverArgument, "-updateserver http://" + serverArgument.Substring("-server ".Length) };
 				string good = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 880 290;frames 30;screen;drag 500 600 500 300;frames 10;tap 200 630;frames 5", args);
 				File.WriteAllText(Path.Combine(files, "news.xml"), "<html>down for maintenance</html>");
-				string bad = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 880 290;frames 30;screen", args);
+				string bad = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 880 290;frames 30;screen;tap 300 130;frames 5", args);
 				news.Kill();
 				Assert.Contains("GET /news.xml", log.Result);
 				Assert.Contains("Label [112 100 800 720] \"Story 1\n", good);
@@ -211,6 +212,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("Story 11", good);
 				Assert.Contains("opened http://127.0.0.1/10 (web view)", good);
 				Assert.Contains("Label [112 100 800 72] \"The news could not be loaded.", bad);
+				Assert.Contains("opened https://www.example.com/en/ (web view)", bad);
 			}
 		}
 
