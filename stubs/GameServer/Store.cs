@@ -695,7 +695,7 @@ internal sealed partial class Store
 		Tournament tournament = this.tournaments.Values.FirstOrDefault(t => t.Track == track && t.Mode == mode && t.Start <= Store.Now && Store.Now < t.End);
 		if (tournament == null && create)
 		{
-			tournament = new Tournament { Id = ++this.nextId, Track = track, Mode = mode, Weather = (int)((track + start / period) % 3), Start = start, End = start + period };
+			tournament = new Tournament { Id = ++this.nextId, Track = track, Mode = mode, Weather = Store.GameWeather(track + start / period), Start = start, End = start + period };
 			this.tournaments[tournament.Id] = tournament;
 		}
 		return tournament;
@@ -916,7 +916,13 @@ internal sealed partial class Store
 			ids = this.settings.DuelTracks.Select(t => t.Key).ToList();
 		}
 		long day = Store.Now / Store.Day;
-		return ids.Take(6).Select(id => new[] { id, 0, (int)((id + day) % 3) }).ToList();
+		return ids.Take(6).Select(id => new[] { id, 0, Store.GameWeather(id + day) }).ToList();
+	}
+
+	/// <summary>One of the game's weathers (ICE 2, SUN 3, SNOW 4), turning with n.</summary>
+	private static int GameWeather(long n)
+	{
+		return 2 + (int)(n % 3);
 	}
 
 	private Player Opponent(Call c)
@@ -1147,7 +1153,7 @@ internal sealed partial class Store
 		}
 		int index = (c.Player.DuelWins + c.Player.DuelLosses) % this.settings.DuelTracks.Count;
 		KeyValuePair<int, string> track = this.settings.DuelTracks[index];
-		DuelOffer offer = new DuelOffer { Key = "d" + (++this.nextId), Pool = index + 1, Track = track.Key, Name = track.Value, Weather = (int)((track.Key + Store.Now / Store.Day) % 3), Stake = this.settings.DuelStake };
+		DuelOffer offer = new DuelOffer { Key = "d" + (++this.nextId), Pool = index + 1, Track = track.Key, Name = track.Value, Weather = Store.GameWeather(track.Key + Store.Now / Store.Day), Stake = this.settings.DuelStake };
 		List<Result> races;
 		this.poolRaces.TryGetValue(offer.Pool, out races);
 		List<Result> candidates = (races ?? new List<Result>()).Concat(this.Ranking("q:" + offer.Track + ":" + offer.Weather + ":0")).Where(r => r.Player != c.Player).ToList();

@@ -15,6 +15,12 @@ namespace Game.Tests
 	{
 		private const string DevFlags = "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>";
 
+		// The server's duel slots turn through the game's weathers with the day: track + day picks Ice, Sunny or Snow.
+		private static string SlotWeather(int track)
+		{
+			return new[] { "Ice", "Sunny", "Snow" }[(track + System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 86400000) % 3];
+		}
+
 		// Play, then the "Friend Duel" card's Play button: the hub opens the online gate, syncs the duel tracks and lists the friend duels;
 		// Players asks for a nickname, and the player's own is refused.
 		[Fact]
@@ -77,7 +83,7 @@ namespace Game.Tests
 				string surrender = PlayerRun.Play(a, hub + ";tap 552 140;frames 900;tap 257 525;frames 900;tap 106 728;frames 30;screen;tap 392 474;frames 600;screen", args);
 				server.Kill();
 				string[] screens = challenger.Split("ok screen");
-				Assert.Contains("Label [57 110 400 40] \"Track1, DEFAULT\"", screens[0]);
+				Assert.Contains("Label [57 110 400 40] \"Track1, " + DuelTests.SlotWeather(1) + "\"", screens[0]);
 				Assert.Contains("Button [362 300 300 100] \"Start duel\"", screens[1]);
 				Assert.Contains("Label [612 100 300 40] \"racer_b\"", screens[1]);
 				Assert.Contains("now racer_b races it.", screens[2]);
@@ -88,7 +94,7 @@ namespace Game.Tests
 				Assert.Contains("Label [232 284 560 120] \"duel already taken\"", stale.Split("ok screen")[0]);
 				Assert.DoesNotContain("Label [637 110 40 40]", stale.Split("ok screen")[1]);
 				Assert.Contains("friendduel -> error 6", log.Result);
-				Assert.Contains(" Track1, DEFAULT\"", watch.Split("ok screen")[0]);
+				Assert.Contains(" Track1, " + DuelTests.SlotWeather(1) + "\"", watch.Split("ok screen")[0]);
 				Assert.Contains("Label [112 90 800 40] \"racer_a against racer_b\"", watch.Split("ok screen")[0]);
 				Assert.Contains("Button [680 698 336 60] \"Next replay\"", watch.Split("ok screen")[1]);
 				Assert.Contains("Label [292 264 440 160] \"Surrender this duel?", surrender);
@@ -124,7 +130,7 @@ namespace Game.Tests
 		public void APublicDuelIsRacedAgainstAnotherPlayersRaceAndRanked()
 		{
 			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
-			File.WriteAllText(results, "ghost_1,1,q:1:0:0,60000\nghost_1,1,q:1:1:0,60000\nghost_1,1,q:1:2:0,60000\n");
+			File.WriteAllText(results, "ghost_1,1,q:1:2:0,60000\nghost_1,1,q:1:3:0,60000\nghost_1,1,q:1:4:0,60000\n");
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--duel-tracks 1:Track1 --results \"" + results + "\""))
 			{
 				string data = PlayerRun.NewDataDir();
