@@ -18,7 +18,7 @@ using Logger = Client.Logger;
 /// policies (sum by default).
 /// </summary>
 [XmlType("DictServerSync")]
-[ProtoContract]
+[ProtoContract, ProtoInclude(1001, typeof(InAppInventoryItems))]
 public class XmlDictServerSync : IXmlSerializable
 {
     /// <summary>

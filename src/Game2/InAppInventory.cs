@@ -132,17 +132,11 @@ namespace Game2
 		}
 
 	    /// <summary>
-	    /// Every admin quantity is first recorded as a transfer from the "admin" source with a
-	    /// source count of zero, so nothing is consumed. The items are then modified again through
-	    /// ApplyAdminModification.
+	    /// The admin change is applied once through ApplyAdminModification and recorded as no
+	    /// transfer: the server already holds it from the modification upload.
 	    /// </summary>
 	    public void ApplyAdminItems(InAppInventoryItems inAppInventoryItems)
 	    {
-	        foreach (string current in inAppInventoryItems.Keys)
-	        {
-	            int quantity = inAppInventoryItems.Get(current);
-	            this.TransferItem(AdminSourceId, 0, current, quantity, true);
-	        }
 	        this.GetItems().ApplyAdminModification(inAppInventoryItems);
 	    }
 

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -57,16 +58,22 @@ namespace Game.Tests
 		[Fact]
 		public void AnAdminInventoryChangeAppliedAtTheStartEndsOnAMessageWhoseOkLetsTheMenuGoOn()
 		{
-			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--inventory-modification c,100,"))
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--inventory-modification c,275,BooGreen,1,"))
 			{
-				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;screen;tap 317 454;frames 300;screen", serverArgument,
-					"-updateserver http://" + serverArgument.Substring("-server ".Length));
+				string data = PlayerRun.NewDataDir();
+				string updateServer = "-updateserver http://" + serverArgument.Substring("-server ".Length);
+				string output = PlayerRun.Play(data, "frames 900;screen;tap 317 454;frames 300;screen", serverArgument, updateServer);
+				// The change counts once on both sides, also at the next start.
+				string next = PlayerRun.Play(data, "frames 900;screen", serverArgument, updateServer);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("\"Your items have been updated.\"", screens[0]);
 				Assert.Contains("Button [232 424 170 60] \"OK\"", screens[0]);
 				Assert.DoesNotContain("Your items", screens[1]);
 				Assert.Contains("Button [312 240 400 100] \"Play\"", screens[1]);
+				Assert.Contains("Label [788 24 120 32] \"775\"", screens[1]);
+				Assert.Contains("Label [788 24 120 32] \"775\"", next);
+				Assert.EndsWith("c,775,BooGreen,1,", serverLog.Result.Split("\n").Last(l => l.StartsWith("inventory ")));
 			}
 		}
 

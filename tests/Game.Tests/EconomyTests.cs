@@ -231,5 +231,21 @@ namespace Game.Tests
 			inventory.ApplyAdminModification(InAppInventoryItems.DeserializeFromServer("*,1,c,50,", out state));
 			Assert.Equal("c,50,", inventory.SerializeForServer(string.Empty));
 		}
+
+		// The counts live on the base class: the copy the admin change is applied to and the saved inventory keep them.
+		[Fact]
+		public void AnInventoryCopyAndItsSaveKeepTheCounts()
+		{
+			string state;
+			InAppInventoryItems items = InAppInventoryItems.DeserializeFromServer("c,500,", out state);
+			Assert.Equal("c,500,", Client.Logger.a<InAppInventoryItems>(items).SerializeForServer(string.Empty));
+			Game2.InAppInventory inventory = new Game2.InAppInventory("saver_24");
+			inventory.GetItems().SetFromServer(InAppInventoryItems.DeserializeFromServer("c,500,OutfitPack2,0", out state));
+			inventory.GetItems().AddItem("c", -200);
+			Api.Requests.InventorySerializer serializer = new Api.Requests.InventorySerializer("saver_24", false);
+			InAppInventoryItems loaded = serializer.A<Game2.InAppInventory>(serializer.A(inventory)).GetItems();
+			Assert.Equal("c,300,OutfitPack2,0,", loaded.SerializeForServer(string.Empty));
+			Assert.True(loaded.HasLocalChanges);
+		}
 	}
 }
