@@ -78,7 +78,7 @@ namespace Magic.Gui.Unity.Reader
 			return control;
 		}
 
-		/// <summary>Sets each public control field of the state to the control of that id; a missing one is an error unless [OptionalField].</summary>
+		/// <summary>Sets each public control field of the state to the control of that id; a missing one is an error unless [OptionalField], which is then null.</summary>
 		private static void BindFields(State state, Control root)
 		{
 			foreach (FieldInfo field in state.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
@@ -88,11 +88,12 @@ namespace Magic.Gui.Unity.Reader
 					continue;
 				}
 				Control control = root.GetAllControlsByType<Control>().FirstOrDefault(c => c.Id == field.Name && field.FieldType.IsInstanceOfType(c));
-				if (control != null)
+				if (control != null || field.IsDefined(typeof(OptionalField), true))
 				{
+					// An optional control this layout variant leaves out is null, not the one of an earlier variant.
 					field.SetValue(state, control);
 				}
-				else if (!field.IsDefined(typeof(OptionalField), true))
+				else
 				{
 					global::Client.Logger.Error(LogCat.GUI, string.Format("GuiReader: {0} '{1}' missing in layout '{2}'", field.FieldType.Name, field.Name, root.LayoutName), null);
 				}
