@@ -328,9 +328,10 @@ namespace Physics
 			mAnimator.Animate( (float) frameDelta, (float) alpha );
 		}
 
-		/// <summary>The key stream is read from the current step on.</summary>
+		/// <summary>The key stream is read from the current step on, also where an earlier run (the live race now replayed) left its cursor at the end.</summary>
 		protected virtual void ConfigureRecorder()
 		{
+			gameData.GetCurrentRound().KeyEvents.RewindKey( rPhysicsManager.Step );
 			gameData.GetCurrentRound().KeyEvents.SeekKey( rPhysicsManager.Step );
 		}
 
