@@ -1147,6 +1147,8 @@ namespace Physics
 			if ( time2 > mRaceData.GetStats().GetMaxSlope() )
 			{
 				mRaceData.GetStats().SetMaxSlope( time2 );
+				// The round's top speed (thousandths of m/s) goes with the race's result to the profile's stats.
+				GameData.GetCurrentRound().SetTopSpeed( time2 );
 			}
 		}
 
@@ -1156,6 +1158,7 @@ namespace Physics
 			SetTrackPosition( GetSplineDistance() );
 			SetSplineDistance( GetMiniMode().GetPredictedTime() );
 			mRaceData.GetStats().Distance = (int) GetSplineDistance();
+			GameData.GetCurrentRound().Distance = mRaceData.GetStats().Distance;
 		}
 
 		private void updateBorderDistance()
