@@ -119,7 +119,7 @@ namespace Game.Tests
 		}
 
 		// Job 51: the Public Duel card's board, Start asks for a public duel (track, stake, the opponent's race) and loads it with both
-		// players; the race's time goes back with sendduel and the duel ranking lists the player, on the board with the points won.
+		// players; its pause menu has Surrender (job 60); the race's time goes back with sendduel and the duel ranking lists the player, on the board with the points won.
 		[Fact]
 		public void APublicDuelIsRacedAgainstAnotherPlayersRaceAndRanked()
 		{
@@ -131,12 +131,14 @@ namespace Game.Tests
 				File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), DevFlags);
 				PlayerRun.Play(data, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("public_1", "secret1"), args);
 				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;tap 512 645;frames 900;screen"
-					+ ";tap 512 350;frames 300;key Space;frames 1200;tap 512 640;frames 30;tap 782 100;frames 60;screen", args);
+					+ ";tap 512 350;frames 300;key Space;frames 200;key Escape;frames 60;screen;tap 512 120;frames 60;frames 1000;tap 512 640;frames 30;tap 782 100;frames 60;screen", args);
 				string board = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [612 100 300 40] \"ghost_1\"", screens[0]);
-				Assert.Contains("Label [252 200 300 36] \"public_1\"", screens[1]);
+				Assert.Contains("Button [848 698 160 60] \"Surrender\"", screens[1]);
+				Assert.DoesNotContain("\"Quit race\"", screens[1]);
+				Assert.Contains("Label [252 200 300 36] \"public_1\"", screens[2]);
 				Assert.Contains("Label [712 104 190 36] \"10\"", board);
 				Assert.Matches("duelinfo(.|\n)*public duel public_1: \\d+ against ghost_1 60000, won\nsendduel\nduelranking", log.Result);
 			}

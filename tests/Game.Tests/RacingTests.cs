@@ -36,6 +36,8 @@ namespace Game.Tests
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("\"Resume\"", screens[0]);
+				Assert.Contains("\"Quit race\"", screens[0]);
+				Assert.DoesNotContain("\"Surrender\"", screens[0]);
 				Assert.DoesNotContain("\"Resume\"", screens[1]);
 				Assert.Contains("\"New training best!\"", screens[2]);
 				Assert.Contains("Label [132 190 370 36] \"0:18.414\"", screens[2]);
@@ -44,6 +46,24 @@ namespace Game.Tests
 				// The replay runs the recorded keys at the replay speed shown.
 				Assert.Contains("\"1x\"", screens[4]);
 				Assert.DoesNotMatch("(?m)^Exception", output);
+			}
+		}
+
+		// Jobs 65 and 29 from the start: a practice race steered left finishes in 0:27.901; its Replay reads the recorded keys
+		// from the start again, not from where the live race left them, and ends at that time; the profile shows the race's
+		// distance and top speed.
+		[Fact]
+		public void ASteeredRacesReplayEndsAtItsTimeAndTheProfileShowsItsDistanceAndTopSpeed()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string output = PlayerRun.Play(DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300"
+					+ ";tap 512 350;frames 300;key Space;frames 100;hold LeftArrow 20;frames 1200;tap 512 640;frames 30;tap 592 728;frames 1000;screen"
+					+ ";tap 88 728;frames 300;tap 40 40;frames 30;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("\"Guest:     0:27.901\"", screens[0]);
+				Assert.Matches("\"Distance\"\\s+Label [^\\n]*\"0\\.[1-9]\\d km\"\\s+Label [^\\n]*\\s+Label [^\\n]*\"1\\d\\d\\.\\d\\d km/h\"", screens[1]);
 			}
 		}
 
