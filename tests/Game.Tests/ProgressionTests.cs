@@ -11,9 +11,8 @@ namespace Game.Tests
 	public class ProgressionTests
 	{
 		// Jobs 67-70 from the start: the booster bought in the shop and activated counts down in the top bar;
-		// on the next start a training race gives twice its XP (505), a level-up with the level-2 reward; a
-		// second race (Restart) reaches level 3 with its reward, and on OK the unlock overview shows the mode
-		// level 3 opens.
+		// on the next start a training race gives twice its XP (505 and the 100 of the distance achievement it reaches), a
+		// level-up to level 3 with the rewards of levels 2 and 3, and on OK the unlock overview shows the mode level 3 opens.
 		[Fact]
 		public void BoostedRacesDoubleTheXpAndLevelUpToTheUnlock()
 		{
@@ -22,21 +21,20 @@ namespace Game.Tests
 			{
 				string shop = PlayerRun.Play(data, "frames 900;tap 710 40;frames 60;tap 282 395;frames 60;tap 362 594;frames 300;tap 282 255;frames 100;screen", args);
 				string race = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300;tap 512 350;frames 300;key Space"
-					+ ";frames 1500;screen;click 512 640;frames 60;tap 760 728;frames 300;key Space;frames 1500;screen;click 512 640;frames 60;screen", args);
+					+ ";frames 1500;screen;click 512 640;frames 60;screen", args);
 				server.Kill();
 				Assert.Matches("inventory [0-9a-f]+: c,400,XpBooster1,1", log.Result);
 				Assert.Matches("Label \\[550 40 100 24\\] \"00h 59m \\d\\ds\"", shop);
 				string[] screens = race.Split("ok screen");
 				// The level-up is modal: the summary and the top bar behind it are shown disabled.
-				Assert.Contains("\"+1010 XP (disabled)\"", screens[0]);
+				Assert.Contains("\"+1210 XP (disabled)\"", screens[0]);
 				Assert.Matches("Label \\[550 40 100 24\\] \"00h 5\\dm \\d\\ds \\(disabled\\)\"", screens[0]);
 				Assert.Contains("\"Level up!\"", screens[0]);
-				Assert.Contains("Label [162 180 700 60] \"02\"", screens[0]);
+				Assert.Contains("Label [162 180 700 60] \"03\"", screens[0]);
 				Assert.Contains("\"50x\"", screens[0]);
-				Assert.Contains("Label [162 180 700 60] \"03\"", screens[1]);
-				Assert.Contains("\"250x\"", screens[1]);
-				Assert.Contains("\"Unlocked\"", screens[2]);
-				Assert.Contains("\"Bonus Cup\"", screens[2]);
+				Assert.Contains("\"250x\"", screens[0]);
+				Assert.Contains("\"Unlocked\"", screens[1]);
+				Assert.Contains("\"Bonus Cup\"", screens[1]);
 			}
 		}
 
