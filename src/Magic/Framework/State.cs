@@ -7,10 +7,11 @@ using Magic.Framework.Misc;
 using UnityEngine;
 
 /// <summary>
-/// A node of the state machine. Entering a state (as a child of another) starts it once, then
-/// calls its enter hooks; one frame later OnLateEnable. While entered it gets UpdateOrdered each
-/// frame and UpdateDraw from OnGUI. Closing it exits its children first, then itself, and reports
-/// the result to its parent. States are shared services: one instance per type (State.ar&lt;T&gt;()).
+/// A node of the state machine. Entering a state (as a child of another) starts it once, sets it
+/// up (Initialize, on each entry), then calls its enter hooks; one frame later OnLateEnable. While
+/// entered it gets UpdateOrdered each frame and UpdateDraw from OnGUI. Closing it exits its
+/// children first, then itself, and reports the result to its parent. States are shared
+/// services: one instance per type (State.ar&lt;T&gt;()).
 /// </summary>
 public partial class State : Magic.State
 {
@@ -166,6 +167,10 @@ public partial class State : Magic.State
 			Initialize();
 			ResolveManagers();
 			Start();
+		}
+		else
+		{
+			Initialize();
 		}
 		if (!active)
 		{
@@ -641,7 +646,7 @@ public partial class State : Magic.State
 	public virtual void DrawSkipButton() { }
 	/// <summary>One-time set-up on first entry, before Initialize.</summary>
 	public virtual void a() { }
-	/// <summary>One-time set-up on first entry, before Start.</summary>
+	/// <summary>Set-up on each entry, before the enter hooks (on the first, before Start).</summary>
 	public virtual void Initialize() { }
 	/// <summary>Called on each entry before the enter hooks.</summary>
 	public virtual void ResetVisibility() { }
