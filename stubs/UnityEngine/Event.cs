@@ -26,7 +26,7 @@ namespace UnityEngine
 			this.type = Used;
 		}
 
-		// No control holds the mouse in the stand-in, so every control sees the event as it is.
+		// Asked only for key events, which every control sees as they are.
 		public EventType GetTypeForControl(int controlID)
 		{
 			return this.type;

@@ -67,16 +67,25 @@ namespace UnityEngine
 			return Button(position, text, skin.button);
 		}
 
-		// True in the pass of a click (mouse up) that falls inside the rect while the GUI is enabled.
+		// A press inside the rect makes the button the hot control; true in the pass of the release
+		// (mouse up) inside it when the press began on it, while the GUI is enabled.
 		public static bool Button(Rect position, string text, GUIStyle style)
 		{
-			NewControl();
+			int id = NewControl();
 			Record("Button", position, text);
 			Event e = Event.current;
-			if (enabled && e != null && e.type == Event.MouseUp && position.Contains(e.mousePosition))
+			if (enabled && e != null && position.Contains(e.mousePosition))
 			{
-				e.Use();
-				return true;
+				if (e.type == Event.MouseDown)
+				{
+					GUIUtility.hotControl = id;
+					e.Use();
+				}
+				else if (e.type == Event.MouseUp && GUIUtility.hotControl == id)
+				{
+					e.Use();
+					return true;
+				}
 			}
 			return false;
 		}
@@ -175,10 +184,16 @@ namespace UnityEngine
 		}
 
 		// One OnGUI pass per input event of the frame, then the Repaint pass whose drawing is kept.
-		internal static void RunPasses(List<MonoBehaviour> scripts)
+		// A press (mouse down) that comes first has its pass before the frame's updates, on what the
+		// last frame showed (firstPress); the other events theirs after them.
+		internal static void RunPasses(List<MonoBehaviour> scripts, bool firstPress)
 		{
-			List<Event> events = new List<Event>(Input.frameEvents);
-			events.Add(new Event { type = Event.Repaint });
+			int pressed = Input.frameEvents.Count > 0 && Input.frameEvents[0].type == Event.MouseDown ? 1 : 0;
+			List<Event> events = firstPress ? Input.frameEvents.GetRange(0, pressed) : Input.frameEvents.GetRange(pressed, Input.frameEvents.Count - pressed);
+			if (!firstPress)
+			{
+				events.Add(new Event { type = Event.Repaint });
+			}
 			foreach (Event e in events)
 			{
 				EventType kind = e.type;
@@ -208,6 +223,10 @@ namespace UnityEngine
 				{
 					GUIUtility.keyboardControl = 0;
 				}
+				if (kind == Event.MouseUp)
+				{
+					GUIUtility.hotControl = 0;
+				}
 			}
 		}
 	}
@@ -219,6 +238,8 @@ namespace UnityEngine
 		private static int nextId = 1;
 
 		public static int keyboardControl { get; set; }
+
+		public static int hotControl { get; set; }
 
 		internal static void BeginPass()
 		{

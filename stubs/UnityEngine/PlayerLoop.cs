@@ -270,11 +270,12 @@ namespace UnityEngine
 			}
 		}
 
-		// One frame: input, time, Start, FixedUpdate, Update, coroutines, LateUpdate, GUI passes, end of frame.
+		// One frame: input and the GUI pass of its first press, time, Start, FixedUpdate, Update, coroutines, LateUpdate, GUI passes, end of frame.
 		internal static void RunFrame()
 		{
 			WWW.WaitForPending();
 			Input.BeginFrame();
+			GUI.RunPasses(ActiveScripts().Where(mb => HasMessage(mb, "OnGUI")).ToList(), true);
 			Time.frameCount++;
 			Time.unscaledDelta = Time.FrameStep;
 			Time.realtimeSinceStartup += Time.FrameStep;
@@ -295,7 +296,7 @@ namespace UnityEngine
 			CallOnActive("LateUpdate");
 			RenderCameras();
 			ProcessDestroys(false);
-			GUI.RunPasses(ActiveScripts().Where(mb => HasMessage(mb, "OnGUI")).ToList());
+			GUI.RunPasses(ActiveScripts().Where(mb => HasMessage(mb, "OnGUI")).ToList(), false);
 			StepCoroutines(true);
 			ProcessDestroys(false);
 			ProcessLevelLoad();
