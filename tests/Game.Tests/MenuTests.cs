@@ -53,11 +53,13 @@ namespace Game.Tests
 			Assert.DoesNotContain("\"Practice\"", screens[2]);
 		}
 
-		// Job 15: a toggled option is saved on close and shown so on the next start.
+		// Job 15: a toggled option is saved on close and shown so on the next start; the music the user
+		// switched off stays off over the game's base level.
 		[Fact]
 		public void OptionsAreSavedOnCloseAndReadBackOnTheNextStart()
 		{
 			string data = PlayerRun.NewDataDir();
+			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsLogCategories><boolean>true</boolean></GsLogCategories></ApplicationSettings>");
 			string first = Play(data, "tap 412 728;frames 30;screen;tap 400 220;tap 400 380;frames 3;tap 100 728;frames 5");
 			Assert.Contains("Label [612 205 100 30] \"On\"", Screens(first)[0]);
 			string config = File.ReadAllText(Path.Combine(data, "UserConfig.xml"));
@@ -65,7 +67,9 @@ namespace Game.Tests
 			Assert.Contains("<Vibration>true</Vibration>", config);
 			Assert.Contains("CurrentScheme:TiltAuto", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
 
-			string second = Screens(Play(data, "tap 412 728;frames 30;screen"))[0];
+			string output = Play(data, "tap 412 728;frames 30;screen");
+			Assert.EndsWith("MUSIC volume 0", output.Split('\n').Last(line => line.Contains("sound group MUSIC")));
+			string second = Screens(output)[0];
 			Assert.Contains("Label [612 205 100 30] \"Off\"", second);
 			Assert.Contains("Label [612 365 100 30] \"On\"", second);
 		}
@@ -215,16 +219,16 @@ namespace Game.Tests
 		}
 
 		// Job 10: the top bar shows the nickname, level and coins; added coins count up; Profile and the coins
-		// button open their screens.
+		// button open their screens. The profile opened a second time is set up again and shows its tab.
 		[Fact]
 		public void TopBarCountsCoinsUpAndOpensProfileAndCoinsShop()
 		{
 			string data = PlayerRun.NewDataDir();
 			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags>"
 				+ "<boolean>false</boolean><boolean>false</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
-			// The debug menu's Add 60k Coins, then Profile, Back, and the coins button.
+			// The debug menu's Add 60k Coins, then Profile, Back, Profile again, Back, and the coins button.
 			string[] screens = Screens(Play(data, "screen;key F1;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;key F1;frames 15;screen;frames 200;screen"
-				+ ";tap 40 40;frames 5;screen;tap 100 728;frames 5;tap 960 40;frames 30;screen"));
+				+ ";tap 40 40;frames 5;tap 100 728;frames 5;tap 40 40;frames 5;screen;tap 100 728;frames 5;tap 960 40;frames 30;screen"));
 			Assert.Contains("Label [152 8 300 24] \"Guest\"", screens[0]);
 			Assert.Contains("Label [152 40 40 24] \"01\"", screens[0]);
 			Assert.Contains("Label [788 24 120 32] \"500\"", screens[0]);
@@ -232,6 +236,7 @@ namespace Game.Tests
 			Assert.Matches("Label \\[788 24 120 32\\] \"[0-9],[0-9]{3}\"", screens[1]);
 			Assert.Contains("Label [788 24 120 32] \"60,500\"", screens[2]);
 			Assert.Contains("\"(*) Profile\"", screens[3]);
+			Assert.Contains("Label [72 148 300 32] \"Guest\"", screens[3]);
 			Assert.Contains("\"(*) Coins\"", screens[4]);
 		}
 	}
