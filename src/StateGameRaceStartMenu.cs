@@ -82,6 +82,12 @@ public class StateGameRaceStartMenu : StateGameMenuBar
     base.ResolveChildState(nextNode_);
     // Cleared after the child opens; SaveSkiSettings sets it again when the child panel is saved.
     this.initialized = false;
+
+    // The panel lies over the menu's own buttons: they are hidden while it is open, so a tap reaches only the panel.
+    if (CanvasContent != null)
+    {
+      CanvasContent.Visible = false;
+    }
   }
 
   /// <summary>
@@ -250,6 +256,11 @@ public class StateGameRaceStartMenu : StateGameMenuBar
     if (base.SaveSkiSettings())
     {
       initialized = true;
+
+      if (CanvasContent != null)
+      {
+        CanvasContent.Visible = true;
+      }
 
       if (stateFocus_ is StateGameAvatar)
       {

@@ -49,6 +49,26 @@ namespace Game.Tests
 			}
 		}
 
+		// Jobs 56 and 55 from the start: the ski setup's sliders run 0 to 100, a tap on Grip at 80 % sets it to 80 and the others
+		// make up the 100; while the panel is open the start menu's buttons under it are hidden, so a tap on the Carve slider
+		// (over Start) sets Carve and starts no race; Back closes the panel and shows them again.
+		[Fact]
+		public void TheSkiSetupPanelsSlidersSetTheirValuesAndTheStartUnderThemTakesNoTap()
+		{
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
+			{
+				string output = PlayerRun.Play(DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300"
+					+ ";tap 512 450;frames 30;tap 608 250;frames 30;screen;tap 608 340;frames 60;screen;key Escape;frames 30;screen", args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				Assert.Contains("Label [752 230 160 40] \"80\"", screens[0]);
+				Assert.Contains("\"Total 100 of 100\"", screens[0]);
+				Assert.DoesNotContain("\"Start\"", screens[0]);
+				Assert.Contains("Label [752 320 160 40] \"80\"", screens[1]);
+				Assert.Contains("Button [362 300 300 100] \"Start\"", screens[2]);
+			}
+		}
+
 		// Jobs 65 and 29 from the start: a practice race steered left finishes in 0:27.901; its Replay reads the recorded keys
 		// from the start again, not from where the live race left them, and ends at that time; the profile shows the race's
 		// distance and top speed.
