@@ -48,11 +48,12 @@ internal static partial class Program
 			case "--time": Store.ClockOffset = DateTimeOffset.Parse(value, CultureInfo.InvariantCulture).ToUnixTimeMilliseconds() - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); i++; break;
 			case "--duel-stake": settings.DuelStake = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 			case "--duel-tracks":
-				// "id:name,id:name"
+				// "id:name,id:name:mode" (the game mode, default 0)
 				foreach (string entry in value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
 				{
-					string[] parts = entry.Split(new[] { ':' }, 2);
+					string[] parts = entry.Split(new[] { ':' }, 3);
 					settings.DuelTracks.Add(new KeyValuePair<int, string>(int.Parse(parts[0], CultureInfo.InvariantCulture), parts.Length > 1 ? parts[1] : parts[0]));
+					settings.DuelModes.Add(parts.Length > 2 ? int.Parse(parts[2], CultureInfo.InvariantCulture) : 0);
 				}
 				i++;
 				break;

@@ -37,6 +37,8 @@ internal sealed class Settings
 	public int DuelStake = 10;
 	/// <summary>Public duel pools and the friend-duel fallback slots: track id and track name.</summary>
 	public List<KeyValuePair<int, string>> DuelTracks = new List<KeyValuePair<int, string>>();
+	/// <summary>The game mode of each duel track (same order).</summary>
+	public List<int> DuelModes = new List<int>();
 	/// <summary>The admin change ("key,qty,...") each inventory starts with as pending (none: empty).</summary>
 	public string InventoryModification = string.Empty;
 	/// <summary>Special offers: "title,startMs,endMs,priority" each.</summary>
@@ -148,7 +150,7 @@ internal sealed class FriendDuel
 internal sealed class DuelOffer
 {
 	public string Key;
-	public int Pool, Track, Weather, Stake;
+	public int Pool, Track, Mode, Weather, Stake;
 	public string Name;
 	public Result Opponent;
 }
@@ -907,7 +909,7 @@ internal sealed partial class Store
 		return Regex.Matches(text ?? string.Empty, @"\d+").Select(m => int.Parse(m.Value, CultureInfo.InvariantCulture)).Distinct();
 	}
 
-	/// <summary>Duel slots: tracks in both players' TRACKLIST (else the configured duel tracks), default mode, weather turning by day.</summary>
+	/// <summary>Duel slots: tracks in both players' TRACKLIST (else the configured duel tracks), the mode configured for the track (else default), its weather (SlotWeather).</summary>
 	private List<int[]> Slots(Player a, Player b)
 	{
 		List<int> ids = Store.TrackIds(a).Intersect(Store.TrackIds(b)).ToList();
@@ -916,7 +918,25 @@ internal sealed partial class Store
 			ids = this.settings.DuelTracks.Select(t => t.Key).ToList();
 		}
 		long day = Store.Now / Store.Day;
-		return ids.Take(6).Select(id => new[] { id, 0, Store.GameWeather(id + day) }).ToList();
+		return ids.Take(6).Select(id => new[] { id, this.DuelMode(id), Store.SlotWeather(this.DuelMode(id), id + day) }).ToList();
+	}
+
+	/// <summary>A duel's weather: a mini mode's is the one the game races it in (snow for extreme ice, else sun), the default mode's turns with n.</summary>
+	private static int SlotWeather(int mode, long n)
+	{
+		return mode == 0 ? Store.GameWeather(n) : mode == 2 ? 4 : 3;
+	}
+
+	private int DuelMode(int track)
+	{
+		int index = this.settings.DuelTracks.FindIndex(t => t.Key == track);
+		return index < 0 ? 0 : this.settings.DuelModes[index];
+	}
+
+	/// <summary>Whether a duel race beats the other's: time attack (mode 3) by the longer countdown, every other mode by the lower time.</summary>
+	private static bool Beats(int mode, int time, int other)
+	{
+		return time > 0 && (mode == 3 ? time > other : time < other);
 	}
 
 	/// <summary>One of the game's weathers (ICE 2, SUN 3, SNOW 4), turning with n.</summary>
@@ -1038,7 +1058,7 @@ internal sealed partial class Store
 
 	/// <summary>
 	/// A duel race: the challenger's first (the duel then waits for the friend), then the friend's, which
-	/// settles it (the lower time wins; a surrender loses). Results for the settling race: 1 for a win,
+	/// settles it (by the mode's rule, see Beats; a surrender loses). Results for the settling race: 1 for a win,
 	/// the challenger's race, the player's wins against the friend, 1 for a win.
 	/// </summary>
 	public void SendFriendDuel(Call c)
@@ -1069,7 +1089,7 @@ internal sealed partial class Store
 		duel.ChallengedTime = time;
 		duel.ChallengedRace = c.Str("gamestream");
 		duel.State = FriendDuel.Finished;
-		duel.Winner = !c.Flag("surrender") && time > 0 && time < duel.ChallengerTime ? duel.Challenged : duel.Challenger;
+		duel.Winner = !c.Flag("surrender") && Store.Beats(duel.Mode, time, duel.ChallengerTime) ? duel.Challenged : duel.Challenger;
 		bool won = duel.Winner == c.Player;
 		Console.WriteLine("duel " + duel.Id + ": " + duel.Winner.Nick + " wins");
 		c.Add(won ? 1 : 0, duel.ChallengerRace, this.Wins(c.Player, duel.Challenger), won ? 1 : 0);
@@ -1140,7 +1160,7 @@ internal sealed partial class Store
 	// ---- public duels ----------------------------------------------------------------------------
 
 	/// <summary>
-	/// A public duel (default game mode): the pool (configured duel track) turning with the player's duel count, its weather by
+	/// A public duel: the pool (configured duel track and its mode) turning with the player's duel count, its weather by
 	/// day, and as opponent another player's best race in that pool (else on that track's qualifying); then the player's own
 	/// record, a credit, its seconds and the opponent's level.
 	/// </summary>
@@ -1153,10 +1173,10 @@ internal sealed partial class Store
 		}
 		int index = (c.Player.DuelWins + c.Player.DuelLosses) % this.settings.DuelTracks.Count;
 		KeyValuePair<int, string> track = this.settings.DuelTracks[index];
-		DuelOffer offer = new DuelOffer { Key = "d" + (++this.nextId), Pool = index + 1, Track = track.Key, Name = track.Value, Weather = Store.GameWeather(track.Key + Store.Now / Store.Day), Stake = this.settings.DuelStake };
+		DuelOffer offer = new DuelOffer { Key = "d" + (++this.nextId), Pool = index + 1, Track = track.Key, Name = track.Value, Mode = this.settings.DuelModes[index], Weather = Store.SlotWeather(this.settings.DuelModes[index], track.Key + Store.Now / Store.Day), Stake = this.settings.DuelStake };
 		List<Result> races;
 		this.poolRaces.TryGetValue(offer.Pool, out races);
-		List<Result> candidates = (races ?? new List<Result>()).Concat(this.Ranking("q:" + offer.Track + ":" + offer.Weather + ":0")).Where(r => r.Player != c.Player).ToList();
+		List<Result> candidates = (races ?? new List<Result>()).Concat(this.Ranking("q:" + offer.Track + ":" + offer.Weather + ":" + offer.Mode)).Where(r => r.Player != c.Player).ToList();
 		offer.Opponent = candidates.OrderBy(r => r.Time).FirstOrDefault();
 		if (offer.Opponent == null)
 		{
@@ -1164,7 +1184,7 @@ internal sealed partial class Store
 			return;
 		}
 		c.Player.Offer = offer;
-		c.Add(offer.Pool, offer.Key, offer.Stake, offer.Stake * 2, offer.Name, offer.Track, 0, offer.Weather);
+		c.Add(offer.Pool, offer.Key, offer.Stake, offer.Stake * 2, offer.Name, offer.Track, offer.Mode, offer.Weather);
 		c.Add(Store.Record(offer.Opponent.Player, offer.Opponent.At, string.Empty, offer.Opponent.Time, 0), offer.Opponent.Race);
 		c.Add(Store.Record(c.Player, Store.Now, string.Empty, 0, 0), ++this.nextId, this.settings.CreditSeconds, offer.Opponent.Player.Level);
 	}
@@ -1181,7 +1201,7 @@ internal sealed partial class Store
 		}
 		c.Player.Offer = null;
 		int time = Store.ResultTime(result);
-		bool won = time > 0 && time < offer.Opponent.Time;
+		bool won = Store.Beats(offer.Mode, time, offer.Opponent.Time);
 		Console.WriteLine("public duel " + c.Player.Nick + ": " + time + " against " + offer.Opponent.Player.Nick + " " + offer.Opponent.Time + (won ? ", won" : ", lost"));
 		c.Player.DuelPoints = Math.Max(0, c.Player.DuelPoints + (won ? offer.Stake : -offer.Stake));
 		if (won)

@@ -126,19 +126,22 @@ namespace Game.Tests
 
 		// Job 51: the Public Duel card's board, Start asks for a public duel (track, stake, the opponent's race) and loads it with both
 		// players; its pause menu has Surrender (job 60); the race's time goes back with sendduel and the duel ranking lists the player, on the board with the points won.
+		// Job 64: the next duel comes from the second pool, time attack: its loading screen names the mode (raced in the sun) and it
+		// scores the countdown's length, 31678 ms on a straight run, which loses to 40000.
 		[Fact]
 		public void APublicDuelIsRacedAgainstAnotherPlayersRaceAndRanked()
 		{
 			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
-			File.WriteAllText(results, "ghost_1,1,q:1:2:0,60000\nghost_1,1,q:1:3:0,60000\nghost_1,1,q:1:4:0,60000\n");
-			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--duel-tracks 1:Track1 --results \"" + results + "\""))
+			File.WriteAllText(results, "ghost_1,1,q:1:2:0,60000\nghost_1,1,q:1:3:0,60000\nghost_1,1,q:1:4:0,60000\nghost_1,1,q:1:3:3,40000\n");
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--duel-tracks 1:Track1,1:Track1:3 --results \"" + results + "\""))
 			{
 				string data = PlayerRun.NewDataDir();
 				File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), DevFlags);
 				PlayerRun.Play(data, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("public_1", "secret1"), args);
 				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;tap 512 645;frames 900;screen"
 					+ ";tap 512 350;frames 300;key Space;frames 200;key Escape;frames 60;screen;tap 512 120;frames 60;frames 1000;tap 512 640;frames 30;tap 782 100;frames 60;screen", args);
-				string board = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;screen", args);
+				string board = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;screen;tap 512 645;frames 6;screen"
+					+ ";frames 900;tap 512 350;frames 300;key Space;frames 1200", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [612 100 300 40] \"ghost_1\"", screens[0]);
@@ -147,6 +150,8 @@ namespace Game.Tests
 				Assert.Contains("Label [252 200 300 36] \"public_1\"", screens[2]);
 				Assert.Contains("Label [712 104 190 36] \"10\"", board);
 				Assert.Matches("duelinfo(.|\n)*public duel public_1: \\d+ against ghost_1 60000, won\nsendduel\nduelranking", log.Result);
+				Assert.Contains("Label [112 80 800 32] \"Time attack, Sunny\"", board);
+				Assert.Contains("public duel public_1: 31678 against ghost_1 40000, lost", log.Result);
 			}
 		}
 
