@@ -56,8 +56,8 @@ namespace Game.Tests
 				Assert.Contains("\"(*) Achievements\"", output);
 				Assert.Matches("Label \\[112 150 800 30\\] \"[1-9]\\d* / 41\"", output);
 				Assert.Contains("\"Finish 1 races.\"", output);
-				// Explorer, one of the edition's two modes (default and parallel) done, is the most advanced of the started ones.
-				Assert.Contains("Label [208 198 500 28] \"Explorer\"", output);
+				// Explorer, started, counts the edition's eight modes (default, the six mini modes and parallel).
+				Assert.Contains("\"Finish a race in 8 game modes.\"", output);
 			}
 		}
 
