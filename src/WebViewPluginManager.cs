@@ -33,6 +33,16 @@ public class WebViewPluginManager : PluginManager
 		base.Execute(message, args);
 	}
 
+	/// <summary>The web view reports its page closed: the manager closes, and its caller's return path runs.</summary>
+	protected override void Callback(string message)
+	{
+		base.Callback(message);
+		if (this.HasReturnParams() && this.ReturnParams[0] == "close")
+		{
+			base.Close();
+		}
+	}
+
 	public void A(ref string url) { this.ConvertUrl(ref url); }
 	public void EncodeUrlToCountryCode(ref string url) { this.ConvertUrl(ref url); }
 	public void ParseBuildUrl(ref string url) { this.ConvertUrl(ref url); }

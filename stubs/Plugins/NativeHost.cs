@@ -9,7 +9,7 @@ namespace Plugins
 	/// Where every native plugin call ends. Each call is recorded in Calls; the answer is the
 	/// message the plugin sends back (null for none), chosen by plugin and call name. A store
 	/// answers unpaid, the licence server refuses, social sign-in gives the user named in the
-	/// settings below, push gives a token, the audio plugin reports the mute switch, everything else only acknowledges. A test can set the
+	/// settings below, push gives a token, the audio plugin reports the mute switch, the web view reports its page closed, everything else only acknowledges. A test can set the
 	/// answer of any call with SetAnswer.
 	/// </summary>
 	public static class NativeHost
@@ -93,6 +93,9 @@ namespace Plugins
 				return NativeHost.Social(call);
 			case "PushMessagePlugin":
 				return call == "register" ? "register;" + NativeHost.PushToken : null;
+			case "WebViewPlugin":
+				// The user closes the page at once.
+				return call == "Open" ? "close;" : null;
 			case "AudioPlugin":
 				return call == "Init" ? "sound;" + (NativeHost.DeviceMuted ? "muted" : "unmuted") : null;
 			case "Launcher":
