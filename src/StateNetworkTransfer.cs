@@ -30,6 +30,8 @@ public class StateNetworkTransfer : State
 	J.ProtocolClient protocol;
 	bool isNewClientCommand = true;
 	bool cancelPressed;
+	global::i.CommandBatch queuedBatch;
+	System.Action queuedLogin;
 	public bool SilentError;
 	
 	/// <summary>
@@ -100,6 +102,7 @@ public class StateNetworkTransfer : State
 		State.ar<MenuBarManager>().UnregisterState(this);
 		base.OnExit ();
 		actionRegisterSuccess = null;
+		queuedBatch = null;
 		commandCount = 0;
 		isNewClientCommand = true;
 		SilentError = false;
@@ -116,6 +119,11 @@ public class StateNetworkTransfer : State
 		continueAction = CancelConnect;
 		E (true);
 		Timer.A(new System.Action(ShowLoadingIndicator), 1d);
+		if (queuedLogin != null) {
+			System.Action login = queuedLogin;
+			queuedLogin = null;
+			login();
+		}
 		Redraw ();
 	}
 
@@ -266,7 +274,17 @@ public class StateNetworkTransfer : State
 		if(!HadError && BatchRequest.a() > 0 && BatchRequest.a() == commandCount)
 		{
 			HandleProfileUpdateWithConfig();
-			Cancel ();
+			if(queuedBatch != null)
+			{
+				// Commands added while the batch ran go out now; the screen closes once they have answered.
+				global::i.CommandBatch queued = queuedBatch;
+				queuedBatch = null;
+				for(int i=0;i<queued.a();++i)
+					BatchRequest.A(queued.A(i));
+				Protocol.A(queued);
+			}
+			else
+				Cancel ();
 		}
 		
 		base.A (o);
@@ -301,9 +319,16 @@ public class StateNetworkTransfer : State
 	/// <param name="command">Command.</param>
 	public void AddCommand(global::i.INetworkRequest command)
 	{
-		// Adding while the screen is active is only logged; the command is still queued.
+		// Adding while the screen is active is logged; the command is queued behind the running
+		// batch and sent once that batch has answered.
 		if (au())
+		{
 			global::Client.Logger.A("StateNetworkTransfer.AddCommand: don't add commands, if the state is active!");
+			command.BBl = this;
+			queuedBatch = queuedBatch ?? new global::i.CommandBatch();
+			queuedBatch.A(command);
+			return;
+		}
 		AddCommandInternal(command);
 	}
 
@@ -467,6 +492,11 @@ public class StateNetworkTransfer : State
 	{
 		if (isLoginBackup == false && au ()) {
 			global::Client.Logger.A("29");
+			// The login waits behind the running batch: it is sent when the transfer is entered next.
+			queuedLogin = delegate() {
+				AddCommandWithLogin(nick, pass, true);
+			};
+			return;
 		}
 		// Leftover commands are discarded before a login; the warning is logged only when they
 		// were added by client code.

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
@@ -87,6 +88,30 @@ namespace Game.Tests
 				Assert.Contains("TextField [828 330 170 34] \"Vienna\"", screens[0]);
 				Assert.DoesNotContain("Edit account", screens[1]);
 				Assert.Matches("login bob_2: ok\n(.|\n)*playerdata\n(.|\n)*updateplayer", log.Result);
+			}
+		}
+
+		// Job 30: Logout with two stored profiles deletes the current one; the login of the other waits behind the
+		// profile's cup-rank request, which holds the transfer, and the run's properties then go to that account.
+		[Fact]
+		public void DeletingOneOfTwoStoredProfilesLogsTheOtherIn()
+		{
+			string data = PlayerRun.NewDataDir();
+			string profiles = string.Concat(new[] { "dora_1", "egon_1" }.Select(nick => "<Profile xsi:type=\"GameProfile\"><Player Nickname=\"" + nick
+				+ "\" Password=\"" + Client.Logger.GetMd5Hash("secret1") + "\" /></Profile>"));
+			File.WriteAllText(Path.Combine(data, "Profiles.xml"), "<Profiles xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" CurrentProfile=\"1\"><ProfilList>"
+				+ profiles + "</ProfilList></Profiles>");
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				using (CompetitionTests.Wire wire = new CompetitionTests.Wire(args[0]))
+				{
+					wire.Call("register", "nickname", "dora_1", "password", Client.Logger.GetMd5Hash("secret1"), "location", "2");
+					wire.Call("register", "nickname", "egon_1", "password", Client.Logger.GetMd5Hash("secret1"), "location", "2");
+				}
+				string output = PlayerRun.Play(data, "frames 900;tap 40 40;frames 60;tap 100 305;frames 5;tap 390 474;frames 300;screen;tap 100 728;frames 60", args);
+				server.Kill();
+				Assert.Contains("Label [72 148 300 32] \"dora_1\"", output);
+				Assert.Matches("login egon_1: ok\n(.|\n)*login dora_1: ok\n(.|\n)*setproperty", log.Result);
 			}
 		}
 			// Play, then the "Friend Duel" card's Play button, from the main menu.

@@ -113,6 +113,9 @@ public partial class State : Magic.State
 
 	private State reportingTo;
 
+	/// <summary>The caller that entered this state while it was busy elsewhere: it is entered under it once closed.</summary>
+	private State queuedParent;
+
 	public bool HasParent() { return parentNode != null; }
 
 	/// <summary>The state this one was switched from.</summary>
@@ -149,6 +152,12 @@ public partial class State : Magic.State
 	{
 		if (parentNode == parent && active)
 		{
+			return;
+		}
+		// A transfer under way, entered by another caller, first finishes for its caller, then enters for this one.
+		if (active && IsBusy && this is StateNetworkTransfer)
+		{
+			queuedParent = parent;
 			return;
 		}
 		if (active)
@@ -201,7 +210,6 @@ public partial class State : Magic.State
 			parent.OnChildEntered(this);
 			parent.OnControlEntered(this);
 			parent.OnNodeAdded(this);
-			parent.OnNodeAttached(this);
 			parent.OnControlNodeAdded(this);
 		}
 	}
@@ -254,6 +262,12 @@ public partial class State : Magic.State
 			reportingTo = parent;
 			parent.ReportChildResult(this);
 			reportingTo = null;
+		}
+		State next = queuedParent;
+		queuedParent = null;
+		if (next != null && next.active && !active)
+		{
+			EnterUnder(next);
 		}
 	}
 
@@ -610,6 +624,7 @@ public partial class State : Magic.State
 		OnControlChanged(child);
 		OnControlNodeChanged(child);
 		OnNodeReceived(child);
+		OnNodeAttached(child);
 		HandleNodeResult(child);
 		HandleNodeMessage(child);
 		HandleNetworkResult(child);
@@ -668,7 +683,6 @@ public partial class State : Magic.State
 	public virtual void OnChildEntered(ControlNode child) { }
 	public virtual void OnControlEntered(ControlNode child) { }
 	public virtual void OnNodeAdded(ControlNode child) { }
-	public virtual void OnNodeAttached(ControlNode child) { }
 	public virtual void OnControlNodeAdded(ControlNode child) { }
 	public virtual void OnStateResult(ControlNode child) { }
 	public virtual void OnChildClosed(ControlNode child) { }
@@ -679,6 +693,8 @@ public partial class State : Magic.State
 	public virtual void OnControlChanged(ControlNode child) { }
 	public virtual void OnControlNodeChanged(ControlNode child) { }
 	public virtual void OnNodeReceived(ControlNode child) { }
+	/// <summary>A child's result: the race ranking takes the friends ranking here once it is loaded.</summary>
+	public virtual void OnNodeAttached(ControlNode child) { }
 	public virtual void HandleNodeResult(ControlNode child) { }
 	public virtual void HandleNodeMessage(ControlNode child) { }
 	public virtual void HandleNetworkResult(ControlNode child) { }
