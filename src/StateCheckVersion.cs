@@ -86,7 +86,8 @@ public partial class StateCheckVersion : State
 			return;
 		}
 
-		if(this.MessageState.HasBeenStarted() == false)
+		// The message shown for another state (the first start's set-up) is taken over, so the prompt stays when that state ends.
+		if(this.MessageState.HasBeenStarted() == false || this.MessageState.Parent != this)
 		{
 			this.AddState(this.MessageState);
 		}

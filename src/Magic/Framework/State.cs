@@ -274,7 +274,8 @@ public partial class State : Magic.State
 	public void b() { Close(); }
 	public void SwitchOut() { Close(); }
 	public virtual void Leave() { Close(); }
-	public virtual void Finish() { Close(); }
+	/// <summary>Finishing leaves the state: what a state does on Leave (the register form's menu-bar release) runs on the way out.</summary>
+	public virtual void Finish() { Leave(); }
 	/// <summary>
 	/// Closes the state with a result its parent reads in its result hooks (FinishResult); a state
 	/// given as the result is entered in this one's place.
