@@ -200,6 +200,9 @@ public class StateLoginProcedure
         HasValidProfile = true,
         WasRegistration = WasRegister
       }, true);
+
+      // The queue's sync actions run again for the logged-in player (the economy's fetches its inventory).
+      FindCommandObject<StateQueueManager>().PerformSync();
     }
 
     base.Finish();
