@@ -103,11 +103,12 @@ internal sealed partial class Store
 		Store.Log(c, inventory);
 	}
 
-	/// <summary>A coin buy: the source items are taken (refused when too few are held), the bought ones added.
-	/// A transfer sent again (same installation and timestamp: the client keeps it until its inventory is next saved) counts once.</summary>
+	/// <summary>A coin buy: the source items are taken (refused when too few are held), the bought ones added; a grant's
+	/// source not yet held (a one-time bonus) is kept as held once.
+	/// A transfer sent again (same installation, timestamp and content: the client keeps it until its inventory is next saved) counts once.</summary>
 	public void VirtualPurchase(Call c)
 	{
-		if (this.purchases.Any(p => p["kind"] == "virtualpurchase" && p["installationid"] == c.Str("installationid") && p["timestamp"] == c.Str("timestamp")))
+		if (this.purchases.Any(p => p["kind"] == "virtualpurchase" && new[] { "installationid", "timestamp", "item", "quantity", "sourceitem", "sourcequantity" }.All(k => p.GetValueOrDefault(k, string.Empty) == c.Str(k))))
 		{
 			return;
 		}
@@ -123,6 +124,10 @@ internal sealed partial class Store
 			inventory.Add(c.Str("sourceitem"), -cost);
 		}
 		inventory.Add(c.Str("item"), c.Int("quantity"));
+		if (cost == 0 && !inventory.Items.ContainsKey(c.Str("sourceitem")))
+		{
+			inventory.Add(c.Str("sourceitem"), 1);
+		}
 		this.Record(c, "virtualpurchase");
 		Store.Log(c, inventory);
 	}

@@ -165,7 +165,13 @@ namespace Game.Tests
 				PlayerRun.Play(data, OpenSignup + ";" + Register("share_1", "secret1", false) + ";tap 392 474;frames 400;tap 512 499;frames 30", args);
 				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300;tap 512 350;frames 300"
 					+ ";key Space;frames 900;tap 512 640;frames 30;screen;tap 742 585;frames 300;screen;plugins FbPlugin", args);
+				// After a restart a new best (Track1 in snow) offers the share without its bonus: it is paid once, also on the server.
+				string again = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap 700 175;frames 5;tap 792 585;frames 300"
+					+ ";tap 512 350;frames 300;key Space;frames 900;tap 512 640;frames 30;screen", args);
 				server.Kill();
+				Assert.Contains("Label [822 560 70 50] \"+ 0\"", again);
+				Assert.Contains("Label [788 24 120 32] \"900\"", again);
+				Assert.Matches("inventory share_1: c,900,.*bfp,1,\nvirtualpurchase", log.Result);
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [822 560 70 50] \"+ 50\"", screens[0]);
 				Assert.Contains("FbPlugin.post({\"fbid\":\"100000000000001\"", screens[2]);
