@@ -48,6 +48,9 @@ namespace Plugins
 		/// <summary>The token push registration gives.</summary>
 		public static string PushToken = "local-push-token";
 
+		/// <summary>The price the store gives each product it lists, in the store's own format.</summary>
+		public static string ProductPrice = "$0.99";
+
 		/// <summary>Whether the device's mute switch is on (the audio plugin reports it).</summary>
 		public static bool DeviceMuted;
 
@@ -103,7 +106,7 @@ namespace Plugins
 		}
 
 		/// <summary>
-		/// A store that lists the products it is asked about, owned by nobody, and takes no payment.
+		/// A store that lists the products it is asked about at the settings' price, owned by nobody, and takes no payment.
 		/// </summary>
 		private static string Store(string call, string[] args)
 		{
@@ -115,7 +118,8 @@ namespace Plugins
 				string[] list = args.Length > 1 ? args[1].Split(';') : new string[0];
 				for (int i = 0; i + 1 < list.Length; i += 2)
 				{
-					string entry = list[i] + ";" + list[i] + ";" + list[i] + ";;0";
+					// id;price;title;description;owned: the price is what the shop's buy button shows.
+					string entry = list[i] + ";" + NativeHost.ProductPrice + ";" + list[i] + ";;0";
 					products.Append(";" + Convert.ToBase64String(Encoding.UTF8.GetBytes(entry)));
 				}
 				return products.ToString();
