@@ -183,8 +183,7 @@ public class XpManager : State
 
     public void GrantXpToNextLevel()
     {
-        // The extra 10 XP makes sure the truncated level formula lands in the next level despite
-        // floating-point rounding.
+        // The extra 10 XP is a margin past the next level's threshold.
         int num = (int)(this.XpRemainingInLevel() + 10.0);
         this.GrantXp(num, XpManager.XpSource.Base, true);
     }
@@ -304,6 +303,8 @@ public class XpManager : State
         double num3 = Math.Log((double)(this.xpConfig.XpMultiplier + 1f));
         double num4 = num2 / num3 + 1.0;
         int result = (int)num4;
+        // The float ratio can fall just short at an exact threshold: the threshold reached is the level reached.
+        if (this.XpToReachLevel(result + 1) <= num) result++;
         return result;
     }
 

@@ -26,8 +26,8 @@ namespace Game.Tests
 			string data = PlayerRun.NewDataDir();
 			System.IO.File.WriteAllText(System.IO.Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags>"
 				+ "<boolean>false</boolean><boolean>false</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
-			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up!, back, Console.
-			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;tap 100 95;frames 3;screen;tap 310 215;frames 5;key Escape;frames 3;tap 180 35;frames 3;screen", data);
+			// F1, Functions, Print Inventory, Add 60k Coins, Print Inventory, Level Up! and its screen's OK, back, Console.
+			string output = PlayWithServer("frames 300;key F1;frames 3;tap 100 95;frames 3;tap 100 95;frames 3;tap 180 35;frames 3;tap 100 95;frames 3;screen;tap 310 215;frames 5;tap 512 640;frames 5;key Escape;frames 3;tap 180 35;frames 3;screen", data);
 			string console = output.Substring(output.LastIndexOf("ok frames 3"));
 			int before = console.IndexOf("----- Inventory -----");
 			int after = console.IndexOf("----- Inventory -----", before + 1);

@@ -158,5 +158,29 @@ namespace Game.Tests
 			Assert.Same(a, hit);
 			Assert.Equal(0.4, fraction, 3);
 		}
+
+		// Keys on a line up to t=4, then a turn: the simplified curve keeps the run's last key, so the
+		// kept keys give every original key within the tolerance.
+		[Fact]
+		public void KeyframeCurveSimplifyKeepsTheLastKeyOfAStraightRun()
+		{
+			double[] ys = { 0, 2, 4, 6, 8, 3, 0 };
+			App.Ui.KeyframeCurve curve = new App.Ui.KeyframeCurve();
+			App.Ui.KeyframeCurve kept = new App.Ui.KeyframeCurve();
+			for (int t = 0; t < ys.Length; t++)
+			{
+				curve.AddKey(t, new DoubleVector3(0, ys[t], 0));
+			}
+			curve.Simplify(0.1f);
+			for (int t = 0; t < ys.Length; t++)
+			{
+				if (!curve.Keys2[t].mSkip)
+				{
+					kept.AddKey(t, curve.GetValue(t));
+				}
+			}
+			Assert.Equal(new[] { 0, 4, 5, 6 }, kept.Keys2.Select(k => k.mTimestamp));
+			Assert.All(Enumerable.Range(0, ys.Length), t => Assert.Equal(ys[t], kept.Evaluate(t).Y, 1));
+		}
 	}
 }

@@ -105,6 +105,19 @@ namespace Game.Tests
 			Assert.Equal(1, XpManager.RoundHalfUp(1.49f));
 		}
 
+		// A threshold reached is the level reached, as the debug menu's "Level Up!" grants just the missing
+		// XP: 500 is level 2.
+		[Fact]
+		public void TheXpOfALevelsThresholdIsThatLevel()
+		{
+			XpManager xp = FrameworkTests.App.AddState(State.ar<XpManager>());
+			Assert.Equal(2, xp.LevelForXp(500));
+			for (int level = 2; level <= 50; level++)
+			{
+				Assert.Equal(level, xp.LevelForXp((int)System.Math.Ceiling(xp.XpToReachLevel(level))));
+			}
+		}
+
 		// Level rewards (job 69): a level with fixed rewards gets them, coins merged (50 + 200); any other
 		// level rolls rewards until its points (level - 1) are spent: three small ones or one large one.
 		[Fact]

@@ -119,6 +119,7 @@ namespace App.Experience
 		private void OnSegmentsFinished()
 		{
 			this.state = new XpState();
+			this.UpdateBar();
 			if (this.FillCompleted != null)
 			{
 				this.FillCompleted();

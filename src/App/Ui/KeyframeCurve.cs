@@ -121,16 +121,12 @@ namespace App.Ui {
 				if (ok) {
 					cut = curCut;
 				} else {
-					// The run a..b cannot be one line: the inner keys are marked skipped and b
-					// becomes the new anchor.
-					for (int c = a + 1; c < b; c++) {
+					// The run a..b cannot be one line: it ends at b-1, so the keys between a and b-1
+					// are marked skipped and b-1 becomes the new anchor.
+					for (int c = a + 1; c < b - 1; c++) {
 						Keys2[c].mSkip = true;
 					}
-					a = b;
-					b++;
-					if (b >= Keys2.Count) {
-						break;
-					}
+					a = b - 1;
 					cut = (((Keyframe)Keys2[b]).Value - ((Keyframe)Keys2[a]).Value) * (1.0f / (b - a));
 				}
 			}
