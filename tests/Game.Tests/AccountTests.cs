@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
@@ -89,6 +90,30 @@ namespace Game.Tests
 				Assert.Matches("login bob_2: ok\n(.|\n)*playerdata\n(.|\n)*updateplayer", log.Result);
 			}
 		}
+
+		// Job 30: Logout with two stored profiles deletes the current one; the login of the other waits behind the
+		// profile's cup-rank request, which holds the transfer, and the run's properties then go to that account.
+		[Fact]
+		public void DeletingOneOfTwoStoredProfilesLogsTheOtherIn()
+		{
+			string data = PlayerRun.NewDataDir();
+			string profiles = string.Concat(new[] { "dora_1", "egon_1" }.Select(nick => "<Profile xsi:type=\"GameProfile\"><Player Nickname=\"" + nick
+				+ "\" Password=\"" + Client.Logger.GetMd5Hash("secret1") + "\" /></Profile>"));
+			File.WriteAllText(Path.Combine(data, "Profiles.xml"), "<Profiles xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" CurrentProfile=\"1\"><ProfilList>"
+				+ profiles + "</ProfilList></Profiles>");
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				using (CompetitionTests.Wire wire = new CompetitionTests.Wire(args[0]))
+				{
+					wire.Call("register", "nickname", "dora_1", "password", Client.Logger.GetMd5Hash("secret1"), "location", "2");
+					wire.Call("register", "nickname", "egon_1", "password", Client.Logger.GetMd5Hash("secret1"), "location", "2");
+				}
+				string output = PlayerRun.Play(data, "frames 900;tap 40 40;frames 60;tap 100 305;frames 5;tap 390 474;frames 300;screen;tap 100 728;frames 60", args);
+				server.Kill();
+				Assert.Contains("Label [72 148 300 32] \"dora_1\"", output);
+				Assert.Matches("login egon_1: ok\n(.|\n)*login dora_1: ok\n(.|\n)*setproperty", log.Result);
+			}
+		}
 			// Play, then the "Friend Duel" card's Play button, from the main menu.
 		internal const string OpenFriendDuel = "frames 900;tap 512 290;frames 30;tap 2312 540";
 
@@ -165,7 +190,13 @@ namespace Game.Tests
 				PlayerRun.Play(data, OpenSignup + ";" + Register("share_1", "secret1", false) + ";tap 392 474;frames 400;tap 512 499;frames 30", args);
 				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300;tap 512 350;frames 300"
 					+ ";key Space;frames 900;tap 512 640;frames 30;screen;tap 742 585;frames 300;screen;plugins FbPlugin", args);
+				// After a restart a new best (Track1 in snow) offers the share without its bonus: it is paid once, also on the server.
+				string again = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap 700 175;frames 5;tap 792 585;frames 300"
+					+ ";tap 512 350;frames 300;key Space;frames 900;tap 512 640;frames 30;screen", args);
 				server.Kill();
+				Assert.Contains("Label [822 560 70 50] \"+ 0\"", again);
+				Assert.Contains("Label [788 24 120 32] \"900\"", again);
+				Assert.Matches("inventory share_1: c,900,.*bfp,1,\nvirtualpurchase", log.Result);
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [822 560 70 50] \"+ 50\"", screens[0]);
 				Assert.Contains("FbPlugin.post({\"fbid\":\"100000000000001\"", screens[2]);
