@@ -151,6 +151,11 @@ public class ProfileManager : GameConfigManager<XmlProfiles>
 		J.ProtocolClient protocol = State.ar<StateNetworkTransfer>().Protocol;
 		if (protocol != null)
 		{
+			// The current profile's inventory is keyed by the nickname too (see EditCurrentProfile).
+			if (profile == CurrentProfile && profile.Player.Nickname != protocol.Nickname)
+			{
+				State.ar<IabManager>().Inventory.RenameInventory(protocol.Nickname);
+			}
 			Rename(profile, protocol.Nickname);
 			profile.Player.Password = protocol.Password;
 		}

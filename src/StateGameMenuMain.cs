@@ -281,6 +281,8 @@ public class StateGameMenuMain : StateGameMenuBar
     // Only a non-default profile has credentials to log in with; the queue is started in either
     // case.
     bool loggedIn = !State.ar<ProfileManager>().CurrentProfile.IsDefaultProfile;
+    // A social game first finds (or registers) the social user's account; other editions pass it at once.
+    State.ar<StateQueueManager>().a(State.ar<StateMenuFbGame>());
     if (loggedIn) {
       // run login procedure in the background
       State.ar<StateQueueManager>().A(RunLoginProcedure);
@@ -299,7 +301,10 @@ public class StateGameMenuMain : StateGameMenuBar
     loginProcedureRun = true;
 
     State.ar<StateGameLoginProcedure>().Nickname        = State.ar<ProfileManager>().CurrentProfile.Player.Nickname;
-    State.ar<StateGameLoginProcedure>().EncodedPassword = State.ar<ProfileManager>().CurrentProfile.Player.Password;
+    // A social game's account has no password: it logs in by its social id, as the transfer's relogin does.
+    State.ar<StateGameLoginProcedure>().EncodedPassword = State.ar<GameArgumentsBase>().Edition.FacebookGame
+      ? State.ar<ProfileManager>().CurrentProfile.Player.SocialId
+      : State.ar<ProfileManager>().CurrentProfile.Player.Password;
 
     // Hands the login state to the queue manager that invoked this entry.
     o.a(State.ar<StateGameLoginProcedure>());

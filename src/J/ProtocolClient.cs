@@ -463,7 +463,8 @@ namespace J
 				this.Nickname = ProtocolClient.Str(frame["nick"]);
 				this.Password = ProtocolClient.Str(frame["password"]);
 				this.SocialId = ProtocolClient.Str(frame["socialId"]);
-				this.SocialName = ProtocolClient.Str(frame["socialName"]);
+				// The name comes as the client sent it at facebookconnect, base64.
+				this.SocialName = Encoding.UTF8.GetString(Convert.FromBase64String(ProtocolClient.Str(frame["socialName"]) ?? string.Empty));
 				this.SocialNetworkType = ProtocolClient.Int(frame["socialType"]);
 				this.HasAgbUpdate = ProtocolClient.Str(frame["agb"]) == "1";
 				this.loggedIn = true;

@@ -270,7 +270,8 @@ internal static partial class Program
 			["password"] = player.Password,
 			["socialId"] = player.FbId,
 			["socialName"] = player.FbName,
-			["socialType"] = Program.Text(frame["socialType"]),
+			// The network the account was connected with (facebookconnect or a social registration: 2, Facebook), -1 none.
+			["socialType"] = player.FbId.Length > 0 ? "2" : "-1",
 			["agb"] = settings.TermsUpdate ? "1" : "0"
 		};
 	}

@@ -119,6 +119,10 @@ namespace Game.Tests
 				// Connect on the profile (the offer after the registration was put off), OK on the offer, then on its success.
 				string output = PlayerRun.Play(data, OpenSignup + ";" + Register("social_1", "secret1")
 					+ ";tap 100 465;frames 30;screen;tap 392 474;frames 400;screen;tap 512 499;frames 30;screen;plugins FbPlugin", args);
+				// The next start's login keeps the link as it was made; Logout then signs out of the social network.
+				PlayerRun.Play(data, "frames 900", args);
+				string kept = File.ReadAllText(Path.Combine(data, "Profiles.xml"));
+				string logout = PlayerRun.Play(data, "frames 900;tap 40 40;frames 5;tap 100 305;frames 5;tap 390 474;frames 30;plugins FbPlugin", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("Label [292 384 440 40] \"+ 200\"", screens[0]);
@@ -127,6 +131,23 @@ namespace Game.Tests
 				Assert.Contains("\"Invite friends\"", screens[2]);
 				Assert.Contains("FbPlugin.inviteFriends(", screens[3]);
 				Assert.Contains("facebookconnect", log.Result);
+				Assert.Contains("SocialId=\"100000000000001\" SocialName=\"Test User\" SocialNetworkType=\"2\"", kept);
+				Assert.Contains("FbPlugin.logout()", logout);
+			}
+		}
+
+		[Fact]
+		public void TheSocialGameRegistersItsUserByItselfAndTheNextStartLogsInByTheNickname()
+		{
+			// The editor run starts the edition the app config's project section names, the social game.
+			string data = PlayerRun.NewDataDir();
+			using (Process server = StartServer(out string[] args, out Task<string> log))
+			{
+				PlayerRun.PlayInEditor(data, "frames 900", args);
+				string next = PlayerRun.PlayInEditor(data, "frames 900;screen", args);
+				server.Kill();
+				Assert.Matches("getplayersbyfbid\n(.|\n)*createnickname\n(.|\n)*register\n(.|\n)*login Player1: ok\n(.|\n)*login Player1: ok", log.Result);
+				Assert.Contains("Label [152 8 300 24] \"Player1\"", next);
 				Assert.Contains("SocialId=\"100000000000001\"", File.ReadAllText(Path.Combine(data, "Profiles.xml")));
 			}
 		}

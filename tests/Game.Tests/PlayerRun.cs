@@ -22,7 +22,18 @@ namespace Game.Tests
 		// Feeds the commands to the player and returns everything it printed.
 		public static string Play(string dataDir, string commands, params string[] gameArgs)
 		{
-			using (Process player = Begin(dataDir, gameArgs))
+			return Feed(Begin(dataDir, gameArgs), commands);
+		}
+
+		// In the editor the game keeps its config files in the working folder, so an editor run starts in its data folder.
+		public static string PlayInEditor(string dataDir, string commands, params string[] gameArgs)
+		{
+			return Feed(Start(PlayerDll, "--platform WindowsEditor --data " + Quote(dataDir) + " " + string.Join(" ", gameArgs), dataDir), commands);
+		}
+
+		private static string Feed(Process started, string commands)
+		{
+			using (Process player = started)
 			{
 				player.StandardInput.Write(commands.Replace(";", "\n") + "\nquit\n");
 				player.StandardInput.Close();
@@ -35,7 +46,7 @@ namespace Game.Tests
 		// Starts the player with its input open: it waits for each command the caller writes.
 		public static Process Begin(string dataDir, params string[] gameArgs)
 		{
-			return Start("stubs/Player/bin/{0}/net10.0/Player.dll", "--data " + Quote(dataDir) + " " + string.Join(" ", gameArgs));
+			return Start(PlayerDll, "--data " + Quote(dataDir) + " " + string.Join(" ", gameArgs));
 		}
 
 		// Starts the server stand-in on a free port; the port is in the returned "-server" argument,
@@ -52,14 +63,16 @@ namespace Game.Tests
 			return server;
 		}
 
-		private static Process Start(string dll, string args)
+		private const string PlayerDll = "stubs/Player/bin/{0}/net10.0/Player.dll";
+
+		private static Process Start(string dll, string args, string workingDir = null)
 		{
 			var info = new ProcessStartInfo("dotnet", Quote(Path.Combine(Root, string.Format(dll, Configuration))) + " " + args)
 			{
 				RedirectStandardInput = true,
 				RedirectStandardOutput = true,
 				RedirectStandardError = true,
-				WorkingDirectory = Root,
+				WorkingDirectory = workingDir ?? Root,
 			};
 			return Process.Start(info);
 		}
