@@ -9,7 +9,7 @@ namespace Plugins
 	/// Where every native plugin call ends. Each call is recorded in Calls; the answer is the
 	/// message the plugin sends back (null for none), chosen by plugin and call name. A store
 	/// answers unpaid, the licence server refuses, social sign-in gives the user named in the
-	/// settings below, push gives a token, the audio plugin reports the mute switch, everything else only acknowledges. A test can set the
+	/// settings below, push gives a token, the audio plugin reports the mute switch, the web view reports its page closed, everything else only acknowledges. A test can set the
 	/// answer of any call with SetAnswer.
 	/// </summary>
 	public static class NativeHost
@@ -47,6 +47,9 @@ namespace Plugins
 
 		/// <summary>The token push registration gives.</summary>
 		public static string PushToken = "local-push-token";
+
+		/// <summary>The price the store gives each product it lists, in the store's own format.</summary>
+		public static string ProductPrice = "$0.99";
 
 		/// <summary>Whether the device's mute switch is on (the audio plugin reports it).</summary>
 		public static bool DeviceMuted;
@@ -93,6 +96,9 @@ namespace Plugins
 				return NativeHost.Social(call);
 			case "PushMessagePlugin":
 				return call == "register" ? "register;" + NativeHost.PushToken : null;
+			case "WebViewPlugin":
+				// The user closes the page at once.
+				return call == "Open" ? "close;" : null;
 			case "AudioPlugin":
 				return call == "Init" ? "sound;" + (NativeHost.DeviceMuted ? "muted" : "unmuted") : null;
 			case "Launcher":
@@ -103,7 +109,7 @@ namespace Plugins
 		}
 
 		/// <summary>
-		/// A store that lists the products it is asked about, owned by nobody, and takes no payment.
+		/// A store that lists the products it is asked about at the settings' price, owned by nobody, and takes no payment.
 		/// </summary>
 		private static string Store(string call, string[] args)
 		{
@@ -115,7 +121,8 @@ namespace Plugins
 				string[] list = args.Length > 1 ? args[1].Split(';') : new string[0];
 				for (int i = 0; i + 1 < list.Length; i += 2)
 				{
-					string entry = list[i] + ";" + list[i] + ";" + list[i] + ";;0";
+					// id;price;title;description;owned: the price is what the shop's buy button shows.
+					string entry = list[i] + ";" + NativeHost.ProductPrice + ";" + list[i] + ";;0";
 					products.Append(";" + Convert.ToBase64String(Encoding.UTF8.GetBytes(entry)));
 				}
 				return products.ToString();
