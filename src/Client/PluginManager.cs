@@ -117,11 +117,13 @@ namespace Client
 		}
 
 		/// <summary>
-		/// Entering the tree registers the manager: it sets itself up and, if it tracks, listens.
+		/// Entering the tree registers the manager: it takes the messages its host sends on its own,
+		/// sets itself up and, if it tracks, listens.
 		/// </summary>
 		public override void OnEnter()
 		{
 			base.OnEnter();
+			Plugins.NativeHost.Receivers[this.GetPluginName()] = this.Deliver;
 			this.Setup();
 			this.RegisterTrackingListener();
 		}

@@ -1,6 +1,6 @@
 // Stands in for the Unity player: creates the root GameObject with the game's root component, runs the frame loop,
 // and takes commands on standard input (frames N, screen, tap X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, hold NAME N, tilt X Y Z, type TEXT,
-// plugins [NAME], quit).
+// push TITLE;TEXT, plugins [NAME], quit).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -227,12 +227,16 @@ internal static class Program
 				}
 				Console.WriteLine("ok plugins");
 				return true;
+			case "push":
+				// A push the push service delivers to the device (TITLE;TEXT).
+				Console.WriteLine(Plugins.NativeHost.ReceivePush(rest) ? "ok push \"" + rest + "\"" : "no push plugin yet");
+				return true;
 			case "type":
 				PlayerLoopHost.Type(rest);
 				Console.WriteLine("ok type \"" + rest + "\" (next frame)");
 				return true;
 			default:
-				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, hold KEY N, tilt X Y Z, type TEXT, plugins [NAME], quit)");
+				Console.WriteLine("unknown command: " + command + " (frames N, screen, tap X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, hold KEY N, tilt X Y Z, type TEXT, push TITLE;TEXT, plugins [NAME], quit)");
 				return true;
 		}
 	}

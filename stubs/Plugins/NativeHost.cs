@@ -9,7 +9,7 @@ namespace Plugins
 	/// Where every native plugin call ends. Each call is recorded in Calls; the answer is the
 	/// message the plugin sends back (null for none), chosen by plugin and call name. A store
 	/// answers unpaid, the licence server refuses, social sign-in gives the user named in the
-	/// settings below, push gives a token, the audio plugin reports the mute switch, the web view reports its page closed, everything else only acknowledges. A test can set the
+	/// settings below, push gives a token and delivers the pushes it is given, the audio plugin reports the mute switch, the web view reports its page closed, everything else only acknowledges. A test can set the
 	/// answer of any call with SetAnswer.
 	/// </summary>
 	public static class NativeHost
@@ -61,6 +61,23 @@ namespace Plugins
 		public static bool SocialSignedIn;
 
 		private static readonly Dictionary<string, string> answers = new Dictionary<string, string>();
+
+		/// <summary>Where each plugin takes the messages its host sends on its own, by plugin name.</summary>
+		public static readonly Dictionary<string, Action<string>> Receivers = new Dictionary<string, Action<string>>();
+
+		private static int pushesReceived;
+
+		/// <summary>The push service delivers a received push ("TITLE;TEXT") to the push plugin; false before the game has one.</summary>
+		public static bool ReceivePush(string push)
+		{
+			Action<string> receiver;
+			if (!NativeHost.Receivers.TryGetValue("PushMessagePlugin", out receiver))
+			{
+				return false;
+			}
+			receiver("receive;" + ++NativeHost.pushesReceived + ";" + push);
+			return true;
+		}
 
 		/// <summary>Makes plugin.call answer with the given message from now on (null: the default); not the licence server.</summary>
 		public static void SetAnswer(string plugin, string call, string answer)
