@@ -53,9 +53,8 @@ public class StateGameRaceDuelDisplay : State
 		base.OnControlEntered(node);
         if (node is StateFriends) {
 			var text = Localizer.GetUnityText("StateFriends.NowFriends");
-			// The opponent is always player two here, so the "now friends" message names player
-			// two.
-			text = text.Replace("%name%", RaceMode.Duel.m_playerTwo.displayName);
+			// The "now friends" message names the opponent, whichever side the local player is on.
+			text = text.Replace("%name%", RaceMode.Duel.Opponent.arr);
 			ShowState<StateMessage>().Text.SetText(text);
             RefreshAddFriendsPopup();
 		}
@@ -138,19 +137,19 @@ public class StateGameRaceDuelDisplay : State
 		if (state.RaceWorld == null || !state.RaceWorld.CompletedRace) {
 			return;
 		}
-		var name = state.Duel.m_playerTwo.displayName;
+		var name = state.Duel.Opponent.arr;
 		State.GetState<StateFriends>().BeginAddFriend(name);
         ShowState<StateFriends>();
 	}
 
 	/// <summary>
-	/// The add-friend button is hidden once player two's display name matches a nick in the friend
+	/// The add-friend button is hidden once the opponent's name matches a nick in the friend
 	/// list.
 	/// </summary>
 	private void RefreshAddFriendsPopup()
 	{
         var player = State.GetState<StateGameMenuFriendDuel>().Friends.Find(delegate (FriendGroup.FriendEntry p) {
-            return p.nick == RaceMode.Duel.m_playerTwo.displayName;
+            return p.nick == RaceMode.Duel.Opponent.arr;
             });
         if (ButtonAddFriend != null)
         {

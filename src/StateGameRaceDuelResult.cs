@@ -59,7 +59,7 @@ public class StateGameRaceDuelResult : StateGameMenuBar
 		base.OnControlEntered(node);
 		if (node is StateFriends) {
 			var text = Localizer.GetUnityText("StateFriends.NowFriends");
-			text = text.Replace("%name%", State.GetState<ModeGameRace>().Duel.m_playerTwo.displayName);
+			text = text.Replace("%name%", State.GetState<ModeGameRace>().Duel.Opponent.arr);
 			ShowState<StateMessage>().Text.SetText(text);
 			RefreshAddFriendsPopup();
 		}
@@ -108,7 +108,7 @@ public class StateGameRaceDuelResult : StateGameMenuBar
 		if (state.RaceWorld == null || !state.RaceWorld.CompletedRace) {
 			return;
 		}
-		var name = state.Duel.m_playerTwo.displayName;
+		var name = state.Duel.Opponent.arr;
 		State.GetState<StateFriends>().BeginAddFriend(name);
 		ShowState<StateFriends>();
 	}
@@ -213,7 +213,7 @@ public class StateGameRaceDuelResult : StateGameMenuBar
 	}
 
 	private void RefreshAddFriendsPopup() {
-		var name = State.GetState<ModeGameRace>().Duel.m_playerTwo.displayName;
+		var name = State.GetState<ModeGameRace>().Duel.Opponent.arr;
         var player = State.GetState<StateGameMenuFriendDuel>().Friends.Find(delegate (FriendGroup.FriendEntry p)
         {
             return p.nick == name;

@@ -1038,8 +1038,9 @@ internal sealed partial class Store
 
 	/// <summary>
 	/// A duel race: the challenger's first (the duel then waits for the friend), then the friend's, which
-	/// settles it (the lower time wins; a surrender loses). Results for the settling race: 1 for a win,
-	/// the challenger's race, the player's wins against the friend, 1 for a win.
+	/// settles it (the lower time wins, a tie goes to the friend as the client's replay counts it; a surrender
+	/// loses). Results for the settling race: 1 for a win, the challenger's race, the player's wins against
+	/// the friend, 1 for a win.
 	/// </summary>
 	public void SendFriendDuel(Call c)
 	{
@@ -1069,7 +1070,7 @@ internal sealed partial class Store
 		duel.ChallengedTime = time;
 		duel.ChallengedRace = c.Str("gamestream");
 		duel.State = FriendDuel.Finished;
-		duel.Winner = !c.Flag("surrender") && time > 0 && time < duel.ChallengerTime ? duel.Challenged : duel.Challenger;
+		duel.Winner = !c.Flag("surrender") && time > 0 && time <= duel.ChallengerTime ? duel.Challenged : duel.Challenger;
 		bool won = duel.Winner == c.Player;
 		Console.WriteLine("duel " + duel.Id + ": " + duel.Winner.Nick + " wins");
 		c.Add(won ? 1 : 0, duel.ChallengerRace, this.Wins(c.Player, duel.Challenger), won ? 1 : 0);

@@ -42,9 +42,10 @@ namespace Game.Tests
 			}
 		}
 
-		// A challenges B on the first track card and races it; B accepts from its friend duel list and races the same track:
-		// the server settles the duel from the two stored times (a tie goes to the challenger). A fetches B's race and watches
-		// its replay from the friend line (job 52); A's next challenge, from that line, is surrendered on its start screen: it goes to B.
+		// A challenges B on the first track card and races it; B accepts from its friend duel list and races the same track in the
+		// same time: the server gives the tie to B as the client's replay rule does, B's Duel tab shows B's own side with its win and
+		// A's watch list marks the replay lost. A watches B's replay from the friend line (job 52); A's next challenge, from that
+		// line, is surrendered on its start screen: it goes to B.
 		// B's second installation, its list loaded before B took the duel, accepts it again: the server refuses, the player reads why
 		// and drops the invitation. Each start screen shows the opponent's level from the duel's answer.
 		[Fact]
@@ -74,7 +75,7 @@ namespace Game.Tests
 					while ((line = other.StandardOutput.ReadLine()) != null && !line.StartsWith("ok screen"))
 					{
 					}
-					challenged = PlayerRun.Play(b, hub + ";tap 552 140;frames 900;screen" + race, args);
+					challenged = PlayerRun.Play(b, hub + ";tap 552 140;frames 900;screen" + race + ";tap 512 640;frames 30;tap 512 640;frames 30;tap 512 100;frames 30;screen", args);
 					other.StandardInput.WriteLine("tap 552 140;frames 900;screen;tap 512 454;frames 30;screen;quit".Replace(";", "\n"));
 					stale = other.StandardOutput.ReadToEnd();
 					other.WaitForExit();
@@ -90,16 +91,21 @@ namespace Game.Tests
 				Assert.Contains("Label [612 100 300 40] \"racer_a\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [112 100 300 40] \"racer_b\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [612 150 140 30] \"1\"", challenged.Split("ok screen")[0]);
+				Assert.Contains("0:18.416", screens[2]);
+				Assert.Contains("0:18.416", challenged.Split("ok screen")[1]);
+				Assert.Contains("Label [572 330 300 40] \"racer_b\"", challenged.Split("ok screen")[2]);
+				Assert.Contains("Label [732 380 140 30] \"1\"", challenged.Split("ok screen")[2]);
 				Assert.Contains("Label [637 110 40 40] \"1 (disabled)\"", stale.Split("ok screen")[0]);
 				Assert.Contains("Label [232 284 560 120] \"duel already taken\"", stale.Split("ok screen")[0]);
 				Assert.DoesNotContain("Label [637 110 40 40]", stale.Split("ok screen")[1]);
 				Assert.Contains("friendduel -> error 6", log.Result);
 				Assert.Contains(" Track1, " + DuelTests.SlotWeather(1) + "\"", watch.Split("ok screen")[0]);
 				Assert.Contains("Label [112 90 800 40] \"racer_a against racer_b\"", watch.Split("ok screen")[0]);
+				Assert.Contains("Label [622 160 80 40] \"Lost\"", watch.Split("ok screen")[0]);
 				Assert.Contains("Button [680 698 336 60] \"Next replay\"", watch.Split("ok screen")[1]);
 				Assert.Contains("Label [292 264 440 160] \"Surrender this duel?", surrender);
 				Assert.Contains("Button [8 698 160 60] \"Home\"", surrender.Split("ok screen")[1]);
-				Assert.Matches("acceptduel(.|\n)*sendfriendduel(.|\n)*friendduel\n(.|\n)*duel (\\d+): racer_a wins\nsendfriendduel(.|\n)*getfriendduel\n(.|\n)*acceptduel(.|\n)*duel \\d+: racer_b wins\nsendfriendduel", log.Result);
+				Assert.Matches("acceptduel(.|\n)*sendfriendduel(.|\n)*friendduel\n(.|\n)*duel (\\d+): racer_b wins\nsendfriendduel(.|\n)*getfriendduel\n(.|\n)*acceptduel(.|\n)*duel \\d+: racer_b wins\nsendfriendduel", log.Result);
 			}
 		}
 
@@ -151,9 +157,10 @@ namespace Game.Tests
 		}
 
 		// Job 52's winner rule: a time race (the default mode) goes to the lower time, a points mode to the higher score,
-		// and a player without a result loses to one with a result.
+		// a player without a result loses to one with a result, and a tie is player 1's (the challenger's) loss.
 		[Theory]
 		[InlineData(GameMode.DEFAULT, 41000, 42000, true)]
+		[InlineData(GameMode.DEFAULT, 18416, 18416, false)]
 		[InlineData(GameMode.DEFAULT, 42000, 41000, false)]
 		[InlineData(GameMode.DEFAULT, 42000, 0, true)]
 		[InlineData(GameMode.MINIMODE_TIMEATTACK, 900, 700, true)]

@@ -70,17 +70,20 @@ namespace Data.Models
 		public int UserNickname => this is DuelInfo2 ? pool : friendDuelId;
 
 		/// <summary>
-		/// The sides the duel screens show: player one the local player (aUc, at the given level, with
-		/// the wins aUb), player two the opponent (aUC, its level, the wins aUB, its time to beat).
+		/// The sides the duel screens show: player one the challenger, player two the challenged player.
+		/// The local player's side (aUc, at the given level, with the wins aUb) is the one amIPlayerOne
+		/// names, the other the opponent's (aUC, its level, the wins aUB); the opponent's time is the one to beat.
 		/// </summary>
 		public void SetPlayers(int level, bool challenger)
 		{
-			m_playerOne.displayName = aUc.arr;
-			m_playerOne.level = level;
-			m_playerOne.winsCount = myWins;
-			m_playerTwo.displayName = aUC.arr;
-			m_playerTwo.level = aUC.arV;
-			m_playerTwo.winsCount = aUB;
+			PlayerInfo me = challenger ? m_playerOne : m_playerTwo;
+			PlayerInfo other = challenger ? m_playerTwo : m_playerOne;
+			me.displayName = aUc.arr;
+			me.level = level;
+			me.winsCount = myWins;
+			other.displayName = aUC.arr;
+			other.level = aUC.arV;
+			other.winsCount = aUB;
 			Player2Profile = aUC;
 			CompetitionData.UserName = aUC.arr;
 			CompetitionData.CompetitionTimeMs = aUC.art;
