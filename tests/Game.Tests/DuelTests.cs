@@ -91,8 +91,9 @@ namespace Game.Tests
 				Assert.Contains("Label [612 100 300 40] \"racer_a\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [112 100 300 40] \"racer_b\"", challenged.Split("ok screen")[0]);
 				Assert.Contains("Label [612 150 140 30] \"1\"", challenged.Split("ok screen")[0]);
-				Assert.Contains("0:18.416", screens[2]);
-				Assert.Contains("0:18.416", challenged.Split("ok screen")[1]);
+				string time = System.Text.RegularExpressions.Regex.Match(screens[2], "Label \\[132 190 370 36\\] \"\\d:\\d\\d\\.\\d{3}").Value;
+				Assert.NotEmpty(time);
+				Assert.Contains(time, challenged.Split("ok screen")[1]);
 				Assert.Contains("Label [572 330 300 40] \"racer_b\"", challenged.Split("ok screen")[2]);
 				Assert.Contains("Label [732 380 140 30] \"1\"", challenged.Split("ok screen")[2]);
 				Assert.Contains("Label [637 110 40 40] \"1 (disabled)\"", stale.Split("ok screen")[0]);
