@@ -74,7 +74,7 @@ namespace Game.Tests
 			}
 		}
 
-		// On a server whose clock is inside the config's sale window (Track4, 30%), the menu suggests the new sale;
+		// On a server whose clock is inside the config's sale window (Track4's offer, 30%), the menu suggests the new sale;
 		// Shop opens the shop in the menu bar and its Back returns to the main menu.
 		[Fact]
 		public void ASaleRunningOnServerTimeIsSuggestedAndTheShopGoesBack()
