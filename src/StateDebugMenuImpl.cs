@@ -27,7 +27,7 @@ public class StateDebugMenuImpl : StateDebugMenu
     {
         base.OnNodeAdded(node);
 
-        // Showing a console child makes the content canvas visible and modal.
+        // The console child closing makes the content canvas visible and modal again.
         if (node is StateConsole)
         {
             SetContentVisible();

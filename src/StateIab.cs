@@ -24,7 +24,7 @@ public class StateIab : State
     {
         base.OnNodeAdded(node);
 
-        // A StateMultiMessage added as a child closes this state.
+        // The message child closing (its result read) closes this state.
         if (node is StateMultiMessage)
         {
             b();

@@ -25,7 +25,7 @@ namespace Game.Tests
 			State.ar<ApplicationArguments>().SelectSavedApplicationArguments();
 		}
 
-		// From the start: the shop opens; too few coins lead to the coins page; a store purchase is refused;
+		// From the start: the shop opens; too few coins lead to the coins page; a store purchase is refused (its message stays until OK);
 		// a pack bought with coins spends them on the client and the server; it opens, and OK goes back to the shop.
 		[Fact]
 		public void ShopFromTheStartBuysWithCoinsRefusesTheStoreAndOpensAPack()
@@ -33,7 +33,7 @@ namespace Game.Tests
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> serverLog))
 			{
 				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 512 420;frames 30;click 580 395;frames 30;screen"
-					+ ";click 512 584;frames 30;screen;click 212 455;frames 30;screen;click 512 584;frames 10"
+					+ ";click 512 584;frames 30;screen;click 212 455;frames 30;screen;click 512 499;frames 10"
 					+ ";tap 602 105;frames 30;click 280 395;frames 30;screen;click 360 594;frames 60;screen"
 					+ ";click 220 255;frames 60;screen;click 512 640;frames 30;screen", args);
 				server.Kill();

@@ -200,7 +200,6 @@ public partial class State : Magic.State
 		{
 			parent.OnChildEntered(this);
 			parent.OnControlEntered(this);
-			parent.OnNodeAdded(this);
 			parent.OnNodeAttached(this);
 			parent.OnControlNodeAdded(this);
 		}
@@ -610,6 +609,7 @@ public partial class State : Magic.State
 		OnControlChanged(child);
 		OnControlNodeChanged(child);
 		OnNodeReceived(child);
+		OnNodeAdded(child);
 		HandleNodeResult(child);
 		HandleNodeMessage(child);
 		HandleNetworkResult(child);
@@ -667,7 +667,6 @@ public partial class State : Magic.State
 
 	public virtual void OnChildEntered(ControlNode child) { }
 	public virtual void OnControlEntered(ControlNode child) { }
-	public virtual void OnNodeAdded(ControlNode child) { }
 	public virtual void OnNodeAttached(ControlNode child) { }
 	public virtual void OnControlNodeAdded(ControlNode child) { }
 	public virtual void OnStateResult(ControlNode child) { }
@@ -679,6 +678,8 @@ public partial class State : Magic.State
 	public virtual void OnControlChanged(ControlNode child) { }
 	public virtual void OnControlNodeChanged(ControlNode child) { }
 	public virtual void OnNodeReceived(ControlNode child) { }
+	/// <summary>A child has closed, as the callers read it (a message dismissed, a transfer's results in).</summary>
+	public virtual void OnNodeAdded(ControlNode child) { }
 	public virtual void HandleNodeResult(ControlNode child) { }
 	public virtual void HandleNodeMessage(ControlNode child) { }
 	public virtual void HandleNetworkResult(ControlNode child) { }
