@@ -70,7 +70,7 @@ namespace Game.Tests
 				Assert.Contains("\"Premium track\"", screens[0]);
 				Assert.Contains("Label [242 414 200 40] \"250\"", screens[0]);
 				Assert.Contains("Label [788 24 120 32] \"250\"", screens[1]);
-				Assert.Contains("c,250,Track1,1,Track2,1,Track3,1,", serverLog.Result);
+				Assert.Contains("c,250,Track1,1,Track2,1,Gro,1,Track3,1,", serverLog.Result);
 			}
 		}
 

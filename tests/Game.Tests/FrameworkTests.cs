@@ -136,7 +136,7 @@ namespace Game.Tests
 			{
 				settings.SetRuntimeFlags(new[] { RuntimeFlags.FeatureToggles.DevMode, RuntimeFlags.FeatureToggles.DevModeUseLocalTrackActivationXml }, true);
 				XmlTrackActivatorEntry[] tracks = new Magic.Game.Common.User.XmlTrackActivatorContainer().GetDecoded().Tracks;
-				Assert.Equal(6, tracks.Length);
+				Assert.Equal(8, tracks.Length);
 				Assert.Contains(tracks, t => t.IsQualifier && t.TrackId == 2);
 				Assert.Contains(tracks, t => !t.IsQualifier && t.TrackId == 2 && t.StartDateUtc < System.DateTime.UtcNow && t.EndDateUtc > System.DateTime.UtcNow);
 				Assert.Contains(tracks, t => t.StartDateUtc > System.DateTime.UtcNow);

@@ -7,7 +7,7 @@ namespace App.Automation
 	/// Runs the scripted UI steps when the game is started with -runcheck: each frame the current
 	/// step is checked until it succeeds (the next one follows, after any steps the script inserts
 	/// for it) or fails (the run stops). Every result and measurement goes to the log, and the
-	/// run's account is runcheck plus the start time. Before the script, every configured game server
+	/// run's account is rc plus the start time (a nickname has 3 to 13 characters). Before the script, every configured game server
 	/// must answer (ServerAvailabilityTest).
 	/// </summary>
 	public class AutomationRunner : State
@@ -25,7 +25,7 @@ namespace App.Automation
 		public override void OnEnter()
 		{
 			base.OnEnter();
-			string nickname = "runcheck" + System.DateTime.UtcNow.ToString("MMddHHmmss");
+			string nickname = "rc" + System.DateTime.UtcNow.ToString("MMddHHmmss");
 			script = new UiAutomationSteps();
 			steps = script.A(new AutomationContext(nickname, "runcheck", nickname + "@example.invalid"));
 			// The smoke check comes first: every configured game server answers.
