@@ -209,7 +209,6 @@ public partial class State : Magic.State
 		{
 			parent.OnChildEntered(this);
 			parent.OnControlEntered(this);
-			parent.OnNodeAdded(this);
 			parent.OnControlNodeAdded(this);
 		}
 	}
@@ -625,6 +624,7 @@ public partial class State : Magic.State
 		OnControlChanged(child);
 		OnControlNodeChanged(child);
 		OnNodeReceived(child);
+		OnNodeAdded(child);
 		OnNodeAttached(child);
 		HandleNodeResult(child);
 		HandleNodeMessage(child);
@@ -683,7 +683,6 @@ public partial class State : Magic.State
 
 	public virtual void OnChildEntered(ControlNode child) { }
 	public virtual void OnControlEntered(ControlNode child) { }
-	public virtual void OnNodeAdded(ControlNode child) { }
 	public virtual void OnControlNodeAdded(ControlNode child) { }
 	public virtual void OnStateResult(ControlNode child) { }
 	public virtual void OnChildClosed(ControlNode child) { }
@@ -694,6 +693,8 @@ public partial class State : Magic.State
 	public virtual void OnControlChanged(ControlNode child) { }
 	public virtual void OnControlNodeChanged(ControlNode child) { }
 	public virtual void OnNodeReceived(ControlNode child) { }
+	/// <summary>A child has closed, as the callers read it (a message dismissed, a transfer's results in).</summary>
+	public virtual void OnNodeAdded(ControlNode child) { }
 	/// <summary>A child's result: the race ranking takes the friends ranking here once it is loaded.</summary>
 	public virtual void OnNodeAttached(ControlNode child) { }
 	public virtual void HandleNodeResult(ControlNode child) { }
