@@ -90,6 +90,16 @@ namespace Client
 			return null;
 		}
 
+		/// <summary>
+		/// Calls the store, whose answer reaches the game after the call (on a later frame, after the
+		/// simulated network delay), as a store's message does.
+		/// </summary>
+		public override void Execute(string call, params string[] args)
+		{
+			this.BGb = Logger.J() + Logger.h().GsSimulateNetworkDelay;
+			this.BGC = PluginManager.Send(this.GetPluginName(), call, args);
+		}
+
 		/// <summary>Hands a delayed answer to Callback once it is due.</summary>
 		public override void UpdateOrdered()
 		{

@@ -75,19 +75,23 @@ namespace Game.Tests
 		}
 
 		// On a server whose clock is inside the config's sale window (Track4's offer, 30%), the menu suggests the new sale;
-		// Shop opens the shop in the menu bar and its Back returns to the main menu.
+		// Shop opens the shop in the menu bar, whose Restore (editor) shows its progress, then the store's later answer until OK;
+		// the shop's Back returns to the main menu.
 		[Fact]
 		public void ASaleRunningOnServerTimeIsSuggestedAndTheShopGoesBack()
 		{
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> serverLog, "--time 2030-06-02T00:00:00Z"))
 			{
-				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;screen;tap 392 474;frames 30;screen;tap 106 728;frames 30;screen", args);
+				string output = PlayerRun.PlayInEditor(PlayerRun.NewDataDir(), "frames 900;screen;tap 392 474;frames 30;screen"
+					+ ";tap 918 728;frames 1;screen;frames 1;screen;tap 512 499;frames 5;tap 106 728;frames 30;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("\"New sales in the shop: up to 30% off!\"", screens[0]);
 				Assert.Contains("\"(*) Bundles\"", screens[1]);
-				Assert.Contains("Button [312 370 400 70] \"Shop\"", screens[2]);
-				Assert.DoesNotContain("Bundles", screens[2]);
+				Assert.Contains("\"Restoring your purchases...\"", screens[2]);
+				Assert.Contains("\"Your purchases were restored.\"", screens[3]);
+				Assert.Contains("Button [312 370 400 70] \"Shop\"", screens[4]);
+				Assert.DoesNotContain("Bundles", screens[4]);
 			}
 		}
 
@@ -98,10 +102,14 @@ namespace Game.Tests
 			State.ar<ProfileManager>().SelectDefaultProfile();
 			IabAndroidManager iab = State.ar<IabAndroidManager>();
 			iab.Setup();
+			// The store answers after each call, on a later frame (its plugin's update).
+			IabAndroidPlugin store = State.ar<IabAndroidPlugin>();
 			iab.Initialize();
+			store.UpdateOrdered();
 			Assert.Contains(iab.Products, p => p.ProductId == "coins1000");
 			int coins = iab.Inventory.GetItems().Get("c");
 			iab.SetPluginKey("coins1000");
+			store.UpdateOrdered();
 			Assert.Equal(coins, iab.Inventory.GetItems().Get("c"));
 			Assert.DoesNotContain(iab.Inventory.GetPurchases(), p => p.ProductId == "coins1000");
 
@@ -110,6 +118,7 @@ namespace Game.Tests
 			try
 			{
 				iab.SetPluginKey("coins1000");
+				store.UpdateOrdered();
 			}
 			finally
 			{
@@ -122,6 +131,7 @@ namespace Game.Tests
 			// A restore asks the store, which restores nothing.
 			int purchases = iab.Inventory.GetPurchases().Count;
 			iab.ResetPlugin();
+			store.UpdateOrdered();
 			Assert.Contains(Plugins.NativeHost.Calls, c => c.Plugin == "IabAndroidPlugin" && c.Call == "restore");
 			Assert.Equal(purchases, iab.Inventory.GetPurchases().Count);
 			Assert.Equal(coins + 1000, iab.Inventory.GetItems().Get("c"));
