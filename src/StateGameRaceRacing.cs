@@ -455,6 +455,12 @@ public class StateGameRaceRacing : State {
                         }
                     }
                     break;
+                case ISkier.SkierStatus.CRASHING:
+                    // A crash disqualifies where the race validation rejects one: outside training, in the
+                    // default mode on a non-parallel track. Elsewhere the skier is beamed back and races on.
+                    if (changed && !raceMode.IsTraining && raceMode.CurrentGameMode == GameMode.DEFAULT && !raceMode.CurrentTrackTypeIsParallel)
+                        Disqualify(StateGameRaceDisqualified.DisqualifiedReason.REASON_CRASH);
+                    break;
                 case ISkier.SkierStatus.FINISHED:
                 case ISkier.SkierStatus.FINISHANIMATION:
                 case ISkier.SkierStatus.FINISHEDCRASH:

@@ -128,8 +128,8 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 59's gates from the start: steering left through Track2's first gate in the World Cup qualifying misses it
-		// (the miss is not retried), so at the finish the race is disqualified and no result goes to the server.
+		// Job 59's gates from the start: steering left after the start and only partly back in Track2's World Cup qualifying
+		// drifts past its gates (a miss is not retried), so at the finish the race is disqualified and no result goes to the server.
 		[Fact]
 		public void AQualifyingThatMissesAGateIsDisqualifiedAtTheFinish()
 		{
@@ -137,7 +137,7 @@ namespace Game.Tests
 			{
 				string output = PlayerRun.Play(DataWithLocalCalendar(), AccountTests.OpenSignup + ";" + AccountTests.Register("gate_1", "secret1")
 					+ ";key Escape;frames 30;tap 512 290;frames 60;tap 1112 540;frames 900;tap -108 585;frames 600;tap 512 350;frames 900"
-					+ ";key Space;frames 100;hold LeftArrow 150;frames 1500;screen", args);
+					+ ";key Space;frames 95;hold LeftArrow 3;hold RightArrow 2;frames 1500;screen", args);
 				server.Kill();
 				Assert.Contains("\"Disqualified: you missed a gate.\"", output);
 				Assert.DoesNotMatch("(?m)^sendresult", log.Result);
