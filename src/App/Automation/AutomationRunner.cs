@@ -16,6 +16,8 @@ namespace App.Automation
 		private List<TestAction> steps;
 		private int index;
 		private readonly jM trace = new jM();
+		private const string LevelUpLabel = "confirming the level-up";
+		private bool levelUpConfirmed;
 
 		public static bool IsRequested()
 		{
@@ -41,6 +43,15 @@ namespace App.Automation
 			{
 				return;
 			}
+			// A level-up screen opens over any screen when XP crosses a level (a race's achievements); the
+			// script has no step for it, so the run confirms it first, once, as a player would.
+			State levelUp = UnityEngine.Object.FindObjectOfType(typeof(StateGameLevelUp)) as State;
+			bool levelUpShown = levelUp != null && levelUp.IsActive();
+			if (levelUpShown && !levelUpConfirmed && steps[index].GetLabel() != LevelUpLabel)
+			{
+				steps.Insert(index, new ButtonClickStep(typeof(StateGameLevelUp), "ButtonOk", LevelUpLabel, 60f));
+			}
+			levelUpConfirmed &= levelUpShown;
 			TestAction step = steps[index];
 			bool success;
 			bool failure;
@@ -61,6 +72,7 @@ namespace App.Automation
 				return;
 			}
 			Client.Logger.Log("RunCheck step " + (index + 1) + " done: " + step.Describe());
+			levelUpConfirmed |= step.GetLabel() == LevelUpLabel;
 			script.A(step, index);
 			steps.InsertRange(index + 1, script.TakeInsertedSteps());
 			index++;

@@ -83,6 +83,11 @@ public class ControlNode : MagicBehaviour
 	{
 		if (Root != null)
 		{
+			// An escape binding is the back key (the key itself is sent as one).
+			if (message is Client.EscapeKeyBinding)
+			{
+				Root.HandleBackKey();
+			}
 			Root.Deliver(message, toAll);
 		}
 	}

@@ -155,8 +155,7 @@ public class MagicApplication : State
 		}
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
-			HandleBackKey();
-			// The key bindings hear it too (the race pauses on it).
+			// The back key, which the key bindings hear too (the race pauses on it).
 			ControlNode.Broadcast(new Client.EscapeKeyBinding { IsPressed = true }, true);
 		}
 		if (Input.GetKeyDown(KeyCode.F1))
