@@ -647,9 +647,9 @@ public class StateGameRaceRacing : State {
                 }
             }
             State.Get<StateGameRaceRanking>().GhostDataTraining = winner;
-            bool checkflags = !raceMode.IsTraining;
-            // Missing flags disqualify outside training; a replay of a run that missed one ends on
-            // the same verdict.
+            bool checkflags = !raceMode.IsTraining && !raceMode.IsReplay;
+            // Missing flags only disqualify in live non-training races; training and replays
+            // finish regardless.
             if (checkflags && !childHitFlags)
             {
                 Logger.Warning(LogCat.PHYSICS, "flag check failed. flags: " + ((ISkier)skier).GetRaceStatus().Flags.Count + " passed: " + ((ISkier)skier).GetRaceStatus().PassedFlags(), null);
