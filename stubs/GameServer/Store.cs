@@ -918,7 +918,11 @@ internal sealed partial class Store
 			ids = this.settings.DuelTracks.Select(t => t.Key).ToList();
 		}
 		long day = Store.Now / Store.Day;
-		return ids.Take(6).Select(id => new[] { id, this.DuelMode(id), Store.SlotWeather(this.DuelMode(id), id + day) }).ToList();
+		return ids.Take(6).Select(id =>
+		{
+			int mode = this.DuelMode(id);
+			return new[] { id, mode, Store.SlotWeather(mode, id + day) };
+		}).ToList();
 	}
 
 	/// <summary>A duel's weather: a mini mode's is the one the game races it in (snow for extreme ice, else sun), the default mode's turns with n.</summary>

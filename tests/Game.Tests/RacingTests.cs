@@ -14,6 +14,9 @@ namespace Game.Tests
 	// Jobs 54-66: the rules the race rests on (replays, ski settings, times, gates), through the game's own code.
 	public class RacingTests
 	{
+		// From the main menu: Play, Practice, Start on Track1, to its race start menu.
+		private const string Practice = "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300";
+
 		// The local track calendar (the runtime flags DevMode and DevModeUseLocalTrackActivationXml), for the track lists.
 		internal static string DataWithLocalCalendar()
 		{
@@ -30,7 +33,7 @@ namespace Game.Tests
 		{
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
-				string output = PlayerRun.Play(DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300"
+				string output = PlayerRun.Play(DataWithLocalCalendar(), Practice
 					+ ";tap 512 350;frames 300;key Space;frames 200;key Escape;frames 60;screen;tap 512 120;frames 60;screen;frames 640;screen;frames 120"
 					+ ";tap 512 640;frames 30;tap 717 100;frames 60;screen;tap 592 728;frames 300;screen", args);
 				server.Kill();
@@ -57,7 +60,7 @@ namespace Game.Tests
 		{
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
-				string output = PlayerRun.Play(DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300"
+				string output = PlayerRun.Play(DataWithLocalCalendar(), Practice
 					+ ";tap 512 450;frames 30;tap 608 250;frames 30;screen;tap 608 340;frames 60;screen;key Escape;frames 30;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
@@ -77,7 +80,7 @@ namespace Game.Tests
 		{
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
-				string output = PlayerRun.Play(DataWithLocalCalendar(), "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300"
+				string output = PlayerRun.Play(DataWithLocalCalendar(), Practice
 					+ ";tap 512 350;frames 300;key Space;frames 100;hold LeftArrow 20;frames 1200;tap 512 640;frames 30;tap 592 728;frames 1000;screen"
 					+ ";tap 88 728;frames 300;tap 40 40;frames 30;screen", args);
 				server.Kill();
@@ -151,7 +154,6 @@ namespace Game.Tests
 		public void TheControlSchemePickedInTheSettingsSteersTheRace()
 		{
 			const string Race = ";tap 512 350;frames 300;key Space;frames 100;tilt 0.3 0 -0.95;frames 60;tilt 0 0 -1;frames 800;screen";
-			const string Practice = "frames 900;tap 512 290;frames 60;tap 512 540;frames 120;tap -808 585;frames 300";
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log))
 			{
 				string tilt = PlayerRun.Play(DataWithLocalCalendar(), Practice + Race, args);
