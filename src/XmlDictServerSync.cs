@@ -379,7 +379,9 @@ public class XmlDictServerSync : IXmlSerializable
             return;
         }
 
+        // The synced part is written and read with this dictionary's nickname.
         EntriesSynced = serverSyncDict.GetMerged();
+        EntriesSynced.Nickname = Nickname;
         ControlNode.__Bounce(new DictServerSyncUpdatedEvent { Id = Id });
     }
 

@@ -242,7 +242,8 @@ namespace Game.Tests
 			Assert.Equal("c,50,", inventory.SerializeForServer(string.Empty));
 		}
 
-		// The counts live on the base class: the copy the admin change is applied to and the saved inventory keep them.
+		// The counts live on the base class: the copy the admin change is applied to and the saved inventory keep them,
+		// also once a registered player's items (keyed by the nickname) take the server's copy.
 		[Fact]
 		public void AnInventoryCopyAndItsSaveKeepTheCounts()
 		{
@@ -250,6 +251,7 @@ namespace Game.Tests
 			InAppInventoryItems items = InAppInventoryItems.DeserializeFromServer("c,500,", out state);
 			Assert.Equal("c,500,", Client.Logger.a<InAppInventoryItems>(items).SerializeForServer(string.Empty));
 			Game2.InAppInventory inventory = new Game2.InAppInventory("saver_24");
+			inventory.GetItems().OnRenamed("saver_24");
 			inventory.GetItems().SetFromServer(InAppInventoryItems.DeserializeFromServer("c,500,OutfitPack2,0", out state));
 			inventory.GetItems().AddItem("c", -200);
 			Api.Requests.InventorySerializer serializer = new Api.Requests.InventorySerializer("saver_24", false);
