@@ -169,6 +169,10 @@ public class StateGameRaceFinished : StateGameMenuBar
 		mHasShownResult = false;
 		mHasStartedLoading = false;
 
+		// The kept layout shows no tab until the next entry opens one.
+		if (CanvasContent != null)
+			CanvasContent.IsVisible = false;
+
 		mDuelActionList.Clear();
 
 		// Restore the camera target
