@@ -126,6 +126,12 @@ public class ModeGameRace : ModeRace
 		this.IsReplay = false;
 	}
 
+	/// <summary>The race leaves the state it is in for the given one (a ghost watched from the start menu's ghost panel).</summary>
+	public new void ChangeState(State next)
+	{
+		((State)this.ChildList.Last()).SwitchState(next);
+	}
+
 	public override void StartRace()
 	{
 		global::App.Ui.EntrantInfo entrant = new global::App.Ui.EntrantInfo();

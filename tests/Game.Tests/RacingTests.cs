@@ -74,7 +74,8 @@ namespace Game.Tests
 
 		// Jobs 65 and 29 from the start: a practice race steered left finishes in 0:27.901; its Replay reads the recorded keys
 		// from the start again, not from where the live race left them, and ends at that time without the result's tabs, and
-		// one Back, pressed as the menu comes up, reaches the start menu; the profile shows the race's distance and top speed.
+		// one Back, pressed as the menu comes up, reaches the start menu; job 57: the ghost panel's "Watch my best run" replays
+		// it with only the race HUD drawn, to the same time; the profile shows the race's distance and top speed.
 		[Fact]
 		public void ASteeredRacesReplayEndsAtItsTimeAndTheProfileShowsItsDistanceAndTopSpeed()
 		{
@@ -82,13 +83,16 @@ namespace Game.Tests
 			{
 				string output = PlayerRun.Play(DataWithLocalCalendar(), Practice
 					+ ";tap 512 350;frames 300;key Space;frames 100;hold LeftArrow 20;frames 1500;tap 512 640;frames 30;tap 592 728;frames 960;screen"
-					+ ";tap 88 728;frames 5;screen;frames 300;tap 40 40;frames 30;screen", args);
+					+ ";tap 88 728;frames 5;screen"
+					+ ";frames 60;tap 512 530;frames 30;tap 512 230;frames 300;screen;frames 560;screen;frames 300;tap 40 40;frames 30;screen", args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				Assert.Contains("\"Guest:     0:27.901\"", screens[0]);
 				Assert.DoesNotContain("Summary", screens[0]);
 				Assert.Contains("Button [362 300 300 100] \"Start\"", screens[1]);
-				Assert.Matches("\"Distance\"\\s+Label [^\\n]*\"0\\.[1-9]\\d km\"\\s+Label [^\\n]*\\s+Label [^\\n]*\"1\\d\\d\\.\\d\\d km/h\"", screens[2]);
+				Assert.DoesNotContain("Button [", screens[2]);
+				Assert.Contains("\"Guest:     0:27.901\"", screens[3]);
+				Assert.Matches("\"Distance\"\\s+Label [^\\n]*\"0\\.[1-9]\\d km\"\\s+Label [^\\n]*\\s+Label [^\\n]*\"1\\d\\d\\.\\d\\d km/h\"", screens[4]);
 			}
 		}
 
