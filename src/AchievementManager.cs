@@ -17,6 +17,7 @@ public class AchievementManager : State
     /// Maps achievement id to the highest progress gained since the last successful send.
     /// </summary>
     private Dictionary <int, int> Hash = new Dictionary<int, int>();
+    private Dictionary <int, int> SentHash = new Dictionary<int, int>();
     private string LastNickname; // we need to remember the nickname. The current nickname does not work on login .. it is empty in the state network transfer event at this point
 
     public override void Initialize()
@@ -52,6 +53,18 @@ public class AchievementManager : State
     {
         Logger.A(LogCat.ACHIEVEMENTS, "Clearing gained achievements");
         Hash.Clear();
+    }
+
+    private void RemoveSentAchievements()
+    {
+        foreach (KeyValuePair<int, int> pair in SentHash)
+        {
+            int value;
+            if (Hash.TryGetValue(pair.Key, out value) && value <= pair.Value)
+            {
+                Hash.Remove(pair.Key);
+            }
+        }
     }
 
     public List<INetworkRequest> CreateRankingCommands()
@@ -95,7 +108,8 @@ public class AchievementManager : State
             // call.
             if (credit > 0)
             {
-                INetworkRequest nd = new SendAchievementsCommand(credit, Hash);
+                SentHash = new Dictionary<int, int>(Hash);
+                INetworkRequest nd = new SendAchievementsCommand(credit, SentHash);
                 Logger.A(LogCat.ACHIEVEMENTS, "CreateCommandSendAchievments: Creating sendAchievements command with credit: " + credit);
                 return nd;
             }
@@ -201,7 +215,7 @@ public class AchievementManager : State
             if (!nd1.e())
             {
                 Logger.A(LogCat.ACHIEVEMENTS, "sendachivements successful");
-                ClearGainedAchievements();
+                RemoveSentAchievements();
             }
             else if (nd1.B() == INetworkRequest.ErrorCodes.ERROR_INVALIDCREDIT)
             {
