@@ -25,7 +25,7 @@ public class AchievementTriAnswer : AchievementTri
         base.Apply(raceEnd);
 
         AvatarCustomization customization = (object)skier.qt.awo as AvatarCustomization;
-        if(customization != null && customization.StartingNumber == window.FromValue)
+        if(customization != null && window != null && customization.StartingNumber == window.FromValue)
         {
             manager.GetStoredValue(id, window.FromValue);
             if(this.UpdateStage())

@@ -28,7 +28,7 @@ public class AchievementTriBeMyGuest : AchievementTri
         if(message is StateGamePt.PtConfig)
         {
             StateGamePt.PtConfig pc = message as StateGamePt.PtConfig;
-            if(pc.Slot >= window.FromValue)
+            if(window != null && pc.Slot >= window.FromValue)
             {
                 manager.GetStoredValue(id, window.FromValue);
 

@@ -29,7 +29,7 @@ public class AchievementTriDog : AchievementTri
         {
             StateGameRaceSendDuel.DuelMessage duelMessage = message as StateGameRaceSendDuel.DuelMessage;
 
-            if(duelMessage.duelId && skier.qt.TotalPoints() >= window.FromValue)
+            if(duelMessage.duelId && window != null && skier.qt.TotalPoints() >= window.FromValue)
             {
                 manager.GetStoredValue(id, window.FromValue);
                 

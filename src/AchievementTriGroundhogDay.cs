@@ -28,7 +28,7 @@ public class AchievementTriGroundhogDay : AchievementTri
         if(score.mX)
             count++;
 
-        if (count > window.FromValue)
+        if (window != null && count > window.FromValue)
         {
             manager.GetStoredValue(id, window.FromValue);
             

@@ -29,7 +29,7 @@ public class AchievementTriYeehaw : AchievementTri
         {
             count++;
 
-            if(count > window.FromValue)
+            if(window != null && count > window.FromValue)
             {
                 manager.GetStoredValue(id, window.FromValue);
                 
