@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Client;
 using Magic.Game.Common.User;
 
@@ -22,8 +23,8 @@ namespace App.Experience
             if (this.article.Parameters.ContainsKey("durationInHours"))
             {
                 string text2 = this.article.Parameters["durationInHours"];
-                // float.Parse uses the current culture and throws on text it cannot parse.
-                float num = float.Parse(text2);
+                // float.Parse uses the invariant culture and throws on text it cannot parse.
+                float num = float.Parse(text2, CultureInfo.InvariantCulture);
                 string newValue;
                 if (num >= 1f)
                 {
