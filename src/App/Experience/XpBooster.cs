@@ -201,6 +201,11 @@ namespace App.Experience
 				Predicate<XmlInAppItem> match = (XmlInAppItem item) => item.Parameters.Count > 0 && item.Parameters["dictid"].Equals(storedBoosterId);
 				this.article = source2.Find(match);
 			}
+			if (this.article == null)
+			{
+				Client.Logger.A(LogCat.GAMEPLAY, "booster item is missing some information or is missing completely");
+				return false;
+			}
 			if (this.startedAt == DateTime.MinValue)
 			{
 				return false;
