@@ -144,6 +144,7 @@ namespace App.Experience
         public void Show(XpTally records, Action callback)
         {
             this.callback = callback;
+            this.finished = false;
             this.currentTally = records;
             this.currentTally.SetBoosterMultiplier(this.boosterMultiplier);
             this.tweens.Clear();
@@ -176,6 +177,10 @@ namespace App.Experience
                 // booster step or the callback.
                 this.tweens[0].cz = 1f;
                 this.tweens[this.tweens.Count - 1].cx = new Action(this.OnTweensFinished);
+            }
+            else
+            {
+                this.OnTweensFinished();
             }
 
             this.StartNextTween(1f);
