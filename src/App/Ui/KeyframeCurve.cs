@@ -160,9 +160,9 @@ namespace App.Ui {
 					z = base.a((float)point.Value.aOp);
 					break;
 				case StreamType.ST_FLOAT:
-					x = System.BitConverter.GetBytes(point.Value.aOo);
-					y = System.BitConverter.GetBytes(point.Value.aOP);
-					z = System.BitConverter.GetBytes(point.Value.aOp);
+					x = System.BitConverter.GetBytes((float)point.Value.aOo);
+					y = System.BitConverter.GetBytes((float)point.Value.aOP);
+					z = System.BitConverter.GetBytes((float)point.Value.aOp);
 					break;
 				}
 				for (int j = 0; j < len; j++) {
@@ -233,7 +233,7 @@ namespace App.Ui {
 		{
 			// Find the smallest timestamps that are lower and higher that the one given
 			int lower = 0;
-			int higher = 0;
+			int higher = Keys2.Count - 1;
 			int exact = -1;
 			for (int i = 0; i < Keys2.Count; i++) { 
 				if (Keys2[i].mTimestamp == time) {
