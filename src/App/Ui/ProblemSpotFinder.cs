@@ -59,7 +59,7 @@ namespace App.Ui {
             foreach (Vector3 point in this.SourceCollider.sharedMesh.vertices) {
                 transformedMeshVertices[meshIdx++] = objectToWorld.isIdentity
                              ? point
-                             : objectToWorld.MultiplyVector(point);
+                             : objectToWorld.MultiplyPoint3x4(point);
             }
 
             // Check for intersection of target mesh, spawn prefab
