@@ -69,12 +69,12 @@ namespace App.Ui {
                 // The same y is set on every child, not an offset from each child's own y.
                 _updateRecursive( this.Control, this.Control.LocalRect.y + times );
 
-                // The end is tested in the direction of travel. With a speed of zero neither test
-                // passes and the tween never ends.
+                // The end is tested in the direction of travel. With a speed of zero the tween
+                // ends at once.
                 bool endreachedMin = ( this.speed < 0.0f && this.Control.LocalRect.y <= this.TargetValue );
                 bool endreachedMax = ( this.speed > 0.0f && this.Control.LocalRect.y >= this.TargetValue );
 
-                if ( endreachedMin || endreachedMax ) {
+                if ( endreachedMin || endreachedMax || this.speed == 0.0f ) {
                     // Only the root is snapped to the target; the children keep the y from the
                     // last step.
                     this.Control.LocalRect.y = this.TargetValue;
