@@ -98,9 +98,10 @@ public class AssetReplacement : MagicBehaviour
 
 		foreach (XmlAppReplacementTexture texture in group.Textures)
 		{
-			// Entries are not matched by name; each one replaces the main texture, so the last
-			// entry in the group decides the result.
-			if (GetComponent<Renderer>().material && GetComponent<Renderer>().material.mainTexture)
+			// Entries are matched by name; an entry replaces the main texture only when its Id
+			// matches the current texture's name.
+			if (GetComponent<Renderer>().material && GetComponent<Renderer>().material.mainTexture &&
+				GetComponent<Renderer>().material.mainTexture.name == texture.Id)
 			{
 				Texture newTexture = AssetBundleManager.LoadAssetWithDependencies(null, texture.NewId, true) as Texture;
 				if (!newTexture)
