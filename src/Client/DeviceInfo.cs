@@ -168,8 +168,8 @@ namespace Client
 		}
 
 		/// <summary>
-		/// Returns -1 off iOS. Only the first character is parsed, so "iPhone OS 10.3" gives 1, not
-		/// 10.
+		/// Returns -1 off iOS. Only the major version before the first dot is parsed, so
+		/// "iPhone OS 10.3" gives 10.
 		/// </summary>
 		public static float GetIosVersion()
 		{
@@ -178,7 +178,8 @@ namespace Client
 			{
 				string s = SystemInfo.operatingSystem.Replace("iPhone OS ", string.Empty);
 				// On parse failure TryParse sets result to 0, not -1.
-				float.TryParse(s.Substring(0, 1), out result);
+				int dot = s.IndexOf('.');
+				float.TryParse((dot >= 0) ? s.Substring(0, dot) : s, out result);
 			}
 			return result;
 		}
