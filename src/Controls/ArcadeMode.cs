@@ -122,7 +122,10 @@ namespace Controls
 		{
 			// Destroying the root node also destroys every spawned item, since all of them are
 			// parented under it.
-			UnityEngine.Object.Destroy (this.rootNode.gameObject);
+			if (this.rootNode != null)
+			{
+				UnityEngine.Object.Destroy (this.rootNode.gameObject);
+			}
 			base.Cleanup ();
 		}
 		
@@ -446,7 +449,10 @@ namespace Controls
 		
 		public override void SetVisible (bool visible)
 		{
-			this.rootNode.gameObject.SetActive (visible);
+			if (this.rootNode != null)
+			{
+				this.rootNode.gameObject.SetActive (visible);
+			}
 		}
 		
 		private bool SetupSymbols ()
