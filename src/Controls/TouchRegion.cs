@@ -73,7 +73,7 @@ namespace Controls
         {
             // A finger claims the region only by starting inside it; once it holds the region it
             // keeps tracking even after moving outside the bounds.
-            bool flag = ((touch.phase == TouchPhase.Began) && this.bounds.Contains(touch.position)) || (touch.fingerId == this.activeFingerId);
+            bool flag = ((touch.phase == TouchPhase.Began) && !this.IsActive && this.bounds.Contains(touch.position)) || (touch.fingerId == this.activeFingerId);
             if (flag)
             {
                 this.activeFingerId = touch.fingerId;
