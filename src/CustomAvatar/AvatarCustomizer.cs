@@ -58,6 +58,14 @@ namespace CustomAvatar
             {
                 PossibleTextureIds = new List<string>();
             }
+        }
+
+        private void Awake()
+        {
+            if (AvatarFeatures == null)
+            {
+                AvatarFeatures = new List<AvatarFeature>();
+            }
 
             var startingNumberFeature = GetFeature(FeatureId.StartingNumber);
             // Starting number does not need to be dirty to skip the rebake.
