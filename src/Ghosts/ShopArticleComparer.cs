@@ -34,9 +34,11 @@ namespace Ghosts
 
 				return entryA.StartTime.CompareTo(entryB.StartTime);
 			}
-			// Any pair that is not two weatherman articles returns -1, whichever order the two
-			// arrive in.
-			return -1;
+			// Weatherman articles sort after other articles, as the catalogs list them; two other
+			// articles compare equal.
+			bool weatherX = this._economy.IsWeathermanArticle((XmlInAppArticle)x.Item);
+			bool weatherY = this._economy.IsWeathermanArticle((XmlInAppArticle)y.Item);
+			return weatherX == weatherY ? 0 : (weatherX ? 1 : -1);
 		}
 	}
 }
