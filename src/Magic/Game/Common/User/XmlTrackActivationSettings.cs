@@ -135,7 +135,7 @@ namespace Magic.Game.Common.User
 		/// <summary> Updates the xml if the incoming xml is different from the persisted one </summary>
 		public bool UpdateXml(string encodedNew)
 		{
-			if (Encoded != encodedNew)
+			if (!String.IsNullOrEmpty (encodedNew) && Encoded != encodedNew)
 			{
 				Logger.Log(LogCat.TRACK_ACTIVATION, "received new trackActivation from server, decoding");
 
@@ -493,7 +493,7 @@ namespace Magic.Game.Common.User
 		/// <summary> Updates the data if the incoming data is different from the persisted one </summary>
 		public bool UpdateData(string encodedNew)
 		{
-			if (Encoded != encodedNew)
+			if (!String.IsNullOrEmpty (encodedNew) && Encoded != encodedNew)
 			{
 				Logger.Log(LogCat.TRACK_ACTIVATION, "received new trackActivation from server, decoding");
 				mConfig = Decode (encodedNew);
