@@ -204,14 +204,14 @@ namespace Magic_Application
             // First pass: the locale must be set and neither empty nor the no-locale code, and the
             // wrapper must match both Locale and the edition exactly. For example, Locale "DE" and
             // PackageId "X" pick the wrapper with Locale "DE" and Edition "X".
-            if ((wrapper = list.FirstOrDefault(x => !localeEmpty && x.Locale.Equals(Locale) && x.Edition.Equals(appId))) != null)
+            if ((wrapper = list.FirstOrDefault(x => !localeEmpty && string.Equals(x.Locale, Locale) && string.Equals(x.Edition, appId))) != null)
             {
                 Logger.B(LogCat.DLC, "Locale & Edition & ID & platform matches: " + wrapper + " (localeEmpty = " + localeEmpty + ")", null);
                 return wrapper;
             }
             // Second pass: this applies only when this run has no locale, and it takes the wrapper
             // that also has no locale for this edition.
-            if ((wrapper = list.FirstOrDefault(x => localeEmpty && string.IsNullOrEmpty(x.Locale) && x.Edition.Equals(appId))) != null)
+            if ((wrapper = list.FirstOrDefault(x => localeEmpty && string.IsNullOrEmpty(x.Locale) && string.Equals(x.Edition, appId))) != null)
             {
                 Logger.B(LogCat.DLC, "Edition & ID & platform matches: " + wrapper + " (localeEmpty = " + localeEmpty + ")", null);
                 return wrapper;

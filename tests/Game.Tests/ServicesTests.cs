@@ -87,6 +87,17 @@ namespace Game.Tests
 				Assert.Contains("GET /AdMenu.png", serverLog.Result);
 				Assert.Contains("Texture [362 580 300 80] \"AdMenu\"", output);
 			}
+			// A bundle line without a locale is offered all the same.
+			string versionFile = Path.Combine(files, "VersionFile.xml");
+			File.WriteAllText(versionFile, File.ReadAllText(versionFile).Replace(" Locale=\"\"", string.Empty));
+			File.Delete(Path.Combine(files, "adcontents.xml"));
+			using (Process server = PlayerRun.StartServer(out string serverArgument, out Task<string> serverLog, "--files \"" + files + "\""))
+			{
+				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900", serverArgument, "-updateserver http://" + serverArgument.Substring("-server ".Length));
+				server.Kill();
+				Assert.DoesNotContain("Exception", output);
+				Assert.Contains("GET /StandaloneWindows/DLC/1/Ads.unity3d", serverLog.Result);
+			}
 		}
 
 		[Fact]
