@@ -480,9 +480,9 @@ public class ModeGameRace : ModeRace
 			}
 		}
 
-		// Skier sounds are refreshed only when pausing, since returning from the background can
+		// Skier sounds are refreshed only when resuming, since returning from the background can
 		// leave their state stale.
-		if (!newPause)
+		if (newPause || this.RaceWorld == null)
 		{
 			return;
 		}
