@@ -314,6 +314,7 @@ public partial class ModeGameValidation : ModeValidation
 				{
 					mRound++;
 					mCurrentRaceData.CurrentRoundIndex++;
+					DisposeRaceWorld();
 					StartValidation();
 					RaceWorld.i();
 					return;
