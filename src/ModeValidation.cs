@@ -118,6 +118,8 @@ public abstract class ModeValidation : State
         else if (networkError != null && networkError.HadError)
         {
             Logger.a("a network error occured");
+            currentState = ValidationState.Waiting;
+            sleepTimer = SLEEPTIME;
         }
     }
 
