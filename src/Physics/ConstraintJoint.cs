@@ -427,7 +427,7 @@ namespace Physics
                 this.lastStep = clock.BcV;
             }
 
-            for (int pass = 1; pass <= 4; pass++)
+            for (int pass = 1; pass <= 1; pass++)
             {
                 double timeStep = clock.c();
                 double inverseTimeStep = 1.0 / timeStep;
