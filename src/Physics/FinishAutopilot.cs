@@ -199,11 +199,14 @@ namespace Physics
 				}
 			}
 
-			DoubleVector3 sum = DoubleVector3.aOu;
-			// Holds a null _distList when no ground hit has happened yet.
-			foreach (DoubleVector3 d in _distList)
+			// Holds a null _distList when no ground hit has happened yet: the ground then counts as level.
+			DoubleVector3 sum = (_distList == null) ? DoubleVector3.AxisY : DoubleVector3.aOu;
+			if (_distList != null)
 			{
-				sum += d;
+				foreach (DoubleVector3 d in _distList)
+				{
+					sum += d;
+				}
 			}
 			sum.B();
 
