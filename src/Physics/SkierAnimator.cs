@@ -555,7 +555,7 @@ namespace Physics
 
 				// Side back and forward leaning.
 				float t3;
-				if (!useCurveLean)
+				if (useCurveLean)
 				{
 					t3 = LeanCurve(targetLean);
 				}
