@@ -1454,6 +1454,7 @@ namespace Physics
 			private SkierAnimator.SkierSnapshot _RanIndicatorState;
 			private double sponge;
 			private double _crashCountdown;
+			private double _finishCountdown;
 			private double _missedTimeoutTimer;
 
 			public void RestoreTo( SkierPhysic s )
@@ -1470,6 +1471,7 @@ namespace Physics
 				_info.ApplyTo( s.mSkierCollision );
 				s.animationSeekTarget = _animationSeekTarget;
 				s.crashCountdown = _crashCountdown;
+				s.finishCountdown = _finishCountdown;
 				s.restartPosition = _restartPosition;
 				s.missedTimeoutTimer = _missedTimeoutTimer;
 				s.rPhysicsManager.Step = Frame;
@@ -1521,6 +1523,7 @@ namespace Physics
 				_info.CaptureFrom( s.mSkierCollision );
 				_animationSeekTarget = s.animationSeekTarget;
 				_crashCountdown = s.crashCountdown;
+				_finishCountdown = s.finishCountdown;
 				_restartPosition = s.restartPosition;
 				_missedTimeoutTimer = s.missedTimeoutTimer;
 				Frame = s.rPhysicsManager.Step;
