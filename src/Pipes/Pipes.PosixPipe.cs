@@ -29,11 +29,13 @@ namespace Pipes
             {
                 PosixInterop.A(readStream);
                 readStream = System.IntPtr.Zero;
+                readFd = -1;
             }
             if ((writeStream != System.IntPtr.Zero))
             {
                 PosixInterop.A(writeStream);
                 writeStream = System.IntPtr.Zero;
+                writeFd = -1;
             }
             if ((readFd >= 0))
             {

@@ -31,11 +31,13 @@ namespace Pipes
             {
                 PosixInteropAlt.A(readStream);
                 readStream = System.IntPtr.Zero;
+                readFd = -1;
             }
             if ((writeStream != System.IntPtr.Zero))
             {
                 PosixInteropAlt.A(writeStream);
                 writeStream = System.IntPtr.Zero;
+                writeFd = -1;
             }
             if ((readFd >= 0))
             {
