@@ -23,6 +23,9 @@ namespace UnityEngine
 
 		public Bounds bounds { get; set; }
 
+		// The stand-in keeps one triangle list: one sub-mesh.
+		public int subMeshCount { get { return 1; } }
+
 		public void Clear()
 		{
 			this.vertices = new Vector3[0];

@@ -145,14 +145,18 @@ namespace Runtime.MeshProcessing
                 if( mf.sharedMesh == null )
                     continue;
 
-                CombineInstance c = new CombineInstance {
-                    mesh = mf.sharedMesh,
-                    transform = mf.transform.localToWorldMatrix
-                };
+                for( int i = 0; i < mf.sharedMesh.subMeshCount; i++ )
+                {
+                    CombineInstance c = new CombineInstance {
+                        mesh = mf.sharedMesh,
+                        subMeshIndex = i,
+                        transform = mf.transform.localToWorldMatrix
+                    };
 
-                // Only the first material of each renderer is used to pick its bucket, and all of
-                // its submeshes are merged into that bucket.
-                combineInstanceDict[mf.renderer.sharedMaterial.name].Add( c );
+                    // Only the first material of each renderer is used to pick its bucket, and all of
+                    // its submeshes are merged into that bucket.
+                    combineInstanceDict[mf.renderer.sharedMaterial.name].Add( c );
+                }
             }
             // Again, Create MeshCombines
             List<Mesh> bakedMeshes = new List<Mesh>();
@@ -180,7 +184,11 @@ namespace Runtime.MeshProcessing
 
                 c.transform = smr.transform.localToWorldMatrix;
 
-                combineInstanceDict[smr.sharedMaterial.name].Add( c );
+                for( int i = 0; i < c.mesh.subMeshCount; i++ )
+                {
+                    c.subMeshIndex = i;
+                    combineInstanceDict[smr.sharedMaterial.name].Add( c );
+                }
             }
 
             // Create the new combine instances
@@ -231,6 +239,8 @@ namespace Runtime.MeshProcessing
 
             foreach( var mesh in newMeshes )
             {
+                if( mesh == filter )
+                    continue;
                 if( Application.isEditor )
                 {
                     DestroyImmediate( mesh );
