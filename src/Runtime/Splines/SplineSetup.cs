@@ -60,10 +60,14 @@ namespace Runtime.Splines
         {
 
             float accumLength = 0.0f;
+            if (Segments.Count != mSegmentAccumLength.Count)
+            {
+                RecalculateLengthInfo();
+            }
             if (mSegmentAccumLength.Count > 0)
             {
-                // Reads the last cache entry, assuming the cache and Segments still match in size.
-                accumLength = mSegmentAccumLength[Segments.Count - 1].AccumulatedLength;
+                // Reads the last cache entry; the cache and Segments match in size at this point.
+                accumLength = mSegmentAccumLength[mSegmentAccumLength.Count - 1].AccumulatedLength;
             }
 
             Segments.Add(segment);
