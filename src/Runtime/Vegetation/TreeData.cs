@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using Runtime.Vegetation;
 
 namespace Runtime.Vegetation
@@ -45,11 +46,11 @@ namespace Runtime.Vegetation
 					return null;
 				}
 				
-				// float.Parse uses the current culture and throws on malformed numbers; only the
+				// float.Parse uses the invariant culture and throws on malformed numbers; only the
 				// part counts are checked.
-				t.Position = new Vector3( float.Parse(pos[0]), float.Parse(pos[1]), float.Parse(pos[2]) );
-				t.Rotation = new Quaternion( float.Parse(rot[0]), float.Parse(rot[1]), float.Parse(rot[2]), float.Parse(rot[3]) );
-				t.Scale = new Vector3( float.Parse(scale[0]), float.Parse(scale[1]), float.Parse(scale[2]) );
+				t.Position = new Vector3( float.Parse(pos[0], CultureInfo.InvariantCulture), float.Parse(pos[1], CultureInfo.InvariantCulture), float.Parse(pos[2], CultureInfo.InvariantCulture) );
+				t.Rotation = new Quaternion( float.Parse(rot[0], CultureInfo.InvariantCulture), float.Parse(rot[1], CultureInfo.InvariantCulture), float.Parse(rot[2], CultureInfo.InvariantCulture), float.Parse(rot[3], CultureInfo.InvariantCulture) );
+				t.Scale = new Vector3( float.Parse(scale[0], CultureInfo.InvariantCulture), float.Parse(scale[1], CultureInfo.InvariantCulture), float.Parse(scale[2], CultureInfo.InvariantCulture) );
 				
 				// Random grey in the range 0.7 to 1.0 so neighbouring trees differ slightly in
 				// shade.
