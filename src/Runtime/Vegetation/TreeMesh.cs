@@ -431,7 +431,7 @@ namespace Runtime.Vegetation
 				Matrix4x4 rot = Matrix4x4.TRS(Vector3.zero, tree.Rotation, new Vector3(1.0f, 1.0f, 1.0f));
 				Vector3 p = rot.GetColumn(1);	// normal
 				Vector3 nn = rot.GetColumn(0);
-				float rotYXZ = Mathf.Atan2(nn.x, nn.y) / (Mathf.PI * 2);
+				float rotYXZ = Mathf.Atan2(nn.x, nn.z) / (Mathf.PI * 2);
 				Vector3 normal = new Vector3(p.x, p.z, rotYXZ);
 
 				// try clamping onto terrain
@@ -478,6 +478,8 @@ namespace Runtime.Vegetation
 				// Both width and height use Scale.y, matching the uniform 3D scale. Example: a 4
 				// by 10 prefab at Scale.y 1.5 gives a 6 by 15 quad.
 				Vector2 scale = new Vector2(preScale.x * tree.Scale.y, preScale.y * tree.Scale.y);
+				boundsMin = Vector3.Min(boundsMin, tree.Position - new Vector3(scale.x * 0.5f, 0, scale.x * 0.5f));
+				boundsMax = Vector3.Max(boundsMax, tree.Position + new Vector3(scale.x * 0.5f, scale.y, scale.x * 0.5f));
 				
 				uv2[vertIndex + 0] = new Vector2( -scale.x * 0.5f, 0);
 				uv2[vertIndex + 1] = new Vector2( scale.x * 0.5f, 0);

@@ -255,6 +255,9 @@ namespace Runtime.Vegetation
 				
 				// Unlike the billboard, width uses Scale.x, so shadows follow non-uniform scale.
 				Vector2 scale = new Vector2(preScale.x * tree.Scale.x, preScale.y * tree.Scale.y);
+				float reach = scale.x * 0.5f + scale.y;
+				boundsMin = Vector3.Min(boundsMin, tree.Position - Vector3.one * reach);
+				boundsMax = Vector3.Max(boundsMax, tree.Position + Vector3.one * reach);
 				
 				uv2[vertIndex + 0] = new Vector2( -scale.x * 0.5f, 0);
 				uv2[vertIndex + 1] = new Vector2( scale.x * 0.5f, 0);
