@@ -466,8 +466,8 @@ namespace Runtime.Vegetation
 				triangles[triIndex + 1] = 2 + vertIndex;
 				triangles[triIndex + 2] = 1 + vertIndex;
 				triangles[triIndex + 3] = 3 + vertIndex;
-				triangles[triIndex + 4] = 2 + vertIndex;
-				triangles[triIndex + 5] = 1 + vertIndex;
+				triangles[triIndex + 4] = 1 + vertIndex;
+				triangles[triIndex + 5] = 2 + vertIndex;
 				
 				// uvs / uvs2
 				uv[vertIndex + 0] = new Vector2(1, 0);
