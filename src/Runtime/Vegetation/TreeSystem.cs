@@ -256,7 +256,7 @@ namespace Runtime.Vegetation
                 // Only the yaw is kept, so trees stand upright. The stored TreeData rotation is
                 // overwritten in place.
                 Vector3 vector = Quaternion.ToEulerAngles(current.Rotation);
-                current.Rotation = Quaternion.AngleAxis(vector.y, Vector3.up);
+                current.Rotation = Quaternion.AngleAxis(vector.y * Mathf.Rad2Deg, Vector3.up);
                 list2[num2].AddTreeData(new TreeSystem.TreeInstance(current));
                 if ( treeShadows )
                 {
