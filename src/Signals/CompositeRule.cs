@@ -25,8 +25,8 @@ namespace Signals
         }
 
         /// <summary>
-        /// The only overload that builds legs: a lower leg at lowerLevel and an upper leg at
-        /// upperLevel, both on each instrument's own history.
+        /// Builds a lower leg at lowerLevel and an upper leg at upperLevel, both on each
+        /// instrument's own history.
         /// </summary>
         public CompositeRule(Engine engine, Instrument firstInstrument, Instrument secondInstrument, double lowerLevel, double upperLevel): base(engine)
         {
@@ -51,6 +51,12 @@ namespace Signals
         {
             this.pairLink = new PairLink(firstInstrument, secondInstrument);
             this.spread = new SpreadRule(firstInstrument, secondInstrument, firstSeries, secondSeries);
+            this.first = new LegRule(firstInstrument, secondInstrument, firstSeries, secondSeries);
+            this.first.SetMode(LegRule.LegMode.Lower);
+            this.first.SetLevel(lowerLevel);
+            this.second = new LegRule(firstInstrument, secondInstrument, firstSeries, secondSeries);
+            this.second.SetMode(LegRule.LegMode.Upper);
+            this.second.SetLevel(upperLevel);
         }
         public LegRule GetContext()
         {
