@@ -51,6 +51,11 @@ public class SkiLift : MonoBehaviour
             {
                 foreach (TowerSegment entry in TowerConfigCache)
                 {
+                    if (entry.Root == null || entry.Config == null)
+                    {
+                        TowerConfigCache = null;
+                        break;
+                    }
                     if (entry.Root.transform.hasChanged)
                     {
                         towerHasChanged = true;
