@@ -40,6 +40,7 @@ public class StateConfirm : State
 		base.OnEnter();
 		
 		this.IsModal = true;
+		this.Confirmed = false;
 		
 		this.StartNode(GuiReader.CreateInstance(this, "StateConfirm"));
 		GetManager<MenuBarManager>().RegisterState(this);

@@ -56,6 +56,11 @@ namespace Game.Tests
 
 			Assert.True(confirm.Confirmed);
 			Assert.False(confirm.IsActive());
+
+			// Opened again and closed without a button, the dialog is not confirmed.
+			confirm = App.AddState<StateConfirm>();
+			confirm.Close();
+			Assert.False(confirm.Confirmed);
 		}
 
 		[Fact]
