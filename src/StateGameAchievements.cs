@@ -244,11 +244,15 @@ public partial class StateGameAchievements : State
 		// our custom achievement bar UI to update
 		public Magic.Gui.Unity.Controls.Image ImageBar;
 		
+		// full width of the bar as laid out before any scaling
+		private float FullWidth;
+		
 		// a constructor
 		public AchievementBar(Magic.Gui.Unity.Controls.Image ImageBar, AchievementItem Achievement)
 		{
 			this.ImageBar = ImageBar;
 			this.Achievement = Achievement;
+			this.FullWidth = ImageBar.GetRect().width;
 			
 			// start with correct scale
 			this.UpdateBar();
@@ -259,10 +263,9 @@ public partial class StateGameAchievements : State
 		{
 			// update scale
 			float Progress = Achievement.GetProgress();
-			// Below 1 percent the bar keeps 1 percent of its current width so it never collapses
-			// to zero; the width is scaled from the bar's present width, not from a fixed full
-			// width.
-			float ScaleX = Progress < 0.01f ? 0.01f * ImageBar.GetRect().width : Progress * ImageBar.GetRect().width;
+			// Below 1 percent the bar keeps 1 percent of its full width so it never collapses
+			// to zero; the width is scaled from the full width stored at construction.
+			float ScaleX = Progress < 0.01f ? 0.01f * FullWidth : Progress * FullWidth;
 			ImageBar.SetWidth(ScaleX);
 			
 			// hide this when no progress at all
