@@ -1167,16 +1167,18 @@ public partial class StateGameAvatar : State
 
 	protected void ApplyStartingNumberSelection(AvatarFeatureDescriptor descriptor, bool cancel)
 	{
+		bool applyPending = mStartingNumberRoutine != null;
+
 		if (mStartingNumberRoutine != null)
 		{
 			StopCoroutine(mStartingNumberRoutine);
 			mStartingNumberRoutine = null;
 		}
 
-		// On confirm, the current number is applied without a forced update. On cancel, the saved
-		// number is restored, with a forced refresh only when it differs from what was being
-		// edited.
-		this.ApplyStartingNumber(cancel ? SavedAvatar.StartingNumber : CurrentAvatar.StartingNumber, cancel && !(SavedAvatar.StartingNumber == CurrentAvatar.StartingNumber));
+		// On confirm, the current number is applied, forced only when a delayed apply was still
+		// pending. On cancel, the saved number is restored, with a forced refresh when it differs
+		// from what was being edited or a delayed apply was still pending.
+		this.ApplyStartingNumber(cancel ? SavedAvatar.StartingNumber : CurrentAvatar.StartingNumber, applyPending || (cancel && !(SavedAvatar.StartingNumber == CurrentAvatar.StartingNumber)));
 	}
 
 	private bool IsLoadingFinished
@@ -1243,8 +1245,12 @@ public partial class StateGameAvatar : State
 
 	public override void ExitAvatarState()
 	{
-		// Saves before anything is torn down, while CurrentAvatar and Profiles are still valid.
-		this.SaveAvatarAndProfile(true);
+		// Saves once loading has finished, before anything is torn down, while CurrentAvatar and
+		// Profiles are still valid.
+		if (IsModelReady)
+		{
+			this.SaveAvatarAndProfile(true);
+		}
 
 		State.O("menu_avatar");
 

@@ -28,6 +28,12 @@ namespace Game.Tests
 				Assert.Contains("PlayerModel:1,", profiles);
 				Assert.Contains("StartingNumber:4,", profiles);
 
+				// The editor left at once, while it still loads, keeps what the profile holds.
+				PlayerRun.Play(data, "frames 900;tap 110 40;frames 2;key Escape;frames 30", serverArgument, updateServer);
+				profiles = File.ReadAllText(Path.Combine(data, "Profiles.xml"));
+				Assert.Contains("PlayerModel:1,", profiles);
+				Assert.Contains("StartingNumber:4,", profiles);
+
 				// Then the locked red helmet: Buy, the shop's confirm, Buy; the lock goes, OK keeps it.
 				string second = PlayerRun.Play(data, OpenEditor + ";screen;tap 90 140;frames 3;screen;" + Ok + ";tap 90 240;frames 30;tap 196 156;frames 10"
 					+ ";tap 410 630;frames 30;click 362 594;frames 90;screen;" + Ok, serverArgument, updateServer);
