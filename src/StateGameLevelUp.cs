@@ -26,6 +26,7 @@ public class StateGameLevelUp : StateGameMenuBar
 	protected EconomyManager economyManager;
 	protected XmlGameEdition gameEdition;
 	private List<RewardPage> pages;
+	private float dotsBaseX = float.NaN;
 	private SwipeController swipeController;
 	protected XpTable xpTable;
 
@@ -86,7 +87,11 @@ public class StateGameLevelUp : StateGameMenuBar
 		// Centres the dots by shifting them half of the unused part of the image. Example: width
 		// 200 and uv width 0.3 give an offset of 70.
 		float offset = ImageDots.GetCurrentRect().width * (1f - ImageDots.GetUvRect().width) * 0.5f;
-		CanvasDots.SetX(CanvasDots.GetCurrentRect().xMin + offset);
+		if (float.IsNaN(dotsBaseX))
+		{
+			dotsBaseX = CanvasDots.GetCurrentRect().xMin;
+		}
+		CanvasDots.SetX(dotsBaseX + offset);
 		CanvasDots.IsVisible = pages.Count > 1;
 
 		swipeController.Refresh();
@@ -103,6 +108,7 @@ public class StateGameLevelUp : StateGameMenuBar
 		State.Get<MenuBarManager>().UnregisterState(this);
 		OldLevel = 0;
 		swipeController = null;
+		dotsBaseX = float.NaN;
 		base.OnExitState();
 	}
 
