@@ -219,9 +219,9 @@ public class StateGameMenuFriendDuelWatch : State
         canvasLine.Destroy();
       }
     }
-    // This clears every stored replay in the profile, not only this friend's. listCanvasLine keeps
+    // This clears only this friend's stored replays. listCanvasLine keeps
     // its destroyed canvases, so the positioning below still walks them.
-    this.offlineProfile.DuelReplays.Clear();
+    this.offlineProfile.DuelReplays.RemoveAll(this.OnWatchReplays);
     ControlNode.Add(new WatchRequest() { FriendNick2 = this.FriendNick }, true);
     this._positionControls();
   }
