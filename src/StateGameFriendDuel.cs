@@ -664,8 +664,13 @@ public class StateGameFriendDuel : State
         // Race type 10 is the value this screen always sets for a duel race.
         userConfig.RaceType = 10;
         userConfig.Weather = CurrentDuel.atG;
-        // FirstOrDefault returns null when the track id is unknown, and reading Name then throws.
-        userConfig.TrackName = gameEdition.GetTracks().FirstOrDefault(t => t.Id == CurrentDuel.atf).Name;
+        // FirstOrDefault returns null when the track id is unknown; the duel is then not started.
+        var trackDef = gameEdition.GetTracks().FirstOrDefault(t => t.Id == CurrentDuel.atf);
+        if (trackDef == null)
+        {
+            return;
+        }
+        userConfig.TrackName = trackDef.Name;
 
         var flurryParams = State.ar<GameFlurryPluginManager>().BuildRaceDetails();
 

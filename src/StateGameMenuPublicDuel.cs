@@ -318,10 +318,13 @@ public class StateGameMenuPublicDuel : State
 		m_Config.RaceType = 9;
 		m_Config.Weather = m_Duel.m_Weather;
 
-		// Throws when the edition has no track with the duel's track id, because trackDef is then
-		// null.
+		// trackDef is null when the edition has no track with the duel's track id; the duel is
+		// then not started.
 		var trackDef = edition.GetTracks()
 			.FirstOrDefault( CanUseTrack );
+
+		if( trackDef == null )
+			return;
 
 		m_Config.TrackName = trackDef.Name;
 

@@ -135,6 +135,7 @@ namespace Game.Tests
 		// players; its pause menu has Surrender (job 60); the race's time goes back with sendduel and the duel ranking lists the player, on the board with the points won.
 		// Job 64: the next duel comes from the second pool, time attack: its loading screen names the mode (raced in the sun) and it
 		// scores the countdown's length, 31678 ms on a straight run, which loses to 40000.
+		// A duel on a track the edition does not know is not started: the board stays.
 		[Fact]
 		public void APublicDuelIsRacedAgainstAnotherPlayersRaceAndRanked()
 		{
@@ -159,6 +160,18 @@ namespace Game.Tests
 				Assert.Matches("duelinfo(.|\n)*public duel public_1: \\d+ against ghost_1 60000, won\nsendduel\nduelranking", log.Result);
 				Assert.Contains("Label [112 80 800 32] \"Time attack, Sunny\"", board);
 				Assert.Contains("public duel public_1: 31678 against ghost_1 40000, lost", log.Result);
+			}
+			File.WriteAllText(results, "ghost_2,1,q:99:2:0,60000\nghost_2,1,q:99:3:0,60000\nghost_2,1,q:99:4:0,60000\n");
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> log, "--duel-tracks 99:Nowhere --results \"" + results + "\""))
+			{
+				string data = PlayerRun.NewDataDir();
+				File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), DevFlags);
+				PlayerRun.Play(data, "frames 300;" + AccountTests.OpenSignup + ";" + AccountTests.Register("public_2", "secret1"), args);
+				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 30;tap 3512 540;frames 900;tap 512 645;frames 300;screen", args);
+				server.Kill();
+				Assert.Contains("duelinfo", log.Result);
+				Assert.DoesNotContain("Exception", output);
+				Assert.Contains("Button [362 610 300 70] \"Start\"", output);
 			}
 		}
 
