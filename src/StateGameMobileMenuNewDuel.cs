@@ -271,6 +271,12 @@ public class StateGameMobileMenuNewDuel : State
     }
   }
 
+  public override void HandleBackAction(ref bool handled)
+  {
+    handled = true;
+    EvtButtonClickCancel();
+  }
+
   private void EvtButtonClickCancel()
   {
     if (_canvasActiveSearch != null)
