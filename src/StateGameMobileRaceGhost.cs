@@ -183,6 +183,7 @@ public class StateGameMobileRaceGhost : StateGameRaceGhost
 		this.LabelGhostTypeValue.Set(Localizer.GetText(LabelGhostTypeValue.GetName() + "." + ghostMode));
 		
 		this.TextInput.Set(persitentConfig.GhostParam);
+		lastGhostParam = null;
 		// Only NAME, RANK and TIME take a parameter. RANK accepts digits only, and TIME allows 3
 		// to 7 characters so that "01:00.0" fits exactly.
 		this.TextInput.IsActive = ghostMode == GhostRequest.GhostModes.NAME || ghostMode == GhostRequest.GhostModes.RANK ||
@@ -222,6 +223,7 @@ public class StateGameMobileRaceGhost : StateGameRaceGhost
 		// Switching modes discards the typed text; TIME starts with a template that passes the
 		// time pattern.
 		this.TextInput.Set(ghostMode == GhostRequest.GhostModes.TIME ? "01:00.0" : string.Empty);
+		lastGhostParam = null;
 		this.TextInput.IsActive = ghostMode == GhostRequest.GhostModes.NAME || ghostMode == GhostRequest.GhostModes.RANK ||
 		                         ghostMode == GhostRequest.GhostModes.TIME;
 		
