@@ -99,7 +99,7 @@ public class StateGameRaceNewGame : State
 						GetState<StateMessage>().Text.SetText(message);
 						return;
 					}
-					else if (scoresResponse != null)
+					else if (scoresResponse != null && !scoresResponse.IsError())
 					{
 						// Racing needs a score reply. Race types that queue no score request
 						// always end at the start menu.
