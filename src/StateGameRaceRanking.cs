@@ -692,9 +692,11 @@ public class StateGameRaceRanking : State
                 fadeTimer = -1f;
                 break;
             case PageNational:
-                // The national flag is taken from the player's entry, which requires the player to
-                // be in that ranking.
-                ImageRanking.A(GetFlagTexture(pages[currentPage].Entries[pages[currentPage].PlayerIndex]));
+                // The national flag is taken from the player's entry, or from the app edition and
+                // the player's location when the player is not in that ranking.
+                ImageRanking.A(pages[currentPage].PlayerIndex >= 0
+                    ? GetFlagTexture(pages[currentPage].Entries[pages[currentPage].PlayerIndex])
+                    : GetEditionFlagTexture(edition, mode.RaceWorld.A().qt.awP.awk));
                 ImageRanking.aZw = true;
                 ImageFb.aZw = false;
                 fadeTimer = -1f;

@@ -161,18 +161,20 @@ namespace Game.Tests
 
 		// Jobs 43 and 44 from the start: Start on the race menu asks for the world leaders before the new game;
 		// after the tournament race the ranking marks the cup leader and the chasing pack, highlights the player,
-		// and Next ranking turns from the international page to the national one (the player's flag).
+		// and Next ranking turns from the international page to the national one (the player's flag), also when the player
+		// is not among its leaders.
 		[Fact]
 		public void ATournamentRaceShowsTheWorldLeadersOnTheInternationalAndNationalRankings()
 		{
 			string data = PlayerRun.NewDataDir();
+			string race = ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
+				+ ";tap -808 585" + Waits(8) + ";key Escape;frames 5;tap 512 350" + Waits(10)
+				// Space starts the race once the new game is made (pressed again, as that may take a while under load).
+				+ string.Concat(Enumerable.Repeat(";key Space;frames 30;screen", 10)) + ";frames 900" + Waits(8)
+				+ ";tap 512 640;frames 30;tap 717 100;frames 60;screen;tap 300 640;frames 30;screen";
 			using (Process server = StartWithAQualifiedPlayer("zed_5", "secret5", data, out string[] args, out Task<string> log))
 			{
-				string output = PlayerRun.Play(data, Login("zed_5", "secret5") + ";tap 512 290;frames 60;tap 1112 540" + Waits(8)
-					+ ";tap -808 585" + Waits(8) + ";key Escape;frames 5;tap 512 350" + Waits(10)
-					// Space starts the race once the new game is made (pressed again, as that may take a while under load).
-					+ string.Concat(Enumerable.Repeat(";key Space;frames 30;screen", 10)) + ";frames 900" + Waits(8)
-					+ ";tap 512 640;frames 30;tap 717 100;frames 60;screen;tap 300 640;frames 30;screen", args);
+				string output = PlayerRun.Play(data, Login("zed_5", "secret5") + race, args);
 				server.Kill();
 				string[] screens = output.Split("ok screen");
 				string international = screens[screens.Length - 3], national = screens[screens.Length - 2];
@@ -190,6 +192,19 @@ namespace Game.Tests
 				Assert.Contains("Texture [702 150 36 36] \"GER\"", national);
 				Assert.Contains("Label [252 236 300 36] \"Anna\"", national);
 				Assert.DoesNotContain("\"Ben\"", national);
+			}
+			// Ten faster Germans: the player is not on the national page, which still shows the nation's flag.
+			data = PlayerRun.NewDataDir();
+			string faster = string.Concat(Enumerable.Range(1, 10).Select(i => "R" + i + ",2,t:1,10000\n"));
+			using (Process server = StartWithAQualifiedPlayer("zed_7", "secret7", data, out string[] args, out Task<string> log, faster))
+			{
+				string output = PlayerRun.Play(data, Login("zed_7", "secret7") + race, args);
+				server.Kill();
+				string[] screens = output.Split("ok screen");
+				string national = screens[screens.Length - 2];
+				Assert.DoesNotContain("Exception", output);
+				Assert.Contains("Texture [702 150 36 36] \"GER\"", national);
+				Assert.DoesNotContain("\"Highlight\"", national);
 			}
 		}
 
@@ -221,12 +236,12 @@ namespace Game.Tests
 			}
 		}
 
-		// The local calendar (switched on in the data folder), Anna's and Ben's tournament results, and the player,
+		// The local calendar (switched on in the data folder), Anna's and Ben's tournament results (and the others given), and the player,
 		// from Germany, who qualified for the tournament on track 1 (snow) before: 100 cup points, as many as Anna.
-		private static Process StartWithAQualifiedPlayer(string nick, string secret, string data, out string[] args, out Task<string> log)
+		private static Process StartWithAQualifiedPlayer(string nick, string secret, string data, out string[] args, out Task<string> log, string others = "")
 		{
 			string results = Path.Combine(PlayerRun.NewDataDir(), "results.txt");
-			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n");
+			File.WriteAllText(results, "Anna,2,t:1,91234\nBen,1,t:1,93456\n" + others);
 			File.WriteAllText(Path.Combine(data, "ApplicationSettings.xml"), "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>");
 			string calendar = Path.Combine(PlayerRun.Root, "Assets", "Resources", "activetracks.xml");
 			Process server = AccountTests.StartServer(out args, out log, "--tournaments \"" + calendar + "\" --results " + results);
