@@ -93,6 +93,10 @@ public class StateGameShopConfirm : State
 				this.b();
 				return;
 			}
+			if (!object.Equals(saleEnded.Article.Cz.Id, this.Item.Id))
+			{
+				return;
+			}
 			int price = this.economy.GetItemPrice(saleEnded.Article.Cz.Id).ca;
 			this.LabelCoins.A(this.economy.GetItemPrice(price, false));
 			this.LabelCountdown.A(string.Empty);
@@ -103,6 +107,10 @@ public class StateGameShopConfirm : State
 			if (o is EconomyManager.SaleStartedEvent)
 			{
 				EconomyManager.SaleStartedEvent saleStarted = o as EconomyManager.SaleStartedEvent;
+				if (!object.Equals(saleStarted.Article.Cz.Id, this.Item.Id))
+				{
+					return;
+				}
 				int num = this.economy.GetItemPrice(saleStarted.Article.Cz.Id).ca;
 				this.LabelCoins.A(this.economy.GetItemPrice(num, false));
 				return;
