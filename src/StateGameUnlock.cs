@@ -32,6 +32,8 @@ public class StateGameUnlock : StateGameMenuBar
 
 	private SwipeController mSwipe;
 
+	private bool mPagesPlaced;
+
 	/// <summary>
 	/// OldLevel is reset to 0 so the next Open must set it again, and mSwipe is cleared so
 	/// LayoutPages stays a no-op until OnLateEnable builds a fresh controller.
@@ -42,6 +44,7 @@ public class StateGameUnlock : StateGameMenuBar
 
 		OldLevel = 0;
 		mSwipe = null;
+		mPagesPlaced = false;
 
 		base.Deactivate();
 	}
@@ -70,14 +73,21 @@ public class StateGameUnlock : StateGameMenuBar
 		CanvasSwipe.Visible = true;
 		// Shifts the dots strip by half the unused width to center it; with a 400px image and a
 		// rect width of 0.3, the offset is 400 * 0.7 * 0.5 = 140.
-		float full = ImageDots.GetScreenRect().width * (1f - ImageDots.GetRect().width) * 0.5f;
-		CanvasDots.SetX(CanvasDots.GetScreenRect().xMin + full);
+		if (!mPagesPlaced)
+		{
+			float full = ImageDots.GetScreenRect().width * (1f - ImageDots.GetRect().width) * 0.5f;
+			CanvasDots.SetX(CanvasDots.GetScreenRect().xMin + full);
+		}
 
 		// A single page needs no page indicator.
 		CanvasDots.Visible = mContent.Count > 1;
 
 		mSwipe.Start();
-		mSwipe.SetCurrentPage(0);
+		if (!mPagesPlaced)
+		{
+			mPagesPlaced = true;
+			mSwipe.SetCurrentPage(0);
+		}
 	}
 
 	public override void Open()
