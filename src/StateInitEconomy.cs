@@ -133,8 +133,11 @@ public class StateInitEconomy : State
         if(resetToDefaultResponse != null)
         {
             var iabMgr = GetManager<IabManager>();
-            iabMgr.Inventory.GetItems().Clear();
-            iabMgr.Inventory.GetItems().ApplyAdminModification(mOfflineInventory);
+            if(!ReferenceEquals(iabMgr.Inventory.GetItems(), mOfflineInventory))
+            {
+                iabMgr.Inventory.GetItems().Clear();
+                iabMgr.Inventory.GetItems().ApplyAdminModification(mOfflineInventory);
+            }
             iabMgr.Inventory.GetItems().OnSendSuccess();
             iabMgr.Inventory.Save();
             SaveInventory();

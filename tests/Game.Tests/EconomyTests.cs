@@ -27,12 +27,14 @@ namespace Game.Tests
 
 		// From the start: the shop opens; too few coins lead to the coins page; a store purchase is refused (its message stays until OK);
 		// a pack bought with coins spends them on the client and the server; it opens, and OK goes back to the shop.
+		// Set up again on a new server that holds no inventory, the local one is uploaded and its coins are kept.
 		[Fact]
 		public void ShopFromTheStartBuysWithCoinsRefusesTheStoreAndOpensAPack()
 		{
+			string data = PlayerRun.NewDataDir();
 			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> serverLog))
 			{
-				string output = PlayerRun.Play(PlayerRun.NewDataDir(), "frames 900;tap 512 420;frames 30;click 580 395;frames 30;screen"
+				string output = PlayerRun.Play(data, "frames 900;tap 512 420;frames 30;click 580 395;frames 30;screen"
 					+ ";click 512 584;frames 30;screen;click 212 455;frames 30;screen;click 512 499;frames 10"
 					+ ";tap 602 105;frames 30;click 280 395;frames 30;screen;click 360 594;frames 60;screen"
 					+ ";click 220 255;frames 60;screen;click 512 640;frames 30;screen", args);
@@ -53,6 +55,16 @@ namespace Game.Tests
 				Assert.DoesNotContain("Exception", output);
 				Assert.Contains("c,300,OutfitPack2,1,", serverLog.Result);
 				Assert.Contains("virtualpurchase", serverLog.Result);
+			}
+			string config = File.ReadAllText(Path.Combine(data, "UserConfig.xml"));
+			Assert.Contains("InstallationDeviceRegistered=\"true\"", config);
+			File.WriteAllText(Path.Combine(data, "UserConfig.xml"), config.Replace("InstallationDeviceRegistered=\"true\"", "InstallationDeviceRegistered=\"false\""));
+			using (Process server = AccountTests.StartServer(out string[] args, out Task<string> serverLog))
+			{
+				string again = PlayerRun.Play(data, "frames 900;screen", args);
+				server.Kill();
+				Assert.Contains("Label [788 24 120 32] \"300\"", again);
+				Assert.Contains("setinventory", serverLog.Result);
 			}
 		}
 
