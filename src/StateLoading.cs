@@ -232,8 +232,8 @@ public partial class StateLoading : State
     /// </summary>
     private void WaitForEnabled(ControlNode node)
     {
-        // Children that are not states keep being polled. State children that are not yet
-        // late-enabled are closed, and polling continues.
+        // Children that are not states keep being polled. Once a state child is late-enabled the
+        // loading state is closed; until then polling continues.
         var state = node as State;
 
         if (state == null)
@@ -243,9 +243,10 @@ public partial class StateLoading : State
             return;
         }
 
-        if (!state.IsLateEnabled)
+        if (state.IsLateEnabled)
         {
-            state.b();
+            b();
+            return;
         }
 
         //wait until Enable-routine returned because next State's render-routine relies on it !
