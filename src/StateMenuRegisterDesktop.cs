@@ -135,6 +135,7 @@ public class StateMenuRegisterDesktop : StateMenuRegister
 
 		Countries.Sort(delegate(KeyValuePair<string, string> first, KeyValuePair<string, string> second)
 		{
+			if (first.Key == second.Key) return 0;
 			if (first.Key == "Country" + 5) return 1;
 			if (second.Key == "Country" + 5) return -1;
 			return first.Value.CompareTo(second.Value);
