@@ -222,9 +222,9 @@ namespace Testing
 			// when the load is near zero.
 			if (maxForce2 <= forceLen2 && maxForce2 > 1E-05f)
 			{
-				// The force is scaled by a ratio of squared magnitudes rather than by its square
-				// root, so the result is pulled below the limit, not onto it.
-				float ratio = maxForce2 / forceLen2;
+				// The force is scaled by the square root of the ratio of squared magnitudes, so
+				// the result lands on the limit.
+				float ratio = (float)MathUtil.H((double)(maxForce2 / forceLen2));
 				latForce *= ratio;
 				longForce *= ratio;
 			}
