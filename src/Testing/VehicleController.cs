@@ -301,8 +301,10 @@ namespace Testing {
                 this.bodyShape = base.Context().Bcu.A(size);
                 this.placedShape = base.Context().Bcu.A(this.bodyShape, Config.WheelAnchor - Config.Offset, default(AchievementsAndAds.Orientation));
                 this.SetBody(base.Context().A(this.placedShape, false, false));
-                // The box is built from BodySize but its inertia uses BodyBounds.
-                DoubleVector3 inertia = J.JM.A(Config.BodyBounds,
+                // The box is built from BodySize; its inertia uses BodyBounds, or BodySize when all
+                // three BodyBounds components are zero.
+                bool boundsUnset = Config.BodyBounds.aOo == 0 && Config.BodyBounds.aOP == 0 && Config.BodyBounds.aOp == 0;
+                DoubleVector3 inertia = J.JM.A(boundsUnset ? Config.BodySize : Config.BodyBounds,
                     (double)mass);
 
                 Body().A(mass, inertia);
@@ -678,9 +680,9 @@ namespace Testing {
                         tyre.ApplyPatchMotion(firstForce, secondForce);
                     }
                     float brakeTorque = this.ComputeBrakeTorque(deltaTime, tyre, brake, fullBrake);
-                    // Below 2 m/s forward with a full brake request the wheel is locked outright
+                    // Below 2 m/s in either direction with a full brake request the wheel is locked outright
                     // instead of torque-braked, which stops creep at standstill.
-                    if (brake != null && base.ForwardSpeed() < 2f && (double)this.brakeInput == 1.0) {
+                    if (brake != null && Math.Abs(base.ForwardSpeed()) < 2f && (double)this.brakeInput == 1.0) {
                         tyre.BdA = 0f;
                         tyre.WheelAngularVelocity = 0f;
                     } else {
