@@ -57,7 +57,7 @@ public class XmlRewardDefRef
 		
 		// Item quantities are multiplied by this Quantity. For example, Quantity 3 on an item
 		// quantity of 2 gives 6.
-		if (Quantity > 1)
+		if (definition != null && Quantity > 1)
 		{
 			// handle item solo quantity
 			var itemRef = definition.ItemRef;

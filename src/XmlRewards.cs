@@ -142,7 +142,7 @@ public class XmlRewards : XmlSection
 		// Clearing here means duplicate avoidance holds only within a single GetRewards call.
 		this.grabbedItems.Clear();
 		// The cursor works on a copy, so the configured list is never mutated.
-		List<XmlRewardDefRef> list = (this.DynamicRewards != null && this.DynamicRewards.Count != 0) ? this.DynamicRewards.ToList<XmlRewardDefRef>() : new List<XmlRewardDefRef>();
+		List<XmlRewardDefRef> list = (this.DynamicRewards != null && this.DynamicRewards.Count != 0) ? this.DynamicRewards.FindAll((XmlRewardDefRef k) => k.Definition != null) : new List<XmlRewardDefRef>();
 		List<XmlRewardDefRef> list2 = new List<XmlRewardDefRef>();
 		if (list.Count == 0)
 		{
@@ -181,7 +181,10 @@ public class XmlRewards : XmlSection
 			for (int i = 0; i < defRefs.Length; i++)
 			{
 				XmlRewardDefRef item = defRefs[i];
-				list.Add(item);
+				if (item.Definition != null)
+				{
+					list.Add(item);
+				}
 			}
 		}
 		return list;
