@@ -234,7 +234,7 @@ public class XmlRewards : XmlSection
             bool itemInAppObtained = State.ar<EconomyManager>().CanAffordAvatarArticle(definition.ItemRef.Item);
 			if (!itemInAppObtained)
 			{
-				return definition.Replacement.Definition;
+				return (definition.Replacement != null) ? definition.Replacement.Definition : null;
 			}
 		}
 		else
@@ -244,7 +244,7 @@ public class XmlRewards : XmlSection
                 bool hasObtainableItemLeft = State.ar<EconomyManager>().IsCategoryAvailable(definition.ItemParam.ParamId);
 				if (!hasObtainableItemLeft)
 				{
-					return definition.Replacement.Definition;
+					return (definition.Replacement != null) ? definition.Replacement.Definition : null;
 				}
 			}
 		}
