@@ -55,7 +55,12 @@ public class XpManager : State
                     // selectedBoosterIa was stored by ActivateBooster while the server time was
                     // unknown; the time has just been applied, so activation can now get past the
                     // Received check.
-                    this.ActivateBooster(selectedBoosterIa);
+                    if (this.selectedBoosterIa != null)
+                    {
+                        XmlInAppArticle pending = this.selectedBoosterIa;
+                        this.selectedBoosterIa = null;
+                        this.ActivateBooster(pending);
+                    }
                 }
             }
         }
