@@ -244,8 +244,8 @@ namespace Runtime.Vegetation
 				triangles[triIndex + 1] = 2 + vertIndex;
 				triangles[triIndex + 2] = 1 + vertIndex;
 				triangles[triIndex + 3] = 3 + vertIndex;
-				triangles[triIndex + 4] = 2 + vertIndex;
-				triangles[triIndex + 5] = 1 + vertIndex;
+				triangles[triIndex + 4] = 1 + vertIndex;
+				triangles[triIndex + 5] = 2 + vertIndex;
 				
 				// uvs / uvs2
 				uv[vertIndex + 0] = new Vector2(1, 0);
@@ -255,6 +255,9 @@ namespace Runtime.Vegetation
 				
 				// Unlike the billboard, width uses Scale.x, so shadows follow non-uniform scale.
 				Vector2 scale = new Vector2(preScale.x * tree.Scale.x, preScale.y * tree.Scale.y);
+				float reach = scale.x * 0.5f + scale.y;
+				boundsMin = Vector3.Min(boundsMin, tree.Position - Vector3.one * reach);
+				boundsMax = Vector3.Max(boundsMax, tree.Position + Vector3.one * reach);
 				
 				uv2[vertIndex + 0] = new Vector2( -scale.x * 0.5f, 0);
 				uv2[vertIndex + 1] = new Vector2( scale.x * 0.5f, 0);
