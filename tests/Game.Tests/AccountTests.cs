@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 23-36: the account, profile and social screens, run from the player's start with the server stand-in.
+	// The account, profile and social screens, run from the player's start with the server stand-in.
 	public class AccountTests
 	{
 		// From the main menu: Profile, then Login on the profile, then the sign-up chooser.
@@ -52,8 +52,8 @@ namespace Game.Tests
 					+ ";tap 100 305;frames 5;tap 390 474;frames 30;screen"
 					+ ";tap 100 305;frames 5;" + Login("alice_1", "wrongpw") + ";screen"
 					+ ";tap 512 454;frames 3;tap 100 728;frames 5;" + Login("alice_1", "secret1") + ";screen", args);
-				// The next start logs the stored profile in from the main menu, in the background (job 26),
-				// and the nation picked on the profile is kept (job 28).
+				// The next start logs the stored profile in from the main menu, in the background,
+				// and the nation picked on the profile is kept.
 				string next = PlayerRun.Play(data, "frames 900;screen;tap 40 40;frames 5;tap 100 385;frames 5;tap 600 295;frames 2;tap 900 728;frames 5", args);
 				server.Kill();
 				Assert.Contains("Label [152 8 300 24] \"alice_1\"", next);
@@ -91,7 +91,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 30: Logout with two stored profiles deletes the current one; the login of the other waits behind the
+		// Logout with two stored profiles deletes the current one; the login of the other waits behind the
 		// profile's cup-rank request, which holds the transfer, and the run's properties then go to that account.
 		[Fact]
 		public void DeletingOneOfTwoStoredProfilesLogsTheOtherIn()

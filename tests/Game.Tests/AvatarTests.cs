@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Job 80: the avatar editor, opened from the top bar, changes the skier and saves it to the profile.
+	// The avatar editor, opened from the top bar, changes the skier and saves it to the profile.
 	public class AvatarTests
 	{
 		// Top bar Avatar button, the editor's feature buttons, its OK button.

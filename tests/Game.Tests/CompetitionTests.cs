@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 37-45: tracks, the race calendar, cups, tournaments and rankings, from the player and on the server stand-in's wire.
+	// Tracks, the race calendar, cups, tournaments and rankings, from the player and on the server stand-in's wire.
 	public class CompetitionTests
 	{
 		private const long Day = 86400000L;
@@ -82,7 +82,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 37: the profile shows the player's cup rank and the nation's, asked for once per nickname.
+		// The profile shows the player's cup rank and the nation's, asked for once per nickname.
 		[Fact]
 		public void ProfileShowsCupRanksAskedForOncePerNickname()
 		{
@@ -104,7 +104,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Jobs 38, 39 and 41 from the start with the local calendar: World Cup opens the track pages (page by
+		// From the start with the local calendar: World Cup opens the track pages (page by
 		// page off the screen's edge); a premium track stays locked, a track not begun shows its unlock date,
 		// the info popup names the leader, and Start on a track whose tournament the player qualified for
 		// starts the tournament.
@@ -134,7 +134,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 42 from the start: Team Race opens the lobby; Create makes the group and a private tournament
+		// From the start: Team Race opens the lobby; Create makes the group and a private tournament
 		// starting now, which the reminder announces; Delete removes it on the server and in the profile.
 		[Fact]
 		public void TeamRaceLobbyCreatesAnnouncesAndDeletesAPrivateTournament()
@@ -159,7 +159,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Jobs 43 and 44 from the start: Start on the race menu asks for the world leaders before the new game;
+		// From the start: Start on the race menu asks for the world leaders before the new game;
 		// after the tournament race the ranking marks the cup leader and the chasing pack, highlights the player,
 		// and Next ranking turns from the international page to the national one (the player's flag), also when the player
 		// is not among its leaders.
@@ -208,7 +208,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 45 from the start: the shop's booster page offers the weather forecast of the next tournament's
+		// From the start: the shop's booster page offers the weather forecast of the next tournament's
 		// track and counts down to the one after; bought (with the debug menu's coins), the next start shows
 		// the tournament's weather on it.
 		[Fact]

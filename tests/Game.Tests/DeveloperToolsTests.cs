@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 93-95: the developer's tools reached from the player's start.
+	// The developer's tools reached from the player's start.
 	public class DeveloperToolsTests
 	{
 		private static string PlayWithServer(string commands, string data, params string[] args)

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 46-53: the duel hub, the friend duel list, a new challenge and the duel race, run from the player's start with the server stand-in.
+	// The duel hub, the friend duel list, a new challenge and the duel race, run from the player's start with the server stand-in.
 	public class DuelTests
 	{
 		private const string DevFlags = "<ApplicationSettings><GsRuntimeFlags><boolean>true</boolean><boolean>false</boolean><boolean>true</boolean></GsRuntimeFlags></ApplicationSettings>";
@@ -44,7 +44,7 @@ namespace Game.Tests
 
 		// A challenges B on the first track card and races it; B accepts from its friend duel list and races the same track in the
 		// same time: the server gives the tie to B as the client's replay rule does, B's Duel tab shows B's own side with its win and
-		// A's watch list marks the replay lost. A watches B's replay from the friend line (job 52); A's next challenge, from that
+		// A's watch list marks the replay lost. A watches B's replay from the friend line; A's next challenge, from that
 		// line, is surrendered on its start screen: it goes to B.
 		// B's second installation, its list loaded before B took the duel, accepts it again: the server refuses, the player reads why
 		// and drops the invitation. Each start screen shows the opponent's level from the duel's answer.
@@ -110,7 +110,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 49's error branch: with no more challenges allowed against that player, the server refuses the pending duels:
+		// The pending duels' error branch: with no more challenges allowed against that player, the server refuses the pending duels:
 		// the player reads why over the hub, and no duel starts.
 		[Fact]
 		public void AChallengeOverTheMaximumIsRefusedWithItsReason()
@@ -131,9 +131,9 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 51: the Public Duel card's board, Start asks for a public duel (track, stake, the opponent's race) and loads it with both
-		// players; its pause menu has Surrender (job 60); the race's time goes back with sendduel and the duel ranking lists the player, on the board with the points won.
-		// Job 64: the next duel comes from the second pool, time attack: its loading screen names the mode (raced in the sun) and it
+		// The Public Duel card's board, Start asks for a public duel (track, stake, the opponent's race) and loads it with both
+		// players; its pause menu has Surrender; the race's time goes back with sendduel and the duel ranking lists the player, on the board with the points won.
+		// The next duel comes from the second pool, time attack: its loading screen names the mode (raced in the sun) and it
 		// scores the countdown's length, 31678 ms on a straight run, which loses to 40000.
 		// A duel on a track the edition does not know is not started: the board stays.
 		[Fact]
@@ -175,7 +175,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 52's winner rule: a time race (the default mode) goes to the lower time, a points mode to the higher score,
+		// The duel winner rule: a time race (the default mode) goes to the lower time, a points mode to the higher score,
 		// a player without a result loses to one with a result, and a tie is player 1's (the challenger's) loss.
 		[Theory]
 		[InlineData(GameMode.DEFAULT, 41000, 42000, true)]

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 73-79: prices, sales, the shop, coin buys, store purchases, inventory sync and outfit packs.
+	// Prices, sales, the shop, coin buys, store purchases, inventory sync and outfit packs.
 	public class EconomyTests
 	{
 		static EconomyTests()
@@ -68,7 +68,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 79 from the track list (local calendar): the locked premium track's Buy asks, and a yes buys it with coins.
+		// From the track list (local calendar): the locked premium track's Buy asks, and a yes buys it with coins.
 		[Fact]
 		public void APremiumTrackIsBoughtWithCoinsFromTheTrackList()
 		{
@@ -149,7 +149,7 @@ namespace Game.Tests
 			Assert.Equal(coins + 1000, iab.Inventory.GetItems().Get("c"));
 		}
 
-		// Job 78's draw: the pack's "items" count of unowned outfits, none twice; what is missing comes as coins,
+		// The outfit pack's draw: the pack's "items" count of unowned outfits, none twice; what is missing comes as coins,
 		// the pack's price split over its items (200 / 2 = 100 each).
 		[Fact]
 		public void AnOutfitPackDrawsUnownedOutfitsOnceAndTopsUpWithCoins()

@@ -75,7 +75,7 @@ namespace Game.Tests
 			Assert.Contains("standard", saved);
 			Assert.True(((XmlGameEdition)AppConfigStore.GetSection<XmlAppSectionEditions>().Editions[0]).InAppBilling);
 		}
-			// Issue 8: a state's own GetState<T>() opens T as its child when T is not running; the
+			// A state's own GetState<T>() opens T as its child when T is not running; the
 		// qualified State.GetState<T>() only looks it up.
 		[Fact]
 		public void OwnGetStateOpensAStateThatIsNotRunningAndTheStaticFormOnlyLooksUp()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 8-22: the menus and info screens, each reached from the player's start with the server stand-in.
+	// The menus and info screens, each reached from the player's start with the server stand-in.
 	public class MenuTests : IDisposable
 	{
 		private readonly Process server;
@@ -37,7 +37,7 @@ namespace Game.Tests
 			return output.Split("ok screen");
 		}
 
-		// Jobs 9 and 14: Play opens the carousel, one card a game type; a locked card toasts its level, Back returns.
+		// Play opens the carousel, one card a game type; a locked card toasts its level, Back returns.
 		[Fact]
 		public void PlayShowsTheModeCardsALockedCardToastsItsLevelAndBackReturns()
 		{
@@ -53,7 +53,7 @@ namespace Game.Tests
 			Assert.DoesNotContain("\"Practice\"", screens[2]);
 		}
 
-		// Job 15: a toggled option is saved on close and shown so on the next start; the music the user
+		// A toggled option is saved on close and shown so on the next start; the music the user
 		// switched off stays off over the game's base level.
 		[Fact]
 		public void OptionsAreSavedOnCloseAndReadBackOnTheNextStart()
@@ -74,7 +74,7 @@ namespace Game.Tests
 			Assert.Contains("Label [612 365 100 30] \"On\"", second);
 		}
 
-		// Job 16: the credits scroll up, the links open in the web view and feedback as mail.
+		// The credits scroll up, the links open in the web view and feedback as mail.
 		[Fact]
 		public void CreditsScrollAndOpenTheirLinksAndTheFeedbackMail()
 		{
@@ -87,7 +87,7 @@ namespace Game.Tests
 			Assert.Contains("body=Product%3a%20com.example.skigame%0aPlatform%3a%20StandaloneWindows", output);
 		}
 
-		// Job 11: Exit asks first; Cancel keeps the game, Back then OK quits.
+		// Exit asks first; Cancel keeps the game, Back then OK quits.
 		[Fact]
 		public void ExitAsksAndQuitsOnlyWhenConfirmed()
 		{
@@ -98,7 +98,7 @@ namespace Game.Tests
 			Assert.Contains("the game called Application.Quit", output);
 		}
 
-		// Job 8: a stored profile's login checks the version first; a history that needs a newer main
+		// A stored profile's login checks the version first; a history that needs a newer main
 		// bundle shows the update prompt, and Retry opens the store page.
 		[Fact]
 		public void ANewerRequiredVersionShowsTheUpdatePromptWhoseRetryOpensTheStorePage()
@@ -123,7 +123,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Jobs 12, 22 and 20: a track's Start shows the loading screen (track, mode and weather, a hint) while the
+		// A track's Start shows the loading screen (track, mode and weather, a hint) while the
 		// race loads; the due rate prompt is put off with Later; Back shows the loading screen again on the way
 		// to the menu's track list.
 		[Fact]
@@ -146,7 +146,7 @@ namespace Game.Tests
 			Assert.DoesNotContain("Label [112 32 600 40]", screens[3]);
 		}
 
-		// Job 17: the menu's help button opens the quick help of the screen under it; OK closes it.
+		// The menu's help button opens the quick help of the screen under it; OK closes it.
 		[Fact]
 		public void HelpShowsTheQuickHelpOfTheScreenUnderIt()
 		{
@@ -157,7 +157,7 @@ namespace Game.Tests
 			Assert.Contains("\"Credits\"", screens[1]);
 		}
 
-		// Job 18: the terms page through their pages; accepting shows Next, Back returns to the sign-up chooser.
+		// The terms page through their pages; accepting shows Next, Back returns to the sign-up chooser.
 		[Fact]
 		public void TermsPageThroughAndShowNextOnlyOnceAccepted()
 		{
@@ -174,7 +174,7 @@ namespace Game.Tests
 			Assert.Contains("\"Log in with your account or register a new one to race online.\"", screens[3]);
 		}
 
-		// Job 18: a stored player whose login brings changed terms sees them; declining deletes the profile.
+		// A stored player whose login brings changed terms sees them; declining deletes the profile.
 		[Fact]
 		public void DecliningChangedTermsAtLoginDeletesTheProfile()
 		{
@@ -195,7 +195,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 19: News on the main menu fetches the feed from the update server and shows its first ten titles,
+		// News on the main menu fetches the feed from the update server and shows its first ten titles,
 		// dragged up to the last, a tap on a title opens its link; a bad feed shows the error item instead.
 		[Fact]
 		public void NewsShowsTheFeedsFirstTenTitlesAndABadFeedTheErrorItem()
@@ -220,7 +220,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 10: the top bar shows the nickname, level and coins; added coins count up; Profile and the coins
+		// The top bar shows the nickname, level and coins; added coins count up; Profile and the coins
 		// button open their screens. The profile opened a second time is set up again and shows its tab.
 		[Fact]
 		public void TopBarCountsCoinsUpAndOpensProfileAndCoinsShop()
@@ -246,7 +246,7 @@ namespace Game.Tests
 	// The rules the menu screens rest on, through the game's own classes.
 	public class MenuRuleTests
 	{
-		// Job 20: the rate prompt's thresholds grow along the series seeded with the first ones at each postponement.
+		// The rate prompt's thresholds grow along the series seeded with the first ones at each postponement.
 		[Fact]
 		public void RatePromptThresholdsFollowTheSeededSeries()
 		{
@@ -254,7 +254,7 @@ namespace Game.Tests
 			Assert.Equal(20, PromptManager.Fibonacci(10, 2));
 		}
 
-		// Job 19: a feed keeps its first ten items; content that is not the expected RSS becomes the one error
+		// A feed keeps its first ten items; content that is not the expected RSS becomes the one error
 		// item, linking to the website.
 		[Fact]
 		public void NewsFeedKeepsTenItemsAndABadFeedBecomesTheErrorItem()

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The formats jobs 80-82 rest on: the profile properties on the wire, the profile dictionaries, the appearance
+	// The formats the avatar, the saved game and the user config rest on: the profile properties on the wire, the profile dictionaries, the appearance
 	// read from them, and the user config merged with the app's default.
 	public class ProfileFormatTests
 	{

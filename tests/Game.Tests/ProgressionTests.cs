@@ -7,10 +7,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 67-72: XP, levels, rewards, unlocks and achievements, through the game's own classes.
+	// XP, levels, rewards, unlocks and achievements, through the game's own classes.
 	public class ProgressionTests
 	{
-		// Jobs 67-70 from the start: the booster bought in the shop and activated counts down in the top bar;
+		// From the start: the booster bought in the shop and activated counts down in the top bar;
 		// on the next start a training race gives twice its XP (505 and the 100 of the distance achievement it reaches), a
 		// level-up to level 3 with the rewards of levels 2 and 3, and on OK the unlock overview shows the mode level 3 opens.
 		[Fact]
@@ -38,7 +38,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Jobs 71 and 72 from the start: a registered player's qualifying race reaches achievements, which
+		// From the start: a registered player's qualifying race reaches achievements, which
 		// go to the server with the race's credit; the profile's achievements tab lists them.
 		[Fact]
 		public void AchievementsOfAQualifyingRaceGoToTheServerAndShowOnTheProfile()
@@ -87,7 +87,7 @@ namespace Game.Tests
 			screen.Close();
 		}
 			// The level curve: each level costs ExtraXp*(1+XpMultiplier)^(level-1) and LevelForXp
-		// inverts the sum (job 67).
+		// inverts the sum.
 		[Fact]
 		public void LevelForXpInvertsTheCostOfTheLevels()
 		{
@@ -100,7 +100,7 @@ namespace Game.Tests
 				Assert.Equal(level, xp.LevelForXp((int)xp.XpToReachLevel(level) + 10));
 				Assert.Equal(level - 1, xp.LevelForXp((int)xp.XpToReachLevel(level) - 10));
 			}
-			// A booster's multiplier is rounded half up before it multiplies the XP (job 68).
+			// A booster's multiplier is rounded half up before it multiplies the XP.
 			Assert.Equal(2, XpManager.RoundHalfUp(1.5f));
 			Assert.Equal(1, XpManager.RoundHalfUp(1.49f));
 		}
@@ -118,7 +118,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Level rewards (job 69): a level with fixed rewards gets them, coins merged (50 + 200); any other
+		// Level rewards: a level with fixed rewards gets them, coins merged (50 + 200); any other
 		// level rolls rewards until its points (level - 1) are spent: three small ones or one large one.
 		[Fact]
 		public void LevelRewardsAreFixedOrRolledWithinTheLevelsPoints()
@@ -131,7 +131,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { 150, 200 }, rolled);
 		}
 
-		// A counting achievement reaches its first stage at its TriggerAtValue, not before (job 71).
+		// A counting achievement reaches its first stage at its TriggerAtValue, not before.
 		[Fact]
 		public void ACountingAchievementReachesItsStageAtItsTriggerValue()
 		{

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 54-66: the rules the race rests on (replays, ski settings, times, gates), through the game's own code.
+	// The rules the race rests on (replays, ski settings, times, gates), through the game's own code.
 	public class RacingTests
 	{
 		// From the main menu: Play, Practice, Start on Track1, to its race start menu.
@@ -25,7 +25,7 @@ namespace Game.Tests
 			return data;
 		}
 
-		// Jobs 54, 55, 59, 60, 63 and 65 from the start: Practice, Track1's Start, the start menu's Start, Space; paused
+		// From the start: Practice, Track1's Start, the start menu's Start, Space; paused
 		// on the way and resumed, the race ends in the time the physics gives, then the summary, the training ranking
 		// and the replay of the run.
 		[Fact]
@@ -52,7 +52,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Jobs 56 and 55 from the start: the ski setup's sliders run 0 to 100, a tap on Grip at 80 % sets it to 80 and the others
+		// From the start: the ski setup's sliders run 0 to 100, a tap on Grip at 80 % sets it to 80 and the others
 		// make up the 100; while the panel is open the start menu's buttons under it are hidden, so a tap on the Carve slider
 		// (over Start) sets Carve and starts no race; Back closes the panel and shows them again.
 		[Fact]
@@ -72,9 +72,9 @@ namespace Game.Tests
 			}
 		}
 
-		// Jobs 65 and 29 from the start: a practice race steered left finishes in 0:27.901; its Replay reads the recorded keys
+		// From the start: a practice race steered left finishes in 0:27.901; its Replay reads the recorded keys
 		// from the start again, not from where the live race left them, and ends at that time without the result's tabs, and
-		// one Back, pressed as the menu comes up, reaches the start menu; job 57: the ghost panel's "Watch my best run" replays
+		// one Back, pressed as the menu comes up, reaches the start menu; the ghost panel's "Watch my best run" replays
 		// it with only the race HUD drawn, to the same time; the profile shows the race's distance and top speed.
 		[Fact]
 		public void ASteeredRacesReplayEndsAtItsTimeAndTheProfileShowsItsDistanceAndTopSpeed()
@@ -96,7 +96,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Jobs 55, 58 and 63 in the World Cup from the start (the local calendar, the server holding its tournaments): a new
+		// In the World Cup from the start (the local calendar, the server holding its tournaments): a new
 		// player races Track2's qualifying and qualifies; at the next start Track2's Start opens its tournament with the
 		// tournament message, and the result goes to the server and comes back in the tournament's ranking.
 		[Fact]
@@ -120,7 +120,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 61 from the start: a World Cup race whose credit (10 s on the server) runs out during the race is disqualified;
+		// From the start: a World Cup race whose credit (10 s on the server) runs out during the race is disqualified;
 		// the screen names the reason, Back returns to the race start menu.
 		[Fact]
 		public void ARaceWhoseCreditRunsOutIsDisqualified()
@@ -137,7 +137,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 59's gates from the start: steering left after the start and only partly back in Track2's World Cup qualifying
+		// The gates from the start: steering left after the start and only partly back in Track2's World Cup qualifying
 		// drifts past its gates (a miss is not retried), so at the finish the race is disqualified and no result goes to the server.
 		[Fact]
 		public void AQualifyingThatMissesAGateIsDisqualifiedAtTheFinish()
@@ -153,7 +153,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 59's control settings from the start: the start menu's Settings, the controls page (swiped to), the scheme
+		// The control settings from the start: the start menu's Settings, the controls page (swiped to), the scheme
 		// arrows; the race steers by the scheme saved in the profile: a tilt steers the first scheme (tilt, automatic),
 		// not the on-screen buttons two schemes on.
 		[Fact]
@@ -172,7 +172,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 62 from the start: Track3, bought for 250 of the starting coins, is a parallel track, raced once a lane; after
+		// From the start: Track3, bought for 250 of the starting coins, is a parallel track, raced once a lane; after
 		// the first round the round-finished screen shows the guest's name and time, Next round races the second lane, the race time is both.
 		[Fact]
 		public void AParallelTrackIsRacedOnceALaneWithTheRoundFinishedScreenBetween()
@@ -191,7 +191,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 64: each mini mode runs a straight run (no keys) to its finish through the physics, as the validation
+		// Each mini mode runs a straight run (no keys) to its finish through the physics, as the validation
 		// replays a race sent with that mode: the modes racing down the track score its time; time attack scores how long
 		// its countdown (14 s, grown at each checkpoint by a bonus shrinking per lap, none on the second) lasts.
 		[Theory]

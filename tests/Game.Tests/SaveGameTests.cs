@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Job 81: the profile saved on a menu pop and synced to the server; a second device gets it back at its login.
+	// The profile saved on a menu pop and synced to the server; a second device gets it back at its login.
 	public class SaveGameTests
 	{
 		[Fact]

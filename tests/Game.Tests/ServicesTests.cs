@@ -7,10 +7,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 7 and 83-92: the background services (push, analytics, audio, ads, bundles, pipes, ...) from the player's start.
+	// The background services (push, analytics, audio, ads, bundles, pipes, ...) from the player's start.
 	public class ServicesTests
 	{
-		// Job 84 on a phone: with the server's clock 12 days before the shipped Track4 sale, the start schedules its notification;
+		// On a phone: with the server's clock 12 days before the shipped Track4 sale, the start schedules its notification;
 		// the scheduler, shown modally over the World Cup track list too, completes once it has scheduled, so the list takes taps.
 		[Fact]
 		public void OnAPhoneASaleNotificationIsScheduledAndTheTrackListTakesTaps()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 1-9: the start from the player, through the splash, the load, the country gate and the
+	// The start from the player, through the splash, the load, the country gate and the
 	// economy bootstrap to the main menu, with the server stand-in or without it.
 	public class StartTests
 	{

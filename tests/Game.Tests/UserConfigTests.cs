@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Job 82: the user config is loaded at the start, merged with the app's default section and saved back.
+	// The user config is loaded at the start, merged with the app's default section and saved back.
 	public class UserConfigTests
 	{
 		[Fact]
