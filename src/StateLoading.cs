@@ -281,25 +281,25 @@ public partial class StateLoading : State
         }
 
         //Loading-Bar
-        int remainingBytes;
+        int loadedBytes;
         int totalDownloadSize;
         int loadedBytesNotDownloading;
         int totalSizeNotDownloading;
-        ar<AssetBundleManager>().GetLoadingStatistics(out remainingBytes, out totalDownloadSize, out loadedBytesNotDownloading, out totalSizeNotDownloading);
+        ar<AssetBundleManager>().GetLoadingStatistics(out loadedBytes, out totalDownloadSize, out loadedBytesNotDownloading, out totalSizeNotDownloading);
 
         // Standalone builds never show download progress.
-        bool isDownloading = totalDownloadSize > 0 && remainingBytes < totalDownloadSize && Client.Logger.i() != MagicPlatform.STANDALONE;
+        bool isDownloading = totalDownloadSize > 0 && loadedBytes < totalDownloadSize && Client.Logger.i() != MagicPlatform.STANDALONE;
 
-        // Download progress uses remainingBytes over the total. For example, 300 of 1000 gives
+        // Download progress uses the loaded bytes over the total. For example, 300 of 1000 gives
         // 0.3. With nothing to load the bar is full.
         float progressValue = isDownloading
-            ? Mathf.Clamp01((float)remainingBytes / (float)totalDownloadSize)
+            ? Mathf.Clamp01((float)loadedBytes / (float)totalDownloadSize)
             : (totalSizeNotDownloading > 0 ? Mathf.Clamp01((float)loadedBytesNotDownloading / (float)totalSizeNotDownloading) : 1);
 
         LabelPercentage.aZw = isDownloading;
         CanvasCancelLoading.aZw = CanCancelDownload && isDownloading && Client.Logger.i() == MagicPlatform.MOBILE;
 
-        LabelPercentage.A(isDownloading ? StateInitBackground.a(remainingBytes, totalDownloadSize) : string.Empty);
+        LabelPercentage.A(isDownloading ? StateInitBackground.a(loadedBytes, totalDownloadSize) : string.Empty);
 
         // The bar width is the background width scaled by the progress.
         ImageLoading.b(ImageBackground.m().width * progressValue);
