@@ -10,9 +10,9 @@ using Canvas = Magic.Gui.Unity.Controls.Canvas;
 using Logger = Client.Logger;
 
 /// <summary>
-/// After-race screen. It parks the player camera on EndCamera and waits for the game loader to
-/// pause. It then stores a better training ghost, sends the result unless this is training or a
-/// replay, and opens the summary and then the ranking tab.
+/// After-race screen. It parks the player camera on EndCamera and waits for a press. It then
+/// stores a better training ghost, sends the result unless this is training or a replay, and
+/// opens the summary and then the ranking tab.
 /// </summary>
 public class StateGameRaceFinished : StateGameMenuBar
 {
@@ -189,7 +189,7 @@ public class StateGameRaceFinished : StateGameMenuBar
 	public override void OnEnter()
 	{
 		// Queues one idle action with GetDuelDelay() as its delay that opens the menu.
-		// UpdateOrdered fires it early once the loader pauses.
+		// UpdateOrdered fires it early on a press.
 		base.OnEnter();
 
 		AlwaysReceiveKeyEscEvent = true;
@@ -309,19 +309,19 @@ public class StateGameRaceFinished : StateGameMenuBar
 			currentDuelAction = mDuelActionList[0];
 		}
 
-		// check if game has paused
-		if (!RuntimeFlags.GameLoader.IsPaused())
+		// check for a press
+		if (!RuntimeFlags.PressInput.IsPressed())
 		{
-            // The camera counts as moved once the loader has been seen unpaused.
+            // The camera counts as moved once a frame without a press has been seen.
             mHasMovedCamera = true;
 		}
 		else
 		{
 			if (mHasMovedCamera)
 			{
-				// Once the loader pauses after that, the head action fires at once and the whole
+				// On a press after that, the head action fires at once and the whole
 				// list is dropped. mHasMovedCamera stays set, so any action queued later, such as
-				// the ranking step, also fires at once while the loader stays paused.
+				// the ranking step, also fires at once while the press is held.
 				if (currentDuelAction != null)
 				{
 					// hack, avoid leaving state block state issue

@@ -52,7 +52,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
     /// </summary>
     private Magic.Gui.Unity.Controls.Canvas mContentCanvas;
     /// <summary>
-    /// True when the pending action has to be fired as soon as the game is loaded again
+    /// True when the pending action has to be fired as soon as the player presses again
     /// </summary>
     protected bool isPendingDismiss = false;
     /// <summary>
@@ -286,7 +286,7 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
     }
     /// <summary>
     /// Resets the pending steps and tab state for a new race end. It then queues DrawNextState, to
-    /// run after 5 seconds or as soon as the game loader reports that loading is done.
+    /// run after 5 seconds or as soon as the player presses.
     /// </summary>
     public override void Show()
     {
@@ -396,9 +396,9 @@ public class StateGameRaceFinishedDuel : StateGameMenuBar
             currentStep = mPendingActions[0];
         }
 
-        // Until the game loader reports loaded, the dismiss is deferred. The first frame after
-        // loading fires the head step at once and drops every queued step.
-        if (!RuntimeFlags.GameLoader.IsLoaded())
+        // A frame without a press arms the dismiss. The next press fires the head step at once
+        // and drops every queued step.
+        if (!RuntimeFlags.PressInput.IsPressed())
         {
             isPendingDismiss = true;
         }

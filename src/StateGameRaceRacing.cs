@@ -28,7 +28,7 @@ public class StateGameRaceRacing : State {
 
     public bool IsSingleGhostReplay = false;
     private GameObject RaceCamEffect;
-    private bool IAPDone = false;
+    private bool StartPressed = false;
     protected XmlGameUserConfig userConfig;
     protected GameObject startCamRoot;
 
@@ -191,7 +191,7 @@ public class StateGameRaceRacing : State {
     {
         base.EnterRace();
         HasExitedRace = false;
-        IAPDone = false;
+        StartPressed = false;
  
         InitSpeedSteps();
         userConfig = (XmlGameUserConfig)State.Get<UserConfigManager>().Config;
@@ -400,11 +400,10 @@ public class StateGameRaceRacing : State {
             Character.transform.position = new Vector3(newpos.x, newpos.y, newpos.z);
         }
 
-        // IAPDone latches true the first time the loader reports not ready. CanUpdateRace also
-        // needs the loader to be ready again, so the race cannot start before the loader has been
-        // seen both not ready and ready.
-        if (IAPDone == false && !GameLoader.IsReady())
-            IAPDone = true;
+        // StartPressed latches true the first time a press is seen. CanUpdateRace also needs the
+        // press to be let go, so the race cannot start before a press has been made and released.
+        if (StartPressed == false && PressInput.IsPressed())
+            StartPressed = true;
 
         float FrameTime = (raceMode.IsPaused) ? 0 : Time.deltaTime;
 
@@ -785,7 +784,7 @@ public class StateGameRaceRacing : State {
 
     protected virtual bool CanUpdateRace()
     {
-        return IAPDone && GameLoader.IsReady() && !Input.GetKey(KeyCode.Escape);
+        return StartPressed && PressInput.IsReady() && !Input.GetKey(KeyCode.Escape);
     }
 
     public virtual void StartRace()

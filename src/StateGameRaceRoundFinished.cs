@@ -126,7 +126,7 @@ public class StateGameRaceRoundFinished : State
 
             // The key must be released once before a press can skip, so a key held from the race
             // finish does not skip the countdown.
-            if (!RuntimeFlags.GameLoader.b())
+            if (!RuntimeFlags.PressInput.IsPressed())
             {
                 keyReleased = true;
             }

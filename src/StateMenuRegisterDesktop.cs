@@ -257,7 +257,7 @@ public class StateMenuRegisterDesktop : StateMenuRegister
 
 		// debug
 
-		if (Logger.IsEnabled(RuntimeFlags.FeatureToggles.DevMode) && RuntimeFlags.GameLoader.IsReady())
+		if (Logger.IsEnabled(RuntimeFlags.FeatureToggles.DevMode) && RuntimeFlags.PressInput.IsReady())
 		{
 			if (Input.inputString == "#")
 			{

@@ -241,7 +241,7 @@ namespace App.Ui {
             // While it is open or opening, it closes once the pointer is off both the panel and
             // the button and primary controls are enabled.
             if ( this.draw == true || this.parentAlpha == 1.0f ) {
-                if ( F.GameLoader.PrimaryControlsEnabled && !this.parentTarget.HasMouse() && !this.target.HasMouse() ) {
+                if ( F.PressInput.PrimaryControlsEnabled && !this.parentTarget.HasMouse() && !this.target.HasMouse() ) {
                     Toggle();
                 }
             }
