@@ -54,11 +54,11 @@ public class StateGameMobilePlayerProfile : StatePlayerProfile
 		base.RefreshProfile();
 		// Connect and invite are mutually exclusive: connect shows only when there is no social
 		// id. Both are disabled for the default profile.
-		ButtonFbConnect.aZw = (LabelConnect.aZw = string.IsNullOrEmpty(State.ar<ProfileManager>().CurrentProfile.Player.SocialId));
-		ButtonFbInvite.aZw = (LabelInvite.aZw = !ButtonFbConnect.aZw);
+		ButtonFbConnect.Visible = (LabelConnect.Visible = string.IsNullOrEmpty(State.ar<ProfileManager>().CurrentProfile.Player.SocialId));
+		ButtonFbInvite.Visible = (LabelInvite.Visible = !ButtonFbConnect.Visible);
 		bool flag = !State.ar<ProfileManager>().CurrentProfile.IsDefaultProfile;
-		((Control)ButtonFbConnect).A(flag);
-		((Control)ButtonFbInvite).A(flag);
+		((Control)ButtonFbConnect).SetEnabled(flag);
+		((Control)ButtonFbInvite).SetEnabled(flag);
 	}
 
 	private void OnConnectClicked(Button p)
@@ -462,8 +462,8 @@ public class StateGameMobileMenuFriendDuel : StateGameMenuFriendDuel
 	protected override void EnsureRootView()
 	{
 		base.EnsureRootView();
-		CanvasNewChallenge.aZw = false;
-		CanvasChallengePlayer.aZw = false;
+		CanvasNewChallenge.Visible = false;
+		CanvasChallengePlayer.Visible = false;
 		ButtonNewChallenge.ayb = new Action<Button>(OnNewChallengeClicked);
 	}
 
@@ -476,12 +476,12 @@ public class StateGameMobileMenuFriendDuel : StateGameMenuFriendDuel
 		{
 			if (LineCanvases != null && LineCanvases.Count >= 1)
 			{
-				CanvasChallengePlayer.aZw = false;
-				CanvasNewChallenge.aZw = true;
+				CanvasChallengePlayer.Visible = false;
+				CanvasNewChallenge.Visible = true;
 			}
 			else
 			{
-				CanvasNewChallenge.aZw = false;
+				CanvasNewChallenge.Visible = false;
 				ShowPlayerChoice();
 			}
 		}
@@ -489,7 +489,7 @@ public class StateGameMobileMenuFriendDuel : StateGameMenuFriendDuel
 
 	protected void ShowPlayerChoice()
 	{
-		CanvasChallengePlayer.aZw = true;
+		CanvasChallengePlayer.Visible = true;
 		ButtonPlayers.ayb = new Action<Button>(OnPlayersClicked);
 		ButtonFriends.ayb = new Action<Button>(OnFriendsClicked);
 	}

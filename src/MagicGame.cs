@@ -139,7 +139,7 @@ public class MagicGame : MagicApplication {
 		// Localizer variables are refreshed before the localizer reloads, so the restarted UI uses
 		// the current language and edition.
 		global::Client.Localizer.b();
-		Control.A(ControlNode.aR());
+		Control.Relocalize(ControlNode.aR());
 	}
 	
 	//-----------------------------------------------------------------------

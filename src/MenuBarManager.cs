@@ -116,7 +116,7 @@ public class MenuBarManager : State
 		{
 
             Logger.A(LogCat.STATE, "MenuBarManager show bar of state " + state.name + ": " + visible);
-            canvas.aZw = visible;
+            canvas.Visible = visible;
             state.A(new MenuBarVisibilityArgs
             {
                 Visible = visible

@@ -22,7 +22,7 @@ public partial class StateCheckVersion
 		if (ButtonResetClient != null)
 		{
 			ButtonResetClient.ayb = delegate { MagicApplication.Restart(); };
-			ButtonResetClient.aZw = true;
+			ButtonResetClient.Visible = true;
 		}
 	}
 }

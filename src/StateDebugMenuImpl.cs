@@ -40,9 +40,9 @@ public class StateDebugMenuImpl : StateDebugMenu
         // The layout must be loaded before the canvases and buttons below are read from it.
         A(GuiReader.A(this, "StateDebugMenu") as Client.GuiLayout);
 
-        CanvasMenu.aZw = true;
-        CanvasContent.aZw = false;
-        CanvasFunctions.aZw = false;
+        CanvasMenu.Visible = true;
+        CanvasContent.Visible = false;
+        CanvasFunctions.Visible = false;
 
         // The lists hold the buttons still free for labelling. The Add methods take entries from
         // the front and remove them, so each layout button is assigned at most once per enter.
@@ -53,12 +53,12 @@ public class StateDebugMenuImpl : StateDebugMenu
         // them.
         foreach (var btn in MenuButtons)
         {
-            btn.aZw = false;
+            btn.Visible = false;
         }
 
         foreach (Button btn in FunctionButtons)
         {
-            btn.aZw = false;
+            btn.Visible = false;
         }
 
         // Takes the first two free menu buttons, so these two are always the first menu entries.
@@ -70,7 +70,7 @@ public class StateDebugMenuImpl : StateDebugMenu
     {
         base.SetContentVisible(visible);
 
-        CanvasContent.aZw = visible;
+        CanvasContent.Visible = visible;
         // Modality follows the content canvas, so closing the content also releases input.
         IsModal = visible;
     }
@@ -98,7 +98,7 @@ public class StateDebugMenuImpl : StateDebugMenu
         if (FunctionButtons.Count > 0)
         {
             Magic.Gui.Unity.Controls.Button c = FunctionButtons[0];
-            c.aZw = true;
+            c.Visible = true;
             c.A(label);
             c.ayb = action;
 
@@ -143,7 +143,7 @@ public class StateDebugMenuImpl : StateDebugMenu
         if (MenuButtons.Count > 0)
         {
             Magic.Gui.Unity.Controls.Button c = MenuButtons[0];
-            c.aZw = true;
+            c.Visible = true;
             c.A(label);
             c.ayb = action;
             MenuButtons.RemoveAt(0);
@@ -169,14 +169,14 @@ public class StateDebugMenuImpl : StateDebugMenu
             return;
         }
 
-        CanvasContent.aZw = false;
+        CanvasContent.Visible = false;
         d(console);
     }
 
     private void ShowFunctions()
     {
-        CanvasFunctions.aZw = true;
-        CanvasMenu.aZw = false;
+        CanvasFunctions.Visible = true;
+        CanvasMenu.Visible = false;
     }
 
     #endregion
@@ -195,10 +195,10 @@ public class StateDebugMenuImpl : StateDebugMenu
                 e(current);
             }
         }
-        else if (CanvasFunctions.aZw)
+        else if (CanvasFunctions.Visible)
         {
-            CanvasFunctions.aZw = false;
-            CanvasMenu.aZw = true;
+            CanvasFunctions.Visible = false;
+            CanvasMenu.Visible = true;
         }
         else
         {

@@ -251,19 +251,19 @@ public partial class StateGameAvatar : State
 
 				if (ImageSelected != null)
 				{
-					ImageSelected.aZw = selectedOver = mSelected;
+					ImageSelected.Visible = selectedOver = mSelected;
 				}
 
 				if (ImageOver != null)
 				{
-					wasOver = ImageOver.aZw = !selectedOver && !mSelected && mOver;
+					wasOver = ImageOver.Visible = !selectedOver && !mSelected && mOver;
 				}
 
 				if (Image != null)
 				{
 					bool normal = !wasOver && !selectedOver && (!mSelected || !mOver || ImageOver == null);
 
-					Image.aZw = normal;
+					Image.Visible = normal;
 				}
 
 			}
@@ -279,10 +279,10 @@ public partial class StateGameAvatar : State
 
 		public void LayoutFinished()
 		{
-			float scale = (Canvas.m().width / Canvas.r()).Value;
+			float scale = (Canvas.LocalRect.width / Canvas.r()).Value;
 
-			Canvas.C((Canvas.M().m().xMin + Canvas.L() * scale + Canvas.m().width * mCol).Value);
-			Canvas.c((Canvas.M().m().yMin + Canvas.Q() * scale + Canvas.m().height * mRow).Value);
+			Canvas.C((Canvas.ControlParent.LocalRect.xMin + Canvas.L() * scale + Canvas.LocalRect.width * mCol).Value);
+			Canvas.c((Canvas.ControlParent.LocalRect.yMin + Canvas.Q() * scale + Canvas.LocalRect.height * mRow).Value);
 		}
 
 		public void RefreshBoughtState()
@@ -306,7 +306,7 @@ public partial class StateGameAvatar : State
 
 			if (ImageLocked != null)
 			{
-				ImageLocked.aZw = !mOwnsItem;
+				ImageLocked.Visible = !mOwnsItem;
 			}
 		}
 
@@ -530,12 +530,12 @@ public partial class StateGameAvatar : State
 			descriptor.BeforeOpened(descriptor);
 		}
 
-		CanvasMain.aZw = false;
-		descriptor.MainCanvas.aZw = true;
+		CanvasMain.Visible = false;
+		descriptor.MainCanvas.Visible = true;
 
 		if (descriptor.SecondaryCanvas != null)
 		{
-			descriptor.SecondaryCanvas.aZw = true;
+			descriptor.SecondaryCanvas.Visible = true;
 		}
 
 		UpdateConfirmButtons(true);
@@ -570,12 +570,12 @@ public partial class StateGameAvatar : State
 			this.UpdateFeatureButton(CurrentFeature.OpenButton);
 		}
 
-		CanvasMain.aZw = true;
-		CurrentFeature.MainCanvas.aZw = false;
+		CanvasMain.Visible = true;
+		CurrentFeature.MainCanvas.Visible = false;
 
 		if (CurrentFeature.SecondaryCanvas != null)
 		{
-			CurrentFeature.SecondaryCanvas.aZw = false;
+			CurrentFeature.SecondaryCanvas.Visible = false;
 		}
 
 		// Must be cleared before UpdateConfirmButtons and ClearVariationItems so that
@@ -607,7 +607,7 @@ public partial class StateGameAvatar : State
 
 		if (imageJersey != null)
 		{
-			imageJersey.aZw = false;
+			imageJersey.Visible = false;
 		}
 
 		descriptor.Feature.A((int)value);
@@ -616,7 +616,7 @@ public partial class StateGameAvatar : State
 
 		if (imageJersey != null)
 		{
-			imageJersey.aZw = true;
+			imageJersey.Visible = true;
 		}
 	}
 
@@ -829,7 +829,7 @@ public partial class StateGameAvatar : State
 
 		// The number of whole item tiles that fit across the chooser. For example, a 400 wide
 		// chooser with 90 wide tiles gives 4 per row.
-		ItemsPerRow = (int)Mathf.Floor(CanvasVariationChooser.m().width / CanvasOneVariation.m().width);
+		ItemsPerRow = (int)Mathf.Floor(CanvasVariationChooser.LocalRect.width / CanvasOneVariation.LocalRect.width);
 
 		PageScroller = new global::App.Ui.SwipeController(CanvasVariationChooser, global::i.AppServices.TouchState.None, global::App.Ui.SwipeController.SwipeMode.Paged);
 
@@ -853,12 +853,12 @@ public partial class StateGameAvatar : State
 			// Hide the canvases
 			if (descriptor.MainCanvas != null)
 			{
-				descriptor.MainCanvas.aZw = false;
+				descriptor.MainCanvas.Visible = false;
 			}
 
 			if (descriptor.SecondaryCanvas != null)
 			{
-				descriptor.SecondaryCanvas.aZw = false;
+				descriptor.SecondaryCanvas.Visible = false;
 			}
 
 			// Initialize the associated feature (if the descriptor has one)
@@ -868,7 +868,7 @@ public partial class StateGameAvatar : State
 			}
 
 			// Remove randomizers for features whose open button is hidden
-			if (descriptor.OpenButton != null && descriptor.OpenButton.aZw == false)
+			if (descriptor.OpenButton != null && descriptor.OpenButton.Visible == false)
 			{
 				descriptor.Randomize = null;
 
@@ -962,7 +962,7 @@ public partial class StateGameAvatar : State
 		}
 
 		Image imageDressColor = CanvasDressColors.GetControlById<Image>("Image" + descriptor.Prefix);
-		imageDressColor.aZr = ColorPicker.a(c);
+		imageDressColor.Color = ColorPicker.a(c);
 	}
 
 	protected void ApplyDressSelection(AvatarFeatureDescriptor descriptor, bool cancel)
@@ -992,7 +992,7 @@ public partial class StateGameAvatar : State
 
 		ColorPicker.A((Color)CurrentAvatar.GetFeature(ActiveDressColorFeature));
 		Magic.Gui.Unity.Controls.Image ImageDressColor = CanvasDressColors.GetControlById<Image>("Image" + ActiveDressColorFeature);
-		ImageDressColor.aZr = ColorPicker.a();
+		ImageDressColor.Color = ColorPicker.a();
 	}
 
 	protected void SetupGender(AvatarFeatureDescriptor descriptor)
@@ -1187,7 +1187,7 @@ public partial class StateGameAvatar : State
 		{
 			// Loading counts as finished once the spinner canvas has been hidden at the end of
 			// LoadAvatarScene.
-			return CanvasSpinner != null && !CanvasSpinner.aZw;
+			return CanvasSpinner != null && !CanvasSpinner.Visible;
 		}
 	}
 
@@ -1391,7 +1391,7 @@ public partial class StateGameAvatar : State
 
 	public override void UpdateOrdered()
 	{
-		if (mSpinner != null && ImageSpinner != null && ImageSpinner.aZw)
+		if (mSpinner != null && ImageSpinner != null && ImageSpinner.Visible)
 		{
 			mSpinner.Update();
 
@@ -1459,7 +1459,7 @@ public partial class StateGameAvatar : State
 				NeedsLayoutRefresh = false;
 			}
 
-			Vector2 touchPosition = Control.V();
+			Vector2 touchPosition = Control.PointerPosition();
 
 			foreach (AvatarItem avatarItem in Items)
 			{
@@ -1620,7 +1620,7 @@ public partial class StateGameAvatar : State
 				selectedItemIndex == i);
 
 			// Add avatar item to gui and reference list
-			((Control)canvasPage).A((Control)avatarItem.Canvas);
+			((Control)canvasPage).AddChild((Control)avatarItem.Canvas);
 			Items.Add(avatarItem);
 		}
 
@@ -1667,11 +1667,11 @@ public partial class StateGameAvatar : State
 
 		PageScroller.C();
 
-		CanvasOneVariation.aZw = false;
-		CanvasOneVariationPage.aZw = false;
-		CanvasSwipeContent.aZw = true;
+		CanvasOneVariation.Visible = false;
+		CanvasOneVariationPage.Visible = false;
+		CanvasSwipeContent.Visible = true;
 
-		CanvasDots.U();
+		CanvasDots.Invalidate();
 
 		LayoutVariationPages();
 
@@ -1680,7 +1680,7 @@ public partial class StateGameAvatar : State
 
 		if (SelectedItem != null)
 		{
-			PageScroller.a(SelectedItem.Canvas.M());
+			PageScroller.a(SelectedItem.Canvas.ControlParent);
 			UpdateConfirmButtons(true, SelectedItem.InAppItem != null);
 		}
 	}
@@ -1726,12 +1726,12 @@ public partial class StateGameAvatar : State
 
 	protected void LayoutVariationPages()
 	{
-		float xMin = CanvasOneVariationPage.m().xMin;
+		float xMin = CanvasOneVariationPage.LocalRect.xMin;
 		foreach (Magic.Gui.Unity.Controls.Canvas canvasPage in PageCanvases)
 		{
 			canvasPage.C(xMin);
 
-			xMin += CanvasOneVariationPage.m().width;
+			xMin += CanvasOneVariationPage.LocalRect.width;
 		}
 
 		foreach (AvatarItem avatarItem in Items)
@@ -1741,24 +1741,24 @@ public partial class StateGameAvatar : State
 
 		if (PageCanvases.Count > 0)
 		{
-			float f = ImageDots.m().width * (1f - ImageDots.H().width) * 0.5f;
+			float f = ImageDots.LocalRect.width * (1f - ImageDots.H().width) * 0.5f;
 
-			CanvasDots.C(CanvasDots.m().xMin + f);
+			CanvasDots.C(CanvasDots.LocalRect.xMin + f);
 			// Layouts with fewer than 3 rows shrink the viewport and pages by the height of the
 			// unused rows.
-			f = (3 - PageRowCount) * CanvasOneVariation.m().height;
-			CanvasDots.c(CanvasDots.m().yMin - f);
-			((Control)CanvasViewport).A(CanvasVariationChooser.m().height - f, false);
+			f = (3 - PageRowCount) * CanvasOneVariation.LocalRect.height;
+			CanvasDots.c(CanvasDots.LocalRect.yMin - f);
+			((Control)CanvasViewport).A(CanvasVariationChooser.LocalRect.height - f, false);
 
 			foreach (Magic.Gui.Unity.Controls.Canvas canvasPage in PageCanvases)
 			{
-				((Control)canvasPage).A(canvasPage.m().height - f, false);
+				((Control)canvasPage).A(canvasPage.LocalRect.height - f, false);
 			}
 
 			Image ImageBevel = CanvasDots.GetControlById<Image>("ImageBevel");
 			if (ImageBevel != null)
 			{
-				ImageBevel.b(ImageBevel.m().width * ImageDots.H().width);
+				ImageBevel.b(ImageBevel.LocalRect.width * ImageDots.H().width);
 			}
 		}
 
@@ -1770,7 +1770,7 @@ public partial class StateGameAvatar : State
 
 		if (ImageProgress != null)
 		{
-			mProgressBarRect = ImageProgress.m();
+			mProgressBarRect = ImageProgress.LocalRect;
 		}
 	}
 
@@ -1857,7 +1857,7 @@ public partial class StateGameAvatar : State
 			{
 				SelectedItem.Selected = true;
 
-				PageScroller.a(SelectedItem.Canvas.M());
+				PageScroller.a(SelectedItem.Canvas.ControlParent);
 
 				UpdateConfirmButtons(true, SelectedItem.InAppItem != null);
 			}
@@ -1882,14 +1882,14 @@ public partial class StateGameAvatar : State
 
 		foreach (AvatarItem avatarItem in Items)
 		{
-			avatarItem.Canvas.T();
+			avatarItem.Canvas.Remove();
 		}
 
 		Items.Clear();
 
 		foreach (Magic.Gui.Unity.Controls.Canvas canvasPage in PageCanvases)
 		{
-			canvasPage.T();
+			canvasPage.Remove();
 		}
 
 		PageCanvases.Clear();
@@ -1898,8 +1898,8 @@ public partial class StateGameAvatar : State
 
 		// The templates are shown again so they can be cloned. FinishPageLayout hides them after
 		// cloning.
-		CanvasOneVariation.aZw = true;
-		CanvasOneVariationPage.aZw = true;
+		CanvasOneVariation.Visible = true;
+		CanvasOneVariationPage.Visible = true;
 	}
 
 	//Saves the avatar and the profile when the customization changed
@@ -1923,18 +1923,18 @@ public partial class StateGameAvatar : State
 	{
 		if (isActive)
 		{
-			ButtonCoin.aZw = shopButtonShown;
-			ButtonOkay.aZw = !shopButtonShown;
+			ButtonCoin.Visible = shopButtonShown;
+			ButtonOkay.Visible = !shopButtonShown;
 		}
 
 		// Registering with the menu bar happens only when visibility actually changes, so repeated
 		// calls do not register twice.
-		if (CanvasMenuBar.aZw == isActive)
+		if (CanvasMenuBar.Visible == isActive)
 		{
 			return;
 		}
 
-		CanvasMenuBar.aZw = isActive;
+		CanvasMenuBar.Visible = isActive;
 		if (isActive)
 		{
 			State.ar<MenuBarManager>().RegisterState(this);
@@ -2140,7 +2140,7 @@ public partial class StateGameAvatar : State
 			canvasPage.a("CanvasContentPage" + PageCanvases.Count);
 			PageCanvases.Add(canvasPage);
 
-			((Control)CanvasSwipeContent).A((Control)canvasPage);
+			((Control)CanvasSwipeContent).AddChild((Control)canvasPage);
 		}
 
 		return PageCanvases[p];
@@ -2205,12 +2205,12 @@ public partial class StateGameAvatar : State
 
 		// Clean up and shows the look
 		UpdateConfirmButtons(false, false);
-		CanvasSpinner.aZw = false;
+		CanvasSpinner.Visible = false;
 
-		ImageBackground.aZw = true;
+		ImageBackground.Visible = true;
 
-		CanvasMain.aZw = true;
-		ButtonRandomize.aZw = true;
+		CanvasMain.Visible = true;
+		ButtonRandomize.Visible = true;
 
 		mSpinner.a();
 
@@ -2421,8 +2421,8 @@ public partial class StateGameAvatar : State
 		List<string> templates = new List<string>() { Edition.Id == "CH_BRAVELOR_MAIN_MOBILE" ? "CH_BRAVELOR" : "default" };
 
 		base.A((global::Client.GuiLayout)GuiReader.A(this, "StateGameAvatar", templates));
-		((Control)(object)RootControl).aZt = LayoutVariationPages;
-		RootControl.a();
+		((Control)(object)RootControl).LayoutChanged = LayoutVariationPages;
+		RootControl.PerformLayout();
 
 		mSpinner = new global::i.LoadingSpinner(ImageSpinner);
 		mSpinner.Start();
@@ -2456,9 +2456,9 @@ public partial class StateGameAvatar : State
 
 		CurrentFeature = null;
 
-		CanvasVariationChooser.aZw = false;
-		CanvasSwipeContent.aZw = false;
-		CanvasOneVariation.aZw = false;
+		CanvasVariationChooser.Visible = false;
+		CanvasSwipeContent.Visible = false;
+		CanvasOneVariation.Visible = false;
 
 		ButtonCancel.ayb = ButtonOkay.ayb = OnConfirmOrCancelPressed;
 		ButtonCoin.ayb = OnCoinPressed;
@@ -2482,10 +2482,10 @@ public partial class StateGameAvatar : State
 			lookupFeatureId = 0;
 		}
 
-		Magic.Gui.Unity.Controls.Image imageDressColor = this.CanvasMain.b<Magic.Gui.Unity.Controls.Image>("ImageButton" + descriptor.FeatureId).FirstOrDefault();
+		Magic.Gui.Unity.Controls.Image imageDressColor = this.CanvasMain.FindAll<Magic.Gui.Unity.Controls.Image>("ImageButton" + descriptor.FeatureId).FirstOrDefault();
 		if (imageDressColor != null)
 		{
-			imageDressColor.aZw = true;
+			imageDressColor.Visible = true;
 			string imageName = lookupFeatureId.ToString();
 
 			if (o == ButtonFlag)
@@ -2493,7 +2493,7 @@ public partial class StateGameAvatar : State
 				imageName = GetProfileFlag();
 
 				Magic.Gui.Unity.Controls.Image backgroundImageControl = CanvasMain.GetControlById<Image>("ImageFlagBackground");
-				backgroundImageControl.aZw = true;
+				backgroundImageControl.Visible = true;
 			}
 			else if (o == ButtonSkinTone)
 			{
@@ -2511,7 +2511,7 @@ public partial class StateGameAvatar : State
 		}
 		else
 		{
-			global::Client.Logger.b(LogCat.GUI, "Image belonging to avatar button " + o.K().ToString() + " not set in flashbuilder", null);
+			global::Client.Logger.b(LogCat.GUI, "Image belonging to avatar button " + o.Id.ToString() + " not set in flashbuilder", null);
 		}
 	}
 

@@ -99,7 +99,7 @@ public class StateGameBuyOutfitPack : StateMenuBar
 		List<XmlInAppItem> list = new List<XmlInAppItem>(items.FindAll(IsOutfitPack));
 		List<XmlInAppItem> list2 = list;
 		list2.Sort(CompareItemCount);
-		int count = CanvasPage.b<Canvas>("CanvasItem").Count;
+		int count = CanvasPage.FindAll<Canvas>("CanvasItem").Count;
 		if (list.Count > count)
 		{
 			list = list.GetRange(0, count);

@@ -24,10 +24,10 @@ public class StateGameDebugMenu : StateDebugMenuImpl
     {
         // Back first closes the economy canvas and restores the menu canvas; only when the economy
         // view is already hidden does it fall through to the base back handling.
-        if (this.CanvasEconomy.aZw == true)
+        if (this.CanvasEconomy.Visible == true)
         {
-            this.CanvasEconomy.aZw = false;
-            this.CanvasMenu.aZw = true;
+            this.CanvasEconomy.Visible = false;
+            this.CanvasMenu.Visible = true;
         }
         else
         {
@@ -55,7 +55,7 @@ public class StateGameDebugMenu : StateDebugMenuImpl
 
         // The economy canvas starts hidden on every entry, so OnBack's first check sees the menu
         // as the active view.
-        CanvasEconomy.aZw = false;
+        CanvasEconomy.Visible = false;
     }
 
     protected virtual void ResetUserConfig()
@@ -107,8 +107,8 @@ public class StateGameDebugMenu : StateDebugMenuImpl
         // each frame and enabled together only when both are found, following the login state.
         if (!(btnInvite == null || btnPost == null))
         {
-            btnInvite.A(State.ar<FbPluginManager>().IsFacebookLoggedIn());
-            btnPost.A(State.ar<FbPluginManager>().IsFacebookLoggedIn());
+            btnInvite.SetEnabled(State.ar<FbPluginManager>().IsFacebookLoggedIn());
+            btnPost.SetEnabled(State.ar<FbPluginManager>().IsFacebookLoggedIn());
         }
     }
 
@@ -116,8 +116,8 @@ public class StateGameDebugMenu : StateDebugMenuImpl
     {
         // The canvas visibility is swapped before the economy state is added, which keeps OnBack
         // able to return to the menu.
-        this.CanvasEconomy.aZw = true;
-        this.CanvasMenu.aZw = false;
+        this.CanvasEconomy.Visible = true;
+        this.CanvasMenu.Visible = false;
 
         ControlNode.A(new EconomyState(), true);
     }

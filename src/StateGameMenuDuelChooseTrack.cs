@@ -84,7 +84,7 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 		{
 			foreach (Canvas page in pages)
 			{
-				page.T();
+				page.Remove();
 			}
 		}
 
@@ -109,14 +109,14 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 
 		A(GuiReader.A(this, "StateGameMenuDuelChooseTrack"));
 
-		RootControl.aZt = OnLayoutChanged;
+		RootControl.LayoutChanged = OnLayoutChanged;
 
 		offlineProfile = State.Manager<OfflineProfileManager>().CurrentProfile as XmlGameOfflineProfile;
 
-		CanvasSwipe.aZw = false;
-		CanvasPage.aZw = false;
-		CanvasDots.aZw = false;
-		CanvasRandom.aZw = false;
+		CanvasSwipe.Visible = false;
+		CanvasPage.Visible = false;
+		CanvasDots.Visible = false;
+		CanvasRandom.Visible = false;
 
 		ButtonRandom.ayb = OnRandomClicked;
 		ButtonBack.ayb = OnBackClicked;
@@ -175,7 +175,7 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 	{
 		base.UpdateOrdered();
 
-		if (!IsDisabledByModalState && swipeController != null && CanvasContent != null && CanvasContent.aZw)
+		if (!IsDisabledByModalState && swipeController != null && CanvasContent != null && CanvasContent.Visible)
 		{
 			swipeController.Update();
 		}
@@ -261,13 +261,13 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 		for (int index = 0; index < pages.Count; index++)
 		{
 			Canvas page = pages[index];
-			page.C(index * page.m().width);
+			page.C(index * page.LocalRect.width);
 		}
 
-		CanvasSwipe.aZw = true;
-		var normImageScaleX = ImageDots.m().width * (1.0f - ImageDots.H().width) * 0.5f;
-		CanvasDots.C(CanvasSwipe.m().center.x - CanvasDots.m().width / 2.0f + normImageScaleX);
-		CanvasDots.aZw = pages.Count > 1;
+		CanvasSwipe.Visible = true;
+		var normImageScaleX = ImageDots.LocalRect.width * (1.0f - ImageDots.H().width) * 0.5f;
+		CanvasDots.C(CanvasSwipe.LocalRect.center.x - CanvasDots.LocalRect.width / 2.0f + normImageScaleX);
+		CanvasDots.Visible = pages.Count > 1;
 		swipeController.A();
 		swipeController.a(0);
 	}
@@ -317,7 +317,7 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 		{
 			foreach (Canvas page in pages)
 			{
-				page.T();
+				page.Remove();
 			}
 		}
 
@@ -336,8 +336,8 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 		for (int index = 0; index < pageCount; index++)
 		{
 			Canvas page = (Canvas)CanvasPage.b(true);
-			CanvasSwipeContent.A(page);
-			page.aZw = true;
+			CanvasSwipeContent.AddChild(page);
+			page.Visible = true;
 			page.a("Content" + index);
 
 			Canvas canvasGame0 = page.GetControlById<Canvas>("CanvasGame0");
@@ -362,7 +362,7 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 
 		swipeController.C();
 
-		CanvasRandom.aZw = true;
+		CanvasRandom.Visible = true;
 
 		Rect imageRect = ImageDots.H();
 		imageRect.width = Mathf.Clamp01(pages.Count * 0.1f);
@@ -388,7 +388,7 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 	{
 		if (remainingDuels.Count == 0)
 		{
-			card.aZw = false;
+			card.Visible = false;
 			return;
 		}
 

@@ -84,9 +84,9 @@ public class StateGameMenuMain : StateGameMenuBar
     // Dropping both tweens and zeroing the timer halts the overlay cycle while a child state
     // covers the menu; it restarts 5 s after the content is visible again.
     ResetOverlay();
-    CanvasContent.aZw = false;
-    ButtonBack.aZw   = true;
-    ButtonExit.aZw     = false;
+    CanvasContent.Visible = false;
+    ButtonBack.Visible   = true;
+    ButtonExit.Visible     = false;
     if (o is StateGameOptions) {
       ModeGameMenu modeGameMenu = State.ar<ModeGameMenu>();
       modeGameMenu.EnabledCameraAds = false;
@@ -124,7 +124,7 @@ public class StateGameMenuMain : StateGameMenuBar
   /// o to true marks the request as consumed, and the exit state then opens.
   /// </summary>
   public override void OnExitRequested(ref bool o) {
-    if (!ButtonBack.aZw) {
+    if (!ButtonBack.Visible) {
       o = true;
       A(new System.Action(OpenExitState), true);
     }
@@ -158,7 +158,7 @@ public class StateGameMenuMain : StateGameMenuBar
     overlayFadeIn = null;
     overlayFadeOut = null;
     if (ImageOverlay != null) {
-      ImageOverlay.aZr.a = 0;
+      ImageOverlay.Color.a = 0;
     }
   }
 
@@ -216,7 +216,7 @@ public class StateGameMenuMain : StateGameMenuBar
     }
     // The idle timer only counts while the menu content is visible and no modal state is open.
     if (IsDisabledByModalState
-      || (CanvasContent != null && CanvasContent.aZw == false)) {
+      || (CanvasContent != null && CanvasContent.Visible == false)) {
       return;
     }
     waitingTimeCount += Time.deltaTime;
@@ -242,7 +242,7 @@ public class StateGameMenuMain : StateGameMenuBar
     
     ap();
 
-    ImageOverlay.aZr.a = 0;
+    ImageOverlay.Color.a = 0;
     State.ar<StateIga>().RegisterState(this);
     State.ar<StateIga>().ApplyAds(RootControl, null, true);
 
@@ -255,16 +255,16 @@ public class StateGameMenuMain : StateGameMenuBar
     ModeGameMenu modeGameMenu = State.ar<ModeGameMenu>();
     modeGameMenu.EnabledCameraAds = true;
 
-    RootControl.a();
+    RootControl.PerformLayout();
     // The exit button is never offered on iPhone; ShowMenuContent restores this same value.
     exitOperational = Application.platform != RuntimePlatform.IPhonePlayer;
     ButtonPlay.ayb = OnPlayClicked;
-    ButtonBack.aZw    = false;
+    ButtonBack.Visible    = false;
     ButtonSettings.ayb = OnSettingsClicked;
     ButtonCredits.ayb  = OnCreditsClicked;
     ButtonBack.ayb       = OnBackClicked;
     ButtonExit.ayb         = OnExitClicked;
-    ButtonExit.aZw           = exitOperational;
+    ButtonExit.Visible           = exitOperational;
 
     UpdateLicenseState(false);
 
@@ -313,11 +313,11 @@ public class StateGameMenuMain : StateGameMenuBar
   protected virtual void ShowMenuContent() {
     // Reverses what OnChildStateOpened hid: content visible, camera ads on, back hidden, exit
     // restored.
-    CanvasContent.aZw = true;
+    CanvasContent.Visible = true;
     ModeGameMenu modeGameMenu = State.ar<ModeGameMenu>();
     modeGameMenu.EnabledCameraAds = true;
-    ButtonBack.aZw   = false;
-    ButtonExit.aZw     = exitOperational;
+    ButtonBack.Visible   = false;
+    ButtonExit.Visible     = exitOperational;
   }
 
   private bool UpdateLicenseState(bool force = false) {

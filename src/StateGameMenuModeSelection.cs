@@ -102,9 +102,9 @@ public class StateGameMenuModeSelection : StateGameMenuBar
         Magic.Gui.Unity.Controls.Image imageBorderTournament = controlContent.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBorderTournament");
 
         // Normal and tournament backgrounds are mutually exclusive; exactly one set is visible.
-        imageBgMode.aZw  = imageBgModeTitle.aZw = !isTournament;
+        imageBgMode.Visible  = imageBgModeTitle.Visible = !isTournament;
 
-        imageBgModeTitleTournament.aZw  = imageBgModeTournament.aZw = imageBorderTournament.aZw = isTournament;
+        imageBgModeTitleTournament.Visible  = imageBgModeTournament.Visible = imageBorderTournament.Visible = isTournament;
 
         LabelTitle     = controlContent.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelTitle");
         ButtonPlay     = controlContent.GetControlById<Magic.Gui.Unity.Controls.Button>("ButtonPlay");
@@ -118,7 +118,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
         ImageMode      = controlContent.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageMode");
         ImageMode.A(AssetBundleManager.LoadAssetWithDependencies(State.ar<StateGameMenuModeSelection>(), "Gui/Textures/ImageMode" + type + ".png", true) as Texture2D);
 
-        CanvasTournament.aZw = isTournament;
+        CanvasTournament.Visible = isTournament;
 
         TextInfo       = controlContent.GetControlById<Magic.Gui.Unity.Controls.Text>("TextInfo");
         // Requires LabelUnlock, CanvasLocked and gameType to be set, so it must come after those
@@ -126,7 +126,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
         RefreshUnlockState();
 
         ButtonPlay.a("ButtonPlay" + type);
-        CanvasInvitations.aZw = false;
+        CanvasInvitations.Visible = false;
       }
     }
 
@@ -148,12 +148,12 @@ public class StateGameMenuModeSelection : StateGameMenuBar
 
     public void RefreshUnlockState() {
       AppConfigStore.GetSection<XmlUnlocks>().IsGameTypeLocked(gameType, out unlock);
-      CanvasLocked.aZw = IsLocked();
+      CanvasLocked.Visible = IsLocked();
 
       if (unlock != null) {
         // The label's own text is used as the localization key, and "%level%" is filled in, e.g.
         // "Reach level %level%" becomes "Reach level 5".
-        string unlockReason = Localizer.C(LabelUnlock.i());
+        string unlockReason = Localizer.C(LabelUnlock.TextKey);
         unlockReason = unlockReason.Replace("%level%", "" + unlock.Level);
         LabelUnlock.A(unlockReason);
       }
@@ -162,15 +162,15 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     /// Updates texts in card deck
     public void RefreshTitle() {
       LabelTitle.A(Localizer.C("StateMenuModeSelection." + gameType));
-      TextInfo.A(Localizer.C(TextInfo.i() + "." + gameType));
+      TextInfo.A(Localizer.C(TextInfo.TextKey + "." + gameType));
     }
 
     public void SetInvitationCount(int count) {
-      CanvasInvitations.aZw = count > 0;
+      CanvasInvitations.Visible = count > 0;
       // Counts above 99 display as "99+", e.g. 150 shows "99+" and 42 shows "42". The bubble is
       // hidden for 0 or negative counts.
       LabelInvitations.A(string.Empty + (count > 99 ? "99+" : count.ToString()));
-      CanvasInvitations.aZw = count > 0;
+      CanvasInvitations.Visible = count > 0;
     }
   }
 
@@ -204,7 +204,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
   // Methods
 
   protected override void OnChildStateOpened(State o) {
-    CanvasContent.aZw = false;
+    CanvasContent.Visible = false;
 
     if (o is StateGameOptions) {
       ModeGameMenu modeGameMenu = State.ar<ModeGameMenu>();
@@ -215,7 +215,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
 
   protected override void UpdateSaleSuggestion() {
     if (ad()) {
-     CanvasContent.aZw = true; 
+     CanvasContent.Visible = true; 
     } else {
       A(new System.Action(OpenMainMenu), true);
     }    
@@ -233,22 +233,22 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     int mode = 0;
     foreach (Magic.Gui.Unity.Controls.Canvas canvasMode in pageCanvases) {
       // Pages sit side by side, e.g. with width 400 they are placed at x = 0, 400, 800.
-      canvasMode.C(mode * canvasMode.m().width);
+      canvasMode.C(mode * canvasMode.LocalRect.width);
       mode++;
     }
 
     // Centres the dots strip: with relative width 0.3 the factor is (1 - 0.3) * 0.5 = 0.35 of the
     // image width.
     float factor = (1f - ImageDots.H().width) * .5f;
-    float x = ImageDots.m().width * factor;
-    CanvasDots.C(CanvasDots.m().xMin + x);
+    float x = ImageDots.LocalRect.width * factor;
+    CanvasDots.C(CanvasDots.LocalRect.xMin + x);
 
     swipeController.A();
 
     // Restores the last chosen mode; if no card exists yet for the saved type, the swipe position
     // is left unchanged.
     SelectSavedCard();
-    CanvasDots.aZw = true;
+    CanvasDots.Visible = true;
   }
 
   private void SelectSavedCard() {
@@ -338,8 +338,8 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     ap();
 
     // Both stay hidden until LayoutPages has positioned the pages and sets the dots visible.
-    CanvasPage.aZw   = false;
-    CanvasDots.aZw = false;
+    CanvasPage.Visible   = false;
+    CanvasDots.Visible = false;
 
     ButtonSettings.ayb = OnSettingsClicked;
     ButtonBack.ayb = OnBackClicked;
@@ -365,7 +365,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     base.UpdateOrdered();
     if (swipeController != null 
       && CanvasContent != null  
-      && CanvasContent.aZw 
+      && CanvasContent.Visible 
       && IsDisabledByModalState == false) {
 
       swipeController.Update();
@@ -436,8 +436,8 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     int amountOfModes = remainingGameTypes.Count;
     for (int i = 0; i < amountOfModes; i++) {
       var canvasMode = (Magic.Gui.Unity.Controls.Canvas)CanvasPage.b(true);
-      CanvasSwipeContent.A(canvasMode);
-      canvasMode.aZw = false;
+      CanvasSwipeContent.AddChild(canvasMode);
+      canvasMode.Visible = false;
       canvasMode.a("Content" + i);
       pageCanvases.Add(canvasMode);
     }
@@ -463,7 +463,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
   private void AddModeCard(Canvas page, Canvas content, ref List<GameType> gameTypes) {
     // Pages left over once all types are used are hidden.
     if (gameTypes.Count == 0) {
-      content.aZw = false;
+      content.Visible = false;
       return;
     }
 
@@ -472,7 +472,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     gameTypes.RemoveAt(0);
 
     ModeCard modeInfo = new ModeCard(gameType, page, content);
-    page.aZw = true;
+    page.Visible = true;
     modeInfo.RefreshTitle();
     modeCards.Add(modeInfo);
 

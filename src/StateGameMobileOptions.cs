@@ -215,7 +215,7 @@ public class StateGameMobileOptions : StateGameOptions
 		base.A((GuiLayout)GuiReader.A((State)this, "StateGameOptions", (List<string>)null));
 		// Pages are laid out again whenever the root control fires this callback, so positions
 		// follow changes to the root size.
-		RootControl.aZt = new Action(LayoutPages);
+		RootControl.LayoutChanged = new Action(LayoutPages);
 		modeGameRace = State.ar<ModeGameRace>();
 		// liveControls is used without a null check further on, so the live controls must exist
 		// before the cast.
@@ -231,20 +231,20 @@ public class StateGameMobileOptions : StateGameOptions
 		soundToggle = new GhostToggleControl(CanvasSound, OnSoundToggled);
 		// On low-quality devices the graphics toggle stays hidden and graphicsFxToggle stays null;
 		// RefreshGameSettings checks for that.
-		CanvasGraphicsFx.aZw = !lowQuality;
+		CanvasGraphicsFx.Visible = !lowQuality;
 		ButtonControlLeft.ayb = ButtonControlRight.ayb = new Action<Button>(OnControlArrowClicked);
-		if (CanvasGraphicsFx.aZw)
+		if (CanvasGraphicsFx.Visible)
 		{
 			graphicsFxToggle = new GhostToggleControl(CanvasGraphicsFx, OnGraphicsFxToggled);
 		}
 		if (Logger.A(RuntimeFlags.FeatureToggles.aic))
 		{
-			ButtonClearConfig.aZw = true;
+			ButtonClearConfig.Visible = true;
 			ButtonClearConfig.ayb = new Action<Button>(OnClearConfigClicked);
 		}
 		// The swipe area and dots stay hidden until LayoutPages has positioned the pages.
-		CanvasSwipe.aZw = false;
-		CanvasDots.aZw = false;
+		CanvasSwipe.Visible = false;
+		CanvasDots.Visible = false;
 		swipe = null;
 		RefreshGameSettings();
 		camTiltTarget = 0f;
@@ -271,13 +271,13 @@ public class StateGameMobileOptions : StateGameOptions
 			{
 				// Pages from an earlier enable are released before the list is rebuilt, so
 				// duplicates never pile up.
-				item.T();
+				item.Remove();
 			}
 		}
 		contentPages = new List<Canvas>();
 		base.OnLateEnable();
-		CanvasContentControlSettings.aZw = true;
-		CanvasContentGameSettings.aZw = true;
+		CanvasContentControlSettings.Visible = true;
+		CanvasContentGameSettings.Visible = true;
 		contentPages.Add(CanvasContentGameSettings);
 		contentPages.Add(CanvasContentControlSettings);
 		if (swipe == null)
@@ -303,7 +303,7 @@ public class StateGameMobileOptions : StateGameOptions
 		base.UpdateOrdered();
 		// Swiping is skipped while the sensitivity slider is being dragged, so a drag on the
 		// slider never turns the page.
-		if (!IsDisabledByModalState && swipe != null && CanvasContent != null && CanvasContent.aZw && SliderSensitivity != null && !SliderSensitivity.h())
+		if (!IsDisabledByModalState && swipe != null && CanvasContent != null && CanvasContent.Visible && SliderSensitivity != null && !SliderSensitivity.h())
 		{
 			swipe.Update();
 		}
@@ -329,20 +329,20 @@ public class StateGameMobileOptions : StateGameOptions
 			// Pages are centred in the swipe area and spaced one page width plus 50 apart. For
 			// example, with a swipe width of 800 and a page width of 600, the x positions are 100
 			// and 750.
-			canvas.C(CanvasSwipe.m().width / 2f - canvas.m().width / 2f + (float)i * (canvas.m().width + 50f));
+			canvas.C(CanvasSwipe.LocalRect.width / 2f - canvas.LocalRect.width / 2f + (float)i * (canvas.LocalRect.width + 50f));
 		}
-		CanvasSwipe.aZw = true;
+		CanvasSwipe.Visible = true;
 		// Offsets the dots by half of the unused strip width. For example, with a width of 200 and
 		// a fraction of 0.2, the offset is 80.
-		float num = ImageDots.m().width * (1f - ImageDots.H().width) * 0.5f;
-		CanvasDots.C(CanvasSwipe.m().center.x - CanvasDots.m().width / 2f + num);
-		CanvasDots.aZw = contentPages.Count > 1;
+		float num = ImageDots.LocalRect.width * (1f - ImageDots.H().width) * 0.5f;
+		CanvasDots.C(CanvasSwipe.LocalRect.center.x - CanvasDots.LocalRect.width / 2f + num);
+		CanvasDots.Visible = contentPages.Count > 1;
 		swipe.A();
 		// Always resets to the first page.
 		swipe.a(0);
 		// The full bar width is captured here, after layout, because UpdateSensitivityDisplay
 		// scales it by the slider value.
-		sensitivityBarWidth = ImageSensitivityProgress.m().width;
+		sensitivityBarWidth = ImageSensitivityProgress.LocalRect.width;
 		ApplySensitivity();
 	}
 
@@ -525,16 +525,16 @@ public class StateGameMobileOptions : StateGameOptions
 
 	private void UpdateControlButtons()
 	{
-		((Control)ButtonControlLeft).A(true);
-		((Control)ButtonControlRight).A(true);
+		((Control)ButtonControlLeft).SetEnabled(true);
+		((Control)ButtonControlRight).SetEnabled(true);
 		// Only one arrow is disabled. With a single unit, index 0 disables the left arrow only.
 		if (raceControlUnits.IndexOf(CurrentRaceControlUnit) == 0)
 		{
-			((Control)ButtonControlLeft).A(false);
+			((Control)ButtonControlLeft).SetEnabled(false);
 		}
 		else if (raceControlUnits.IndexOf(CurrentRaceControlUnit) == raceControlUnits.Count - 1)
 		{
-			((Control)ButtonControlRight).A(false);
+			((Control)ButtonControlRight).SetEnabled(false);
 		}
 	}
 
@@ -598,11 +598,11 @@ public class StateGameMobileOptions : StateGameOptions
 
 	private void SetAlpha(Control p, float q)
 	{
-		p.aZr.a = q;
+		p.Color.a = q;
 		// A control at zero alpha is also hidden, and the same applies to all its children
 		// recursively.
-		p.aZw = (q > 0f);
-		foreach (Control item in p.h())
+		p.Visible = (q > 0f);
+		foreach (Control item in p.Childs)
 		{
 			SetAlpha(item, q);
 		}

@@ -59,7 +59,7 @@ public class StateGameMobileRaceControlHint : State
         else
         {
             // With the hint turned off, or no live controls, the whole hint canvas is hidden.
-            this.CanvasControls.aZw = false;
+            this.CanvasControls.Visible = false;
         }
     }
 

@@ -101,12 +101,12 @@ public class StateGameMobileRaceControls : State
         this.onlineSaved = (this.controls.OnlineSaved.a()) ? this.controls.OnlineSaved.C() : false; //load default, if needed
         this.A(GuiReader.A(this, "StateGameRaceControls", null));
         // Swipe positions are laid out when the root control reports its layout, not during setup.
-        this.RootControl.aZt = RefreshSwipeLayout;
+        this.RootControl.LayoutChanged = RefreshSwipeLayout;
 
         //camera tilt
         this.mButtonCamTilt = new i.GhostToggleControl(this.CanvasCamTilt, OnCamTiltClicked);
         // Tilt-only panels start hidden and are shown once the current scheme is known.
-        this.CanvasSensitivity.aZw = this.CanvasCamTilt.aZw = false;
+        this.CanvasSensitivity.Visible = this.CanvasCamTilt.Visible = false;
         this.slideProgress = 0f;
 
         //list the control schemes
@@ -133,7 +133,7 @@ public class StateGameMobileRaceControls : State
 
         //handle input
         if (swipe != null && this.CanvasContent != null &&
-            this.CanvasContent.aZw && !this.IsDisabledByModalState)
+            this.CanvasContent.Visible && !this.IsDisabledByModalState)
         {
             swipe.Update();
         }
@@ -163,7 +163,7 @@ public class StateGameMobileRaceControls : State
         {
             SwipeUnit unit = this.SwipeUnits[i];
             //move content by the default width! Avoid channaging the original prefab
-            unit.Canvas.C(i * unit.Canvas.m().width); 
+            unit.Canvas.C(i * unit.Canvas.LocalRect.width); 
             // The selected scheme's page is found by its index in the live list, so both lists
             // must keep the same order.
             if (i == liveControls.CurrentSchemeIndex()) //if current control scheme
@@ -173,14 +173,14 @@ public class StateGameMobileRaceControls : State
         }
 
         //center indicator
-        float custXbank = this.ImageDots.m().width * (1f - this.ImageDots.H().width) * 0.5f;
-        this.CanvasDots.C(this.CanvasDots.m().xMin + custXbank);
+        float custXbank = this.ImageDots.LocalRect.width * (1f - this.ImageDots.H().width) * 0.5f;
+        this.CanvasDots.C(this.CanvasDots.LocalRect.xMin + custXbank);
 
         swipe.A();
 
         //update settings
         bool flag = info.Scheme is AccelerometerSteering;
-        this.CanvasSensitivity.aZw = this.CanvasCamTilt.aZw = flag;
+        this.CanvasSensitivity.Visible = this.CanvasCamTilt.Visible = flag;
 
         //translation animation centered (for hints) or not
         this.slideProgress = flag ? 1 : 0;
@@ -278,15 +278,15 @@ public class StateGameMobileRaceControls : State
         this.swipeUnits = new List<SwipeUnit>();
         Control rootControl = this.RootControl;
         Canvas canvasControlPrefab = rootControl.GetControlById<Canvas>("CanvasControl");
-        canvasControlPrefab.aZw = false; //cleanup the prefab
+        canvasControlPrefab.Visible = false; //cleanup the prefab
 
         //for each available control scheme, downloads the texture
         foreach (DriveControls item in this.liveControls.Schemes())
         {
             //replicate the prefab
             Canvas l = canvasControlPrefab.b(true) as Canvas;
-            this.CanvasSwipeContent.A(l);
-            l.aZw = true;
+            this.CanvasSwipeContent.AddChild(l);
+            l.Visible = true;
             l.a("Content"+item.controlName); //identifies the item
 
             //get the control
@@ -303,7 +303,7 @@ public class StateGameMobileRaceControls : State
             s.Scheme = (DriveControls)item.Clone();
             s.SchemeName = item.controlName;
             s.Canvas = l;
-            s.Canvas.aZw = true;
+            s.Canvas.Visible = true;
             s.Image = imageCtrlPreview;
             SwipeUnits.Add(s);
         }
@@ -322,9 +322,9 @@ public class StateGameMobileRaceControls : State
     private void Update_Control(Control r, float p)
     {
         // Applies the fade value to the control and all its children; at 0 they are also hidden.
-        r.aZr.a = p; //will show transparent
-        r.aZw = p > 0;
-        foreach (Control control in r.h())
+        r.Color.a = p; //will show transparent
+        r.Visible = p > 0;
+        foreach (Control control in r.Childs)
         {
             Update_Control(control, p);
         }

@@ -19,7 +19,7 @@ public class StateGameMobileRaceFinished : StateGameRaceFinished
         //show shop
         this.ButtonShop.ayb = this.OpenShop;
         // The shop button is shown only when the edition enables in-app billing.
-        this.ButtonShop.aZw = ((XmlGameEdition)State.ar<GameArgumentsBase>().Edition).InAppBilling;
+        this.ButtonShop.Visible = ((XmlGameEdition)State.ar<GameArgumentsBase>().Edition).InAppBilling;
 
         // Registers this screen with the economy manager so purchases made from here reach it.
         State.ar<EconomyManager>().RegisterState(this);

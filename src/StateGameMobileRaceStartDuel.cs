@@ -20,7 +20,7 @@ public class StateGameMobileRaceStartDuel : StateGameRaceStartDuel
         bool res = base.InitializeDuelScene();
 
         //show shop
-        this.ButtonShop.aZw = ((XmlGameEdition)State.ar<GameArgumentsBase>().Edition).InAppBilling;
+        this.ButtonShop.Visible = ((XmlGameEdition)State.ar<GameArgumentsBase>().Edition).InAppBilling;
         this.ButtonShop.ayb = this.OpenShop;
 
         // Registers this screen with the economy manager so purchases made from here reach it.

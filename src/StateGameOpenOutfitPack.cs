@@ -68,16 +68,16 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
         {
             StateGameLevelUp.RewardPage item = this.pages[i];
             // Pages are laid side by side, each shifted by one page width times its index.
-            item.Canvas.C((item.Canvas.m().width * ((float) i)));
+            item.Canvas.C((item.Canvas.LocalRect.width * ((float) i)));
         }
 
-        CanvasSwipe.aZw = true;
-        float unusedDotWidthHalf = ImageDots.m().width * (1 - ImageDots.H().width) * 0.5f;
+        CanvasSwipe.Visible = true;
+        float unusedDotWidthHalf = ImageDots.LocalRect.width * (1 - ImageDots.H().width) * 0.5f;
         // Centers the dot strip under the swipe area and shifts it by half of the width the dot
         // image does not cover.
-        CanvasDots.C((((CanvasSwipe.m().center.x - (CanvasDots.m().width * 0.5f)) + unusedDotWidthHalf)));
+        CanvasDots.C((((CanvasSwipe.LocalRect.center.x - (CanvasDots.LocalRect.width * 0.5f)) + unusedDotWidthHalf)));
         // Dots are shown only when there is more than one page to swipe through.
-        CanvasDots.aZw = pages.Count > 1;
+        CanvasDots.Visible = pages.Count > 1;
         this.swipe.A();
         this.swipe.a(0);
     }
@@ -104,7 +104,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
         if(topBarParent != null)
         {
             topBarParent.d(State.ar<StateTopBar>());
-            State.ar<StateTopBar>().ButtonAvatar.A((bool) avatarButtonVisible);
+            State.ar<StateTopBar>().ButtonAvatar.SetEnabled((bool) avatarButtonVisible);
         }
 
         base.RestoreTopBar();
@@ -124,7 +124,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
         if(State.ar<StateTopBar>().au())
         {
             topBarParent = State.ar<StateTopBar>().Parent as State;
-            avatarButtonVisible = State.ar<StateTopBar>().ButtonAvatar.I();
+            avatarButtonVisible = State.ar<StateTopBar>().ButtonAvatar.IsEnabled;
             State.ar<StateTopBar>().b();
         }
 
@@ -133,25 +133,25 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
 
         A(Magic.Gui.Unity.Reader.GuiReader.A(this, "StateGameOpenOutfitPack"));
 
-        RootControl.aZt = this.LayoutSwipe;
+        RootControl.LayoutChanged = this.LayoutSwipe;
 
         ArticleText item = new ArticleText(selectedItem);
         LabelHeadline.A(item.Title());
 
-        string text = (Localizer.C(Text.i()));
+        string text = (Localizer.C(Text.TextKey));
 
         text = text.Replace("%item%", item.Title());
 
         Text.A(text);
 
         ButtonOk.ayb = this.OnOkClicked;
-        ButtonOpenMore.aZw = false;
+        ButtonOpenMore.Visible = false;
         ButtonOpenMore.ayb = this.OnOpenMoreClicked;
         ButtonBuy.ayb = this.OnBuyClicked;
-        CanvasMain.aZw = false;
-        CanvasSwipe.aZw = false;
-        CanvasPage.aZw = false;
-        CanvasDots.aZw = false;
+        CanvasMain.Visible = false;
+        CanvasSwipe.Visible = false;
+        CanvasPage.Visible = false;
+        CanvasDots.Visible = false;
         this.RefreshPackState();
     }
 
@@ -159,7 +159,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
     {
         base.OnLateEnable();
 
-        CanvasMain.aZw = true;
+        CanvasMain.Visible = true;
         // The pack is opened once the screen is enabled, so pages exist before LayoutSwipe runs.
         this.PurchaseSelected();
         if(this.swipe == null)
@@ -185,7 +185,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
         {
             foreach (var slide in this.pages)
             {
-                slide.Canvas.T();
+                slide.Canvas.Remove();
             }
         }
 
@@ -199,7 +199,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
         base.UpdateOrdered();
         // Swipe input is processed only while this state is not blocked by a modal state and its
         // content is visible.
-        if(!IsDisabledByModalState && this.swipe != null && CanvasContent != null && CanvasContent.aZw)
+        if(!IsDisabledByModalState && this.swipe != null && CanvasContent != null && CanvasContent.Visible)
         {
             this.swipe.Update();
         }
@@ -330,25 +330,25 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
         {
             foreach (var slide in this.pages)
             {
-                slide.Canvas.T();
+                slide.Canvas.Remove();
             }
         }
 
         this.pages = new List<StateGameLevelUp.RewardPage>();
 
-        int numAvailable = CanvasPage.b<Magic.Gui.Unity.Controls.Canvas>("CanvasReward").Count;
+        int numAvailable = CanvasPage.FindAll<Magic.Gui.Unity.Controls.Canvas>("CanvasReward").Count;
         // Pages needed, rounded up. Example: 7 rewards with 3 slots per page gives 3 pages, the
         // last holding 1.
         int numNeeded = Mathf.CeilToInt(aItemList.Count / (float)numAvailable);
         for(int i = 0; i < numNeeded; i++)
         {
             Magic.Gui.Unity.Controls.Canvas slide = CanvasPage.b(true);
-            CanvasSwipeContent.A(slide);
-            slide.aZw = true;
+            CanvasSwipeContent.AddChild(slide);
+            slide.Visible = true;
             slide.a("Content" + i);
             // Rewards placed on this page: a full page, or whatever is left on the last one.
             int slidesLeft = Math.Min(numAvailable, (aItemList.Count - (i * numAvailable)));
-            List<Magic.Gui.Unity.Controls.Canvas> canvasList = slide.b<Magic.Gui.Unity.Controls.Canvas>("CanvasReward");
+            List<Magic.Gui.Unity.Controls.Canvas> canvasList = slide.FindAll<Magic.Gui.Unity.Controls.Canvas>("CanvasReward");
             int infoIndex = 0;
             // With a single reward the second slot is used, so the lone item is not placed in the
             // first slot.
@@ -408,7 +408,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
                 };
 
                 var buttonUse = infoNode.GetControlById<Gui.Controls.Button>("ButtonUse");
-                buttonUse.aZw = isAvatar && ! IsRewardEquipped(reward);
+                buttonUse.Visible = isAvatar && ! IsRewardEquipped(reward);
                 buttonUse.ayb = delegate(Gui.Controls.Button obj)
                 {
                     if(reward.HasFeature())
@@ -424,7 +424,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
                         {
                             Log.a(LogCat.GAMEPLAY, "can't attach reward item " + rewardRef.Id);
                         }
-                        buttonUse.aZw = false;
+                        buttonUse.Visible = false;
                         // After equipping, the use buttons of other rewards with the same feature
                         // are shown again, so only the newly equipped one stays hidden.
                         this.ShowOtherAttachButtons(reward);
@@ -440,7 +440,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
             }
             foreach (Magic.Gui.Unity.Controls.Canvas unusedCanvas in canvasList)
             {
-                unusedCanvas.aZw = false;
+                unusedCanvas.Visible = false;
             }
 
             var dkItem = new StateGameLevelUp.RewardPage(slide, rewards);
@@ -470,7 +470,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
 
         foreach (var button in buttonAttachList)
         {
-            button.ButtonAttach.aZw = true;
+            button.ButtonAttach.Visible = true;
         }
 
         ControlNode.A(new StateGameLevelUp.FeatureUnlockedRequest() { Feature = aEquippedItemReward.Feature }, true);
@@ -480,8 +480,8 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
     {
         // Assumes selectedItem is set; this runs from Open and after a successful buy.
         bool hasPack = Billing.Inventory.GetItems().Get(selectedItem.Id) > 0;
-        ButtonOpenMore.aZw = hasPack;
-        CanvasGetMore.aZw = ! hasPack;
+        ButtonOpenMore.Visible = hasPack;
+        CanvasGetMore.Visible = ! hasPack;
 
         int coinProfit = Economy.GetItemPrice(selectedItem.Id).ca;
 
@@ -501,8 +501,8 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
             if (numAvailable < totalNum)
             {
                 Log.A(LogCat.IN_APP_PURCHASE, "disabling buyMore button so the player cannot infinitely purchase packs");
-                CanvasGetMore.aZw = false;
-                ButtonOpenMore.aZw = false;
+                CanvasGetMore.Visible = false;
+                ButtonOpenMore.Visible = false;
             }
         }
     }

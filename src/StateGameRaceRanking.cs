@@ -189,7 +189,7 @@ public class StateGameRaceRanking : State
         string webRankingUrl = Localizer.a("EditionRankingUrl", string.Empty);
         // The web ranking button is hidden in training, in private tournaments and when no url is
         // localized.
-        ButtonWebRanking.aZw = !isTraining && !mode.IsPrivateTournament && !string.IsNullOrEmpty(webRankingUrl);
+        ButtonWebRanking.Visible = !isTraining && !mode.IsPrivateTournament && !string.IsNullOrEmpty(webRankingUrl);
 
         if (!string.IsNullOrEmpty(webRankingUrl))
         {
@@ -220,7 +220,7 @@ public class StateGameRaceRanking : State
     {
         base.UpdateOrdered();
 
-        if (CanvasContent != null && CanvasContent.aZw)
+        if (CanvasContent != null && CanvasContent.Visible)
         {
             // Each FadeInterval seconds the timer restarts at 0 and the direction flips from the
             // current alpha of the template name label, e.g. a fully visible name means the social
@@ -291,7 +291,7 @@ public class StateGameRaceRanking : State
             // stays clamped at 0 or 1 for the rest of the interval.
             socialColor.a = UnityEngine.Mathf.Clamp01(showSocialName ? fadeTimer / FadeDuration : 1f - fadeTimer / FadeDuration);
             labelSocialName.A(socialColor);
-            labelSocialName.aZw = true;
+            labelSocialName.Visible = true;
 
             UnityEngine.Color nameColor = labelName.TextColor;
             // The name alpha is the complement, so exactly one of the two labels is fully visible
@@ -316,7 +316,7 @@ public class StateGameRaceRanking : State
 
         int count = page.Entries.Count;
         // The template itself is the first row, so it is hidden only for an empty page.
-        CanvasRank.aZw = count > 0;
+        CanvasRank.Visible = count > 0;
         float? top = CanvasRank.Q();
 
         // Starts at 1 because entry 0 is written into the template after the loop, which also
@@ -335,15 +335,15 @@ public class StateGameRaceRanking : State
                 }
 
                 row.c(top);
-                ((Control)row).A(i < count);
+                ((Control)row).SetEnabled(i < count);
 
-                if (row.I())
+                if (row.IsEnabled)
                 {
                     FillRow(row, page.Entries[i], i, page.PlayerIndex == i);
                 }
 
                 // The clones are attached to the template's parent, not to the template.
-                CanvasRank.M().A((Control)row);
+                CanvasRank.ControlParent.AddChild((Control)row);
                 rankRows.Add(row);
             }
         }
@@ -363,7 +363,7 @@ public class StateGameRaceRanking : State
 
         if (imageHighlight != null)
         {
-            imageHighlight.aZw = highlighted;
+            imageHighlight.Visible = highlighted;
         }
 
         Label label = row.GetControlById<Label>("LabelRank");
@@ -407,7 +407,7 @@ public class StateGameRaceRanking : State
         {
             label.A(entry.arT);
             // The social name starts hidden; only UpdateNameFade makes it visible.
-            label.aZw = false;
+            label.Visible = false;
         }
 
         label = row.GetControlById<Label>("LabelPercent");
@@ -451,8 +451,8 @@ public class StateGameRaceRanking : State
         // Both marks are reset first since rows are reused between pages.
         if (imageRankRed != null && imageRankYellow != null)
         {
-            imageRankRed.aZw = false;
-            imageRankYellow.aZw = false;
+            imageRankRed.Visible = false;
+            imageRankYellow.Visible = false;
         }
 
         if (worldLeaders != null && worldLeaders.HasData)
@@ -462,12 +462,12 @@ public class StateGameRaceRanking : State
 
             if (isLeader && imageRankRed != null)
             {
-                imageRankRed.aZw = true;
+                imageRankRed.Visible = true;
             }
 
             if (chasing != null && imageRankYellow != null)
             {
-                imageRankYellow.aZw = true;
+                imageRankYellow.Visible = true;
             }
         }
     }
@@ -554,7 +554,7 @@ public class StateGameRaceRanking : State
         if (isTraining)
         {
             title = Localizer.C("Training");
-            CanvasRankingSwitch.aZw = false;
+            CanvasRankingSwitch.Visible = false;
 
             RaceGameData playerData = mode.RaceWorld.b().qt;
             // Without a ghost the player wins by default and the page has one entry.
@@ -620,7 +620,7 @@ public class StateGameRaceRanking : State
 
             if (mode.IsPrivateTournament)
             {
-                CanvasRankingSwitch.aZw = false;
+                CanvasRankingSwitch.Visible = false;
             }
 
             XmlProfile profile = State.ar<ProfileManager>().CurrentProfile;
@@ -687,8 +687,8 @@ public class StateGameRaceRanking : State
         {
             case PageInternational:
                 ImageRanking.A(AssetBundleManager.LoadAssetWithDependencies(this, "Gui/Textures/Avatar/Flag/INT.png", true) as UnityEngine.Texture2D);
-                ImageRanking.aZw = true;
-                ImageFb.aZw = false;
+                ImageRanking.Visible = true;
+                ImageFb.Visible = false;
                 fadeTimer = -1f;
                 break;
             case PageNational:
@@ -697,13 +697,13 @@ public class StateGameRaceRanking : State
                 ImageRanking.A(pages[currentPage].PlayerIndex >= 0
                     ? GetFlagTexture(pages[currentPage].Entries[pages[currentPage].PlayerIndex])
                     : GetEditionFlagTexture(edition, mode.RaceWorld.A().qt.awP.awk));
-                ImageRanking.aZw = true;
-                ImageFb.aZw = false;
+                ImageRanking.Visible = true;
+                ImageFb.Visible = false;
                 fadeTimer = -1f;
                 break;
             case PageFacebook:
-                ImageFb.aZw = true;
-                ImageRanking.aZw = false;
+                ImageFb.Visible = true;
+                ImageRanking.Visible = false;
                 // Starting at 0 with the hold set shows names for a full interval before the first
                 // fade.
                 fadeTimer = 0f;
@@ -714,14 +714,14 @@ public class StateGameRaceRanking : State
         // Old clones are released before ShowPage replaces them.
         foreach (Canvas row in rankRows)
         {
-            row.T();
+            row.Remove();
         }
 
         ShowPage(pages[currentPage]);
 
-        if (!((Control)RootControl).w())
+        if (!((Control)RootControl).IsLaidOut)
         {
-            CanvasRanking.U();
+            CanvasRanking.Invalidate();
         }
     }
 

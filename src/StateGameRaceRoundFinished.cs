@@ -47,7 +47,7 @@ public class StateGameRaceRoundFinished : State
         aK<Hud>().SetState(Hud.HudState.FINISHED);
         base.A((GuiLayout)GuiReader.A(this, "StateGameRaceRoundFinished"));
 
-        CanvasContent.aZw = false;
+        CanvasContent.Visible = false;
         // The results appear after 8 seconds unless the action key cuts the wait short.
         countdown = 8;
         keyReleased = false;
@@ -81,8 +81,8 @@ public class StateGameRaceRoundFinished : State
         LabelTimeBlue.A(!ghostDataWinner ? ModeGameRace.FormatLapTime(ghostDataPlayerTime) : ghostDataTrainingTime > 0 ? ModeGameRace.FormatLapTime(ghostDataTrainingTime) : string.Empty);
         LabelTimeDiffGreen.A(ghostDataTraining != null ? ModeGameRace.FormatLapTimeSigned(ghostDataDelta) : string.Empty);
         LabelTimeDiffRed.A(ghostDataTraining != null ? ModeGameRace.FormatLapTimeSigned(ghostDataDelta) : string.Empty);
-        LabelTimeDiffGreen.aZw = ghostDataTraining != null && ghostDataDelta < 0;
-        LabelTimeDiffRed.aZw = ghostDataTraining != null && !LabelTimeDiffGreen.aZw;
+        LabelTimeDiffGreen.Visible = ghostDataTraining != null && ghostDataDelta < 0;
+        LabelTimeDiffRed.Visible = ghostDataTraining != null && !LabelTimeDiffGreen.Visible;
     }
 
     /**
@@ -153,7 +153,7 @@ public class StateGameRaceRoundFinished : State
      */
     private void ShowContent()
     {
-        CanvasContent.aZw = true;
+        CanvasContent.Visible = true;
         State.ar<Hud>().SetPlayerVisible(false);
     }
 

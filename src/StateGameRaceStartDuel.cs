@@ -59,7 +59,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
     /// </summary>
     protected override void OnChildStateClosed(State o) {
         if (CanvasContent != null) {
-            CanvasContent.aZw = false;
+            CanvasContent.Visible = false;
         }
 
         // Seeds the ski editor with the current race settings so a later comparison against them
@@ -71,8 +71,8 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
         base.OnChildStateClosed(o);
         isMenuActive = false;
         if (aO() != null) {
-            ButtonSurrender.aZw = false;
-            ButtonBack.aZw = true;
+            ButtonSurrender.Visible = false;
+            ButtonBack.Visible = true;
         }
     }
 
@@ -86,11 +86,11 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
         }
 
         if (CanvasContent != null) {
-            CanvasContent.aZw = true;
+            CanvasContent.Visible = true;
         }
 
-        ButtonSurrender.aZw = true;
-        ButtonBack.aZw = false;
+        ButtonSurrender.Visible = true;
+        ButtonBack.Visible = false;
     }
 
     public override void OnDialogClosed(ControlNode o) {
@@ -181,7 +181,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
     }
 
     public override void ConsumeBackInput(ref bool o) {
-        if (!CanvasMenuBar.aZw) {
+        if (!CanvasMenuBar.Visible) {
             return;
         }
 
@@ -277,7 +277,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
             UpdateAddFriendButton();
         }
 
-        ButtonBack.aZw = false;
+        ButtonBack.Visible = false;
         ButtonStartDuel.ayb = OnStartDuelClicked;
         ButtonSurrender.ayb = OnSurrenderClicked;
         ButtonBack.ayb = OnBackClicked;
@@ -298,7 +298,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
             LabelWinsP2.A(global::System.Convert.ToString(raceMode.Duel.aUC.aru));
         }
 
-        RootControl.a();
+        RootControl.PerformLayout();
         startMenuCamera = UnityEngine.GameObject.Find("StartMenuCam");
         // The race camera is parented under the animated menu camera and paused so the menu
         // animation drives it; OnExit reverses this.
@@ -346,7 +346,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
         // Add-friend is shown only while the opponent is absent from the friends list.
         var value = State.ar<StateGameMenuFriendDuel>().Friends.Find(IsOpponent);
         if (ButtonAddFriend != null) {
-            ButtonAddFriend.aZw = value == null;
+            ButtonAddFriend.Visible = value == null;
         }
     }
 

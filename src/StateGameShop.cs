@@ -87,7 +87,7 @@ public partial class StateGameShop : StateGameMenuBar
 		base.RefreshCatalogState();
 		// Captures the dots canvas left edge so ShowArticleList can re-center the dots from a
 		// fixed origin rather than from a shifted position.
-		this.dotsOrigin = this.CanvasDots.m().xMin;
+		this.dotsOrigin = this.CanvasDots.LocalRect.xMin;
 		this.ShowArticleList(this.currentArticleList);
 		foreach (ShopPageCatalog catalog in this.catalogs)
 		{
@@ -483,7 +483,7 @@ public partial class StateGameShop : StateGameMenuBar
 		base.UpdateOrdered();
 		// Swipe input is handled only while no modal state is on top and the content canvas is
 		// visible.
-		if (!this.IsDisabledByModalState && this.swipe != null && this.CanvasContent != null && this.CanvasContent.aZw)
+		if (!this.IsDisabledByModalState && this.swipe != null && this.CanvasContent != null && this.CanvasContent.Visible)
 		{
 			this.swipe.Update();
 		}
@@ -667,12 +667,12 @@ public partial class StateGameShop : StateGameMenuBar
 		// Stored before the swipe rebuild so RefreshCatalogState can show the same list again.
 		this.currentArticleList = o;
 		this.swipe.C();
-		this.CanvasSwipe.aZw = true;
+		this.CanvasSwipe.Visible = true;
 		this.CurrentCatalog.LayoutPages();
 		this.swipe.A();
 		// Offsets the dots by half of the unused width to center them; e.g. a 200 wide image at
 		// 0.4 width shifts by 60.
-		float width = this.ImageDots.m().width * (1f - this.ImageDots.H().width) * 0.5f;
+		float width = this.ImageDots.LocalRect.width * (1f - this.ImageDots.H().width) * 0.5f;
 		this.CanvasDots.C(this.dotsOrigin + width);
 		if (o == null)
 		{
@@ -695,11 +695,11 @@ public partial class StateGameShop : StateGameMenuBar
 		XmlAppEdition edition = State.ar<GameArgumentsBase>().Edition;
 		strs.Add(edition.Id == "CH_BRAVELOR_MAIN_MOBILE" ? "CH_BRAVELOR" : "default");
 		base.A(GuiReader.A(this, "StateGameShop", strs));
-		((Control)base.RootControl).aZt = new Action(this.RefreshCatalogState);
+		((Control)base.RootControl).LayoutChanged = new Action(this.RefreshCatalogState);
 		this.ap();
 		if (this.CanvasRestore != null)
 		{
-			this.CanvasRestore.aZw = this.HasRealCurrencyArticles();
+			this.CanvasRestore.Visible = this.HasRealCurrencyArticles();
 			this.ButtonRestore.ayb = new Action<Button>(this.OnRestoreClicked);
 		}
 		this.radioButtons = this.CanvasContent.GetAllControlsByType<RadioButton>().ToList<RadioButton>();
@@ -708,7 +708,7 @@ public partial class StateGameShop : StateGameMenuBar
 			string str = "ButtonRadio";
 			// Radio buttons must be named "ButtonRadio" plus an XmlShopCategory name, or
 			// Enum.Parse throws.
-			string str1 = radioButton.K().Substring(str.Length, radioButton.K().Length - str.Length);
+			string str1 = radioButton.Id.Substring(str.Length, radioButton.Id.Length - str.Length);
 			XmlShopCategory xmlShopCategory = (XmlShopCategory)Enum.Parse(typeof(XmlShopCategory), str1);
 			// Clicks only post a CategoryMessage; the category switch happens in HandleMessage.
 			radioButton.ayb = (Button o) => ControlNode.A(new StateGameShop.CategoryMessage()
@@ -716,8 +716,8 @@ public partial class StateGameShop : StateGameMenuBar
 				Category = xmlShopCategory
 			}, true);
 		}
-		this.CanvasPage.aZw = false;
-		this.CanvasSwipe.aZw = false;
+		this.CanvasPage.Visible = false;
+		this.CanvasSwipe.Visible = false;
 		Button buttonBack = this.ButtonBack;
 		Action<Button> goBack = (Button button) => ControlNode.A(new StateLinkA(), true);
 		buttonBack.ayb = goBack;
@@ -775,7 +775,7 @@ public partial class StateGameShop : StateGameMenuBar
 
 	private bool IsSelectedRadio(RadioButton o)
 	{
-		return o.K().Equals(string.Concat("ButtonRadio", this.SelectedCategory));
+		return o.Id.Equals(string.Concat("ButtonRadio", this.SelectedCategory));
 	}
 
 	private void OnRestoreClicked(Button o)

@@ -168,7 +168,7 @@ public class StateGameShopConfirm : State
 		this.TextItem.A(str1);
 		this.LabelCoins.A(this.economy.GetItemPrice(price, false));
 		// The warning shows only for bundles where some, but not all, contents count as owned.
-		this.TextBundleWarning.aZw = (!this.Item.IsBundle() ? false : this.Item.IsBundlePartiallyOwned(this.isItemOwned));
+		this.TextBundleWarning.Visible = (!this.Item.IsBundle() ? false : this.Item.IsBundlePartiallyOwned(this.isItemOwned));
 	}
 
 	public override void UpdateOrdered()

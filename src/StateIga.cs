@@ -164,11 +164,11 @@ public class StateIga : State
 				if(diTexture == null)
 				{
 					Logger.b (LogCat.DIGA, "Couldn't find a texture for button = " + m_locationIdDict[locationId], null);
-					button.aZw = false;
+					button.Visible = false;
 					break;
 				}
 				
-				button.A(diTexture);
+				button.SetEnabled(diTexture);
 				
 				// The click handler is only replaced when the ad manager has a link for this
 				// location; otherwise any earlier handler stays.
@@ -180,12 +180,12 @@ public class StateIga : State
 				
 				// At this point aZw is always true, so an impression is logged whenever
 				// logImpression is set.
-				if(!button.aZw)
+				if(!button.Visible)
 				{
-					button.aZw = true;
+					button.Visible = true;
 				}
 				
-				if(button.aZw)
+				if(button.Visible)
 				{
 					if(logImpression)
 					{
@@ -202,17 +202,17 @@ public class StateIga : State
 				if(diTexture == null)
 				{
 					Logger.b (LogCat.DIGA, "Couldn't find a texture for image = " + m_locationIdDict[locationId], null);
-					xmlefImage.aZw = false;
+					xmlefImage.Visible = false;
 					break;
 				}
 				
-				if(!xmlefImage.aZw)
+				if(!xmlefImage.Visible)
 				{
-					xmlefImage.aZw = true;
+					xmlefImage.Visible = true;
 				}
 				xmlefImage.A(diTexture);
 				
-				if(xmlefImage.aZw)
+				if(xmlefImage.Visible)
 				{
 					if(logImpression)
 					{
@@ -242,12 +242,12 @@ public class StateIga : State
 					diTexture = ar<AdManagerIga>().b(adCenterToken.LocationId);
 					if(diTexture == null)
 					{
-						Logger.a (LogCat.DIGA, "Couldn't find a texture for button = " + m_locationIdDict[adCenterToken.LocationId] + "in state " + rootControl.P().ToString(), null);
-						button.aZw = false;
+						Logger.a (LogCat.DIGA, "Couldn't find a texture for button = " + m_locationIdDict[adCenterToken.LocationId] + "in state " + rootControl.LayoutName.ToString(), null);
+						button.Visible = false;
 						return;
 					}
 					
-					button.A(diTexture);
+					button.SetEnabled(diTexture);
 					
 					string key = ar<AdManagerIga>().C(adCenterToken.LocationId);
 					if(!string.IsNullOrEmpty(key))
@@ -255,11 +255,11 @@ public class StateIga : State
 						button.ayb = delegate(Magic.Gui.Unity.Controls.Button but) { OpenAdLink(key, adCenterToken.LocationId); };
 					}
 					
-					if(!button.aZw)
+					if(!button.Visible)
 					{
-						button.aZw = true;
+						button.Visible = true;
 					}
-					if(button.aZw)
+					if(button.Visible)
 					{
 						ar<AdManagerIga>().D(adCenterToken.LocationId);
 					}
@@ -278,17 +278,17 @@ public class StateIga : State
 					if(diTexture == null)
 					{
 						Logger.a (LogCat.DIGA, "Couldn't find a texture for image = " + m_locationIdDict[adCenterToken.LocationId], null);
-						xmlefImage.aZw = false;
+						xmlefImage.Visible = false;
 						return;
 					}
 					
 					xmlefImage.A(diTexture);
-					if(!xmlefImage.aZw)
+					if(!xmlefImage.Visible)
 					{
-						xmlefImage.aZw = true;
+						xmlefImage.Visible = true;
 					}
 					
-					if(xmlefImage.aZw)
+					if(xmlefImage.Visible)
 					{
 						ar<AdManagerIga>().D(adCenterToken.LocationId);
 					}

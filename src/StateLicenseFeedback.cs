@@ -61,8 +61,8 @@ public class StateLicenseFeedback : State
     {
         // Exactly one canvas is visible. Buttons are wired by id, and a canvas without some of
         // them simply skips those buttons.
-        CanvasOk.aZw = CanvasCancel.aZw = CanvasCancelRetry.aZw = false;
-        canvas.aZw = true;
+        CanvasOk.Visible = CanvasCancel.Visible = CanvasCancelRetry.Visible = false;
+        canvas.Visible = true;
 
         Button b;
         b = canvas.GetControlById<Button>("ButtonOk");

@@ -122,9 +122,9 @@ public partial class StateLoading : State
         canClose = true;
 
         // Closing while the cancel button is visible and active also cancels the download.
-        if (CanvasCancelLoading != null && CanvasCancelLoading.aZw
-            && ButtonCancelLoading != null && ButtonCancelLoading.aZw
-            && ButtonCancelLoading.I())
+        if (CanvasCancelLoading != null && CanvasCancelLoading.Visible
+            && ButtonCancelLoading != null && ButtonCancelLoading.Visible
+            && ButtonCancelLoading.IsEnabled)
         {
             CancelDownload();
         }
@@ -206,8 +206,8 @@ public partial class StateLoading : State
 
         if (RootControl != null)
         {
-            RootControl.aZt = OnRootLoaded;
-            RootControl.a();
+            RootControl.LayoutChanged = OnRootLoaded;
+            RootControl.PerformLayout();
         }
 
         ButtonCancelLoading.ayb = OnCancelLoadingClicked;
@@ -261,12 +261,12 @@ public partial class StateLoading : State
         //Loading-message
         if (string.IsNullOrEmpty(loadingTitle))
         {
-            loadingTitle = Client.Localizer.C(LabelTitel.i());
+            loadingTitle = Client.Localizer.C(LabelTitel.TextKey);
         }
 
         if (string.IsNullOrEmpty(preparingTitle))
         {
-            preparingTitle = Client.Localizer.C(LabelTitel.i() + ".Preparing");
+            preparingTitle = Client.Localizer.C(LabelTitel.TextKey + ".Preparing");
         }
 
         // Cycles 0 to 3 trailing dots once per second. For example, at time 7.4 there are 3 dots.
@@ -276,7 +276,7 @@ public partial class StateLoading : State
 
         if (PreLoadingInProgress)
         {
-            ImageLoading.aZw = false;
+            ImageLoading.Visible = false;
             return;
         }
 
@@ -296,16 +296,16 @@ public partial class StateLoading : State
             ? Mathf.Clamp01((float)loadedBytes / (float)totalDownloadSize)
             : (totalSizeNotDownloading > 0 ? Mathf.Clamp01((float)loadedBytesNotDownloading / (float)totalSizeNotDownloading) : 1);
 
-        LabelPercentage.aZw = isDownloading;
-        CanvasCancelLoading.aZw = CanCancelDownload && isDownloading && Client.Logger.i() == MagicPlatform.MOBILE;
+        LabelPercentage.Visible = isDownloading;
+        CanvasCancelLoading.Visible = CanCancelDownload && isDownloading && Client.Logger.i() == MagicPlatform.MOBILE;
 
         LabelPercentage.A(isDownloading ? StateInitBackground.a(loadedBytes, totalDownloadSize) : string.Empty);
 
         // The bar width is the background width scaled by the progress.
-        ImageLoading.b(ImageBackground.m().width * progressValue);
+        ImageLoading.b(ImageBackground.LocalRect.width * progressValue);
         // On mobile, during a download, the percentage label and cancel button are shown and the
         // bar is hidden.
-        ImageLoading.aZw = (!isDownloading || Client.Logger.i() != MagicPlatform.MOBILE) && ImageLoading.m().width > 0;
+        ImageLoading.Visible = (!isDownloading || Client.Logger.i() != MagicPlatform.MOBILE) && ImageLoading.LocalRect.width > 0;
     }
 
     #region Button-functions

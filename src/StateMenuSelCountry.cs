@@ -29,7 +29,7 @@ public class StateMenuSelCountry : State
         IsModal = true;
 
         A(GuiReader.A(this, "StateMenuSelCountry", null));
-        RootControl.aZt = RefreshScroller;
+        RootControl.LayoutChanged = RefreshScroller;
 
         ar<MenuBarManager>().RegisterState(this);
 
@@ -47,7 +47,7 @@ public class StateMenuSelCountry : State
     {
         base.UpdateOrdered();
 
-        if (_scroller != null && CanvasContent != null && CanvasContent.aZw && !IsDisabledByModalState)
+        if (_scroller != null && CanvasContent != null && CanvasContent.Visible && !IsDisabledByModalState)
         {
             _scroller.Update();
         }
@@ -64,7 +64,7 @@ public class StateMenuSelCountry : State
     private void OnCountryClicked(object o)
     {
         // get the number from the buttonname i.e. 'Button123'
-        ar<StateMenuRegister>().SelectCountry(Convert.ToInt32(((Button) o).K().Replace("Button", string.Empty)));
+        ar<StateMenuRegister>().SelectCountry(Convert.ToInt32(((Button) o).Id.Replace("Button", string.Empty)));
 
         // return to previous state
         b();
@@ -81,7 +81,7 @@ public class StateMenuSelCountry : State
         // Countries list the Countries[0] access below throws.
         for (int i = 1; i < Countries.Count; i++)
         {
-            Button btn = ButtonCountry.b(false) as Button;
+            Button btn = ButtonCountry.Clone(false) as Button;
             if (btn != null)
             {
                 btn.a("Button" + i); // used to get country code in OnCountryClicked()
@@ -102,7 +102,7 @@ public class StateMenuSelCountry : State
                 // position_y only advances on even indices, so each odd button shares the row of
                 // the even one before it.
                 btn.c(position_y);
-                ButtonCountry.M().A(btn);
+                ButtonCountry.ControlParent.AddChild(btn);
             }
         }
 

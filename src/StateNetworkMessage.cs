@@ -104,15 +104,15 @@ public class StateNetworkMessage : State
 		}
 		if (this.ButtonOk != null)
 		{
-			this.ButtonOk.aZw = this.showOk;
+			this.ButtonOk.Visible = this.showOk;
 		}
 		if (this.ButtonCancel != null)
 		{
-			this.ButtonCancel.aZw = this.showCancel;
+			this.ButtonCancel.Visible = this.showCancel;
 		}
 		if (this.ButtonRetry != null)
 		{
-			this.ButtonRetry.aZw = this.showRetry;
+			this.ButtonRetry.Visible = this.showRetry;
 		}
 	}
 

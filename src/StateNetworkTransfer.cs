@@ -176,7 +176,7 @@ public class StateNetworkTransfer : State
 			HadError = true;
 			HadConnectionError = true;
 			ShowLoadingIndicator ();
-			Text.A(global::Client.Localizer.C(Text.i()+".ConnectFailed"));
+			Text.A(global::Client.Localizer.C(Text.TextKey+".ConnectFailed"));
 			SwitchCanvas(CanvasOk);
 		}
 		else if(o is global::i.ConnectionClosedMessage)
@@ -184,7 +184,7 @@ public class StateNetworkTransfer : State
 			HadError = true;
 			HadConnectionError = true;
 			ShowLoadingIndicator ();
-			Text.A(global::Client.Localizer.C(Text.i()+".ConnectionClosed"));
+			Text.A(global::Client.Localizer.C(Text.TextKey+".ConnectionClosed"));
 			SwitchCanvas(CanvasOk);
 		}
 		else if(o is global::i.ConnectionError)
@@ -192,7 +192,7 @@ public class StateNetworkTransfer : State
 			HadError = true;
 			HadConnectionError = true;
 			ShowLoadingIndicator ();
-			Text.A(global::Client.Localizer.C(Text.i()+".ConnectionError"));
+			Text.A(global::Client.Localizer.C(Text.TextKey+".ConnectionError"));
 			// Retry is offered only when the protocol reports it can resume; otherwise the player
 			// can only acknowledge the error.
 			if(Protocol.F())
@@ -224,7 +224,7 @@ public class StateNetworkTransfer : State
 		// Closing the screen acts like the cancel button, but only while a visible, enabled cancel
 		// button is on the current canvas.
 		Magic.Gui.Unity.Controls.Button button = currentCanvas.GetControlById<Magic.Gui.Unity.Controls.Button>("ButtonCancel");
-		if(button != null && button.I() && button.aZw)
+		if(button != null && button.IsEnabled && button.Visible)
 		{
 			continueAction();
 		}
@@ -519,7 +519,7 @@ public class StateNetworkTransfer : State
 	{
 		SwitchCanvas(CanvasCancel);
 		if (Protocol != null) {			
-			Text.A (string.IsNullOrEmpty (CustomSendingText) ? global::Client.Localizer.C (Text.i ()) : CustomSendingText);
+			Text.A (string.IsNullOrEmpty (CustomSendingText) ? global::Client.Localizer.C (Text.TextKey ) : CustomSendingText);
 			HadError = false;
 			HadConnectionError = false;
 			d(true);
@@ -653,7 +653,7 @@ public class StateNetworkTransfer : State
 		
 		if(RootControl != null)
 		{
-			Text.A(global::Client.Localizer.C(Text.i()));
+			Text.A(global::Client.Localizer.C(Text.TextKey));
 		}
 		else
 		{
@@ -661,7 +661,7 @@ public class StateNetworkTransfer : State
 		}
 		if(RootControl != null)
 		{
-			RootControl.a();
+			RootControl.PerformLayout();
 		}
 
 		if(ImageSpinner != null) {
@@ -690,17 +690,17 @@ public class StateNetworkTransfer : State
 		}
 		
 		// Exactly one of the three canvases is visible at a time.
-		CanvasOk.aZw = CanvasCancel.aZw = CanvasCancelRetry.aZw = false;
-		canvasToShow.aZw = true;
+		CanvasOk.Visible = CanvasCancel.Visible = CanvasCancelRetry.Visible = false;
+		canvasToShow.Visible = true;
 		currentCanvas = canvasToShow;
 
 		if (ImageWarning != null) {
 			if (currentCanvas == CanvasCancel){
-				ImageWarning.aZw = false;
+				ImageWarning.Visible = false;
 			} else if (currentCanvas == CanvasCancelRetry) {
-				ImageWarning.aZw = true;
+				ImageWarning.Visible = true;
 			} else if (currentCanvas == CanvasOk) {
-				ImageWarning.aZw = true;
+				ImageWarning.Visible = true;
 			}
 		}
 		Magic.Gui.Unity.Controls.Button button = canvasToShow.GetControlById<Magic.Gui.Unity.Controls.Button>("ButtonOk");

@@ -189,7 +189,7 @@ public class StateNotificationPopup : State
 	/// <param name="targetPosition">The coordinates where the canvas should be at the end of the sequence</param>
 	void MoveCanvas(Vector2 targetPosition)
 	{
-		startPosition = new Vector2(CanvasDialog.m().x, CanvasDialog.m().y);
+		startPosition = new Vector2(CanvasDialog.LocalRect.x, CanvasDialog.LocalRect.y);
 		moveTarget = targetPosition;
 		deltaPosition = moveTarget - startPosition;
 
@@ -203,10 +203,10 @@ public class StateNotificationPopup : State
 		redrawPopup = false;
 		
 		base.A((global::Client.GuiLayout)Magic.Gui.Unity.Reader.GuiReader.A(this, "StateNotificationPopup", null));
-		RootControl.a();
-		minYPosition = CanvasDialog.m().y;
+		RootControl.PerformLayout();
+		minYPosition = CanvasDialog.LocalRect.y;
 		// The hidden position lies one dialog height below the top edge at the layout's own x.
-		hiddenPosition = new Vector2(CanvasDialog.m().x, -CanvasDialog.m().height);
+		hiddenPosition = new Vector2(CanvasDialog.LocalRect.x, -CanvasDialog.LocalRect.height);
 		
 		global::Client.Logger.B(LogCat.GUI, "(Re)creating Notification Dialog!", null);
 	}
@@ -247,7 +247,7 @@ public class StateNotificationPopup : State
 			
 			//Move to top
 			float yPos = minYPosition;
-			targetPosition = new Vector2(CanvasDialog.m().x, yPos);
+			targetPosition = new Vector2(CanvasDialog.LocalRect.x, yPos);
 
 			//Fill Notification Box
 			if (!string.IsNullOrEmpty(notification.iconName))
@@ -258,7 +258,7 @@ public class StateNotificationPopup : State
 			TextDesc.A(notification.message);
 			
 			//request to invalidate
-			CanvasDialog.U();
+			CanvasDialog.Invalidate();
 			
 			// Each notice starts at the hidden position and slides to its resting place.
 			CanvasDialog.C(hiddenPosition.x);

@@ -133,7 +133,7 @@ public class StateSearchPlayers : State
 			//Players and buttons available to display results
 			if(currentPlayerIndex < players.Count)
 			{
-				buttonSearchResults[currentPlayerIndex].aZw = true;
+				buttonSearchResults[currentPlayerIndex].Visible = true;
 				buttonSearchResults[currentPlayerIndex].A(players[currentPlayerIndex].aRY);
 				buttonSearchResults[currentPlayerIndex].ayb = delegate(Magic.Gui.Unity.Controls.Button obj) {
 					SelectedPlayer = players[currentPlayerIndex];
@@ -143,7 +143,7 @@ public class StateSearchPlayers : State
 			}
 			else
 			{
-				buttonSearchResults[resultItemIndex].aZw = false;
+				buttonSearchResults[resultItemIndex].Visible = false;
 			}
 		}
 	}

@@ -52,7 +52,7 @@ namespace Ghosts
 				yield return new WaitForEndOfFrame();
 				yield return new WaitForEndOfFrame();
 				yield return new WaitForEndOfFrame();
-				page.PageCanvas().aZw = true;
+				page.PageCanvas().Visible = true;
 				page.ShowTracks();
 				// The catalog is active once every page has its controls bound.
 				isActive = page == pages[pages.Count - 1];
@@ -85,7 +85,7 @@ namespace Ghosts
 			List<XmlAppTrack> list = edition.GetTracksByGameType(config.GameType).ToList();
 			// Sorting before paging fixes which page and slot each track lands on.
 			list.Sort(new TrackStartComparer());
-			List<Canvas> controlsWithPrefix = canvasPage.b<Canvas>("CanvasTrack");
+			List<Canvas> controlsWithPrefix = canvasPage.FindAll<Canvas>("CanvasTrack");
 			int slotsPerPage = controlsWithPrefix.Count;
 			// Rounds up so a partly filled last page is built. Example: 7 tracks and 3 slots give
 			// 3 pages of 3, 3 and 1. No slots gives a division by zero.
@@ -98,7 +98,7 @@ namespace Ghosts
 				List<XmlAppTrack> pageTracks = list.GetRange(0, count);
 				TrackPage page = CreatePage(i, pageTracks);
 				list.RemoveRange(0, count);
-				canvasSwipeContent.A(page.PageCanvas());
+				canvasSwipeContent.AddChild(page.PageCanvas());
 				pages.Add(page);
 			}
 		}

@@ -153,15 +153,15 @@ namespace Ghosts
 		/// </summary>
 		public virtual void BindControls()
 		{
-			this.Canvas.aZw = true;
+			this.Canvas.Visible = true;
 			this.Economy = State.ar<EconomyManager>();
 			this.BackgroundImage = this.Canvas.GetControlById<Image>("ImageBg");
 			this.TitleBackgroundImage = this.Canvas.GetControlById<Image>("ImageBgTitle");
 			this.TournamentTitleImage = this.Canvas.GetControlById<Image>("ImageBgTitleTournament");
 			this.TournamentBackgroundImage = this.Canvas.GetControlById<Image>("ImageBgTournament");
 			this.TournamentBorderImage = this.Canvas.GetControlById<Image>("ImageBorderTournament");
-			this.BackgroundImage.aZw = (this.TitleBackgroundImage.aZw = true);
-			this.TournamentTitleImage.aZw = (this.TournamentBackgroundImage.aZw = (this.TournamentBorderImage.aZw = false));
+			this.BackgroundImage.Visible = (this.TitleBackgroundImage.Visible = true);
+			this.TournamentTitleImage.Visible = (this.TournamentBackgroundImage.Visible = (this.TournamentBorderImage.Visible = false));
 			this.CanvasLocked = this.Canvas.GetControlById<Canvas>("CanvasLocked");
 			this.ButtonPlay = this.Canvas.GetControlById<Button>("ButtonPlay");
 			this.CanvasWeatherSelection = this.Canvas.GetControlById<Canvas>("CanvasWeatherSelection");
@@ -176,18 +176,18 @@ namespace Ghosts
 			this.StartDateLabel = this.Canvas.GetControlById<Label>("LabelStartDate");
 			// The running-text template is localized once here so UpdateCountdown can reuse it on
 			// every tick without a lookup.
-			this.runningInfoTemplate = Localizer.C(((Control)this.TournamentInfoText).i() + ".Running");
-			this.CanvasWeatherSelection.aZw = false;
-			this.CanvasInfoTournamentLocked.aZw = false;
-			this.CanvasInfoTournamentUnlocked.aZw = false;
-			this.ImageWeather.aZw = false;
-			this.CanvasLocked.aZw = false;
+			this.runningInfoTemplate = Localizer.C(((Control)this.TournamentInfoText).TextKey + ".Running");
+			this.CanvasWeatherSelection.Visible = false;
+			this.CanvasInfoTournamentLocked.Visible = false;
+			this.CanvasInfoTournamentUnlocked.Visible = false;
+			this.ImageWeather.Visible = false;
+			this.CanvasLocked.Visible = false;
 			this.SunWeatherButton = this.Canvas.GetControlById<RadioButton>("RadioButtonSun");
 			this.SnowWeatherButton = this.Canvas.GetControlById<RadioButton>("RadioButtonSnow");
 			this.IceWeatherButton = this.Canvas.GetControlById<RadioButton>("RadioButtonIce");
-			((Control)this.SunWeatherButton).a(this.SunWeatherButton.K() + this.TrackName());
-			((Control)this.SnowWeatherButton).a(this.SnowWeatherButton.K() + this.TrackName());
-			((Control)this.IceWeatherButton).a(this.IceWeatherButton.K() + this.TrackName());
+			((Control)this.SunWeatherButton).a(this.SunWeatherButton.Id + this.TrackName());
+			((Control)this.SnowWeatherButton).a(this.SnowWeatherButton.Id + this.TrackName());
+			((Control)this.IceWeatherButton).a(this.IceWeatherButton.Id + this.TrackName());
 			this.SunWeatherButton.BAc += this.TrackName();
 			this.SnowWeatherButton.BAc += this.TrackName();
 			this.IceWeatherButton.BAc += this.TrackName();
@@ -274,7 +274,7 @@ namespace Ghosts
 		public virtual void UpdateUnlockState()
 		{
 			this.LoadEntries();
-			this.TournamentInfoText.aZw = false;
+			this.TournamentInfoText.Visible = false;
 			if (global::Client.Logger.A(global::RuntimeFlags.FeatureToggles.aie))
 			{
 				global::Client.Logger.A(LogCat.TRACK_ACTIVATION, "Unlocking " + this.TrackName() + " because of runtime flag");
@@ -403,11 +403,11 @@ namespace Ghosts
 				this.ActivationDateLabel.A(TrackMenuItem.FormatDateTime(localStartDate));
 			}
 			this.LockState = TrackMenuItem.TrackLockState.Locked;
-			this.CanvasLocked.aZw = true;
-			((Control)this.ButtonPlay).A(true);
-			this.ActivationDateLabel.aZw = this.TrackSetting().IsUnlockedOverTime();
-			this.ImageWeather.aZw = false;
-			this.CanvasWeatherSelection.aZw = false;
+			this.CanvasLocked.Visible = true;
+			((Control)this.ButtonPlay).SetEnabled(true);
+			this.ActivationDateLabel.Visible = this.TrackSetting().IsUnlockedOverTime();
+			this.ImageWeather.Visible = false;
+			this.CanvasWeatherSelection.Visible = false;
 		}
 
 		/// <summary>
@@ -426,11 +426,11 @@ namespace Ghosts
 		protected virtual void ShowUnlocked()
 		{
 			this.LockState = TrackMenuItem.TrackLockState.Unlocked;
-			this.CanvasLocked.aZw = false;
-			this.ActivationDateLabel.aZw = false;
-			this.ImageWeather.aZw = (this.TournamentStatus == global::Data.Models.TournamentRequest.TournamentState.ISRUNNING);
-			this.CanvasWeatherSelection.aZw = !this.ImageWeather.aZw;
-			((Control)this.ButtonPlay).A(true);
+			this.CanvasLocked.Visible = false;
+			this.ActivationDateLabel.Visible = false;
+			this.ImageWeather.Visible = (this.TournamentStatus == global::Data.Models.TournamentRequest.TournamentState.ISRUNNING);
+			this.CanvasWeatherSelection.Visible = !this.ImageWeather.Visible;
+			((Control)this.ButtonPlay).SetEnabled(true);
 		}
 
 		public virtual bool RefreshDisplay()
@@ -486,7 +486,7 @@ namespace Ghosts
 							TimeSpan timeSpan = this.TournamentEntry.LocalEndDate - now;
 							if (timeSpan.TotalSeconds >= 0.0 && this.TournamentInfoText != null)
 							{
-								string text = Localizer.C(((Control)this.TournamentInfoText).i() + ".Running");
+								string text = Localizer.C(((Control)this.TournamentInfoText).TextKey + ".Running");
 								text = text.Replace("%time%", this.FormatRemainingTime(timeSpan));
 								this.TournamentInfoText.A(text);
 							}
@@ -562,14 +562,14 @@ namespace Ghosts
 			{
 				return false;
 			}
-			this.CanvasInfoTournamentLocked.aZw = (this.CanvasInfoTournamentUnlocked.aZw = false);
+			this.CanvasInfoTournamentLocked.Visible = (this.CanvasInfoTournamentUnlocked.Visible = false);
 			if (this.TournamentEntry != null)
 			{
-				this.CanvasInfo.aZw = false;
-				this.CanvasInfoTournamentUnlocked.aZw = this.IsUnlocked();
-				this.CanvasInfoTournamentLocked.aZw = this.IsLocked();
-				this.ImageWeather.aZw = (this.TournamentStatus == global::Data.Models.TournamentRequest.TournamentState.ISRUNNING);
-				this.CanvasWeatherSelection.aZw = (this.IsUnlocked() && !this.ImageWeather.aZw);
+				this.CanvasInfo.Visible = false;
+				this.CanvasInfoTournamentUnlocked.Visible = this.IsUnlocked();
+				this.CanvasInfoTournamentLocked.Visible = this.IsLocked();
+				this.ImageWeather.Visible = (this.TournamentStatus == global::Data.Models.TournamentRequest.TournamentState.ISRUNNING);
+				this.CanvasWeatherSelection.Visible = (this.IsUnlocked() && !this.ImageWeather.Visible);
 				// Unknown weather ids show the sun icon.
 				Weather weather = (Weather)this.TournamentEntry.WeatherId;
 				switch (weather)
@@ -590,7 +590,7 @@ namespace Ghosts
 				infoButton.ayb = new Action<Button>(this.OnUnlockedInfoClicked);
 				// The start-date label is written only while the locked panel is flagged, so it
 				// reflects the state set just above.
-				if (this.CanvasInfoTournamentLocked.aZw)
+				if (this.CanvasInfoTournamentLocked.Visible)
 				{
 					this.StartDateLabel.A(TrackMenuItem.FormatDateTime(this.TournamentEntry.LocalStartDate));
 				}
@@ -602,11 +602,11 @@ namespace Ghosts
 					}
 					else if (this.IsQualified)
 					{
-						this.TournamentInfoText.A(Localizer.C(((Control)this.TournamentInfoText).i() + ".Qualified"));
+						this.TournamentInfoText.A(Localizer.C(((Control)this.TournamentInfoText).TextKey + ".Qualified"));
 					}
 					else
 					{
-						this.TournamentInfoText.A(Localizer.C(((Control)this.TournamentInfoText).i() + ".NotQualified"));
+						this.TournamentInfoText.A(Localizer.C(((Control)this.TournamentInfoText).TextKey + ".NotQualified"));
 					}
 					DateTime localStartDate = this.TournamentEntry.LocalStartDate;
 					this.InfoLabel.A(TrackMenuItem.FormatDateTime(localStartDate));
@@ -615,14 +615,14 @@ namespace Ghosts
 				{
 					if (!this.IsQualified)
 					{
-						string text = Localizer.C(((Control)this.TournamentInfoText).i() + ".NotQualified");
+						string text = Localizer.C(((Control)this.TournamentInfoText).TextKey + ".NotQualified");
 						this.TournamentInfoText.A(text);
 					}
 					this.InfoLabel.A(TrackMenuItem.FormatRank(this.CompetitionRank));
 				}
 				else if (this.TournamentStatus == global::Data.Models.TournamentRequest.TournamentState.ISOVER)
 				{
-					this.TournamentInfoText.A(Localizer.C(((Control)this.TournamentInfoText).i() + ".Over"));
+					this.TournamentInfoText.A(Localizer.C(((Control)this.TournamentInfoText).TextKey + ".Over"));
 					this.InfoLabel.A(TrackMenuItem.FormatRank(this.CompetitionRank));
 				}
 				else if (this.TournamentStatus == global::Data.Models.TournamentRequest.TournamentState.UNKNOWN)
@@ -634,12 +634,12 @@ namespace Ghosts
 			if (this.IsLocked())
 			{
 				Logger.A(LogCat.TRACK_ACTIVATION, "UpdateTournamentInfo(): current track " + this.TrackName() + " locked");
-				((Control)this.ButtonPlay).A(true);
+				((Control)this.ButtonPlay).SetEnabled(true);
 			}
 			else
 			{
 				Logger.A(LogCat.TRACK_ACTIVATION, "UpdateTournamentInfo(): " + this.TrackName() + " is unlocked");
-				((Control)this.ButtonPlay).A(true);
+				((Control)this.ButtonPlay).SetEnabled(true);
 				if (this.QualifierEntry == null)
 				{
 					Logger.A(LogCat.TRACK_ACTIVATION, "current track " + this.TrackName() + " QualifierEntry is null");
@@ -648,25 +648,25 @@ namespace Ghosts
 			bool unlocksOverTime = this.TrackSetting().IsUnlockedOverTime();
 			if (this.QualifierEntry != null)
 			{
-				string unlockText = Localizer.C(((Control)this.UnlockText).i());
+				string unlockText = Localizer.C(((Control)this.UnlockText).TextKey);
 				unlockText = unlockText.Replace("%date%", TrackMenuItem.FormatDateTime(this.QualifierEntry.LocalStartDate));
 				unlockText = unlockText.Replace("%track%", Localizer.C(this.TrackName()));
 				this.UnlockText.A(unlockText);
 			}
 			// The unlock text and the tournament text exclude each other; the unlock text wins for
 			// time-unlocked tracks that are still locked.
-			this.UnlockText.aZw = (unlocksOverTime && this.IsLocked());
-			this.TournamentInfoText.aZw = (this.TrackSetting().HasTournament() && !this.UnlockText.aZw);
+			this.UnlockText.Visible = (unlocksOverTime && this.IsLocked());
+			this.TournamentInfoText.Visible = (this.TrackSetting().HasTournament() && !this.UnlockText.Visible);
 			// With no ranking URL configured, the ranking button is turned off and no handler is
 			// attached.
 			string rankingUrl = Localizer.a("EditionRankingUrl", string.Empty);
 			if (string.IsNullOrEmpty(rankingUrl))
 			{
-				((Control)this.RankingButton).A(false);
+				((Control)this.RankingButton).SetEnabled(false);
 			}
 			else
 			{
-				((Control)this.RankingButton).A(true);
+				((Control)this.RankingButton).SetEnabled(true);
 				this.RankingButton.ayb = new Action<Button>(this.OnRankingClicked);
 			}
 			return true;
@@ -752,8 +752,8 @@ namespace Ghosts
 			{
 				return;
 			}
-			this.BackgroundImage.aZw = (this.TitleBackgroundImage.aZw = (this.TournamentStatus != global::Data.Models.TournamentRequest.TournamentState.ISRUNNING));
-			this.TournamentTitleImage.aZw = (this.TournamentBackgroundImage.aZw = (this.TournamentBorderImage.aZw = (this.TournamentStatus == global::Data.Models.TournamentRequest.TournamentState.ISRUNNING)));
+			this.BackgroundImage.Visible = (this.TitleBackgroundImage.Visible = (this.TournamentStatus != global::Data.Models.TournamentRequest.TournamentState.ISRUNNING));
+			this.TournamentTitleImage.Visible = (this.TournamentBackgroundImage.Visible = (this.TournamentBorderImage.Visible = (this.TournamentStatus == global::Data.Models.TournamentRequest.TournamentState.ISRUNNING)));
 		}
 
 		/// <summary>
@@ -787,18 +787,18 @@ namespace Ghosts
 			{
 				return;
 			}
-			this.CanvasInfo.aZw = true;
-			this.CanvasInfoTournamentLocked.aZw = (this.CanvasInfoTournamentUnlocked.aZw = false);
+			this.CanvasInfo.Visible = true;
+			this.CanvasInfoTournamentLocked.Visible = (this.CanvasInfoTournamentUnlocked.Visible = false);
 			Label titleLabel = this.CanvasInfo.GetControlById<Label>("LabelTitle");
 			Text infoText = this.CanvasInfo.GetControlById<Text>("TextInfo");
-			titleLabel.aZw = false;
-			infoText.aZw = false;
+			titleLabel.Visible = false;
+			infoText.Visible = false;
 			if (this.IsLocked())
 			{
 				if (this.TrackSetting().IsUnlockedOverTime() && this.QualifierEntry != null)
 				{
-					titleLabel.aZw = false;
-					infoText.aZw = true;
+					titleLabel.Visible = false;
+					infoText.Visible = true;
 					string text = Localizer.C("StateMenuTrackSelection.TextUnlock");
 					text = text.Replace("%track%", Localizer.C(this.TrackName()));
 					text = text.Replace("%date%", TrackMenuItem.FormatDateTime(this.QualifierEntry.LocalStartDate));
@@ -807,16 +807,16 @@ namespace Ghosts
 				}
 				if (this.TrackSetting().IsPremium())
 				{
-					titleLabel.aZw = false;
-					infoText.aZw = true;
+					titleLabel.Visible = false;
+					infoText.Visible = true;
 					infoText.A(this.GetPremiumText());
 					return;
 				}
 			}
 			else
 			{
-				titleLabel.aZw = true;
-				infoText.aZw = true;
+				titleLabel.Visible = true;
+				infoText.Visible = true;
 				// The localization key is built from the Weather enum name, so renaming enum
 				// members breaks these lookups.
 				titleLabel.A(Localizer.C("StateMenuTrackSelection.InfoPractice.Title." + (Weather)this.selectedWeather));

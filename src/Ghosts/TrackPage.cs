@@ -24,9 +24,9 @@ namespace Ghosts
 			// Works on a copy so the template can be cloned again for the next page; the copy
 			// starts hidden and gets a unique id from its page index.
 			pageCanvas = (Canvas)template.b(true);
-			pageCanvas.aZw = false;
+			pageCanvas.Visible = false;
 			pageCanvas.a("CanvasContent" + index);
-			List<Canvas> trackCanvases = pageCanvas.b<Canvas>("CanvasTrack");
+			List<Canvas> trackCanvases = pageCanvas.FindAll<Canvas>("CanvasTrack");
 			int trackIndex = 0;
 			tracks = new List<TrackMenuItem>();
 			foreach (Canvas trackCanvas in trackCanvases)
@@ -40,7 +40,7 @@ namespace Ghosts
 				}
 				else
 				{
-					trackCanvas.aZw = false;
+					trackCanvas.Visible = false;
 				}
 			}
 		}
@@ -70,7 +70,7 @@ namespace Ghosts
 
 		public void ScrollToSlot(int slot)
 		{
-			pageCanvas.C(pageCanvas.m().x + pageCanvas.m().width * (float)slot);
+			pageCanvas.C(pageCanvas.LocalRect.x + pageCanvas.LocalRect.width * (float)slot);
 		}
 
 		public void UpdateTracks()

@@ -28,7 +28,7 @@ namespace i
 			this.Angle = 0f;
 			if (this.Image != null)
 			{
-				this.Image.aZw = true;
+				this.Image.Visible = true;
 			}
 		}
 
@@ -45,7 +45,7 @@ namespace i
 			this.running = false;
 			if (this.Image != null)
 			{
-				this.Image.aZw = false;
+				this.Image.Visible = false;
 			}
 		}
 

@@ -153,7 +153,7 @@ namespace Game.Tests
 
 		private static bool BarShown(State state)
 		{
-			return state.RootControl.GetControlById<Magic.Gui.Unity.Controls.Canvas>("CanvasMenuBar").aZw;
+			return state.RootControl.GetControlById<Magic.Gui.Unity.Controls.Canvas>("CanvasMenuBar").Visible;
 		}
 
 		[Fact]

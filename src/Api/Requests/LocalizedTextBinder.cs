@@ -23,7 +23,7 @@ namespace Api.Requests
             bool applied = false;
             if (Canvas != null)
             {
-                List<Text> texts = Canvas.b<Text>("Text");
+                List<Text> texts = Canvas.FindAll<Text>("Text");
                 foreach (Text text in texts)
                 {
                     text.A(Client.Localizer.C(textKey));

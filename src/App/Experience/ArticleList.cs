@@ -27,13 +27,13 @@ namespace App.Experience
 			contentCanvas = p1.b(true) as Canvas;
 			contentCanvas.Visible = true;
 			contentCanvas.a("CanvasContent" + p2);
-			List<Canvas> templates = contentCanvas.b<Canvas>("CanvasArticle");
+			List<Canvas> templates = contentCanvas.FindAll<Canvas>("CanvasArticle");
 			int num = 0;
 			articleCanvases = new List<Canvas>();
 			foreach (XmlShopArticle current in p3)
 			{
 				string canvasName = "CanvasArticle" + current.Canvas;
-				Canvas template = templates.Find(canvas => canvas.K().Equals(canvasName));
+				Canvas template = templates.Find(canvas => canvas.Id.Equals(canvasName));
 				if (template == null)
 				{
 					global::Client.Logger.a(LogCat.IN_APP_PURCHASE, "Can't find mandatory canvas " + canvasName, null);
@@ -45,8 +45,8 @@ namespace App.Experience
 				articleCanvas.Visible = true;
 				// The running index keeps clone names unique, e.g. the third clone of
 				// "CanvasArticleBOOSTER" becomes "CanvasArticleBOOSTER2".
-				articleCanvas.a(articleCanvas.K() + num);
-				contentCanvas.A(articleCanvas);
+				articleCanvas.a(articleCanvas.Id + num);
+				contentCanvas.AddChild(articleCanvas);
 				articleCanvases.Add(articleCanvas);
 				// A product entry takes priority over an item entry; an article with neither still
 				// gets a canvas but no panel.
@@ -109,12 +109,12 @@ namespace App.Experience
 		{
 			// The page sits one page width times its index along; each article canvas (placed within
 			// the page) is offset by its own width times its index.
-			float width = contentCanvas.m().width * page;
+			float width = contentCanvas.LocalRect.width * page;
 			contentCanvas.C(width);
 			for (int i = 0; i < articleCanvases.Count; i++)
 			{
 				Canvas canvas = articleCanvases[i];
-				canvas.C(canvas.m().width * i);
+				canvas.C(canvas.LocalRect.width * i);
 			}
 		}
 

@@ -51,7 +51,7 @@ namespace App.Experience
 					text = IsOwned().ShopImage;
 				}
 				Icon.A(AssetBundleManager.LoadAssetWithDependencies(OwnerState, "Gui/Textures/" + text, true) as UnityEngine.Texture2D);
-				Icon.U();
+				Icon.Invalidate();
 			}
 		}
 

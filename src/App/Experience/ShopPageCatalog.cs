@@ -61,7 +61,7 @@ namespace App.Experience
 		{
 			foreach (ArticleList current in this.pages)
 			{
-				this.swipeContent.A(current.GetCanvas());
+				this.swipeContent.AddChild(current.GetCanvas());
 			}
 			this.shown = true;
 		}
@@ -73,7 +73,7 @@ namespace App.Experience
 			{
 				// Detaches each page canvas from the swipe content so ShowPages can add them
 				// again.
-				current.GetCanvas().T();
+				current.GetCanvas().Remove();
 				current.GetCanvas().C(null);
 			}
 			this.shown = false;
@@ -305,7 +305,7 @@ namespace App.Experience
 			this.pageCanvas = this.rootControl.GetControlById<Canvas>("CanvasPage");
 			Canvas canvas  = this.rootControl.GetControlById<Canvas>("CanvasInfo");
 			// All article templates start hidden; pages enable the ones they use.
-			List<Canvas> list = (from c in this.pageCanvas.b<Canvas>("CanvasArticle").Cast<Canvas>()
+			List<Canvas> list = (from c in this.pageCanvas.FindAll<Canvas>("CanvasArticle").Cast<Canvas>()
 			                     select c).ToList<Canvas>();
 			foreach (Canvas current in list)
 			{
@@ -326,7 +326,7 @@ namespace App.Experience
 				string cardId = "CanvasArticle" + current2.Canvas;
 				if (list.Find((Canvas x) =>
 				              {
-					return x.K().Equals(cardId);
+					return x.Id.Equals(cardId);
 				}
 				) == null)
 				{
@@ -454,7 +454,7 @@ namespace App.Experience
 				controlById.A(lang);
 				this.pageCanvas      = canvas;
 				ArticleList cell1 = new ArticleList(this.state, this.pageCanvas, 0, new List<XmlShopArticle>());
-				this.swipeContent.A(cell1.GetCanvas());
+				this.swipeContent.AddChild(cell1.GetCanvas());
 				this.pages.Add(cell1);
 			}
 
@@ -466,7 +466,7 @@ namespace App.Experience
 				List<XmlShopArticle> range   = this.articles.GetRange(0, num6);
 				ArticleList sc          = new ArticleList(this.state, this.pageCanvas, i, range);
 				this.articles.RemoveRange(0, num6);
-				this.swipeContent.A(sc.GetCanvas());
+				this.swipeContent.AddChild(sc.GetCanvas());
 				this.pages.Add(sc);
 			}
 			this.shown = true;

@@ -86,14 +86,14 @@ namespace App.Experience
 
 		public void UpdateBarWidth()
 		{
-			this.barWidth = this.xpBar.m().width;
+			this.barWidth = this.xpBar.LocalRect.width;
 			this.UpdateBar();
 		}
 
 		private void UpdateBar()
 		{
 			// The bar is hidden entirely at 0%.
-			this.xpBar.aZw = (this.state.Percent > 0f);
+			this.xpBar.Visible = (this.state.Percent > 0f);
 			Client.Logger.A(LogCat.GAMEPLAY, "xp percent this level: " + this.state.Percent);
 			float d = this.state.Percent * this.barWidth;
 			this.xpBar.b(d);

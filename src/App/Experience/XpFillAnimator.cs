@@ -40,7 +40,7 @@ namespace App.Experience
 			this.bar = xpBar;
 			this.fullWidth = width;
 			this.totalFillWidth = 0f;
-			this.barStartWidth = this.bar.m().width;
+			this.barStartWidth = this.bar.LocalRect.width;
 			this.BuildSegments((double)this.xpGain, this.state.CurrentXp, this.state.Level);
 			float num = this.totalFillWidth / this.fullWidth;
 			// The fill ratio is the total animated width over the bar width. Below 1, for example

@@ -150,21 +150,21 @@ namespace App.Experience
             this.tweens.Clear();
             // A hidden row is tweened only when it has XP to add; a visible row is always tweened
             // so its value refreshes.
-            bool flag = !this.baseXpLabel.aZw;
+            bool flag = !this.baseXpLabel.Visible;
             if (flag || records.BaseXp > 0)
             {
                 CoinTween item = new CoinTween(this.baseXpLabel, this.baseXpValueLabel, this.BaseXpTotal(), this.BaseXpTotal() + this.currentTally.BaseXp, 1f, null);
                 this.tweens.Add(item);
             }
 
-            flag = !this.successXpLabel.aZw;
+            flag = !this.successXpLabel.Visible;
             if (flag || records.SuccessXp > 0)
             {
                 CoinTween item2 = new CoinTween(this.successXpLabel, this.successXpValueLabel, this.SuccessXpTotal(), this.SuccessXpTotal() + this.currentTally.SuccessXp, 1f, null);
                 this.tweens.Add(item2);
             }
 
-            flag = !this.achievementXpLabel.aZw;
+            flag = !this.achievementXpLabel.Visible;
             if (flag || records.AchievementXp > 0)
             {
                 CoinTween item3 = new CoinTween(this.achievementXpLabel, this.achievementXpValueLabel, this.AchievementXpTotal(), this.AchievementXpTotal() + this.currentTally.AchievementXp, 1f, null);
@@ -299,7 +299,7 @@ namespace App.Experience
 
         private void ShowBoosterCanvas()
         {
-            this.boosterCanvas.aZw = true;
+            this.boosterCanvas.Visible = true;
         }
     }
 }

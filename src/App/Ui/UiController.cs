@@ -259,7 +259,7 @@ namespace App.Ui {
                 // A forced update caches the screen height as the closed y and the panel's y as
                 // the open y; until then both are 0.
                 this.cTime = UnityEngine.Screen.height;
-                this.cY = this.parentTarget.m().y;
+                this.cY = this.parentTarget.LocalRect.y;
                 if ( this.changeY != null ) {
                     changeY( this.cY );
                 }

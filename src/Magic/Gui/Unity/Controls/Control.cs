@@ -488,7 +488,6 @@ namespace Magic.Gui.Unity.Controls
 
 		// ---- other names the callers use for the members above -----------------------------
 
-		public bool aZw { get { return Visible; } set { Visible = value; } }
 		public bool IsVisible { get { return Visible; } set { Visible = value; } }
 		public bool Visibility { get { return Visible; } set { Visible = value; } }
 		public bool MVisible { get { return Visible; } set { Visible = value; } }
@@ -499,10 +498,8 @@ namespace Magic.Gui.Unity.Controls
 
 		public bool Enabled { get { return IsEnabled; } set { SetEnabled(value); } }
 		public bool Enable { get { return IsEnabled; } }
-		public void A(bool enabled) { SetEnabled(enabled); }
 		public void AllowInput(bool enabled) { SetEnabled(enabled); }
 		public void ToggleControl(bool enabled) { SetEnabled(enabled); }
-		public bool I() { return IsEnabled; }
 
 		public bool IsActive { get { return Active; } set { Active = value; } }
 		public void MSetActive(bool active) { Active = active; }
@@ -511,33 +508,21 @@ namespace Magic.Gui.Unity.Controls
 		public string Name { get { return Id; } set { Id = value; } }
 		public string Uid { get { return Id; } }
 		public string GetName() { return Id; }
-		public string K() { return Id; }
 		public void SetName(string id) { Id = id; }
 		public void SetUid(string id) { Id = id; }
 		public void RenameControl(string id) { Id = id; }
 		public void a(string id) { Id = id; }
-		public string i() { return TextKey; }
-		public string P() { return LayoutName; }
 
-		public void a() { PerformLayout(); }
-		public void U() { Invalidate(); }
 		public void InvalidateAppearance() { Invalidate(); }
-		public bool w() { return IsLaidOut; }
 		public void UpdateOrdered() { Update(); }
 
 		public void Add(Control child) { AddChild(child); }
 		public void AddControl(Control child) { AddChild(child); }
-		public Canvas M() { return ControlParent; }
 		public List<Control> Controls { get { return Childs; } }
-		public List<Control> h() { return Childs; }
 		public void Destroy() { Remove(); }
-		public void T() { Remove(); }
-		public Control b(bool deep) { return Clone(deep); }
 		public Control Duplicate() { return Clone(true); }
-		public List<T> b<T>(string idPrefix) where T : Control { return FindAll<T>(idPrefix); }
 		public List<T> GetControlsByName<T>(string id) where T : Control { return GetControlsById<T>(id); }
 
-		public Rect m() { return LocalRect; }
 		public Rect GetRect() { return LocalRect; }
 		public Rect GetLocalRect() { return LocalRect; }
 		public Rect LocalTransform { get { return LocalRect; } }
@@ -559,19 +544,14 @@ namespace Magic.Gui.Unity.Controls
 		public float Y { get { return localRect.y; } set { SetY(value); } }
 		public void C(float? x) { if (x.HasValue) SetX(x.Value); }
 		public void A(float height, bool animate) { SetHeight(height); }
-		public void A(Control child) { AddChild(child); }
-		public static void A(ControlNode root) { Relocalize(root); }
 		public void SetXMin(float x) { SetX(x); }
 		public void c(float? y) { if (y.HasValue) SetY(y.Value); }
 		public void SetTop(float y) { SetY(y); }
 		public void SetPositionY(float y) { SetY(y); }
 		public void SetAnchorOffset(float y) { SetY(y); }
-		public static Vector2 V() { return PointerPosition(); }
 
-		public ref Color aZr { get { return ref Color; } }
 		public void SetColor(Color color) { Color = color; }
 
-		public Action aZt { get { return LayoutChanged; } set { LayoutChanged = value; } }
 		public Action OnLayoutChanged { get { return LayoutChanged; } set { LayoutChanged = value; } }
 		public Action LateUpdateAction { get { return LayoutChanged; } set { LayoutChanged = value; } }
 		public Action FinishedUpdateHandler { get { return LayoutChanged; } set { LayoutChanged = value; } }
