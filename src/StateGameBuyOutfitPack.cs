@@ -46,7 +46,7 @@ public class StateGameBuyOutfitPack : StateMenuBar
 		}
 		State.ar<MenuBarManager>().RegisterState(this);
 		A(Magic.Gui.Unity.Reader.GuiReader.A(this, "StateGameBuyOutfitPack", null));
-		RootControl.Close = new Action(base.v);
+		RootControl.LayoutChanged = new Action(base.v);
 		ButtonCancel.Click = ButtonOk.Click = new Action<Button>(this.OnCloseClicked);
 		BuildCards();
 	}

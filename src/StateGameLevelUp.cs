@@ -124,7 +124,7 @@ public class StateGameLevelUp : StateGameMenuBar
 		gameEdition = State.Get<GameArgumentsBase>().Edition as XmlGameEdition;
 
 		Load(GuiReader.LoadSkin(this, "StateGameLevelUp", GetLayoutNames()));
-		(RootControl as Magic.Gui.Unity.Controls.Control).PositionChangedHandlerList = LayoutPages;
+		(RootControl as Magic.Gui.Unity.Controls.Control).LayoutChanged = LayoutPages;
 		ButtonOk.OnTouchDownHandler = button => SyncProgressAndClose();
 
 		int level = State.Get<XpManager>().CurrentLevel();

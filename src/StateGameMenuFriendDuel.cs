@@ -128,7 +128,7 @@ public partial class StateGameMenuFriendDuel : StateGameFriendDuel
     this.SetState(GuiReader.Read(this, "StateGameMenuFriendDuel"));
     
     // Racine
-    this.RootControl.Initialize = this.Cleanup;
+    this.RootControl.LayoutChanged = this.OnLayoutUpdated;
     
     // Listes bloquées
     this.CanvasLine.Visible = false;
@@ -158,9 +158,9 @@ public partial class StateGameMenuFriendDuel : StateGameFriendDuel
     this.CanvasContent.Visible = true;
     // On rafraichit l'affichage
     this.OnDuelListUpdated();
-    // Cleanup runs after the list is rebuilt, so the new lines get positioned and the scroller
+    // OnLayoutUpdated runs after the list is rebuilt, so the new lines get positioned and the scroller
     // updated.
-    this.Cleanup();
+    this.OnLayoutUpdated();
   }
 
   // Ré-affiche le watch
@@ -199,7 +199,7 @@ public partial class StateGameMenuFriendDuel : StateGameFriendDuel
   }
 
   // Met à jour l'état
-  protected virtual void Cleanup()
+  protected virtual void OnLayoutUpdated()
   {
     // RAZ Hauteur ligne
     if (null != this.CanvasLine && 0 == this.LineSpacing)

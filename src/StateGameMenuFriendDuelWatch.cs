@@ -57,7 +57,7 @@ public class StateGameMenuFriendDuelWatch : State
     // Chargement
     this.SetState(GuiReader.Read(this, "StateGameMenuFriendDuelWatch"));
     // Racine
-    this.RootControl.Initialize = this.OnLayoutUpdated;
+    this.RootControl.LayoutChanged = this.OnLayoutUpdated;
     // Récupération du joueur Offline
     this.offlineProfile = (XmlGameOfflineProfile)State.Get<OfflineProfileManager>().CurrentProfile;
     this.nickname = State.Get<ProfileManager>().CurrentProfile.Player.Nickname;

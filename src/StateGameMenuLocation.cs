@@ -250,7 +250,7 @@ public class StateGameMenuLocation : State
     rect.width = Mathf.Clamp01(this.pageCanvases.Count * 0.1f);
     this.ImageDots.Rectangle = rect;
     // Layout is redone on every resize, because page positions depend on the current page width.
-    this.RootControl.ResizeOrderedDelegate = this.UpdatePageLayout;
+    this.RootControl.LayoutChanged = this.UpdatePageLayout;
   }
 
   /// <summary>

@@ -111,7 +111,7 @@ public class StateGameMobileMenuNewDuel : State
     // The layout is loaded before any control field is touched, because those fields are bound by
     // it.
     Show(GuiReader.Show(this, "StateGameMenuNewDuel", null));
-    RootControl.OnBackButtonClick = this.UpdateScrollPosition;
+    RootControl.LayoutChanged = this.UpdateScrollPosition;
 
     State.GetState<MenuBarManager>().RegisterState(this);
 

@@ -32,7 +32,7 @@ public class StateGameMobileMenuNews : State
       as XmlGameEdition;
 
     Show(GuiReader.Show(this, "StateMenuNews", null));
-    RootControl.OnBackButtonClick = this.OnBackPressed;
+    RootControl.LayoutChanged = this.OnLayoutChanged;
 
     if(CanvasNewsText != null && CanvasNewsText.GetCanvasFirst() != null)
     {
@@ -63,7 +63,7 @@ public class StateGameMobileMenuNews : State
     }
   }
 
-  protected void OnBackPressed()
+  protected void OnLayoutChanged()
   {
     UpdateNewsScrollPosition();
   }

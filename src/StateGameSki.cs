@@ -138,7 +138,7 @@ public class StateGameSki : State
 
 		Load(GuiReader.LoadSkin(this, "StateGameRaceSkiAdvanced", null));
 
-		(RootControl as Magic.Gui.Unity.Controls.Control).PositionChangedHandlerList = updateLayout;
+		(RootControl as Magic.Gui.Unity.Controls.Control).LayoutChanged = updateLayout;
 
 		ButtonCarveMore.OnTouchDownHandler = OnTouchButton;
         ButtonSpeedMore.OnTouchDownHandler = OnTouchButton;

@@ -116,7 +116,7 @@ public class StateGameUnlock : StateGameMenuBar
 
 		Read(GuiReader.ReadLayout(this, "StateGameUnlock", null));
 
-		RootControl.LateUpdateAction = LayoutPages;
+		RootControl.LayoutChanged = LayoutPages;
 
 		ButtonOk.CallBack = OnButtonOkClicked;
 

@@ -56,7 +56,7 @@ public class StateMenuAgb : State
 
     LoadWindow( Magic.Gui.Unity.Reader.GuiReader.Read( this, "StateMenuAgb", attrs ) );
 
-    ((Control) RootControl).FinishedUpdateHandler = UpdateText;
+    ((Control) RootControl).LayoutChanged = UpdateText;
 
     if ( ButtonMore != null )
     {

@@ -67,7 +67,7 @@ public class StateMenuCredits
       mTexts = new LinkedList<Magic.Gui.Unity.Controls.Text>();
       mTexts.AddFirst(control.GetControlById<Magic.Gui.Unity.Controls.Text>("Text"));
 
-      control.FinishedUpdateHandler = UpdateText;
+      control.LayoutChanged = UpdateText;
     }
 
     mModify = 0.0f;

@@ -120,7 +120,7 @@ public class StatePlayerProfile : StateGameMenuBar
 		ButtonNation.CallBack = OnNationButtonClicked;
 		ButtonRanking.CallBack = OnRankingButtonClicked;
 
-		RootControl.LateUpdateAction = RefreshXpBar;
+		RootControl.LayoutChanged = RefreshXpBar;
 
 		// mLevelStat must exist before UpdateFancyLevelControls, which reloads it.
 		mLevelStat = new XpBarController(RootControl);

@@ -47,7 +47,7 @@ public class StateTopBar : State
 		// filled by this call.
 		A(Magic.Gui.Unity.Reader.GuiReader.A(this, "StateTopBar", GetAssetPaths()));
 
-		RootControl.OnTick = OnRootTouched;
+		RootControl.LayoutChanged = OnLayoutChanged;
 		ButtonProfile.OnClick = (_) => ControlNode.A(new StateMenuBar.MenuBarRequest
 		{
 			TargetState = getManager<StateProfile>()
@@ -66,7 +66,7 @@ public class StateTopBar : State
 		ButtonGetBooster.Active = true;
 		ButtonGetBooster.OnClick = (_) => OpenShop(XmlShopCategory.BOOSTER);
 
-		// The bar controller is created here, so HandleEvent and OnRootTouched assume Initialize
+		// The bar controller is created here, so HandleEvent and OnLayoutChanged assume Initialize
 		// ran first.
 		xpBar = new XpBarController(RootControl);
 		xpBar.Reload();
@@ -204,7 +204,7 @@ public class StateTopBar : State
 		ButtonAvatar.FadeActive(false);
 	}
 
-	public void OnRootTouched()
+	public void OnLayoutChanged()
 	{
 		xpBar.UpdateBarWidth();
 	}

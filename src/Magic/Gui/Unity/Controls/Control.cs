@@ -553,14 +553,6 @@ namespace Magic.Gui.Unity.Controls
 		public void SetColor(Color color) { Color = color; }
 
 		public Action OnLayoutChanged { get { return LayoutChanged; } set { LayoutChanged = value; } }
-		public Action LateUpdateAction { get { return LayoutChanged; } set { LayoutChanged = value; } }
-		public Action FinishedUpdateHandler { get { return LayoutChanged; } set { LayoutChanged = value; } }
-		public Action OnBackButtonClick { get { return LayoutChanged; } set { LayoutChanged = value; } }
-		public Action Initialize { get { return LayoutChanged; } set { LayoutChanged = value; } }
-		public Action Close { get { return LayoutChanged; } set { LayoutChanged = value; } }
-		public Action ResizeOrderedDelegate { get { return LayoutChanged; } set { LayoutChanged = value; } }
-		public Action PositionChangedHandlerList { get { return LayoutChanged; } set { LayoutChanged = value; } }
-		public Action OnTick { get { return LayoutChanged; } set { LayoutChanged = value; } }
 
 		public override string ToString()
 		{
