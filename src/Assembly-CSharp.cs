@@ -35,8 +35,8 @@ public class StateGameMobilePlayerProfile : StatePlayerProfile
 	public override void OnEnter()
 	{
 		base.OnEnter();
-		ButtonFbConnect.ayb = new Action<Button>(OnConnectClicked);
-		ButtonFbInvite.ayb = new Action<Button>(OnInviteClicked);
+		ButtonFbConnect.OnAction = new Action<Button>(OnConnectClicked);
+		ButtonFbInvite.OnAction = new Action<Button>(OnInviteClicked);
 	}
 
 	protected override void OnAuthStateChanged(ControlNode p)
@@ -115,7 +115,7 @@ public class StateGameMobileTopBar : StateTopBar
 		{
 			if (ButtonGetCoins != null)
 			{
-				ButtonGetCoins.ayb = new Action<Button>(OnGetCoinsClicked);
+				ButtonGetCoins.OnAction = new Action<Button>(OnGetCoinsClicked);
 			}
 			CloseOtherSiblings();
 		}
@@ -293,10 +293,10 @@ public class StateGameRateApp : State
 		IsModal = true;
 		base.A((GuiLayout)GuiReader.A((State)this, "StateGameRateApp", (List<string>)null));
 		State.ar<MenuBarManager>().RegisterState((State)this);
-		ButtonYes.ayb = new Action<Button>(OnYesClicked);
-		ButtonNo.ayb = new Action<Button>(OnNoClicked);
-		ButtonLater.ayb = new Action<Button>(OnLaterClicked);
-		ButtonCancel.ayb = new Action<Button>(OnCancelClicked);
+		ButtonYes.OnAction = new Action<Button>(OnYesClicked);
+		ButtonNo.OnAction = new Action<Button>(OnNoClicked);
+		ButtonLater.OnAction = new Action<Button>(OnLaterClicked);
+		ButtonCancel.OnAction = new Action<Button>(OnCancelClicked);
 	}
 
 	public override void OnControlReturned(ControlNode p)
@@ -464,7 +464,7 @@ public class StateGameMobileMenuFriendDuel : StateGameMenuFriendDuel
 		base.EnsureRootView();
 		CanvasNewChallenge.Visible = false;
 		CanvasChallengePlayer.Visible = false;
-		ButtonNewChallenge.ayb = new Action<Button>(OnNewChallengeClicked);
+		ButtonNewChallenge.OnAction = new Action<Button>(OnNewChallengeClicked);
 	}
 
 	protected override void OnLeave()
@@ -490,8 +490,8 @@ public class StateGameMobileMenuFriendDuel : StateGameMenuFriendDuel
 	protected void ShowPlayerChoice()
 	{
 		CanvasChallengePlayer.Visible = true;
-		ButtonPlayers.ayb = new Action<Button>(OnPlayersClicked);
-		ButtonFriends.ayb = new Action<Button>(OnFriendsClicked);
+		ButtonPlayers.OnAction = new Action<Button>(OnPlayersClicked);
+		ButtonFriends.OnAction = new Action<Button>(OnFriendsClicked);
 	}
 
 	private void OnChallengeButton(Button o)

@@ -21,7 +21,7 @@ public partial class StateCheckVersion
 	{
 		if (ButtonResetClient != null)
 		{
-			ButtonResetClient.ayb = delegate { MagicApplication.Restart(); };
+			ButtonResetClient.OnAction = delegate { MagicApplication.Restart(); };
 			ButtonResetClient.Visible = true;
 		}
 	}

@@ -46,8 +46,8 @@ public class StateConfirm : State
 		GetManager<MenuBarManager>().RegisterState(this);
 
 		// Both buttons share one handler, which tells them apart by reference.
-		this.ButtonOk.OnStateDone = this.OnStateDone;
-		this.ButtonCancel.OnStateDone = this.OnStateDone;
+		this.ButtonOk.OnAction = this.OnStateDone;
+		this.ButtonCancel.OnAction = this.OnStateDone;
     }
 
 	private void OnStateDone(Magic.Gui.Unity.Controls.Button button)

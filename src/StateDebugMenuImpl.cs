@@ -100,7 +100,7 @@ public class StateDebugMenuImpl : StateDebugMenu
             Magic.Gui.Unity.Controls.Button c = FunctionButtons[0];
             c.Visible = true;
             c.A(label);
-            c.ayb = action;
+            c.OnAction = action;
 
             if (!string.IsNullOrEmpty(id))
             {
@@ -145,7 +145,7 @@ public class StateDebugMenuImpl : StateDebugMenu
             Magic.Gui.Unity.Controls.Button c = MenuButtons[0];
             c.Visible = true;
             c.A(label);
-            c.ayb = action;
+            c.OnAction = action;
             MenuButtons.RemoveAt(0);
         }
     }

@@ -31,7 +31,7 @@ public class StateError : State
         A(GuiReader.A(this, GetLayoutName()) as Client.GuiLayout);
         ar<MenuBarManager>().RegisterState(this);
 
-        ButtonOk.ayb = OnOkClicked;
+        ButtonOk.OnAction = OnOkClicked;
 
         base.OnEnter();
     }

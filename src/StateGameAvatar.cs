@@ -164,7 +164,7 @@ public partial class StateGameAvatar : State
 				Button = Canvas.GetControlById<Button>("Button");
 				if (Button != null)
 				{
-					Button.aZS = this;
+					Button.Tag = this;
 				}
 
 			}
@@ -846,8 +846,8 @@ public partial class StateGameAvatar : State
 			// Setup the open button (if it exists)
 			if (descriptor.OpenButton != null)
 			{
-				descriptor.OpenButton.aZS = descriptor;
-				descriptor.OpenButton.ayb = OnFeatureButtonPressed;
+				descriptor.OpenButton.Tag = descriptor;
+				descriptor.OpenButton.OnAction = OnFeatureButtonPressed;
 			}
 
 			// Hide the canvases
@@ -927,7 +927,7 @@ public partial class StateGameAvatar : State
 
 	protected void SetupDressColors(AvatarFeatureDescriptor descriptor)
 	{
-		ButtonDressColor1.ayb = ButtonDressColor2.ayb = OnDressColorButtonPressed;
+		ButtonDressColor1.OnAction = ButtonDressColor2.OnAction = OnDressColorButtonPressed;
 
 		this.PopulateVariationItems(descriptor, 1);
 
@@ -997,8 +997,8 @@ public partial class StateGameAvatar : State
 
 	protected void SetupGender(AvatarFeatureDescriptor descriptor)
 	{
-		RadioButtonFemale.ayb = OnFemalePressed;
-		RadioButtonMale.ayb = OnMalePressed;
+		RadioButtonFemale.OnAction = OnFemalePressed;
+		RadioButtonMale.OnAction = OnMalePressed;
 
 		PopulateVariationItems(descriptor, 2);
 
@@ -1077,7 +1077,7 @@ public partial class StateGameAvatar : State
 	/// <param name="descriptor">Avatar feature descriptor.</param>
 	protected void SetupStartingNumber(AvatarFeatureDescriptor descriptor)
 	{
-		ButtonOneMinus.ayb = ButtonOnePlus.ayb = OnStartingNumberButtonPressed;
+		ButtonOneMinus.OnAction = ButtonOnePlus.OnAction = OnStartingNumberButtonPressed;
 
 		SliderStartingNumber.BAf = OnStartingNumberSliderChanged;
 		SliderStartingNumber.BAh = CurrentAvatar.StartingNumber;
@@ -2460,16 +2460,16 @@ public partial class StateGameAvatar : State
 		CanvasSwipeContent.Visible = false;
 		CanvasOneVariation.Visible = false;
 
-		ButtonCancel.ayb = ButtonOkay.ayb = OnConfirmOrCancelPressed;
-		ButtonCoin.ayb = OnCoinPressed;
-		ButtonRandomize.ayb = OnRandomizePressed;
+		ButtonCancel.OnAction = ButtonOkay.OnAction = OnConfirmOrCancelPressed;
+		ButtonCoin.OnAction = OnCoinPressed;
+		ButtonRandomize.OnAction = OnRandomizePressed;
 
 		return Step("StepPrepareTheControls");
 	}
 
 	private void UpdateFeatureButton(Button o) //Updates the image of an avatar feature button from the current customization
 	{
-		AvatarFeatureDescriptor descriptor = (AvatarFeatureDescriptor)o.aZS;
+		AvatarFeatureDescriptor descriptor = (AvatarFeatureDescriptor)o.Tag;
 		if (descriptor == null)
 		{
 			return;
@@ -2571,7 +2571,7 @@ public partial class StateGameAvatar : State
 	/// <param name="o">The button which fired the event.</param>
 	private void OnFeatureButtonPressed(Button o)
 	{
-		this.OpenFeature((AvatarFeatureDescriptor)o.aZS);
+		this.OpenFeature((AvatarFeatureDescriptor)o.Tag);
 	}
 
 	private void OnDressColorButtonPressed(Button o)

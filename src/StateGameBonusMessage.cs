@@ -32,8 +32,8 @@ public class StateGameBonusMessage : State
 			EconomyManager economy = State.Get<EconomyManager>();
 			LabelCoins.Set(economy.GetItemPrice(economy.GetBonusCoinsForItem(GiftId), true));
 		}
-		ButtonOk.OnStateDone = OnButton;
-		ButtonCancel.OnStateDone = OnButton;
+		ButtonOk.OnAction = OnButton;
+		ButtonCancel.OnAction = OnButton;
 	}
 
 	private void OnButton(Button button)

@@ -125,7 +125,7 @@ public class StateGameLevelUp : StateGameMenuBar
 
 		Load(GuiReader.LoadSkin(this, "StateGameLevelUp", GetLayoutNames()));
 		(RootControl as Magic.Gui.Unity.Controls.Control).LayoutChanged = LayoutPages;
-		ButtonOk.OnTouchDownHandler = button => SyncProgressAndClose();
+		ButtonOk.OnAction = button => SyncProgressAndClose();
 
 		int level = State.Get<XpManager>().CurrentLevel();
 		LabelLevel.SetText(level.ToString("00"));
@@ -269,11 +269,11 @@ public class StateGameLevelUp : StateGameMenuBar
 
 				Button actionButton = slot.GetControlById<Button>("ButtonAction");
 				Button infoButton = slot.GetControlById<Button>("ButtonInfo");
-				infoButton.OnTouchDownHandler = button => ShowToast(itemRef, itemName);
+				infoButton.OnAction = button => ShowToast(itemRef, itemName);
 
 				if (isBooster)
 				{
-					actionButton.OnTouchDownHandler = button => ConsumeArticle(xpManager, itemRef, actionButton);
+					actionButton.OnAction = button => ConsumeArticle(xpManager, itemRef, actionButton);
 					((TextControl)actionButton).SetText(Localizer.Text("StateGameLevelUp.ButtonActivate"));
 					actionButton.IsVisible = !xpManager.HasBooster();
 				}
@@ -281,17 +281,17 @@ public class StateGameLevelUp : StateGameMenuBar
 				{
 					actionButton.IsVisible = !IsFeatureAttached(entry);
 					((TextControl)actionButton).SetText(Localizer.Text("ButtonUse"));
-					actionButton.OnTouchDownHandler = button => AttachRewardItem(entry, actionButton);
+					actionButton.OnAction = button => AttachRewardItem(entry, actionButton);
 				}
 				else if (isWeatherman)
 				{
 					actionButton.IsVisible = true;
 					((TextControl)actionButton).SetText(Localizer.Text("ButtonShow"));
-					actionButton.OnTouchDownHandler = button => ShowTrackInfo(itemRef, actionButton, countLabel);
+					actionButton.OnAction = button => ShowTrackInfo(itemRef, actionButton, countLabel);
 				}
 				else if (isOutfitPack)
 				{
-					actionButton.OnTouchDownHandler = button => OpenOutfitPack(itemRef, actionButton);
+					actionButton.OnAction = button => OpenOutfitPack(itemRef, actionButton);
 					((TextControl)actionButton).SetText(Localizer.Text("Open"));
 				}
 				else

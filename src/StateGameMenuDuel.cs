@@ -64,7 +64,7 @@ public class StateGameMenuDuel : StateGameMenuBar
 		aK<StateTopBar>();
 
 		A(GuiReader.A(this, "StateGameMenuDuel"));
-		ButtonBack.ayb = OnBackClicked;
+		ButtonBack.OnAction = OnBackClicked;
 
 		if (TryOpenNextDuel())
 		{

@@ -118,8 +118,8 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 		CanvasDots.Visible = false;
 		CanvasRandom.Visible = false;
 
-		ButtonRandom.ayb = OnRandomClicked;
-		ButtonBack.ayb = OnBackClicked;
+		ButtonRandom.OnAction = OnRandomClicked;
+		ButtonBack.OnAction = OnBackClicked;
 
 		swipeController = null;
 
@@ -397,7 +397,7 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 
 		XmlAppTrack track = tracks.Find(candidate => candidate.Id == duel.atl);
 
-		card.GetControlById<Button>("ButtonPlay").ayb = button => ConfirmDuel(duel);
+		card.GetControlById<Button>("ButtonPlay").OnAction = button => ConfirmDuel(duel);
 
 		Image imageTrack = card.GetControlById<Image>("ImageTrack");
 		Label labelTrackName = card.GetControlById<Label>("LabelTrackName");

@@ -258,12 +258,12 @@ public class StateGameMenuMain : StateGameMenuBar
     RootControl.PerformLayout();
     // The exit button is never offered on iPhone; ShowMenuContent restores this same value.
     exitOperational = Application.platform != RuntimePlatform.IPhonePlayer;
-    ButtonPlay.ayb = OnPlayClicked;
+    ButtonPlay.OnAction = OnPlayClicked;
     ButtonBack.Visible    = false;
-    ButtonSettings.ayb = OnSettingsClicked;
-    ButtonCredits.ayb  = OnCreditsClicked;
-    ButtonBack.ayb       = OnBackClicked;
-    ButtonExit.ayb         = OnExitClicked;
+    ButtonSettings.OnAction = OnSettingsClicked;
+    ButtonCredits.OnAction  = OnCreditsClicked;
+    ButtonBack.OnAction       = OnBackClicked;
+    ButtonExit.OnAction         = OnExitClicked;
     ButtonExit.Visible           = exitOperational;
 
     UpdateLicenseState(false);

@@ -341,8 +341,8 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     CanvasPage.Visible   = false;
     CanvasDots.Visible = false;
 
-    ButtonSettings.ayb = OnSettingsClicked;
-    ButtonBack.ayb = OnBackClicked;
+    ButtonSettings.OnAction = OnSettingsClicked;
+    ButtonBack.OnAction = OnBackClicked;
   }
 
   protected override void OnLateEnable() {
@@ -477,7 +477,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     modeCards.Add(modeInfo);
 
     // Captures this card so each button plays its own mode.
-    modeInfo.ButtonPlay.ayb = button => TryPlay(modeInfo);
+    modeInfo.ButtonPlay.OnAction = button => TryPlay(modeInfo);
   }
 
   protected virtual void OnTitleChanging(ref string title) {

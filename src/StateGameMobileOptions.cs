@@ -224,7 +224,7 @@ public class StateGameMobileOptions : StateGameOptions
 			modeGameRace.EnsureLiveControls();
 		}
 		liveControls = modeGameRace.LiveControls as LiveRaceControls;
-		ButtonLanguage.ayb = new Action<Button>(OnLanguageClicked);
+		ButtonLanguage.OnAction = new Action<Button>(OnLanguageClicked);
 		mButtonCamTilt = new GhostToggleControl(CanvasCamTilt, OnCamTiltToggled);
 		vibrationToggle = new GhostToggleControl(CanvasVibration, OnVibrationToggled);
 		musicToggle = new GhostToggleControl(CanvasMusic, OnMusicToggled);
@@ -232,7 +232,7 @@ public class StateGameMobileOptions : StateGameOptions
 		// On low-quality devices the graphics toggle stays hidden and graphicsFxToggle stays null;
 		// RefreshGameSettings checks for that.
 		CanvasGraphicsFx.Visible = !lowQuality;
-		ButtonControlLeft.ayb = ButtonControlRight.ayb = new Action<Button>(OnControlArrowClicked);
+		ButtonControlLeft.OnAction = ButtonControlRight.OnAction = new Action<Button>(OnControlArrowClicked);
 		if (CanvasGraphicsFx.Visible)
 		{
 			graphicsFxToggle = new GhostToggleControl(CanvasGraphicsFx, OnGraphicsFxToggled);
@@ -240,7 +240,7 @@ public class StateGameMobileOptions : StateGameOptions
 		if (Logger.A(RuntimeFlags.FeatureToggles.aic))
 		{
 			ButtonClearConfig.Visible = true;
-			ButtonClearConfig.ayb = new Action<Button>(OnClearConfigClicked);
+			ButtonClearConfig.OnAction = new Action<Button>(OnClearConfigClicked);
 		}
 		// The swipe area and dots stay hidden until LayoutPages has positioned the pages.
 		CanvasSwipe.Visible = false;

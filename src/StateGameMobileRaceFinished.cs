@@ -17,7 +17,7 @@ public class StateGameMobileRaceFinished : StateGameRaceFinished
         base.InitializeFinished();
 
         //show shop
-        this.ButtonShop.ayb = this.OpenShop;
+        this.ButtonShop.OnAction = this.OpenShop;
         // The shop button is shown only when the edition enables in-app billing.
         this.ButtonShop.Visible = ((XmlGameEdition)State.ar<GameArgumentsBase>().Edition).InAppBilling;
 

@@ -21,7 +21,7 @@ public class StateGameMobileRaceStartDuel : StateGameRaceStartDuel
 
         //show shop
         this.ButtonShop.Visible = ((XmlGameEdition)State.ar<GameArgumentsBase>().Edition).InAppBilling;
-        this.ButtonShop.ayb = this.OpenShop;
+        this.ButtonShop.OnAction = this.OpenShop;
 
         // Registers this screen with the economy manager so purchases made from here reach it.
         State.ar<EconomyManager>().RegisterState(this);

@@ -144,10 +144,10 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
 
         Text.A(text);
 
-        ButtonOk.ayb = this.OnOkClicked;
+        ButtonOk.OnAction = this.OnOkClicked;
         ButtonOpenMore.Visible = false;
-        ButtonOpenMore.ayb = this.OnOpenMoreClicked;
-        ButtonBuy.ayb = this.OnBuyClicked;
+        ButtonOpenMore.OnAction = this.OnOpenMoreClicked;
+        ButtonBuy.OnAction = this.OnBuyClicked;
         CanvasMain.Visible = false;
         CanvasSwipe.Visible = false;
         CanvasPage.Visible = false;
@@ -395,7 +395,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
                     itemDescription = Localizer.C("StateGameShop.TextTitle." + rewardRef.Item.Id);
                 }
 
-                buttonInfo.ayb = delegate(Gui.Controls.Button obj)
+                buttonInfo.OnAction = delegate(Gui.Controls.Button obj)
                 {
                     string text = (Localizer.C("StateGameLevelUp.Toast"));
                     string itemText = string.Concat(rewardRef.Quantity, "x ", itemDescription);
@@ -409,7 +409,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
 
                 var buttonUse = infoNode.GetControlById<Gui.Controls.Button>("ButtonUse");
                 buttonUse.Visible = isAvatar && ! IsRewardEquipped(reward);
-                buttonUse.ayb = delegate(Gui.Controls.Button obj)
+                buttonUse.OnAction = delegate(Gui.Controls.Button obj)
                 {
                     if(reward.HasFeature())
                     {

@@ -166,7 +166,7 @@ public class StateGameRaceRanking : State
 
         // Called without a page, so each press moves on to the next page and wraps after the last
         // one.
-        ButtonRanking.ayb = button => SwitchPage();
+        ButtonRanking.OnAction = button => SwitchPage();
 
         // A negative timer means no name fade runs; only the friends page starts it.
         fadeTimer = -1f;
@@ -203,7 +203,7 @@ public class StateGameRaceRanking : State
                 State.ar<WebViewPluginManager>().A(ref webRankingUrl);
                 webRankingUrl = webRankingUrl.Replace("%nick%", nickname);
                 webRankingUrl = webRankingUrl.Replace("%compId%", competitionId);
-                ButtonWebRanking.ayb = button => aK<WebViewPluginManager>().J(webRankingUrl);
+                ButtonWebRanking.OnAction = button => aK<WebViewPluginManager>().J(webRankingUrl);
             }
         }
 

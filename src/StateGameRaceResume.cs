@@ -58,7 +58,7 @@ public class StateGameRaceResume : StateGameMenuBar
 
         base.A((GuiLayout)GuiReader.A(this, "StateGameRaceResume"));
 
-        ButtonBack.ayb = OnButtonBack;
+        ButtonBack.OnAction = OnButtonBack;
 
         StartCountdown();
     }

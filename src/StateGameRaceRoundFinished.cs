@@ -52,7 +52,7 @@ public class StateGameRaceRoundFinished : State
         countdown = 8;
         keyReleased = false;
 
-        ButtonNextRound.ayb = OnButtonNextRound;
+        ButtonNextRound.OnAction = OnButtonNextRound;
 
         ModeGameRace mode = State.ar<ModeGameRace>();
 

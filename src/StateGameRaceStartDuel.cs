@@ -273,16 +273,16 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
         A((Client.GuiLayout)GuiReader.A(this, "StateGameRaceStartDuel", new List<string>(new[] { value })));
         ap();
         if (ButtonAddFriend != null) {
-            ButtonAddFriend.ayb = OnAddFriendClicked;
+            ButtonAddFriend.OnAction = OnAddFriendClicked;
             UpdateAddFriendButton();
         }
 
         ButtonBack.Visible = false;
-        ButtonStartDuel.ayb = OnStartDuelClicked;
-        ButtonSurrender.ayb = OnSurrenderClicked;
-        ButtonBack.ayb = OnBackClicked;
-        ButtonSettings.ayb = OnSettingsClicked;
-        ButtonSki.ayb = OnSkiClicked;
+        ButtonStartDuel.OnAction = OnStartDuelClicked;
+        ButtonSurrender.OnAction = OnSurrenderClicked;
+        ButtonBack.OnAction = OnBackClicked;
+        ButtonSettings.OnAction = OnSettingsClicked;
+        ButtonSki.OnAction = OnSkiClicked;
         LabelP1.A(raceMode.Duel.aUc.arr);
         LabelP2.A(raceMode.Duel.aUC.arr);
 

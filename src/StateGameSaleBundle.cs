@@ -20,8 +20,8 @@ public class StateGameSaleBundle : State
 		}
 		IsModal = true;
 		GuiReader.LoadState(this, "StateGameSaleBundle", null);
-		ButtonOk.OnStateDone = OnButtonOk;
-		ButtonCancel.OnStateDone = OnButtonCancel;
+		ButtonOk.OnAction = OnButtonOk;
+		ButtonCancel.OnAction = OnButtonCancel;
 	}
 
 	private void OnButtonOk(Button button)

@@ -31,8 +31,8 @@ public class StateGameSaleSuggestion : State
 			discount = Math.Max(discount, sale.Discount);
 		}
 		Text.Set(Localizer.Get("StateGameSaleSuggestion.Text").Replace("%discount%", discount.ToString()));
-		ButtonShop.OnStateDone = OnButtonShop;
-		ButtonCancel.OnStateDone = OnButtonCancel;
+		ButtonShop.OnAction = OnButtonShop;
+		ButtonCancel.OnAction = OnButtonCancel;
 	}
 
 	/// <summary>Closes the popup if it is shown.</summary>

@@ -700,7 +700,7 @@ public partial class StateGameShop : StateGameMenuBar
 		if (this.CanvasRestore != null)
 		{
 			this.CanvasRestore.Visible = this.HasRealCurrencyArticles();
-			this.ButtonRestore.ayb = new Action<Button>(this.OnRestoreClicked);
+			this.ButtonRestore.OnAction = new Action<Button>(this.OnRestoreClicked);
 		}
 		this.radioButtons = this.CanvasContent.GetAllControlsByType<RadioButton>().ToList<RadioButton>();
 		foreach (RadioButton radioButton in this.radioButtons)
@@ -711,7 +711,7 @@ public partial class StateGameShop : StateGameMenuBar
 			string str1 = radioButton.Id.Substring(str.Length, radioButton.Id.Length - str.Length);
 			XmlShopCategory xmlShopCategory = (XmlShopCategory)Enum.Parse(typeof(XmlShopCategory), str1);
 			// Clicks only post a CategoryMessage; the category switch happens in HandleMessage.
-			radioButton.ayb = (Button o) => ControlNode.A(new StateGameShop.CategoryMessage()
+			radioButton.OnAction = (Button o) => ControlNode.A(new StateGameShop.CategoryMessage()
 			{
 				Category = xmlShopCategory
 			}, true);
@@ -720,7 +720,7 @@ public partial class StateGameShop : StateGameMenuBar
 		this.CanvasSwipe.Visible = false;
 		Button buttonBack = this.ButtonBack;
 		Action<Button> goBack = (Button button) => ControlNode.A(new StateLinkA(), true);
-		buttonBack.ayb = goBack;
+		buttonBack.OnAction = goBack;
 	}
 
 	private void SetupSwipe()

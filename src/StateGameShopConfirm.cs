@@ -129,8 +129,8 @@ public class StateGameShopConfirm : State
 		{
 			this.ShowItem(this.Item);
 		}
-		this.ButtonOk.ayb = new Action<Button>(this.OnOkClicked);
-		this.ButtonCancel.ayb = new Action<Button>(this.OnCancelClicked);
+		this.ButtonOk.OnAction = new Action<Button>(this.OnOkClicked);
+		this.ButtonCancel.OnAction = new Action<Button>(this.OnCancelClicked);
 	}
 
 	private void OnButtonClicked(Button o)

@@ -140,12 +140,12 @@ public class StateGameSki : State
 
 		(RootControl as Magic.Gui.Unity.Controls.Control).LayoutChanged = updateLayout;
 
-		ButtonCarveMore.OnTouchDownHandler = OnTouchButton;
-        ButtonSpeedMore.OnTouchDownHandler = OnTouchButton;
-        ButtonCarveLess.OnTouchDownHandler = OnTouchButton;
-        ButtonSpeedLess.OnTouchDownHandler = OnTouchButton;
-        ButtonGripLess.OnTouchDownHandler = OnTouchButton;
-		ButtonGripMore.OnTouchDownHandler = OnTouchButton;
+		ButtonCarveMore.OnAction = OnTouchButton;
+        ButtonSpeedMore.OnAction = OnTouchButton;
+        ButtonCarveLess.OnAction = OnTouchButton;
+        ButtonSpeedLess.OnAction = OnTouchButton;
+        ButtonGripLess.OnAction = OnTouchButton;
+		ButtonGripMore.OnAction = OnTouchButton;
 		SliderSkiSpeed.OnSliderChangedHandler = OnSliderChange;
 		SliderSkiGrip.OnSliderChangedHandler = OnSliderChange;
 		SliderSkiCarve.OnSliderChangedHandler = OnSliderChange;

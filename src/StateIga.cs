@@ -175,7 +175,7 @@ public class StateIga : State
 				string key = ar<AdManagerIga>().C(locationId);
 				if(!string.IsNullOrEmpty(key))
 				{
-					button.ayb = delegate(Magic.Gui.Unity.Controls.Button but) { OpenAdLink(key, locationId); };
+					button.OnAction = delegate(Magic.Gui.Unity.Controls.Button but) { OpenAdLink(key, locationId); };
 				}
 				
 				// At this point aZw is always true, so an impression is logged whenever
@@ -252,7 +252,7 @@ public class StateIga : State
 					string key = ar<AdManagerIga>().C(adCenterToken.LocationId);
 					if(!string.IsNullOrEmpty(key))
 					{
-						button.ayb = delegate(Magic.Gui.Unity.Controls.Button but) { OpenAdLink(key, adCenterToken.LocationId); };
+						button.OnAction = delegate(Magic.Gui.Unity.Controls.Button but) { OpenAdLink(key, adCenterToken.LocationId); };
 					}
 					
 					if(!button.Visible)

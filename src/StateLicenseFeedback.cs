@@ -68,19 +68,19 @@ public class StateLicenseFeedback : State
         b = canvas.GetControlById<Button>("ButtonOk");
         if (b != null)
         {
-            b.ayb = this.OnOkClicked;
+            b.OnAction = this.OnOkClicked;
         }
 
         b = canvas.GetControlById<Button>("ButtonCancel");
         if (b != null)
         {
-            b.ayb = this.OnCancelClicked;
+            b.OnAction = this.OnCancelClicked;
         }
 
         b = canvas.GetControlById<Button>("ButtonRetry");
         if (b != null)
         {
-            b.ayb = this.OnRetryClicked;
+            b.OnAction = this.OnRetryClicked;
         }
     }
     #endregion

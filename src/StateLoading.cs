@@ -210,7 +210,7 @@ public partial class StateLoading : State
             RootControl.PerformLayout();
         }
 
-        ButtonCancelLoading.ayb = OnCancelLoadingClicked;
+        ButtonCancelLoading.OnAction = OnCancelLoadingClicked;
 
         E(false);
 

@@ -38,7 +38,7 @@ public class StateMenuSelCountry : State
             _scroller = new CanvasScroller(CanvasScroll, AppServices.iB.aYJ);
         }
 
-        ButtonClose.ayb = OnCloseClicked;
+        ButtonClose.OnAction = OnCloseClicked;
 
         CreateCountryButtons();
     }
@@ -72,7 +72,7 @@ public class StateMenuSelCountry : State
 
     private void CreateCountryButtons()
     {
-        ButtonCountry.ayb = OnCountryClicked;
+        ButtonCountry.OnAction = OnCountryClicked;
 
         float offset_x = 1f, offset_y = 1f;
         float? position_y = ButtonCountry.Q();

@@ -32,14 +32,14 @@ public class StateMenuSignup : State
         ar<MenuBarManager>().RegisterState(this);
 
         A(GuiReader.A(this, "StateMenuSignup", GetReaderArguments()));
-        ButtonBack.ayb = OnBackClicked;
+        ButtonBack.OnAction = OnBackClicked;
 
         // Login and register are optional fields, so both must be present before handlers are
         // wired.
         if (ButtonLogin != null && ButtonRegister != null)
         {
-            ButtonRegister.ayb = OnRegisterClicked;
-            ButtonLogin.ayb = OnLoginClicked;
+            ButtonRegister.OnAction = OnRegisterClicked;
+            ButtonLogin.OnAction = OnLoginClicked;
         }
     }
 

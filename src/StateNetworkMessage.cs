@@ -41,15 +41,15 @@ public class StateNetworkMessage : State
 		GuiReader.LoadState(this, "StateNetworkMessage", null);
 		if (this.ButtonOk != null)
 		{
-			this.ButtonOk.ayb = delegate(Button button) { StateNetworkMessage.Call(this.OnButtonOkClick); };
+			this.ButtonOk.OnAction = delegate(Button button) { StateNetworkMessage.Call(this.OnButtonOkClick); };
 		}
 		if (this.ButtonCancel != null)
 		{
-			this.ButtonCancel.ayb = delegate(Button button) { StateNetworkMessage.Call(this.OnButtonCancelClick); };
+			this.ButtonCancel.OnAction = delegate(Button button) { StateNetworkMessage.Call(this.OnButtonCancelClick); };
 		}
 		if (this.ButtonRetry != null)
 		{
-			this.ButtonRetry.ayb = delegate(Button button) { StateNetworkMessage.Call(this.OnButtonRetryClick); };
+			this.ButtonRetry.OnAction = delegate(Button button) { StateNetworkMessage.Call(this.OnButtonRetryClick); };
 		}
 	}
 

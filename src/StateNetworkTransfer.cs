@@ -708,7 +708,7 @@ public class StateNetworkTransfer : State
 		{
 			// Handlers are reassigned on every switch, so OK and Cancel always call the current
 			// continue action.
-			button.ayb = delegate(Magic.Gui.Unity.Controls.Button obj) {
+			button.OnAction = delegate(Magic.Gui.Unity.Controls.Button obj) {
 				OnButtonOk(obj);
 			};
 		}
@@ -716,7 +716,7 @@ public class StateNetworkTransfer : State
 		button = canvasToShow.GetControlById<Magic.Gui.Unity.Controls.Button>("ButtonCancel");
 		if(button != null)
 		{
-			button.ayb = delegate(Magic.Gui.Unity.Controls.Button obj) {
+			button.OnAction = delegate(Magic.Gui.Unity.Controls.Button obj) {
 				OnButtonCancel(obj);
 			};
 		}
@@ -724,7 +724,7 @@ public class StateNetworkTransfer : State
 		button = canvasToShow.GetControlById<Magic.Gui.Unity.Controls.Button>("ButtonRetry");
 		if(button != null)
 		{
-			button.ayb = delegate(Magic.Gui.Unity.Controls.Button obj) {
+			button.OnAction = delegate(Magic.Gui.Unity.Controls.Button obj) {
 				Continue();
 			};
 

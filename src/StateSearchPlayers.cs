@@ -121,7 +121,7 @@ public class StateSearchPlayers : State
 	{
 		//Create state UI - Read in Trigger Specific UI - Append Trigger Events
 		base.A((global::Client.GuiLayout)Magic.Gui.Unity.Reader.GuiReader.A(this, "StateSearchPlayers", null));
-		ButtonBack.ayb = delegate(Magic.Gui.Unity.Controls.Button obj) {
+		ButtonBack.OnAction = delegate(Magic.Gui.Unity.Controls.Button obj) {
 			b();
 		};
 
@@ -135,7 +135,7 @@ public class StateSearchPlayers : State
 			{
 				buttonSearchResults[currentPlayerIndex].Visible = true;
 				buttonSearchResults[currentPlayerIndex].A(players[currentPlayerIndex].aRY);
-				buttonSearchResults[currentPlayerIndex].ayb = delegate(Magic.Gui.Unity.Controls.Button obj) {
+				buttonSearchResults[currentPlayerIndex].OnAction = delegate(Magic.Gui.Unity.Controls.Button obj) {
 					SelectedPlayer = players[currentPlayerIndex];
 					b();
 				};

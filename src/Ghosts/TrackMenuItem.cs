@@ -191,9 +191,9 @@ namespace Ghosts
 			this.SunWeatherButton.BAc += this.TrackName();
 			this.SnowWeatherButton.BAc += this.TrackName();
 			this.IceWeatherButton.BAc += this.TrackName();
-			this.SunWeatherButton.ayb = new Action<Button>(this.OnSunClicked);
-			this.SnowWeatherButton.ayb = new Action<Button>(this.OnSnowClicked);
-			this.IceWeatherButton.ayb = new Action<Button>(this.OnIceClicked);
+			this.SunWeatherButton.OnAction = new Action<Button>(this.OnSunClicked);
+			this.SnowWeatherButton.OnAction = new Action<Button>(this.OnSnowClicked);
+			this.IceWeatherButton.OnAction = new Action<Button>(this.OnIceClicked);
 			// Uses the per-track saved weather if present. Any stored value that is not ICE or
 			// SNOW falls back to sun.
 			Weather weather = Weather.SUN;
@@ -220,7 +220,7 @@ namespace Ghosts
 				break;
 			}
 			((Control)this.ButtonPlay).a("ButtonPlay" + this.TrackName());
-			this.ButtonPlay.ayb = new Action<Button>(this.OnPlayClicked);
+			this.ButtonPlay.OnAction = new Action<Button>(this.OnPlayClicked);
 			string displayName = Localizer.C(this.Track.Name);
 			this.NameLabel = this.Canvas.GetControlById<Label>("LabelName");
 			this.NameLabel.A(displayName);
@@ -585,9 +585,9 @@ namespace Ghosts
 					break;
 				}
 				Button infoButton = this.CanvasInfoTournamentLocked.GetControlById<Button>("ButtonInfo");
-				infoButton.ayb = new Action<Button>(this.OnLockedInfoClicked);
+				infoButton.OnAction = new Action<Button>(this.OnLockedInfoClicked);
 				infoButton = this.CanvasInfoTournamentUnlocked.GetControlById<Button>("ButtonInfo");
-				infoButton.ayb = new Action<Button>(this.OnUnlockedInfoClicked);
+				infoButton.OnAction = new Action<Button>(this.OnUnlockedInfoClicked);
 				// The start-date label is written only while the locked panel is flagged, so it
 				// reflects the state set just above.
 				if (this.CanvasInfoTournamentLocked.Visible)
@@ -667,7 +667,7 @@ namespace Ghosts
 			else
 			{
 				((Control)this.RankingButton).SetEnabled(true);
-				this.RankingButton.ayb = new Action<Button>(this.OnRankingClicked);
+				this.RankingButton.OnAction = new Action<Button>(this.OnRankingClicked);
 			}
 			return true;
 		}

@@ -115,7 +115,7 @@ namespace App.Experience
 			// replace it.
 			this.TextProvider = this.CreateTextProvider();
 			this.RefreshArticleState ();
-			this.ConfirmButton.ayb = this.OnConfirmClicked;
+			this.ConfirmButton.OnAction = this.OnConfirmClicked;
 			this.TitleText.A (this.TextProvider.Title());
 			this.BodyText.A (this.TextProvider.Text());
 		}

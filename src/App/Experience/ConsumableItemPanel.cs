@@ -119,7 +119,7 @@ namespace App.Experience
 				this.ActivateButton.Enabled = owned && consumable && !this.XpController.HasBooster() && !locked;
 				// The handler is assigned, not added, so repeated refreshes never stack duplicate
 				// handlers.
-				this.ActivateButton.ayb = this.OnActivateClicked;
+				this.ActivateButton.OnAction = this.OnActivateClicked;
 			}
 		}
 

@@ -65,7 +65,6 @@ namespace Magic.Gui.Unity.Controls
 		}
 
 		// Other names of OnAction.
-		public Action<Button> ayb { get { return OnAction; } set { OnAction = value; } }
 		public Action<Button> ClickCallback { get { return OnAction; } set { OnAction = value; } }
 		public Action<Button> Click { get { return OnAction; } set { OnAction = value; } }
 		public Action<Button> Callback { get { return OnAction; } set { OnAction = value; } }
@@ -77,12 +76,9 @@ namespace Magic.Gui.Unity.Controls
 		public Action<Button> OnButtonClick { get { return OnAction; } set { OnAction = value; } }
 		public Action<Button> OnClick { get { return OnAction; } set { OnAction = value; } }
 		public Action<Button> OnClicked { get { return OnAction; } set { OnAction = value; } }
-		public Action<Button> OnStateDone { get { return OnAction; } set { OnAction = value; } }
 		public Action<Button> PressedHandler { get { return OnAction; } set { OnAction = value; } }
 		public Action<Button> Tap { get { return OnAction; } set { OnAction = value; } }
-		public Action<Button> OnTouchDownHandler { get { return OnAction; } set { OnAction = value; } }
 		public void MPress() { Press(); }
-		public object aZS { get { return Tag; } set { Tag = value; } }
 		public void Tooltip(string text) { TooltipText = text; }
 		public void b(float? x) { if (x.HasValue) SetX(x.Value); }
 	}
