@@ -1003,7 +1003,7 @@ public partial class StateGameAvatar : State
 		PopulateVariationItems(descriptor, 2);
 
 		(RadioButtonMale).B(CurrentAvatar.PlayerModel == 0);
-		(RadioButtonFemale).B(!RadioButtonMale.H());
+		(RadioButtonFemale).B(!RadioButtonMale.Selected);
 	}
 
 	protected void SetSkinTone(AvatarFeatureDescriptor descriptor, object value)
@@ -1079,8 +1079,8 @@ public partial class StateGameAvatar : State
 	{
 		ButtonOneMinus.OnAction = ButtonOnePlus.OnAction = OnStartingNumberButtonPressed;
 
-		SliderStartingNumber.BAf = OnStartingNumberSliderChanged;
-		SliderStartingNumber.BAh = CurrentAvatar.StartingNumber;
+		SliderStartingNumber.OnSliderChangedHandler = OnStartingNumberSliderChanged;
+		SliderStartingNumber.Value = CurrentAvatar.StartingNumber;
 
 		ApplyStartingNumberSlider(SliderStartingNumber);
 	}
@@ -1092,7 +1092,7 @@ public partial class StateGameAvatar : State
 	/// <param name="number">The number.</param>
 	protected void SetStartingNumberSlider(AvatarFeatureDescriptor descriptor, object number)
 	{
-		SliderStartingNumber.BAh = (int)number;
+		SliderStartingNumber.Value = (int)number;
 		ApplyStartingNumberSlider(SliderStartingNumber);
 	}
 
@@ -1120,7 +1120,7 @@ public partial class StateGameAvatar : State
 			return;
 		}
 
-		SliderStartingNumber.BAh = Mathf.Clamp((int)SliderStartingNumber.BAh + (button == ButtonOnePlus ? +1 : -1), 1, 99);
+		SliderStartingNumber.Value = Mathf.Clamp((int)SliderStartingNumber.Value + (button == ButtonOnePlus ? +1 : -1), 1, 99);
 
 		ApplyStartingNumberSlider(SliderStartingNumber);
 	}
@@ -1144,7 +1144,7 @@ public partial class StateGameAvatar : State
 	{
 		// Clamped to 1 to 99 before comparing, so slider values outside the range never reach
 		// CurrentAvatar.
-		int startingNumber = Mathf.Clamp((int)slider.BAh, 1, 99);
+		int startingNumber = Mathf.Clamp((int)slider.Value, 1, 99);
 
 		if (CurrentAvatar.StartingNumber != startingNumber)
 		{
@@ -1426,7 +1426,7 @@ public partial class StateGameAvatar : State
 			// others are locked. All of them are released again on the frame the touch goes up.
 			if (mIsMouseDown && !this.mWasMouseDown)
 			{
-				if (SliderBrightness != null && SliderBrightness.h())
+				if (SliderBrightness != null && SliderBrightness.HasMouse())
 				{
 					ColorPicker.ayu = false;
 					PageScroller.aYC = false;
@@ -1659,7 +1659,7 @@ public partial class StateGameAvatar : State
 	{
 		NeedsLayoutRefresh = true;
 
-		Rect rect = ImageDots.H();
+		Rect rect = ImageDots.UvRect;
 		// The dots strip width scales with the page count, 0.1 per page, and is used later to
 		// centre CanvasDots.
 		rect.width = PageCanvases.Count * 0.1f;
@@ -1741,7 +1741,7 @@ public partial class StateGameAvatar : State
 
 		if (PageCanvases.Count > 0)
 		{
-			float f = ImageDots.LocalRect.width * (1f - ImageDots.H().width) * 0.5f;
+			float f = ImageDots.LocalRect.width * (1f - ImageDots.UvRect.width) * 0.5f;
 
 			CanvasDots.C(CanvasDots.LocalRect.xMin + f);
 			// Layouts with fewer than 3 rows shrink the viewport and pages by the height of the
@@ -1758,7 +1758,7 @@ public partial class StateGameAvatar : State
 			Image ImageBevel = CanvasDots.GetControlById<Image>("ImageBevel");
 			if (ImageBevel != null)
 			{
-				ImageBevel.b(ImageBevel.LocalRect.width * ImageDots.H().width);
+				ImageBevel.b(ImageBevel.LocalRect.width * ImageDots.UvRect.width);
 			}
 		}
 

@@ -265,7 +265,7 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 		}
 
 		CanvasSwipe.Visible = true;
-		var normImageScaleX = ImageDots.LocalRect.width * (1.0f - ImageDots.H().width) * 0.5f;
+		var normImageScaleX = ImageDots.LocalRect.width * (1.0f - ImageDots.UvRect.width) * 0.5f;
 		CanvasDots.C(CanvasSwipe.LocalRect.center.x - CanvasDots.LocalRect.width / 2.0f + normImageScaleX);
 		CanvasDots.Visible = pages.Count > 1;
 		swipeController.A();
@@ -364,7 +364,7 @@ public class StateGameMenuDuelChooseTrack : StateGameMenuBar
 
 		CanvasRandom.Visible = true;
 
-		Rect imageRect = ImageDots.H();
+		Rect imageRect = ImageDots.UvRect;
 		imageRect.width = Mathf.Clamp01(pages.Count * 0.1f);
 		ImageDots.A(imageRect);
 		OnLayoutChanged();

@@ -239,7 +239,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
 
     // Centres the dots strip: with relative width 0.3 the factor is (1 - 0.3) * 0.5 = 0.35 of the
     // image width.
-    float factor = (1f - ImageDots.H().width) * .5f;
+    float factor = (1f - ImageDots.UvRect.width) * .5f;
     float x = ImageDots.LocalRect.width * factor;
     CanvasDots.C(CanvasDots.LocalRect.xMin + x);
 
@@ -443,7 +443,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
     }
 
     // update amount of dots also
-    Rect r = ImageDots.H();
+    Rect r = ImageDots.UvRect;
     // Each page adds 0.1 of relative width, capped at 1, e.g. 3 pages give 0.3 and 12 pages give
     // 1.
     r.width = Mathf.Clamp01(pageCanvases.Count * 0.1f);

@@ -260,7 +260,7 @@ public class StateGameMobileOptions : StateGameOptions
 		lastTime = -1f;
 		camTilt = liveControls.CameraTilt();
 		mButtonCamTilt.B(camTilt);
-		SliderSensitivity.BAf = new Action<Slider>(OnSensitivityChanged);
+		SliderSensitivity.OnSliderChangedHandler = new Action<Slider>(OnSensitivityChanged);
 	}
 
 	protected override void OnLateEnable()
@@ -284,7 +284,7 @@ public class StateGameMobileOptions : StateGameOptions
 		{
 			swipe = new SwipeController(CanvasSwipe, AppServices.iB.aYi, SwipeController.SwipeMode.Paged);
 		}
-		Rect dotsRect = ImageDots.H();
+		Rect dotsRect = ImageDots.UvRect;
 		// The dot strip width is 0.1 per page, capped at 1. For example, 2 pages give a width of
 		// 0.2.
 		dotsRect.width = Mathf.Clamp01((float)contentPages.Count * 0.1f);
@@ -303,7 +303,7 @@ public class StateGameMobileOptions : StateGameOptions
 		base.UpdateOrdered();
 		// Swiping is skipped while the sensitivity slider is being dragged, so a drag on the
 		// slider never turns the page.
-		if (!IsDisabledByModalState && swipe != null && CanvasContent != null && CanvasContent.Visible && SliderSensitivity != null && !SliderSensitivity.h())
+		if (!IsDisabledByModalState && swipe != null && CanvasContent != null && CanvasContent.Visible && SliderSensitivity != null && !SliderSensitivity.HasMouse())
 		{
 			swipe.Update();
 		}
@@ -334,7 +334,7 @@ public class StateGameMobileOptions : StateGameOptions
 		CanvasSwipe.Visible = true;
 		// Offsets the dots by half of the unused strip width. For example, with a width of 200 and
 		// a fraction of 0.2, the offset is 80.
-		float num = ImageDots.LocalRect.width * (1f - ImageDots.H().width) * 0.5f;
+		float num = ImageDots.LocalRect.width * (1f - ImageDots.UvRect.width) * 0.5f;
 		CanvasDots.C(CanvasSwipe.LocalRect.center.x - CanvasDots.LocalRect.width / 2f + num);
 		CanvasDots.Visible = contentPages.Count > 1;
 		swipe.A();
@@ -546,7 +546,7 @@ public class StateGameMobileOptions : StateGameOptions
 		camTiltTarget = ((unit is AccelerometerSteering) ? 1 : 0);
 		if (unit is AccelerometerSteering)
 		{
-			SliderSensitivity.BAh = (unit as AccelerometerSteering).AutoAccelerate;
+			SliderSensitivity.Value = (unit as AccelerometerSteering).AutoAccelerate;
 			tiltPreviewActive = true;
 		}
 		else
@@ -614,8 +614,8 @@ public class StateGameMobileOptions : StateGameOptions
 		{
 			// Only shown for accelerometer steering. The label is the slider value as a rounded
 			// percentage, from 0 to 100.
-			ImageSensitivityProgress.b(sensitivityBarWidth * SliderSensitivity.BAh);
-			LabelSensitivityValue.A(Mathf.RoundToInt(SliderSensitivity.BAh * 100f).ToString());
+			ImageSensitivityProgress.b(sensitivityBarWidth * SliderSensitivity.Value);
+			LabelSensitivityValue.A(Mathf.RoundToInt(SliderSensitivity.Value * 100f).ToString());
 		}
 	}
 
@@ -623,7 +623,7 @@ public class StateGameMobileOptions : StateGameOptions
 	{
 		if (CurrentRaceControlUnit.Unit is AccelerometerSteering)
 		{
-			(CurrentRaceControlUnit.Unit as AccelerometerSteering).Sensitivity = SliderSensitivity.BAh;
+			(CurrentRaceControlUnit.Unit as AccelerometerSteering).Sensitivity = SliderSensitivity.Value;
 			UpdateSensitivityDisplay();
 		}
 	}

@@ -124,7 +124,7 @@ public class StateGameMobileRaceControls : State
         //load from the profile
         this.camTilt = liveControls.CameraTilt();
         this.mButtonCamTilt.B(camTilt);
-        this.SliderSensitivity.BAf = SliderSensitivitySlip;
+        this.SliderSensitivity.OnSliderChangedHandler = SliderSensitivitySlip;
     }
 
     public override void UpdateOrdered()
@@ -173,7 +173,7 @@ public class StateGameMobileRaceControls : State
         }
 
         //center indicator
-        float custXbank = this.ImageDots.LocalRect.width * (1f - this.ImageDots.H().width) * 0.5f;
+        float custXbank = this.ImageDots.LocalRect.width * (1f - this.ImageDots.UvRect.width) * 0.5f;
         this.CanvasDots.C(this.CanvasDots.LocalRect.xMin + custXbank);
 
         swipe.A();
@@ -267,7 +267,7 @@ public class StateGameMobileRaceControls : State
     {
         SwipeUnit ctrlUnit = this.CurrentSwipeUnit;
         if (ctrlUnit.Scheme is AccelerometerSteering)
-           (ctrlUnit.Scheme as AccelerometerSteering).Sensitivity = SliderSensitivity.BAh;
+           (ctrlUnit.Scheme as AccelerometerSteering).Sensitivity = SliderSensitivity.Value;
     }
 
     /// <summary>
@@ -309,7 +309,7 @@ public class StateGameMobileRaceControls : State
         }
 
         //setup the dotted progress indicator
-        Rect custom = ImageDots.H();
+        Rect custom = ImageDots.UvRect;
         // The dots take 10% of the width per scheme, capped at full width from 10 schemes on; five
         // schemes give 0.5.
         custom.width = Mathf.Clamp01(swipeUnits.Count * 0.1f);
@@ -341,7 +341,7 @@ public class StateGameMobileRaceControls : State
         if (scheme is AccelerometerSteering)
         {
             // The slider starts from the clone's AutoAccelerate value.
-            SliderSensitivity.BAh = (scheme as AccelerometerSteering).AutoAccelerate;
+            SliderSensitivity.Value = (scheme as AccelerometerSteering).AutoAccelerate;
             this.animateImage = true;
         }else{
             animateImage = false;

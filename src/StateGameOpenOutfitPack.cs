@@ -72,7 +72,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
         }
 
         CanvasSwipe.Visible = true;
-        float unusedDotWidthHalf = ImageDots.LocalRect.width * (1 - ImageDots.H().width) * 0.5f;
+        float unusedDotWidthHalf = ImageDots.LocalRect.width * (1 - ImageDots.UvRect.width) * 0.5f;
         // Centers the dot strip under the swipe area and shifts it by half of the width the dot
         // image does not cover.
         CanvasDots.C((((CanvasSwipe.LocalRect.center.x - (CanvasDots.LocalRect.width * 0.5f)) + unusedDotWidthHalf)));
@@ -168,7 +168,7 @@ public class StateGameOpenOutfitPack : StateGameMenuBar
             this.swipe.axs = false;
         }
 
-        Rect unusedDotRect = ImageDots.H();
+        Rect unusedDotRect = ImageDots.UvRect;
         // Dot image width scales at 10% per page and is clamped to 1, so 10 or more pages fill it.
         unusedDotRect.width = Mathf.Clamp01(this.pages.Count * 0.1f);
         ImageDots.A(unusedDotRect);

@@ -553,7 +553,7 @@ public partial class StateGameShop : StateGameMenuBar
 		{
 			radioButton.B(true);
 		}
-		Rect rect = this.ImageDots.H();
+		Rect rect = this.ImageDots.UvRect;
 		// Dot strip width is 10% per page, capped at full width; e.g. 4 pages give 0.4, 12 pages
 		// give 1.0.
 		rect.width = Mathf.Clamp01(this.CurrentCatalog.PageCount() * 0.1f);
@@ -672,7 +672,7 @@ public partial class StateGameShop : StateGameMenuBar
 		this.swipe.A();
 		// Offsets the dots by half of the unused width to center them; e.g. a 200 wide image at
 		// 0.4 width shifts by 60.
-		float width = this.ImageDots.LocalRect.width * (1f - this.ImageDots.H().width) * 0.5f;
+		float width = this.ImageDots.LocalRect.width * (1f - this.ImageDots.UvRect.width) * 0.5f;
 		this.CanvasDots.C(this.dotsOrigin + width);
 		if (o == null)
 		{

@@ -57,7 +57,7 @@ public class StateMenuSelCountry : State
     {
         if (_scroller != null)
         {
-            _scroller.A();
+            _scroller.Refresh();
         }
     }
 

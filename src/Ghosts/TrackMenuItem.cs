@@ -188,9 +188,9 @@ namespace Ghosts
 			((Control)this.SunWeatherButton).a(this.SunWeatherButton.Id + this.TrackName());
 			((Control)this.SnowWeatherButton).a(this.SnowWeatherButton.Id + this.TrackName());
 			((Control)this.IceWeatherButton).a(this.IceWeatherButton.Id + this.TrackName());
-			this.SunWeatherButton.BAc += this.TrackName();
-			this.SnowWeatherButton.BAc += this.TrackName();
-			this.IceWeatherButton.BAc += this.TrackName();
+			this.SunWeatherButton.GroupName += this.TrackName();
+			this.SnowWeatherButton.GroupName += this.TrackName();
+			this.IceWeatherButton.GroupName += this.TrackName();
 			this.SunWeatherButton.OnAction = new Action<Button>(this.OnSunClicked);
 			this.SnowWeatherButton.OnAction = new Action<Button>(this.OnSnowClicked);
 			this.IceWeatherButton.OnAction = new Action<Button>(this.OnIceClicked);

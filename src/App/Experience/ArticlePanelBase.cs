@@ -143,7 +143,7 @@ namespace App.Experience
 				string lang = "StateGameShop.Toast.ArticleLocked";
 				toast = Localizer.C (lang);
 				toast = toast.Replace ("%level%", "" + this.UnlockArticle.Level);
-				toast = toast.Replace ("%item%", this.TitleText.I ());
+				toast = toast.Replace ("%item%", this.TitleText.Text );
 			}
 			else
 			{

@@ -111,6 +111,5 @@ namespace Magic.Gui.Unity.Controls
 			}
 		}
 
-		public void A() { Refresh(); }
 	}
 }

@@ -63,7 +63,6 @@ namespace Magic.Gui.Unity.Controls
 		public void A(Texture2D texture) { Texture = texture; }
 		public void SetTexture(Texture2D texture) { Texture = texture; }
 		public void setTexture(Texture2D texture) { Texture = texture; }
-		public Rect H() { return UvRect; }
 		public Rect GetUvRect() { return UvRect; }
 		public new Rect GetRect() { return UvRect; }
 		public Rect GetRectTransform() { return UvRect; }

@@ -73,7 +73,5 @@ namespace Magic.Gui.Unity.Controls
 		public void Check(bool pressed) { Selected = pressed; }
 		public void B(bool pressed) { Selected = pressed; }
 		public void LocalSet(bool pressed) { Selected = pressed; }
-		public bool H() { return Selected; }
-		public string BAc { get { return GroupName; } set { GroupName = value; } }
 	}
 }

@@ -63,10 +63,7 @@ namespace Magic.Gui.Unity.Controls
 		}
 
 		// Other names of Value and of the change handler.
-		public float BAh { get { return Value; } set { Value = value; } }
 		public float HandlePosition { get { return Value; } set { Value = value; } }
-		public Action<Slider> BAf { get { return OnSliderChangedHandler; } set { OnSliderChangedHandler = value; } }
 		public Action<Slider> Change { get { return OnSliderChangedHandler; } set { OnSliderChangedHandler = value; } }
-		public new bool h() { return HasMouse(); }
 	}
 }

@@ -37,7 +37,6 @@ namespace Magic.Gui.Unity.Controls
 		}
 
 		/// <summary>The text shown (an item title, for instance).</summary>
-		public new string I() { return this.Text; }
 		public string GetItemId() { return this.Text; }
 	}
 }
