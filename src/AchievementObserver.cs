@@ -67,7 +67,7 @@ public class AchievementObserver : State
 					AchievementTri achievementTri = (AchievementTri)System.Activator.CreateInstance(System.Type.GetType(text));
 					if (achievementTri == null)
 					{
-						Client.Logger.a("AchievementObserver: could not instantiate class " + text, null);
+						Client.Logger.Error("AchievementObserver: could not instantiate class " + text, null);
 					}
 					else
 					{
@@ -77,7 +77,7 @@ public class AchievementObserver : State
 				}
 				catch (System.Exception)
 				{
-					Client.Logger.a("Can't instantiate achievement classs " + text + ", because it could not be found", null);
+					Client.Logger.Error("Can't instantiate achievement classs " + text + ", because it could not be found", null);
 				}
 				
 			}

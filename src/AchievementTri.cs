@@ -44,7 +44,7 @@ public abstract class AchievementTri : AchievementKey
 
         manager = State.ar<AchievementManager>();
         skier = null;
-        isMobile = Logger.i() == MagicPlatform.MOBILE;
+        isMobile = Logger.GetPlatform() == MagicPlatform.MOBILE;
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public class Ad
         // IndexOutOfRangeException.
         if (UnityEngine.Application.isEditor)
         {
-            Client.Logger.A(category >= 0 && category < this.mIntegrals.Length, "Invalid category");
+            Client.Logger.Assert(category >= 0 && category < this.mIntegrals.Length, "Invalid category");
         }
 
         this.mIntegrals[category] += value;
@@ -31,7 +31,7 @@ public class Ad
     {
         if (UnityEngine.Application.isEditor)
         {
-            Client.Logger.A(category >= 0 && category < this.mTimes.Length, "Invalid category");
+            Client.Logger.Assert(category >= 0 && category < this.mTimes.Length, "Invalid category");
         }
         this.mTimes[category] += value;
     }
@@ -52,7 +52,7 @@ public class Ad
     {
         if (UnityEngine.Application.isEditor)
         {
-            Client.Logger.A(category >= 0 && category < this.mIntegrals.Length, "Invalid category");
+            Client.Logger.Assert(category >= 0 && category < this.mIntegrals.Length, "Invalid category");
         }
         return this.mIntegrals[category];
     }
@@ -61,7 +61,7 @@ public class Ad
     {
         if (UnityEngine.Application.isEditor)
         {
-            Client.Logger.A(category >= 0 && category < this.mTimes.Length, "Invalid category");
+            Client.Logger.Assert(category >= 0 && category < this.mTimes.Length, "Invalid category");
         }
         return this.mTimes[category];
     }

@@ -30,7 +30,7 @@ public class BuildPostProcessor : BuildPostProcessorBase
         // touching mProcessors.
         if (!Application.isEditor)
         {
-            Logger.b(LogCat.BUILD, "This should have not happened, that BuildPostProcessor.DoTheSteps() was called from a non-editor player!", null);
+            Logger.LogWarning(LogCat.BUILD, "This should have not happened, that BuildPostProcessor.DoTheSteps() was called from a non-editor player!", null);
             return;
         }
         

@@ -89,7 +89,7 @@ public class ImageEffectChain : MonoBehaviour
 				renderTexture = current.ApplyEffect(renderTexture);
 				if (renderTexture == null)
 				{
-					Client.Logger.a("Postprocessing effect returned null RenderTexture", null);
+					Client.Logger.Error("Postprocessing effect returned null RenderTexture", null);
 				}
 			}
 		}

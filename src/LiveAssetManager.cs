@@ -56,7 +56,7 @@ public class LiveAssetManager : State
 		{
 			// A feature flag can force this to report true, which makes RequestLatestArchive skip
 			// downloading.
-			return Client.Logger.A(RuntimeFlags.FeatureToggles.aij) || this.hasLatestArchive;
+			return Client.Logger.IsEnabled(RuntimeFlags.FeatureToggles.aij) || this.hasLatestArchive;
 		}
 		set
 		{
@@ -124,7 +124,7 @@ public class LiveAssetManager : State
 						LiveAssetManager.AssetRequest current = enumerator2.Current;
 						if (!current.download.isDone || current.download.error != null)
 						{
-							Client.Logger.a(string.Concat(new object[]
+							Client.Logger.Error(string.Concat(new object[]
 							{
 								"liveasset request ",
 								current.assetName,
@@ -161,7 +161,7 @@ public class LiveAssetManager : State
 		RuntimeFlags.AssetArchive archive = RuntimeFlags.Serializer2.A<RuntimeFlags.AssetArchive>(decompressed);
 		if (archive == null)
 		{
-			Client.Logger.a("AddSessionAsset, failed to deserialize", null);
+			Client.Logger.Error("AddSessionAsset, failed to deserialize", null);
 		}
 		else
 		{
@@ -263,7 +263,7 @@ public class LiveAssetManager : State
 	{
 		if (LiveAssetManager.assetTypes == null)
 		{
-			Client.Logger.a("LiveAssetManager: Assets null!!!", null);
+			Client.Logger.Error("LiveAssetManager: Assets null!!!", null);
 			return;
 		}
 		foreach (string current in LiveAssetManager.assetTypes.Keys)
@@ -289,7 +289,7 @@ public class LiveAssetManager : State
 			RuntimeFlags.AssetArchive archive = RuntimeFlags.Serializer2.A<RuntimeFlags.AssetArchive>(decompressed);
 			if (archive == null)
 			{
-				Client.Logger.a("failed to deserialize " + request.download.url, null);
+				Client.Logger.Error("failed to deserialize " + request.download.url, null);
 			}
 			else
 			{

@@ -69,7 +69,7 @@ public class MagicGame : MagicApplication {
 			ControlNode.aR().d(State.ar<LicensePluginManager>());
 			State.ar<LicensePluginManager>().A(package, SystemInfo.deviceUniqueIdentifier, licenseData);
 		}
-		global::Client.Logger.A(LogCat.PHYSICS, "hardware info: " + global::Client.Logger.e().a());
+		global::Client.Logger.A(LogCat.PHYSICS, "hardware info: " + global::Client.Logger.GetDevice().a());
 		global::Client.Logger.A(LogCat.PHYSICS, "device model: " + UnityEngine.SystemInfo.deviceModel);
 		global::Client.Logger.A(LogCat.PHYSICS, "device name: " + UnityEngine.SystemInfo.deviceName);
 		global::Client.Logger.A(LogCat.PHYSICS, "device type: " + UnityEngine.SystemInfo.deviceType);
@@ -99,7 +99,7 @@ public class MagicGame : MagicApplication {
 		base.UpdateOrdered();
 		
 		// Restart on F9 happens only when the feature toggle and B() both hold.
-		if (!global::Client.Logger.A(global::RuntimeFlags.FeatureToggles.aic) || !B() || !UnityEngine.Input.GetKeyDown(KeyCode.F9)) {
+		if (!global::Client.Logger.IsEnabled(global::RuntimeFlags.FeatureToggles.aic) || !B() || !UnityEngine.Input.GetKeyDown(KeyCode.F9)) {
 			return;
 		}
 		

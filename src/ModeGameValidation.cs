@@ -173,7 +173,7 @@ public partial class ModeGameValidation : ModeValidation
 		}
 		else
 		{
-			Client.Logger.a("could not parse racedata '" + serverRace.asJ + "', disqualifying", null);
+			Client.Logger.Error("could not parse racedata '" + serverRace.asJ + "', disqualifying", null);
 			// Data that cannot be parsed goes straight to Validating; SubmitResult then fails it
 			// on the null race data.
 			currentState = ValidationState.Validating;
@@ -239,12 +239,12 @@ public partial class ModeGameValidation : ModeValidation
 			AudioListener audioListener = Client.Logger.A("Track", true);
 			if (audioListener == null)
 			{
-				Client.Logger.a("EnableAudioListener: listener not found in Track.", null);
+				Client.Logger.Error("EnableAudioListener: listener not found in Track.", null);
 			}
 			GameObject trackRoot = GameObject.Find("Track");
 			if (trackRoot == null)
 			{
-				Client.Logger.a("track root is missing", null);
+				Client.Logger.Error("track root is missing", null);
 				return false;
 			}
 			GameObject weatherObject = GameObject.Find("Weather");

@@ -101,7 +101,7 @@ public class RadialBlur : ImageEffectBase {
 		bool flag14 = this.MinKmH >= this.MaxKmH;
 		if (flag14)
 		{
-			Client.Logger.a("RadialBlur: MinKmh >= MaxKmh", this);
+			Client.Logger.Error("RadialBlur: MinKmh >= MaxKmh", this);
 			return r;
 		}
 		// Speed is multiplied by 3.6 to get km/h, clamped to the range and scaled to 0..1; at 115

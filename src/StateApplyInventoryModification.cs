@@ -136,7 +136,7 @@ public class StateApplyInventoryModification : State
         m_inventoryModification = InAppInventoryItems.DeserializeFromServer(InventoryModification, out errorReason);
         // The admin change is applied to the value returned from Logger.a on the current
         // inventory, and that result is what gets sent.
-        var result = global::Client.Logger.a<InAppInventoryItems>(State.ar<IabManager>().Inventory.A());
+        var result = global::Client.Logger.Clone<InAppInventoryItems>(State.ar<IabManager>().Inventory.A());
         result.ApplyAdminModification(m_inventoryModification);
         var stateNetworkTransferShop = State.ar<StateNetworkTransferShop>();
         var meta = State.ar<EconomyManagerBase>().GetEditionId();

@@ -147,7 +147,7 @@ public partial class StateGameAvatar : State
 
 		public AvatarItem(StateGameAvatar state, Canvas canvasToClone)
 		{
-			global::Client.Logger.A(state != null, "No state, no AvatarItem, sorry!");
+			global::Client.Logger.Assert(state != null, "No state, no AvatarItem, sorry!");
 			mState = state;
 			mIabManager = global::State.ar<IabManager>();
 
@@ -314,7 +314,7 @@ public partial class StateGameAvatar : State
 		{
 			if (Canvas != null)
 			{
-				global::Client.Logger.A(Canvas != null, "No Canvas, no AvatarItem, sorry!");
+				global::Client.Logger.Assert(Canvas != null, "No Canvas, no AvatarItem, sorry!");
 
 				Variation = i;
 				this.AvatarFeatureDescriptor = descriptor;
@@ -931,7 +931,7 @@ public partial class StateGameAvatar : State
 
 		this.PopulateVariationItems(descriptor, 1);
 
-		global::Client.Logger.A(DressCustomizers != null && DressCustomizers.Length > 0, "No mCustomizerNodes[] for the skier!");
+		global::Client.Logger.Assert(DressCustomizers != null && DressCustomizers.Length > 0, "No mCustomizerNodes[] for the skier!");
 
 		ActiveDressColorFeature = CustomAvatar.FeatureId.DressColor1;
 		// DressColor1 is the active colour when the dress canvas opens. The picker starts on its
@@ -2253,7 +2253,7 @@ public partial class StateGameAvatar : State
 		GameObject skierModelObject = GameObject.Find(skierModelName);
 		if (skierModelObject == null)
 		{
-			global::Client.Logger.a("Could not find skier model", null);
+			global::Client.Logger.Error("Could not find skier model", null);
 			return;
 		}
 
@@ -2261,14 +2261,14 @@ public partial class StateGameAvatar : State
 
 		if (SkierClone == null)
 		{
-			global::Client.Logger.a("Could not instantiate skier '" + skierModelName + "'", null);
+			global::Client.Logger.Error("Could not instantiate skier '" + skierModelName + "'", null);
 			return;
 		}
 
 		Transform positionObject = OptionsRoot.transform.Find("SkierPosition");
 		if (positionObject == null)
 		{
-			global::Client.Logger.a("SkierPositions not found", null);
+			global::Client.Logger.Error("SkierPositions not found", null);
 			return;
 		}
 
@@ -2283,14 +2283,14 @@ public partial class StateGameAvatar : State
 		ActiveSkierSetup = SkierClone.GetComponent<SkierSetup>();
 		if (ActiveSkierSetup == null)
 		{
-			global::Client.Logger.a("Could not find SkierSetupScript", null);
+			global::Client.Logger.Error("Could not find SkierSetupScript", null);
 			return;
 		}
 
 		ActiveCustomizer = SkierClone.GetComponentInChildren<CustomAvatar.AvatarCustomizer>();
 		if (ActiveCustomizer == null)
 		{
-			global::Client.Logger.a("Could not find AvatarCustomizerScript", null);
+			global::Client.Logger.Error("Could not find AvatarCustomizerScript", null);
 			return;
 		}
 
@@ -2328,7 +2328,7 @@ public partial class StateGameAvatar : State
 		XmlAppLocation matchingLocation = State.ar<GameArgumentsBase>().Edition.Locations.FirstOrDefault(
 			location => location.Flag == flag);
 
-		global::Client.Logger.A(matchingLocation != null, "Such a flag name was found in the appearance that this edition does not contain: " + flag);
+		global::Client.Logger.Assert(matchingLocation != null, "Such a flag name was found in the appearance that this edition does not contain: " + flag);
 
 		// If no location matches the flag, this line throws after the logged assertion.
 		return matchingLocation.Id;
@@ -2339,7 +2339,7 @@ public partial class StateGameAvatar : State
 		XmlAppLocation matchingLocation = State.ar<GameArgumentsBase>().Edition.Locations.FirstOrDefault(
 			location => location.Id == locationId);
 
-		global::Client.Logger.A(matchingLocation != null, "Such a flag id was found in the profile that this edition does not contain: " + locationId);
+		global::Client.Logger.Assert(matchingLocation != null, "Such a flag id was found in the profile that this edition does not contain: " + locationId);
 
 		return FlagNames.IndexOf(matchingLocation.Flag);
 	}
@@ -2362,7 +2362,7 @@ public partial class StateGameAvatar : State
 
 		if (OptionsRoot == null)
 		{
-			global::Client.Logger.a("Root Scene Node not found.", null);
+			global::Client.Logger.Error("Root Scene Node not found.", null);
 			return null;
 		}
 
@@ -2372,7 +2372,7 @@ public partial class StateGameAvatar : State
 		AvatarCamera = cameraParentObject.gameObject.GetComponent<Camera>();
 		if (AvatarCamera == null)
 		{
-			global::Client.Logger.a("OptionsAvatarCamera not found.", null);
+			global::Client.Logger.Error("OptionsAvatarCamera not found.", null);
 			return null;
 		}
 
@@ -2511,7 +2511,7 @@ public partial class StateGameAvatar : State
 		}
 		else
 		{
-			global::Client.Logger.b(LogCat.GUI, "Image belonging to avatar button " + o.Id.ToString() + " not set in flashbuilder", null);
+			global::Client.Logger.LogWarning(LogCat.GUI, "Image belonging to avatar button " + o.Id.ToString() + " not set in flashbuilder", null);
 		}
 	}
 

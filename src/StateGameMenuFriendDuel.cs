@@ -147,7 +147,7 @@ public partial class StateGameMenuFriendDuel : StateGameFriendDuel
   public override void EnterState()
   {
     base.EnterState();    
-    this.IsMobile = Client.Logger.i() == MagicPlatform.MOBILE;
+    this.IsMobile = Client.Logger.GetPlatform() == MagicPlatform.MOBILE;
   }
   
   // Edition terminée

@@ -162,7 +162,7 @@ public class StateGameMenuFriendDuelWatch : State
         this._removeList(currentReplay.ReplayId);
       };
       // Watch
-      if (Client.Logger.i() != MagicPlatform.MOBILE)
+      if (Client.Logger.GetPlatform() != MagicPlatform.MOBILE)
       {
         buttonWatch.Tooltip(Client.Localizer.C("StateGameMenuFriendDuelWatch.TooltipWatch"));
       }

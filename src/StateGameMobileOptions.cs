@@ -237,7 +237,7 @@ public class StateGameMobileOptions : StateGameOptions
 		{
 			graphicsFxToggle = new GhostToggleControl(CanvasGraphicsFx, OnGraphicsFxToggled);
 		}
-		if (Logger.A(RuntimeFlags.FeatureToggles.aic))
+		if (Logger.IsEnabled(RuntimeFlags.FeatureToggles.aic))
 		{
 			ButtonClearConfig.Visible = true;
 			ButtonClearConfig.OnAction = new Action<Button>(OnClearConfigClicked);
@@ -309,10 +309,10 @@ public class StateGameMobileOptions : StateGameOptions
 		}
 		if (lastTime < 0f)
 		{
-			lastTime = Logger.A();
+			lastTime = Logger.GetTime();
 		}
-		float num = Logger.A() - lastTime;
-		lastTime = Logger.A();
+		float num = Logger.GetTime() - lastTime;
+		lastTime = Logger.GetTime();
 		UpdateTiltPreview(num);
 		UpdateCamTiltFade(num);
 	}
@@ -417,7 +417,7 @@ public class StateGameMobileOptions : StateGameOptions
 		State.ar<UserConfigManager>().aM();
 		if (State.ar<UserConfigManager>().Config == null)
 		{
-			Logger.a("empty config", (UnityEngine.Object)null);
+			Logger.Error("empty config", (UnityEngine.Object)null);
 		}
 	}
 

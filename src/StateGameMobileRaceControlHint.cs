@@ -70,10 +70,10 @@ public class StateGameMobileRaceControlHint : State
         //prepare the faded effect
         if (lastTime < 0f) {
             // The first frame uses a zero time step so the swing does not jump.
-            lastTime = global::Client.Logger.A();
+            lastTime = global::Client.Logger.GetTime();
         }
-        float deltaTime = global::Client.Logger.A() - lastTime;
-        lastTime = global::Client.Logger.A();
+        float deltaTime = global::Client.Logger.GetTime() - lastTime;
+        lastTime = global::Client.Logger.GetTime();
 
         //update control image
         if (animate) {

@@ -141,10 +141,10 @@ public class StateGameMobileRaceControls : State
         //prepare the faded effect
         if (lastTime < 0f)
         {
-            lastTime = global::Client.Logger.A();
+            lastTime = global::Client.Logger.GetTime();
         }
-        float deltaTime = global::Client.Logger.A() - lastTime;
-        lastTime = global::Client.Logger.A();
+        float deltaTime = global::Client.Logger.GetTime() - lastTime;
+        lastTime = global::Client.Logger.GetTime();
 
         //apply animations
         Update_ControlImages(deltaTime);

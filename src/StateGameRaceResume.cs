@@ -89,10 +89,10 @@ public class StateGameRaceResume : StateGameMenuBar
     {
         base.UpdateOrdered();
 
-        if (resumeTime - Logger.A() > 0)
+        if (resumeTime - Logger.GetTime() > 0)
         {
             // Rounded up so the label shows 3, 2, 1, e.g. 1.4 s left shows 2.
-            int secondsLeft = (int)(resumeTime - Logger.A()) + 1;
+            int secondsLeft = (int)(resumeTime - Logger.GetTime()) + 1;
 
             // The label is rewritten only when the whole second drops, not every frame.
             if (secondsLeft < countdown)
@@ -120,7 +120,7 @@ public class StateGameRaceResume : StateGameMenuBar
     public void StartCountdown()
     {
         // The resume time is absolute, so time spent elsewhere still counts toward the countdown.
-        resumeTime = Logger.A() + CountdownSeconds;
+        resumeTime = Logger.GetTime() + CountdownSeconds;
         countdown = CountdownSeconds;
 
         if (LabelResumeCountdown != null)

@@ -143,7 +143,7 @@ public class StateGameShopConfirm : State
 	{
 		if (o == null)
 		{
-			global::Client.Logger.a("1", null);
+			global::Client.Logger.Error("1", null);
 			this.b();
 		}
 		this.Item = o;

@@ -89,7 +89,7 @@ public  class StateGetInventory : StateSendSessionless
         // again.
         if (HadError && !HadConnectionError)
         {
-            Logger.a(GetType().Name + " failed, command error", null);
+            Logger.Error(GetType().Name + " failed, command error", null);
             GotCommandError = true;
         }
     }

@@ -88,7 +88,7 @@ public class StateIga : State
 					}
 					else
 					{
-						Logger.a("The Button " + button.Id + " has duplicated id " + System.Convert.ToString(button.LocationId), null);
+						Logger.Error("The Button " + button.Id + " has duplicated id " + System.Convert.ToString(button.LocationId), null);
 					}
 				}
 			}
@@ -121,7 +121,7 @@ public class StateIga : State
 				GameObject vb = GameObject.Find(id);
 				if(vb == null)
 				{
-					Logger.b (LogCat.DIGA, "Can't find a defined gameobject with " + id + " in the scene", null);
+					Logger.LogWarning (LogCat.DIGA, "Can't find a defined gameobject with " + id + " in the scene", null);
 					// This leaves the loop, so any later HUD placements are not processed in this
 					// pass either.
 					break;
@@ -132,7 +132,7 @@ public class StateIga : State
 				{
 					// The object is hidden rather than left showing an empty or stale material.
 					vb.SetActive(false);
-					Logger.b (LogCat.DIGA, "Couldn't find a texture for button = " + m_locationIdDict[locationId], null);
+					Logger.LogWarning (LogCat.DIGA, "Couldn't find a texture for button = " + m_locationIdDict[locationId], null);
 					break;
 				}
 				
@@ -163,7 +163,7 @@ public class StateIga : State
 				Texture2D diTexture = ar<AdManagerIga>().b(locationId);
 				if(diTexture == null)
 				{
-					Logger.b (LogCat.DIGA, "Couldn't find a texture for button = " + m_locationIdDict[locationId], null);
+					Logger.LogWarning (LogCat.DIGA, "Couldn't find a texture for button = " + m_locationIdDict[locationId], null);
 					button.Visible = false;
 					break;
 				}
@@ -201,7 +201,7 @@ public class StateIga : State
 				Texture2D diTexture = ar<AdManagerIga>().b(locationId);
 				if(diTexture == null)
 				{
-					Logger.b (LogCat.DIGA, "Couldn't find a texture for image = " + m_locationIdDict[locationId], null);
+					Logger.LogWarning (LogCat.DIGA, "Couldn't find a texture for image = " + m_locationIdDict[locationId], null);
 					xmlefImage.Visible = false;
 					break;
 				}

@@ -175,7 +175,7 @@ public partial class StateLoading : State
                     break;
 
                 default:
-                    Client.Logger.K();
+                    Client.Logger.ReportUnexpected();
                     break;
             }
         }
@@ -288,7 +288,7 @@ public partial class StateLoading : State
         ar<AssetBundleManager>().GetLoadingStatistics(out loadedBytes, out totalDownloadSize, out loadedBytesNotDownloading, out totalSizeNotDownloading);
 
         // Standalone builds never show download progress.
-        bool isDownloading = totalDownloadSize > 0 && loadedBytes < totalDownloadSize && Client.Logger.i() != MagicPlatform.STANDALONE;
+        bool isDownloading = totalDownloadSize > 0 && loadedBytes < totalDownloadSize && Client.Logger.GetPlatform() != MagicPlatform.STANDALONE;
 
         // Download progress uses the loaded bytes over the total. For example, 300 of 1000 gives
         // 0.3. With nothing to load the bar is full.
@@ -297,7 +297,7 @@ public partial class StateLoading : State
             : (totalSizeNotDownloading > 0 ? Mathf.Clamp01((float)loadedBytesNotDownloading / (float)totalSizeNotDownloading) : 1);
 
         LabelPercentage.Visible = isDownloading;
-        CanvasCancelLoading.Visible = CanCancelDownload && isDownloading && Client.Logger.i() == MagicPlatform.MOBILE;
+        CanvasCancelLoading.Visible = CanCancelDownload && isDownloading && Client.Logger.GetPlatform() == MagicPlatform.MOBILE;
 
         LabelPercentage.A(isDownloading ? StateInitBackground.a(loadedBytes, totalDownloadSize) : string.Empty);
 
@@ -305,7 +305,7 @@ public partial class StateLoading : State
         ImageLoading.b(ImageBackground.LocalRect.width * progressValue);
         // On mobile, during a download, the percentage label and cancel button are shown and the
         // bar is hidden.
-        ImageLoading.Visible = (!isDownloading || Client.Logger.i() != MagicPlatform.MOBILE) && ImageLoading.LocalRect.width > 0;
+        ImageLoading.Visible = (!isDownloading || Client.Logger.GetPlatform() != MagicPlatform.MOBILE) && ImageLoading.LocalRect.width > 0;
     }
 
     #region Button-functions

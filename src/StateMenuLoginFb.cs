@@ -56,7 +56,7 @@ public class StateMenuLoginFb : State
                 if (!stateNetworkTransfer.HadError && stateNetworkTransfer.IsBatchEmpty())
                 {
 	            	var protocol = State.ar<StateNetworkTransfer>().Protocol;
-	            	Client.Logger.A(stateNetworkTransfer.HadError || protocol != null);
+	            	Client.Logger.Assert(stateNetworkTransfer.HadError || protocol != null);
 	                if (!stateNetworkTransfer.HadError && protocol != null)
 	                {
 	                	var pm = State.ar<ProfileManager>();

@@ -349,7 +349,7 @@ public class StateNetworkTransfer : State
 		// Any earlier batch is dropped, because registration must run on its own batch.
 		if (BatchRequest.a() > 0) {
 			if (!isNewClientCommand) {
-				global::Client.Logger.a ("StateNetworkTransfer.SetActionRegister: pending client commands detected -> clearing", null);
+				global::Client.Logger.Error ("StateNetworkTransfer.SetActionRegister: pending client commands detected -> clearing", null);
 			}
 			BatchRequest = new global::i.CommandBatch();
 			batchRequestBackup = null;
@@ -503,7 +503,7 @@ public class StateNetworkTransfer : State
 		if (BatchRequest.a() > 0) { //We might have outstanding actions from a previous level, these will be cleared - but post a warning (since these should have been completed)
 			if (!isNewClientCommand) {
 				isNewClientCommand = false;
-				global::Client.Logger.a ("StateNetworkTransfer.AddCommandLogin: pending client commands detected -> clearing", null);
+				global::Client.Logger.Error ("StateNetworkTransfer.AddCommandLogin: pending client commands detected -> clearing", null);
 			}
 			BatchRequest = new global::i.CommandBatch();
 			batchRequestBackup = null;

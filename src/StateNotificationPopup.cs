@@ -70,10 +70,10 @@ public class StateNotificationPopup : State
 		// The first frame after a reset gives a zero delta, so the slide does not jump by the time
 		// spent waiting.
 		if (currentTime <= 0)
-			currentTime = global::Client.Logger.A();
+			currentTime = global::Client.Logger.GetTime();
 		
-		float delta = global::Client.Logger.A() - currentTime;
-		currentTime = global::Client.Logger.A();
+		float delta = global::Client.Logger.GetTime() - currentTime;
+		currentTime = global::Client.Logger.GetTime();
 		
 		if(moveCanvas)
 		{
@@ -268,7 +268,7 @@ public class StateNotificationPopup : State
 		}
 		else
 		{
-			global::Client.Logger.b(LogCat.DEFAULT, "StateNotificationPopup: Notification is null", null);
+			global::Client.Logger.LogWarning(LogCat.DEFAULT, "StateNotificationPopup: Notification is null", null);
 			b();
 			return false;
 		}

@@ -34,7 +34,7 @@ public class StateRetreiveUrl : State
 		else
 		{url += "?";}
 
-		url += "target=" + (global::Client.Logger.i() == MagicPlatform.MOBILE ? "mobile" : "desktop");
+		url += "target=" + (global::Client.Logger.GetPlatform() == MagicPlatform.MOBILE ? "mobile" : "desktop");
 
 		//language
 		url += "&lang=" + State.ar<UserConfigManager>().Config.Language;

@@ -43,7 +43,7 @@ public class XmlItemParam {
 		var itemsWithParam = items.FindAll(i=>i.HasParameter(ParamId));
 		if(itemsWithParam == null || itemsWithParam.Count == 0)
 		{
-			Client.Logger.a("XmlItemParam GetItems(): items with parameter " + ParamId + " could not be found in InAppBilling.xml", null);
+			Client.Logger.Error("XmlItemParam GetItems(): items with parameter " + ParamId + " could not be found in InAppBilling.xml", null);
 			return new List<XmlInAppItem>();
 		}
 		return itemsWithParam;

@@ -46,7 +46,7 @@ public class XmlItemRef : XmlArticleRef
 		var item = items.Find(i=>i.Id.Equals(Id));
 		if(item == null)
 		{
-			Client.Logger.a("XmlItemRef GetItem(): item with id " + Id + " could not be found in InAppBilling.xml", null);
+			Client.Logger.Error("XmlItemRef GetItem(): item with id " + Id + " could not be found in InAppBilling.xml", null);
 		}
 		return item;
 	}

@@ -47,7 +47,7 @@ public class XmlProductRef : XmlArticleRef
 		var item = items.Find(product=>product.Id.Equals(Id));
 		if(item == null)
 		{
-			Client.Logger.a("XmlItemRef GetItem(): item with id " + Id + " could not be found in InAppBilling.xml", null);
+			Client.Logger.Error("XmlItemRef GetItem(): item with id " + Id + " could not be found in InAppBilling.xml", null);
 		}
 		return item;
 	}

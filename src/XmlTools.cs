@@ -107,8 +107,8 @@ public class XmlTools
         XmlSerializer xmlSerializer = new XmlSerializer(rootType, XmlTools.Instance.extraTypes);
         if (verbatim)
         {
-            xmlSerializer.UnknownElement += (object sender, XmlElementEventArgs args) => Client.Logger.a(string.Format("LoadXml<{0}>: unknown element:{1}", rootType.Name, args.Element.Name), null);
-            xmlSerializer.UnknownNode += (object sender, XmlNodeEventArgs args) => { if (args.NodeType != XmlNodeType.Attribute) Client.Logger.a(string.Format("LoadXml<{0}>: unknown node:{1}\t{2}", rootType.Name, args.Name, args.Text), null); };
+            xmlSerializer.UnknownElement += (object sender, XmlElementEventArgs args) => Client.Logger.Error(string.Format("LoadXml<{0}>: unknown element:{1}", rootType.Name, args.Element.Name), null);
+            xmlSerializer.UnknownNode += (object sender, XmlNodeEventArgs args) => { if (args.NodeType != XmlNodeType.Attribute) Client.Logger.Error(string.Format("LoadXml<{0}>: unknown node:{1}\t{2}", rootType.Name, args.Name, args.Text), null); };
             xmlSerializer.UnknownAttribute += (object sender, XmlAttributeEventArgs args) => XmlTools.OnUnknownAttribute(rootType, sender, args);
         }
         return xmlSerializer;
@@ -160,7 +160,7 @@ public class XmlTools
         // not logged here.
         if (!((object)rType != null | !logErrors))
         {
-            Client.Logger.a(string.Concat(new string[] { "LoadXml(", fileName, "): could not cast to ", typeof(TType).Name }), null);
+            Client.Logger.Error(string.Concat(new string[] { "LoadXml(", fileName, "): could not cast to ", typeof(TType).Name }), null);
         }
         return rType;
     }
@@ -175,7 +175,7 @@ public class XmlTools
         object obj = XmlTools.LoadXmlFromString(str, rootType, verbatim, string.Concat("file ", fileName));
         if (obj == null & verbatim)
         {
-            Client.Logger.a(string.Concat("LoadXml(", fileName, "): loading failed"), null);
+            Client.Logger.Error(string.Concat("LoadXml(", fileName, "): loading failed"), null);
         }
         return obj;
     }
@@ -226,7 +226,7 @@ public class XmlTools
                     {
                         if (verbatim)
                         {
-                            Client.Logger.a(string.Concat("6", value, "' is unknown"), null);
+                            Client.Logger.Error(string.Concat("6", value, "' is unknown"), null);
                         }
                         object obj = null;
                         return obj;
@@ -240,7 +240,7 @@ public class XmlTools
         catch (InvalidOperationException invalidOperationException1)
         {
             InvalidOperationException invalidOperationException = invalidOperationException1;
-            Client.Logger.A(string.Concat("LoadXmlFromString failed, invalid operation exception. Maybe you forgot a default constructor in one of your Protobuf XML classes! (", (rootType != null ? rootType.FullName : "no rootType specified"), ")"), invalidOperationException.InnerException ?? invalidOperationException, null);
+            Client.Logger.LogException(string.Concat("LoadXmlFromString failed, invalid operation exception. Maybe you forgot a default constructor in one of your Protobuf XML classes! (", (rootType != null ? rootType.FullName : "no rootType specified"), ")"), invalidOperationException.InnerException ?? invalidOperationException, null);
             return null;
         }
         catch (Exception exception1)
@@ -250,11 +250,11 @@ public class XmlTools
             {
                 if (metaInfo != null)
                 {
-                    Client.Logger.A(string.Concat(metaInfo, ", LoadXmlFromString failed"), exception.InnerException ?? exception, null);
+                    Client.Logger.LogException(string.Concat(metaInfo, ", LoadXmlFromString failed"), exception.InnerException ?? exception, null);
                 }
                 else
                 {
-                    Client.Logger.A("LoadXmlFromString failed", exception.InnerException ?? exception, null);
+                    Client.Logger.LogException("LoadXmlFromString failed", exception.InnerException ?? exception, null);
                 }
             }
             return null;
@@ -283,7 +283,7 @@ public class XmlTools
             // then usually fails on its root.
             if (verbatim)
             {
-                Client.Logger.A("LoadXmlFromString: loading XmlDocument failed", xmlException, null);
+                Client.Logger.LogException("LoadXmlFromString: loading XmlDocument failed", xmlException, null);
             }
         }
         return XmlTools.LoadXml(xmlDocument, rootType, verbatim, metaInfo);
@@ -304,7 +304,7 @@ public class XmlTools
         catch (Exception exception1)
         {
             Exception exception = exception1;
-            Client.Logger.A(string.Concat("Failed to save ", fileName), exception.InnerException ?? exception, null);
+            Client.Logger.LogException(string.Concat("Failed to save ", fileName), exception.InnerException ?? exception, null);
         }
         finally
         {
@@ -331,7 +331,7 @@ public class XmlTools
             catch (Exception exception1)
             {
                 Exception exception = exception1;
-                Client.Logger.A(string.Concat("Failed to save ", obj.GetType().Name), exception.InnerException ?? exception, null);
+                Client.Logger.LogException(string.Concat("Failed to save ", obj.GetType().Name), exception.InnerException ?? exception, null);
                 // On failure the caller gets an empty string, not null; Clone relies on this.
                 empty = string.Empty;
             }
@@ -355,6 +355,6 @@ public class XmlTools
         {
             return;
         }
-        Client.Logger.a(string.Format("LoadXml<{0}>: unknown attribute {1}='{2}'", rootType.Name, args.Attr.Name, args.Attr.Value), null);
+        Client.Logger.Error(string.Format("LoadXml<{0}>: unknown attribute {1}='{2}'", rootType.Name, args.Attr.Name, args.Attr.Value), null);
     }
 }

@@ -61,7 +61,7 @@ namespace AchievementsAndAds
             string str = string.Empty;
             // Mobile first tries a text ending in ".Mobile" and falls back to the common text when
             // it is empty.
-            if (Client.Logger.i() == MagicPlatform.MOBILE)
+            if (Client.Logger.GetPlatform() == MagicPlatform.MOBILE)
             {
                 str = Client.Localizer.a((this.GetKeyPrefix() + "Desc") + this.GetName() + ".Mobile", string.Empty);
             }

@@ -76,7 +76,7 @@ namespace AchievementsAndAds
             List<AdCounter.GW> list = new List<AdCounter.GW>();
             foreach (KeyValuePair<int, AdManager.AdContent> current in this.contents)
             {
-                Client.Logger.B(LogCat.DIGA, string.Concat(new object[]
+                Client.Logger.Debug(LogCat.DIGA, string.Concat(new object[]
 				{
 					"Getting stats for location id ", 
 					current.Key, 
@@ -102,7 +102,7 @@ namespace AchievementsAndAds
                     list.Add(current.Key);
                     if (current.Value.error == null)
                     {
-                        Client.Logger.B(LogCat.DIGA, "download finished for " + this.contents[current.Key].ResourceUrl);
+                        Client.Logger.Debug(LogCat.DIGA, "download finished for " + this.contents[current.Key].ResourceUrl);
                         AdManager.AdContent content = this.contents[current.Key];
                         // A finished download with no error but no usable image leaves Texture
                         // null, so a later StartDownloads tries again.
@@ -114,7 +114,7 @@ namespace AchievementsAndAds
                         {
                             content.Texture = current.Value.texture;
                             ControlNode.A(new AdTextureReadyMessage(content), true);
-                            Client.Logger.B(LogCat.DIGA, "ad texture " + content.ResourceUrl + ", resourceId = " + content.ResourceId);
+                            Client.Logger.Debug(LogCat.DIGA, "ad texture " + content.ResourceUrl + ", resourceId = " + content.ResourceId);
                         }
                     }
                     else
@@ -158,18 +158,18 @@ namespace AchievementsAndAds
                     Texture2D texture2D;
                     if (RuntimeFlags.PathUtility.a())
                     {
-                        Client.Logger.B(LogCat.DIGA, "loading through assetbundlemanager");
+                        Client.Logger.Debug(LogCat.DIGA, "loading through assetbundlemanager");
                         texture2D = (AssetBundleManager.LoadAssetWithDependencies(null, current.Value.ResourceUrl, true) as Texture2D);
                     }
                     else
                     {
-                        Client.Logger.B(LogCat.DIGA, "loading platformspecific");
+                        Client.Logger.Debug(LogCat.DIGA, "loading platformspecific");
                         texture2D = (RuntimeFlags.PathUtility.A("Assets/" + current.Value.ResourceUrl) as Texture2D);
                     }
                     if (texture2D != null)
                     {
                         current.Value.Texture = texture2D;
-                        Client.Logger.B(LogCat.DIGA, "loaded offline texture " + current.Value.ResourceUrl + " resourceId = " + current.Value.ResourceId);
+                        Client.Logger.Debug(LogCat.DIGA, "loaded offline texture " + current.Value.ResourceUrl + " resourceId = " + current.Value.ResourceId);
                         ControlNode.A(new AdTextureReadyMessage(current.Value), true);
                     }
                     else
@@ -206,7 +206,7 @@ namespace AchievementsAndAds
             GameArgumentsBase gameArgumentsBase = State.ar<GameArgumentsBase>();
             if (config.Length == 0)
             {
-                Client.Logger.b(LogCat.DIGA, "adcontents string is empty, no configuration loaded");
+                Client.Logger.LogWarning(LogCat.DIGA, "adcontents string is empty, no configuration loaded");
                 return;
             }
             XmlDocument xmlDocument = new XmlDocument();
@@ -233,7 +233,7 @@ namespace AchievementsAndAds
                     // entry is skipped.
                     if (xmlAttribute != null && !xmlAttribute.InnerText.Equals(gameArgumentsBase.Edition.Id) && xmlAttribute.InnerText.Length > 0)
                     {
-                        Client.Logger.B(LogCat.DIGA, "ignoring adcontent for edition " + xmlAttribute.InnerText);
+                        Client.Logger.Debug(LogCat.DIGA, "ignoring adcontent for edition " + xmlAttribute.InnerText);
                     }
                     else
                     {
@@ -264,7 +264,7 @@ namespace AchievementsAndAds
                                     content.ClickUrl = xmlAttribute4 != null ? xmlAttribute4.InnerText : string.Empty;
                                     content.Impressions = 0;
                                     content.Clicks = 0;
-                                    Client.Logger.B(LogCat.DIGA, string.Concat(new object[]
+                                    Client.Logger.Debug(LogCat.DIGA, string.Concat(new object[]
 									{
 										"created AdContent Item location=",
 										content.LocationId,

@@ -126,7 +126,7 @@ namespace BuildConfiguration {
       }
       // On no match Platform keeps its StandaloneWindows default.
       if (!foundp) {
-        Logger.a("could not parse platform" + pl, null);
+        Logger.Error("could not parse platform" + pl, null);
       }
       PackageName = data.GetValue("general", "package");
       // Keys come back upper-cased, so bundle names read from the file are upper-case.

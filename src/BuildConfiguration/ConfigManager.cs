@@ -74,7 +74,7 @@ namespace BuildConfiguration
 			}
 			else if (verbatim)
 			{
-				Logger.a("config file " + file + " not found", null);
+				Logger.Error("config file " + file + " not found", null);
 			}
 			store.LoadedText = SectionsText(store);
 			stores[typeof(TStore)] = store;

@@ -77,7 +77,7 @@ namespace Client
 			// A failed read returns null and logs only when LogErrors is set.
 			if (array == null && this.LogErrors)
 			{
-				Logger.a("failed to read file '" + this.Path + "'", null);
+				Logger.Error("failed to read file '" + this.Path + "'", null);
 			}
 			return array;
 		}
@@ -104,7 +104,7 @@ namespace Client
 				{
 					// This logs the inner exception when there is one, because it usually holds
 					// the real cause. Any failure yields null.
-					Logger.A("Failed to load " + this.Path, ex.InnerException ?? ex, null);
+					Logger.LogException("Failed to load " + this.Path, ex.InnerException ?? ex, null);
 				}
 			}
 			return null;
@@ -164,7 +164,7 @@ namespace Client
 				}
 				else
 				{
-					Logger.a("AssetBundleManager failed to load '" + this.Path + "'", null);
+					Logger.Error("AssetBundleManager failed to load '" + this.Path + "'", null);
 					result = null;
 				}
 			}
@@ -221,7 +221,7 @@ namespace Client
 			{
 				if (this.LogErrors)
 				{
-					Logger.a("can not load '" + this.Path + "' from Resources, path does not start with 'Assets/Resources/'", null);
+					Logger.Error("can not load '" + this.Path + "' from Resources, path does not start with 'Assets/Resources/'", null);
 				}
 				result = null;
 			}

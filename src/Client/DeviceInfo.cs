@@ -71,7 +71,7 @@ namespace Client
 				string text2 = Logger.g(text);
 				if (text2 == null)
 				{
-					Logger.a("could not read cpu info.", null);
+					Logger.Error("could not read cpu info.", null);
 				}
 				else
 				{
@@ -138,7 +138,7 @@ namespace Client
 				string text = Logger.g(path);
 				if (text == null)
 				{
-					Logger.a("could not read cpu frequency.", null);
+					Logger.Error("could not read cpu frequency.", null);
 				}
 				else
 				{
@@ -157,7 +157,7 @@ namespace Client
 				string text = Logger.g(path);
 				if (text == null)
 				{
-					Logger.a("could not read current cpu frequency.", null);
+					Logger.Error("could not read current cpu frequency.", null);
 				}
 				else
 				{

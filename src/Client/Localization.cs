@@ -244,7 +244,7 @@ namespace Client
 			TextAsset textAsset = AssetBundleManager.LoadAssetWithDependencies(null, skinFile.path, true) as TextAsset;
 			if (textAsset == null)
 			{
-				Logger.a("failed to load skinfile '" + skinFile.path + "'", null);
+				Logger.Error("failed to load skinfile '" + skinFile.path + "'", null);
 				return null;
 			}
 			skinFile.Parse(textAsset.text);
@@ -282,7 +282,7 @@ namespace Client
 			int num = line.IndexOf('=');
 			if (num < 0)
 			{
-				Logger.a("SkinFile '" + this.path + "', failed to parse line '" + line + "'", null);
+				Logger.Error("SkinFile '" + this.path + "', failed to parse line '" + line + "'", null);
 				return;
 			}
 			string key = line.Substring(0, num);
@@ -290,7 +290,7 @@ namespace Client
 			// On a duplicate key the first definition is kept.
 			if (this.entries.ContainsKey(key))
 			{
-				Logger.a("SkinFile '" + this.path + "', key '" + key + "' defined twice", null);
+				Logger.Error("SkinFile '" + this.path + "', key '" + key + "' defined twice", null);
 				return;
 			}
 			this.entries[key] = value;

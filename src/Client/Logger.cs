@@ -300,24 +300,14 @@ namespace Client
 		public static void A(string message) { Logger.Error(message); }
 		public static void A(object message) { Logger.Log(Convert.ToString(message)); }
 		public static void A(LogCat category, string message) { Logger.Log(category, message); }
-		public static void A(bool condition) { Logger.Assert(condition); }
-		public static void A(bool condition, string message) { Logger.Assert(condition, message); }
-		public static void A(string message, Exception exception) { Logger.LogException(message, exception); }
-		public static void A(string message, Exception exception, object context) { Logger.LogException(message, exception, context); }
 		public static void A(LogCat category, string message, Exception exception, object context) { Logger.Write(Level.Error, category, message + ": " + exception, context); }
 		public static void B(string message, object context) { Logger.Debug(message + Logger.ContextSuffix(context)); }
-		public static void B(LogCat category, string message) { Logger.Debug(category, message); }
 		public static void B(LogCat category, string message, object context) { Logger.Debug(category, message + Logger.ContextSuffix(context)); }
 		public static void a(string message) { Logger.Error(message); }
-		public static void a(string message, object context) { Logger.Error(message, context); }
 		public static void a(LogCat category, string message) { Logger.Error(category, message); }
 		public static void a(LogCat category, string message, object context) { Logger.Error(category, message, context); }
-		public static void b(string message) { Logger.LogWarning(message); }
 		public static void b(string message, object context) { Logger.LogWarning(message, context); }
-		public static void b(LogCat category, string message) { Logger.LogWarning(category, message); }
-		public static void b(LogCat category, string message, object context) { Logger.LogWarning(category, message, context); }
 		public static void G(string message) { Logger.Log(message); }
-		public static void K() { Logger.ReportUnexpected(); }
 
 		private static string ContextSuffix(object context)
 		{
@@ -430,7 +420,6 @@ namespace Client
 		// Other names the code uses for the members above.
 		public static MagicBuildTarget C() { return Logger.GetBuildTarget(); }
 		public static MagicBuildTarget CurrentBuildTarget { get { return Logger.GetBuildTarget(); } }
-		public static MagicPlatform i() { return Logger.GetPlatform(); }
 		public static MagicPlatform GetPlatformType() { return Logger.GetPlatform(); }
 		public static MagicPlatform Platform { get { return Logger.GetPlatform(); } }
 		public static MagicPlatform CurrentPlatform { get { return Logger.GetPlatform(); } }
@@ -592,9 +581,6 @@ namespace Client
 		public static XmlLocalSettingsDialogApp h() { return Logger.GetArguments(); }
 		public static XmlLocalSettingsApp GetFileSystemConfig() { return Logger.GetSettings(); }
 		public static XmlLocalSettingsApp GetXmlGameSettings() { return Logger.GetSettings(); }
-		public static XmlLocalSettingsApp H() { return Logger.GetSettings(); }
-		public static MagicUpdateServer j() { return Logger.GetUpdateServer(); }
-		public static bool A(FeatureToggles flag) { return Logger.IsEnabled(flag); }
 		public static bool HasFlag(FeatureToggles flag) { return Logger.IsEnabled(flag); }
 		public static bool IsFeatureEnabled(FeatureToggles flag) { return Logger.IsEnabled(flag); }
 		public static bool ToBool(FeatureToggles flag) { return Logger.IsEnabled(flag); }
@@ -616,7 +602,6 @@ namespace Client
 		}
 
 		// Other names the code uses for GetTime.
-		public static float A() { return Logger.GetTime(); }
 		public static float J() { return Logger.GetTime(); }
 		public static float GetTimestamp() { return Logger.GetTime(); }
 		public static float Now { get { return Logger.GetTime(); } }
@@ -844,8 +829,6 @@ namespace Client
 		}
 
 		// Other names the code uses for the members above.
-		public static Device e() { return Logger.GetDevice(); }
 		public static string B(string password) { return Logger.EncodePassword(password); }
-		public static T a<T>(object value) { return Logger.Clone<T>(value); }
 	}
 }

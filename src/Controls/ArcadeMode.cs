@@ -442,7 +442,7 @@ namespace Controls
 			}
 			if (this.items.Count <= 0)
 			{
-				global::Client.Logger.b ("GamePlayArcade: no items found.");
+				global::Client.Logger.LogWarning ("GamePlayArcade: no items found.");
 				return;
 			}
 		}

@@ -146,10 +146,10 @@ namespace Controls
             // On the first frame, delta is 0.
             if (this.lastFrameTime < 0f)
             {
-                this.lastFrameTime = Client.Logger.A();
+                this.lastFrameTime = Client.Logger.GetTime();
             }
-            this.deltaTime = Client.Logger.A() - this.lastFrameTime;
-            this.lastFrameTime = Client.Logger.A();
+            this.deltaTime = Client.Logger.GetTime() - this.lastFrameTime;
+            this.lastFrameTime = Client.Logger.GetTime();
             // Time keeps being tracked while paused, but fades do not advance.
             if (this.raceMode.IsPaused)
             {

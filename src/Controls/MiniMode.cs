@@ -292,7 +292,7 @@ namespace Controls
 				{
 					if (!this.gameState.HasCrashCountdown ())
 					{
-						global::Client.Logger.B (LogCat.PHYSICS, "CrashMap value: " + color.a + " limit: " + this.crashThreshold + " worked: " + found);
+						global::Client.Logger.Debug (LogCat.PHYSICS, "CrashMap value: " + color.a + " limit: " + this.crashThreshold + " worked: " + found);
 					}
 					this.SetHasCrashed (true);
 					return true;
@@ -576,7 +576,7 @@ namespace Controls
 					this.jumpTokens = value;
 					break;
 				case 3:
-					if (global::Client.Logger.A (FeatureToggles.aic))
+					if (global::Client.Logger.IsEnabled (FeatureToggles.aic))
 					{
 						this.magnetTokens = value;
 					}
@@ -730,7 +730,7 @@ namespace Controls
 					{
 					case Co.FlagPassed.FLAG_CRASHED_LEFT:
 					case Co.FlagPassed.FLAG_CRASHED_RIGHT:
-						global::Client.Logger.B (LogCat.PHYSICS, string.Concat (new object[]
+						global::Client.Logger.Debug (LogCat.PHYSICS, string.Concat (new object[]
 						                                               {
 							"Skicrash: flag2: ",
 							this.passedFlagIndex,
@@ -772,18 +772,18 @@ namespace Controls
 			switch (flagPassed)
 			{
 			case Co.FlagPassed.FLAG_PASSED:
-				global::Client.Logger.B (LogCat.PHYSICS, "flag passed: " + this.passedFlagIndex);
+				global::Client.Logger.Debug (LogCat.PHYSICS, "flag passed: " + this.passedFlagIndex);
 				this.passedFlagIndex++;
 				this.SetPassedFlagCount (this.GetPassedFlagCount () + 1);
 				return;
 			case Co.FlagPassed.FLAG_CRASHED_LEFT:
 			case Co.FlagPassed.FLAG_CRASHED_RIGHT:
-				global::Client.Logger.B (LogCat.PHYSICS, "Skicrash: flag" + this.passedFlagIndex);
+				global::Client.Logger.Debug (LogCat.PHYSICS, "Skicrash: flag" + this.passedFlagIndex);
 				this.SetHasCrashed (true);
 				return;
 			case Co.FlagPassed.FLAG_MISSED_LEFT:
 			case Co.FlagPassed.FLAG_MISSED_RIGHT:
-				global::Client.Logger.B (LogCat.PHYSICS, string.Concat (new object[]
+				global::Client.Logger.Debug (LogCat.PHYSICS, string.Concat (new object[]
 				                                               {
 					"flag missed: ",
 					this.passedFlagIndex,

@@ -63,7 +63,7 @@ namespace Controls
                         break;
 
                     case 3:
-                        if (Logger.A(RuntimeFlags.FeatureToggles.aic))
+                        if (Logger.IsEnabled(RuntimeFlags.FeatureToggles.aic))
                         {
                             this.magnetTokens = value;
                         }
@@ -75,7 +75,7 @@ namespace Controls
                         if (!this.rewindAllowed)
                         {
                             this.SetHasCrashed(true);
-                            Logger.a("Crash triggerd: found rewind char, but it is not allowed", null);
+                            Logger.Error("Crash triggerd: found rewind char, but it is not allowed", null);
                         }
                         break;
                 }

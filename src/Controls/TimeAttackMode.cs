@@ -61,7 +61,7 @@ namespace Controls
             XmlGameMiniModes modes = AppConfigStore.GetSection<XmlGameMiniModes>();
             if (modes == null)
             {
-                Logger.a("GamePlayTimeAttack: could not load XmlGameMiniModes", null);
+                Logger.Error("GamePlayTimeAttack: could not load XmlGameMiniModes", null);
             }
             else
             {
@@ -124,7 +124,7 @@ namespace Controls
                 // time, and entries 1..N are the flag bonuses.
                 if (this.flagTimes.Count != (this.bonusTimes.Count - 1))
                 {
-                    Logger.a("Checkpoints.Count != mBonusTimes.Count-1: " + string.Format("CP: {0}, BT: {1}", this.flagTimes.Count, this.bonusTimes.Count), null);
+                    Logger.Error("Checkpoints.Count != mBonusTimes.Count-1: " + string.Format("CP: {0}, BT: {1}", this.flagTimes.Count, this.bonusTimes.Count), null);
                     return false;
                 }
                 // Example: a bonus of 30, lapCount 2, penaltyFactor 0.1 and ratio 1 gives 30 × 0.8

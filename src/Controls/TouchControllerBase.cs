@@ -33,7 +33,7 @@ namespace Controls
         {
             // Touch input is used on iOS and Android or when the feature toggle is set; keyboard
             // input is used everywhere else.
-            if (Client.Logger.A(RuntimeFlags.FeatureToggles.aiH) || (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) || (UnityEngine.Application.platform == RuntimePlatform.Android))
+            if (Client.Logger.IsEnabled(RuntimeFlags.FeatureToggles.aiH) || (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) || (UnityEngine.Application.platform == RuntimePlatform.Android))
             {
                 this.ProcessTouches();
             }

@@ -18,7 +18,7 @@ namespace Game2
 		/// </summary>
 		public List<Vector3> CalcWorldRect(Vector2[] topLeftBotRight4)
 		{
-			Client.Logger.A(topLeftBotRight4.Length == 4, "VTPoly.CalcWorldRect(): AdRect does not have 4 corners.");
+			Client.Logger.Assert(topLeftBotRight4.Length == 4, "VTPoly.CalcWorldRect(): AdRect does not have 4 corners.");
 			
 			Matrix mat1 = new Matrix(0, 0);
 			Vector com1 = new Vector(0);

@@ -297,7 +297,7 @@ namespace Ghosts
         }
       }
       // Reached when no entry matches or the id is negative; returns -1.
-      Client.Logger.a("RaceInfo: index for skier found.", null);
+      Client.Logger.Error("RaceInfo: index for skier found.", null);
       return -1;
     }
 
@@ -308,7 +308,7 @@ namespace Ghosts
             return entry.Result.arj;
         }
       }
-      Client.Logger.a("RaceInfo: no rank info found for skier.", null);
+      Client.Logger.Error("RaceInfo: no rank info found for skier.", null);
       // An unknown skier gets an empty ranking entry rather than null.
       return new TournamentInfoRequest.RankingEntry();
     }

@@ -126,7 +126,7 @@ namespace Ghosts
 		/// </summary>
 		public virtual bool IsAwaitingUnlock()
 		{
-			return !global::Client.Logger.A(global::RuntimeFlags.FeatureToggles.aie) && (this.TrackSetting().IsUnlockedOverTime() && (this.QualifierEntry == null || !this.QualifierEntry.IsEnabled));
+			return !global::Client.Logger.IsEnabled(global::RuntimeFlags.FeatureToggles.aie) && (this.TrackSetting().IsUnlockedOverTime() && (this.QualifierEntry == null || !this.QualifierEntry.IsEnabled));
 		}
 
 		public XmlTrackSetting TrackSetting() => this.Track.Setting;
@@ -275,7 +275,7 @@ namespace Ghosts
 		{
 			this.LoadEntries();
 			this.TournamentInfoText.Visible = false;
-			if (global::Client.Logger.A(global::RuntimeFlags.FeatureToggles.aie))
+			if (global::Client.Logger.IsEnabled(global::RuntimeFlags.FeatureToggles.aie))
 			{
 				global::Client.Logger.A(LogCat.TRACK_ACTIVATION, "Unlocking " + this.TrackName() + " because of runtime flag");
 				this.ShowUnlocked();

@@ -50,7 +50,7 @@ namespace Magic_Application
                     return Logger.Param("-updateserver").TrimEnd('/') + "/";
                 }
                 ApplicationArguments appArgs = ar<ApplicationArguments>();
-                switch (Logger.j())
+                switch (Logger.GetUpdateServer())
                 {
                     case MagicUpdateServer.DEV:
                         // DEV has no live or test segment. With GameId 42, LIVE gives the base
@@ -61,7 +61,7 @@ namespace Magic_Application
                     case MagicUpdateServer.TEST:
                         return VERSION_FILE_BASE_URL + "/" + appArgs.GameId + "/test/";
                     default:
-                        Logger.K();
+                        Logger.ReportUnexpected();
                         // For an unknown server this returns empty, so VersionFileUrl becomes just
                         // "VersionFile.xml".
                         return string.Empty;
@@ -76,13 +76,13 @@ namespace Magic_Application
             {
                 // The assertion comes first because a null Edition would throw on the property
                 // access below.
-                Logger.A(Edition != null, "Edition is still null!");
+                Logger.Assert(Edition != null, "Edition is still null!");
                 // The update server named by -updateserver serves the bundles too.
                 if (!string.IsNullOrEmpty(Logger.Param("-updateserver")))
                 {
                     return UpdateBaseUrl.TrimEnd('/');
                 }
-                switch (Logger.j())
+                switch (Logger.GetUpdateServer())
                 {
                     case MagicUpdateServer.DEV:
                         return Edition.BundleUrlDev;
@@ -91,7 +91,7 @@ namespace Magic_Application
                     case MagicUpdateServer.TEST:
                         return Edition.BundleUrlLiveAndTest;
                     default:
-                        Logger.K();
+                        Logger.ReportUnexpected();
                         return string.Empty;
                 }
             }
@@ -117,7 +117,7 @@ namespace Magic_Application
         public static bool UseOnlineDlcs
         {
             // Outside the editor this is always true. In the editor it follows the setting.
-            get { return !UnityEngine.Application.isEditor || Logger.H().GsUseOnlineDlcs; }
+            get { return !UnityEngine.Application.isEditor || Logger.GetSettings().GsUseOnlineDlcs; }
         }
 
         /// <summary>Checks if the given id is a path inside the DLC root folder.</summary>
@@ -176,7 +176,7 @@ namespace Magic_Application
             yield return download;
             if (download.error != null)
             {
-                Logger.b(LogCat.DLC, "no version file at " + VersionFileUrl + ": " + download.error, null);
+                Logger.LogWarning(LogCat.DLC, "no version file at " + VersionFileUrl + ": " + download.error, null);
                 yield break;
             }
             SetVersionXml(download.text);

@@ -283,7 +283,7 @@ namespace Physics
 
             if (this.BodyB == null)
             {
-                Client.Logger.a("JointConstraintP2.Iterate Error: Body2 is null", null);
+                Client.Logger.Error("JointConstraintP2.Iterate Error: Body2 is null", null);
                 return;
             }
 

@@ -68,7 +68,7 @@ namespace Physics {
           return false;
         }
 
-        Logger.B(LogCat.PHYSICS, "regenerating flag pairs");
+        Logger.Debug(LogCat.PHYSICS, "regenerating flag pairs");
         num = true;
         foreach (FlagLane current in Lanes) {
           if (!current.InitFlagPairs()) {
@@ -84,7 +84,7 @@ namespace Physics {
       }
 
       if (num && initPhysicsObjects) {
-        Logger.B(LogCat.PHYSICS,
+        Logger.Debug(LogCat.PHYSICS,
                     "PhysicFlags.Init: initializing physicobjects");
         foreach (FlagLane current2 in Lanes) {
           current2.InitPhysicsObjects();
@@ -126,14 +126,14 @@ namespace Physics {
           Logger.A(LogCat.PHYSICS,
                       "flag loading done: lanes=" + Lanes.Count);
           foreach (FlagLane current in Lanes) {
-            Logger.B(LogCat.PHYSICS,
+            Logger.Debug(LogCat.PHYSICS,
                         "lane " + current.Index + ", count " +
                         (current.Pairs != null ? current.Pairs.Count : 0));
           }
 
-          Logger.B(LogCat.PHYSICS, "Load Times: ");
-          Logger.B(LogCat.PHYSICS, "GetAsset = " + (num2 - num));
-          Logger.B(LogCat.PHYSICS, "Deserialize = " + (num3 - num2));
+          Logger.Debug(LogCat.PHYSICS, "Load Times: ");
+          Logger.Debug(LogCat.PHYSICS, "GetAsset = " + (num2 - num));
+          Logger.Debug(LogCat.PHYSICS, "Deserialize = " + (num3 - num2));
         }
         else {
           Logger.A(LogCat.PHYSICS,
@@ -206,7 +206,7 @@ namespace Physics {
     }
 
     public bool InitFlagPairs() {
-      Logger.B(LogCat.PHYSICS, "PhysicFlagLanes.InitFlagPairs()");
+      Logger.Debug(LogCat.PHYSICS, "PhysicFlagLanes.InitFlagPairs()");
       // Looks for a "Flags" object first, then falls back to "flag_prefabs".
       GameObject gameObject =
           RaceWorldBase.A("Flags", Index);
@@ -247,7 +247,7 @@ namespace Physics {
       list.Sort(CompareByName);
       List<double> splinePositions = new List<double>();
       Dictionary<double, DoubleVector3> centers = new Dictionary<double, DoubleVector3>();
-      Logger.B(LogCat.PHYSICS, "Flag count: " + list.Count);
+      Logger.Debug(LogCat.PHYSICS, "Flag count: " + list.Count);
       foreach (GameObject current2 in list) {
         DoubleVector3 flagPosition = new DoubleVector3(current2.transform.position);
         DoubleVector3 center;
@@ -262,11 +262,11 @@ namespace Physics {
           center = new DoubleVector3(component4.sharedMesh.bounds.center);
         }
 
-        Logger.B(LogCat.PHYSICS,
+        Logger.Debug(LogCat.PHYSICS,
                     "flagobject position = " + flagPosition);
         center += flagPosition;
         DoubleVector3 samplePoint = center;
-        Logger.B(LogCat.PHYSICS, current2.name +
+        Logger.Debug(LogCat.PHYSICS, current2.name +
                                     " get spline pos at " + samplePoint);
         double splinePos = Spline.a(samplePoint, false);
         splinePositions.Add(splinePos);
@@ -318,7 +318,7 @@ namespace Physics {
           physics.Bcu.A(new DoubleVector3(0.42, 0.54, 0.84));
       // The shape is built before this check, so it is created even when there are no pairs.
       if (Pairs == null) {
-        Logger.B(LogCat.PHYSICS,
+        Logger.Debug(LogCat.PHYSICS,
                     "PhysicFlagLane.InitPhysicsObjects: flag pairs is null");
         return;
       }

@@ -288,7 +288,7 @@ namespace Physics {
     public void SetSkiSettings(SkiSettings settings, bool match_symmetric, double scale = 1.0) {
       // The log labels do not match the fields: Trick is printed as speed, Speed as carve and Jump
       // as grip.
-      Logger.B(LogCat.PHYSICS, "SetSkiSettings, speed = " + settings.Trick +
+      Logger.Debug(LogCat.PHYSICS, "SetSkiSettings, speed = " + settings.Trick +
                                   ", carve = " + settings.Speed + ", grip = " + settings.Jump);
       double E = scale;
       double num = settings.Trick / 100.0;
@@ -360,7 +360,7 @@ namespace Physics {
       profile.NoSlipAccel[0] = ((1.0 - handling) * nsa0_00 + handling * nsa0_01);
       profile.NoSlipAccel[1] = ((1.0 - handling) * nsa1_00 + handling * nsa1_01);
       profile.NoSlipAccel[2] = ((1.0 - handling) * nsa2_00 + handling * nsa2_01);
-      Logger.B(LogCat.PHYSICS, string.Concat(new object[] {
+      Logger.Debug(LogCat.PHYSICS, string.Concat(new object[] {
           "glideWeight = ",
           speed,
           ", forwardfriction = ",

@@ -683,7 +683,7 @@ namespace Physics
 							}
 							else
 							{
-								Client.Logger.a("Animation not found: " + index, null);
+								Client.Logger.Error("Animation not found: " + index, null);
 							}
 							spinFactor = 1.0F - spinFactor;
 						}
@@ -749,7 +749,7 @@ namespace Physics
 							}
 							else
 							{
-								Client.Logger.a("Jump Animation not found: jump" + row + "_" + column, null);
+								Client.Logger.Error("Jump Animation not found: jump" + row + "_" + column, null);
 							}
 							weightFactor = 1.0F - weightFactor;
 						}

@@ -126,7 +126,7 @@ namespace Pipes
             ready = PosixInterop.A((readFd + 1), descriptor, System.IntPtr.Zero, System.IntPtr.Zero, ref timeout);
             if ((ready < 0))
             {
-                Client.Logger.a(("select error: " + ready), null);
+                Client.Logger.Error(("select error: " + ready), null);
                 return false;
             }
             if ((ready > 0))
@@ -139,7 +139,7 @@ namespace Pipes
                 result = PosixInterop.A(buffer, 512, readStream);
                 if ((result == System.IntPtr.Zero))
                 {
-                    Client.Logger.a("could not read from pipe.", null);
+                    Client.Logger.Error("could not read from pipe.", null);
                     return false;
                 }
                 System.Text.ASCIIEncoding encoding;
@@ -177,7 +177,7 @@ namespace Pipes
             written = PosixInterop.A(bytes, 1, bytes.Length, writeStream);
             if ((written < 0))
             {
-                Client.Logger.a(("Error writing pipe: " + written), null);
+                Client.Logger.Error(("Error writing pipe: " + written), null);
                 return false;
             }
             // Flushing pushes the buffered line out at once instead of waiting for the stream
@@ -208,7 +208,7 @@ namespace Pipes
             if ((inFd < 0) 
                         && (outFd < 0))
             {
-                Client.Logger.a("pipes are wrong.", null);
+                Client.Logger.Error("pipes are wrong.", null);
                 return false;
             }
             // The descriptors are stored before fdopen so Close releases them even if opening the
@@ -220,7 +220,7 @@ namespace Pipes
             if (((readStream == System.IntPtr.Zero) 
                         || (writeStream == System.IntPtr.Zero)))
             {
-                Client.Logger.a("fdopen failed.", null);
+                Client.Logger.Error("fdopen failed.", null);
                 return false;
             }
             return true;

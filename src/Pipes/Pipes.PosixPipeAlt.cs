@@ -124,7 +124,7 @@ namespace Pipes
             ready = PosixInteropAlt.A((readFd + 1), descriptor, System.IntPtr.Zero, System.IntPtr.Zero, ref timeout);
             if ((ready < 0))
             {
-                Client.Logger.a(("select error: " + ready), null);
+                Client.Logger.Error(("select error: " + ready), null);
                 return false;
             }
             if ((ready > 0))
@@ -136,7 +136,7 @@ namespace Pipes
                 result = PosixInteropAlt.A(buffer, 512, readStream);
                 if ((result == System.IntPtr.Zero))
                 {
-                    Client.Logger.a("could not read from pipe.", null);
+                    Client.Logger.Error("could not read from pipe.", null);
                     return false;
                 }
                 System.Text.ASCIIEncoding encoding;
@@ -171,7 +171,7 @@ namespace Pipes
             written = PosixInteropAlt.A(bytes, 1, bytes.Length, writeStream);
             if ((written < 0))
             {
-                Client.Logger.a(("Error writing pipe: " + written), null);
+                Client.Logger.Error(("Error writing pipe: " + written), null);
                 return false;
             }
             // Flush so the peer sees the line now rather than when the buffer fills.
@@ -198,7 +198,7 @@ namespace Pipes
             if ((inFd < 0) 
                         && (outFd < 0))
             {
-                Client.Logger.a("pipes are wrong.", null);
+                Client.Logger.Error("pipes are wrong.", null);
                 return false;
             }
             // Set before fdopen so Close can clean up after a partial open.
@@ -209,7 +209,7 @@ namespace Pipes
             if (((readStream == System.IntPtr.Zero) 
                         || (writeStream == System.IntPtr.Zero)))
             {
-                Client.Logger.a("fdopen failed.", null);
+                Client.Logger.Error("fdopen failed.", null);
                 return false;
             }
             return true;

@@ -100,7 +100,7 @@ namespace Pipes
             // it.
             if ((writePending == true))
             {
-                Client.Logger.a("WriteOverlapped failed - still a writing progress pendign.", null);
+                Client.Logger.Error("WriteOverlapped failed - still a writing progress pendign.", null);
                 pending = false;
                 return false;
             }
@@ -155,7 +155,7 @@ namespace Pipes
                         pending = true;
                         return true;
                     }
-                    Client.Logger.a(("WriteOverlappedCheck.GetOverlappedResult: error " + error), null);
+                    Client.Logger.Error(("WriteOverlappedCheck.GetOverlappedResult: error " + error), null);
                     return false;
                 }
                 // Clearing the flag is what allows the next WriteOverlapped call.
@@ -163,7 +163,7 @@ namespace Pipes
                 Client.Logger.G(("WriteOverlappedCheck.bytesTransferred: " + transferred));
                 return true;
             }
-            Client.Logger.a("WriteOverlappedCheck error: no writing in progres.", null);
+            Client.Logger.Error("WriteOverlappedCheck error: no writing in progres.", null);
             return false;
         }
         

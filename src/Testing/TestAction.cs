@@ -68,14 +68,14 @@ namespace Testing
 			// The first call only records the start time. -1 is the sentinel for "not started", so
 			// the instance cannot be reused without a reset.
 			if (startTime == -1.0f) {
-				startTime = Client.Logger.A ();
+				startTime = Client.Logger.GetTime ();
 			    if (lastTimedOut != null)
 			    {
-			        Client.Logger.a("The previous test took " + (startTime - lastTimedOut.startTime) + " seconds in fact.",
+			        Client.Logger.Error("The previous test took " + (startTime - lastTimedOut.startTime) + " seconds in fact.",
 			            null);
 			        lastTimedOut = null;
 			    }
-			} else if ((Client.Logger.A () - startTime) > timeoutSeconds) {
+			} else if ((Client.Logger.GetTime () - startTime) > timeoutSeconds) {
 				// On timeout the check ends here without calling Evaluate again.
 				if (this.CompleteOnTimeout) {
 					DoFailure = false;
@@ -90,7 +90,7 @@ namespace Testing
 
 			// Evaluate is not called until half a second has passed, so the out values are set to
 			// false before that.
-			if ((Client.Logger.A () - startTime) >= CHECK_GRANULARITY) {
+			if ((Client.Logger.GetTime () - startTime) >= CHECK_GRANULARITY) {
 				this.Evaluate (out DoSuccess, out DoFailure, TRACE);
 			} else {
 				DoSuccess = DoFailure = false;
@@ -107,7 +107,7 @@ namespace Testing
 
 	    protected virtual void OnTimeout()
 	    {
-            Client.Logger.a("Maximum time of " + timeoutSeconds + " seconds has been reached for " + this + " - aborting!", null);
+            Client.Logger.Error("Maximum time of " + timeoutSeconds + " seconds has been reached for " + this + " - aborting!", null);
 	        lastTimedOut = this;
 	    }
 

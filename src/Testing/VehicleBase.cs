@@ -129,7 +129,7 @@ namespace Testing {
             J.RaycastHit2 hit;
             bool found = this.Context().A(out hit, rayStart, rayEnd, uint.MaxValue, new J.IClock.JO(this.IsOtherBody), true);
             if (!found) {
-                Logger.a("Could not find somewhere to place vehicle on ground", (UnityEngine.Object)null);
+                Logger.Error("Could not find somewhere to place vehicle on ground", (UnityEngine.Object)null);
                 return;
             }
             Reset();

@@ -72,7 +72,7 @@ namespace Testing {
                 } else {
                     // With no engine or gearbox the lock is still applied below; only the gear
                     // adjustment is skipped.
-                    Logger.a("MVVehicleV1 SetLock: engine or gearbox missing.", null);
+                    Logger.Error("MVVehicleV1 SetLock: engine or gearbox missing.", null);
                 }
             }
             base.SetEnabled(enabled);

@@ -261,7 +261,7 @@ namespace Game.Tests
 		{
 			string state;
 			InAppInventoryItems items = InAppInventoryItems.DeserializeFromServer("c,500,", out state);
-			Assert.Equal("c,500,", Client.Logger.a<InAppInventoryItems>(items).SerializeForServer(string.Empty));
+			Assert.Equal("c,500,", Client.Logger.Clone<InAppInventoryItems>(items).SerializeForServer(string.Empty));
 			Game2.InAppInventory inventory = new Game2.InAppInventory("saver_24");
 			inventory.GetItems().OnRenamed("saver_24");
 			inventory.GetItems().SetFromServer(InAppInventoryItems.DeserializeFromServer("c,500,OutfitPack2,0", out state));

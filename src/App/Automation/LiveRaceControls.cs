@@ -88,7 +88,7 @@ namespace App.Automation
 		/// </summary>
 		protected override void Sample()
 		{
-			if (global::Client.Logger.A(global::RuntimeFlags.FeatureToggles.aiH) || Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
+			if (global::Client.Logger.IsEnabled(global::RuntimeFlags.FeatureToggles.aiH) || Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
 			{
 				this.ReadSmoothedInput();
 				return;

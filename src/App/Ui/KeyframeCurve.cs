@@ -186,7 +186,7 @@ namespace App.Ui {
 				// A gap above 255 is only logged; the cast keeps the low byte, so the timestamps
 				// read back differ.
 				if (delta > 255) {
-					global::Client.Logger.a("delta > 255 : " + delta, null);
+					global::Client.Logger.Error("delta > 255 : " + delta, null);
 				}
 				data[off + i] = (byte)delta;
 			}

@@ -117,14 +117,14 @@ namespace App.Ui
             }
             catch (System.Exception e)
             {
-                Logger.b(e.Message);
+                Logger.LogWarning(e.Message);
                 return null;
             }
 
             var ll_RaceData = raceData as T;
             if (ll_RaceData == null)
             {
-                Logger.b("CreateFromString failed.");
+                Logger.LogWarning("CreateFromString failed.");
                 return null;
             }
 
@@ -132,7 +132,7 @@ namespace App.Ui
             // here.
             if (raceData.SerializationVersion < 1) // greater or equal to the CurrentVersion
             {
-                Logger.b("CreateFromString wrong version: " + raceData.SerializationVersion);
+                Logger.LogWarning("CreateFromString wrong version: " + raceData.SerializationVersion);
                 return null;
             }
 
@@ -160,7 +160,7 @@ namespace App.Ui
 
             catch (System.Exception ex)
             {
-                Logger.A("RaceData.CreateSerializedString failed:", ex);
+                Logger.LogException("RaceData.CreateSerializedString failed:", ex);
                 if (ex.InnerException != null)
                 {
                     Logger.a("InnerException:\n" + ex.InnerException.Message);
