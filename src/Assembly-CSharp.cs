@@ -63,12 +63,12 @@ public class StateGameMobilePlayerProfile : StatePlayerProfile
 
 	private void OnConnectClicked(Button p)
 	{
-		A((Action)OpenFbConnect, false);
+		RunDeferred((Action)OpenFbConnect, false);
 	}
 
 	private void OnInviteClicked(Button p)
 	{
-		A((Action)OpenFbInvite, false);
+		RunDeferred((Action)OpenFbInvite, false);
 	}
 
 	private void OpenFbConnect()

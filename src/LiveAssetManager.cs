@@ -114,7 +114,7 @@ public class LiveAssetManager : State
 				{
 					BuildConfiguration.AppConfigStore.Load();
 				}
-				Localizer.a();
+				Localizer.Reload();
 				ControlNode.A(new LiveAssetManager.ArchiveLoadedMessage(), true);
 				bool flag = true;
 				using (List<LiveAssetManager.AssetRequest>.Enumerator enumerator2 = this.pendingRequests.GetEnumerator())

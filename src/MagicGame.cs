@@ -138,7 +138,7 @@ public class MagicGame : MagicApplication {
 		this.UpdateLocalizerVariables();
 		// Localizer variables are refreshed before the localizer reloads, so the restarted UI uses
 		// the current language and edition.
-		global::Client.Localizer.b();
+		global::Client.Localizer.Reload();
 		Control.Relocalize(ControlNode.aR());
 	}
 	
@@ -228,11 +228,11 @@ public class MagicGame : MagicApplication {
 		XmlAppEdition edition = gameArguments.Edition;
 		// Existing variables are cleared before being set again, since RestartGame calls this a
 		// second time.
-		global::Client.Localizer.C();
-		global::Client.Localizer.A("language", userConfig.Language);
-		global::Client.Localizer.A("edition", edition.Id);
-		global::Client.Localizer.A("platform", Enum.GetName(typeof(MagicBuildTarget), global::Client.Logger.C()));
-		global::Client.Localizer.A("package", gameArguments.PackageTemplateId);
-		global::Client.Localizer.A("updateserver", UpdateManager.UpdateBaseUrl);
+		global::Client.Localizer.ClearVariables();
+		global::Client.Localizer.SetVariable("language", userConfig.Language);
+		global::Client.Localizer.SetVariable("edition", edition.Id);
+		global::Client.Localizer.SetVariable("platform", Enum.GetName(typeof(MagicBuildTarget), global::Client.Logger.C()));
+		global::Client.Localizer.SetVariable("package", gameArguments.PackageTemplateId);
+		global::Client.Localizer.SetVariable("updateserver", UpdateManager.UpdateBaseUrl);
 	}
 }

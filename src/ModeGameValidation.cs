@@ -207,19 +207,19 @@ public partial class ModeGameValidation : ModeValidation
 		Credit = 0;
 		Client.Logger.B(LogCat.PHYSICS, "start loading track " + CurrentTrackName, null);
 		string unityTrackName = GetUnityTrackName();
-		j("Textures" + unityTrackName);
-		B(unityTrackName, false);
-		j("Physic" + unityTrackName);
+		LoadBundle("Textures" + unityTrackName);
+		LoadSceneBundle(unityTrackName, false);
+		LoadBundle("Physic" + unityTrackName);
 		GameObject skierScene = GameObject.Find("SkierScene");
 		if (!skierScene)
 		{
-			B("Skier", true);
+			LoadSceneBundle("Skier", true);
 		}
 		if (CurrentGameMode == Magic.Game.Common.User.GameMode.MINIMODE_ARCADE)
 		{
-			B("Arcade", true);
+			LoadSceneBundle("Arcade", true);
 		}
-		j("PhysicCO");
+		LoadBundle("PhysicCO");
 		StateLoading stateLoading = State.ar<StateLoading>();
 		if (!stateLoading.au())
 		{
@@ -234,7 +234,7 @@ public partial class ModeGameValidation : ModeValidation
 		modeGameRace.CurrentGameMode = CurrentGameMode;
 		modeGameRace.CurrentTrackTypeIsParallel = mParallelMode;
 		// Runs once loading is done; returning false reports that the track root is missing.
-		A("InitWorld", (K.PostLoadingAction)delegate
+		AddPostLoadingAction("InitWorld", (K.PostLoadingAction)delegate
 		{
 			AudioListener audioListener = Client.Logger.A("Track", true);
 			if (audioListener == null)

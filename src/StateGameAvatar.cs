@@ -2434,16 +2434,16 @@ public partial class StateGameAvatar : State
 	{
 		// The init scene is loaded only when no SkierScene exists yet. Its post-load action marks
 		// the skier scene as ready.
-		this.B("OptionsAvatar", true);
+		this.LoadSceneBundle("OptionsAvatar", true);
 
 		// Load the skier level only, if the init scene doesn't do it by itself
 		GameObject initScene = GameObject.Find("SkierScene");
 		if (!initScene)
 		{
-			this.B("Skier", true);
+			this.LoadSceneBundle("Skier", true);
 		}
 
-		this.A("InitScene", new global::K.PostLoadingAction(KeepSkierSceneAlive));
+		this.AddPostLoadingAction("InitScene", new global::K.PostLoadingAction(KeepSkierSceneAlive));
 
 		return Step("StepLoadSkierScene");
 	}

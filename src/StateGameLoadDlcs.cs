@@ -105,7 +105,7 @@ public class StateGameLoadDlcs : State
             {
                 case Magic_Application.DlcManager.LoadState.Unloaded:
                     Logger.A(LogCat.DLC, "Starting the download of '" + feedbackReceiver.Name + "'");
-                    K(feedbackReceiver.Name);
+                    LoadDlcBundle(feedbackReceiver.Name);
                     break;
 
                 case Magic_Application.DlcManager.LoadState.Loading:
@@ -114,7 +114,7 @@ public class StateGameLoadDlcs : State
 
                 case Magic_Application.DlcManager.LoadState.Failed:
                     Logger.A(LogCat.DLC, "Re-downloading '" + feedbackReceiver.Name + "'");
-                    K(feedbackReceiver.Name);
+                    LoadDlcBundle(feedbackReceiver.Name);
                     break;
 
                 case Magic_Application.DlcManager.LoadState.Loaded:

@@ -15,7 +15,7 @@ public class StateGameMenuDuel : StateGameMenuBar
 
 	protected override void ShowModeSelection()
 	{
-		ad();
+		CloseContent();
 		aL<StateGameMenuModeSelection>();
 	}
 

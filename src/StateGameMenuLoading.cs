@@ -215,7 +215,7 @@ public class StateGameMenuLoading : StateLoading
     var selectedTournamentTrack = GetManager<StateGameMenuTrackSelection>().SelectedTrack;
     // The pattern matches keys like "<TextHint name>.<digits>"; the key shown last time is skipped
     // so the same hint never appears twice in a row.
-    var data = Localizer.a("^" + this.TextHint.Name + ".\\d+");
+    var data = Localizer.FindByPattern("^" + this.TextHint.Name + ".\\d+");
 
     foreach (var item in data)
     {
@@ -234,7 +234,7 @@ public class StateGameMenuLoading : StateLoading
       this.loadingHints.Add(loadingHint);
     }
 
-    data = Localizer.a("^StateLoading." + this.UserConfig.GameMode + "." + this.UserConfig.RaceType);
+    data = Localizer.FindByPattern("^StateLoading." + this.UserConfig.GameMode + "." + this.UserConfig.RaceType);
 
     foreach (var item in data)
     {
@@ -290,7 +290,7 @@ public class StateGameMenuLoading : StateLoading
       }
     }
 
-    data = Localizer.a(@"StateLoading.TournamentHint." + this.UserConfig.GameMode);
+    data = Localizer.FindByPattern(@"StateLoading.TournamentHint." + this.UserConfig.GameMode);
 
     // Tournament hints are only added when the current track has a tournament entry, because they
     // need its name and start date.

@@ -98,7 +98,7 @@ public class StateGameMenuMain : StateGameMenuBar
   }
 
   protected override void OnBackPressed() {
-    if (ad()) {
+    if (CloseContent()) {
       ShowMenuContent();
     }
   }
@@ -126,7 +126,7 @@ public class StateGameMenuMain : StateGameMenuBar
   public override void OnExitRequested(ref bool o) {
     if (!ButtonBack.Visible) {
       o = true;
-      A(new System.Action(OpenExitState), true);
+      RunDeferred(new System.Action(OpenExitState), true);
     }
   }
 
@@ -240,7 +240,7 @@ public class StateGameMenuMain : StateGameMenuBar
 
     State.ar<MenuBarManager>().RegisterState(this);
     
-    ap();
+    InitializeMenuBarAppearance();
 
     ImageOverlay.Color.a = 0;
     State.ar<StateIga>().RegisterState(this);
@@ -346,7 +346,7 @@ public class StateGameMenuMain : StateGameMenuBar
   private void OnPlayClicked(Button button) {
     // Opening the mode selection is deferred through A; OnExitClicked passes false instead of
     // true.
-    A(new System.Action(OpenModeSelection), true);
+    RunDeferred(new System.Action(OpenModeSelection), true);
   }
 
   private void OnSettingsClicked(Button button) {
@@ -355,7 +355,7 @@ public class StateGameMenuMain : StateGameMenuBar
 
   private void OnCreditsClicked(Button button) {
     // Called before opening credits; its result is ignored here, unlike in OnBackPressed.
-    ad();
+    CloseContent();
     a(State.ar<StateMenuCredits>());
   }
 
@@ -364,7 +364,7 @@ public class StateGameMenuMain : StateGameMenuBar
   }
 
   private void OnExitClicked(Button button) {
-    A(new System.Action(ShowExitState), false);
+    RunDeferred(new System.Action(ShowExitState), false);
   }
 
   private void OpenModeSelection() {

@@ -214,10 +214,10 @@ public class StateGameMenuModeSelection : StateGameMenuBar
   }
 
   protected override void UpdateSaleSuggestion() {
-    if (ad()) {
+    if (CloseContent()) {
      CanvasContent.Visible = true; 
     } else {
-      A(new System.Action(OpenMainMenu), true);
+      RunDeferred(new System.Action(OpenMainMenu), true);
     }    
   }
 
@@ -335,7 +335,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
 
     State.ar<MenuBarManager>().RegisterState(this);
 
-    ap();
+    InitializeMenuBarAppearance();
 
     // Both stay hidden until LayoutPages has positioned the pages and sets the dots visible.
     CanvasPage.Visible   = false;
@@ -523,7 +523,7 @@ public class StateGameMenuModeSelection : StateGameMenuBar
 
   private void OpenStateDeferred(State targetState) {
     // The state opens through the deferred A call rather than immediately.
-    A(new System.Action(() => a(targetState)), true);
+    RunDeferred(new System.Action(() => a(targetState)), true);
   }
 
   /// Navigate to game menu main

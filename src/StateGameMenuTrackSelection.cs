@@ -69,7 +69,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
 
 	protected override void OnBackPressed()
 	{
-		if (this.IsRootStateVisible())
+		if (this.CloseContent())
 		{
 			this.CanvasContent.VisibleGroup = true;
 		}

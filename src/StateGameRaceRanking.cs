@@ -186,7 +186,7 @@ public class StateGameRaceRanking : State
             isExtraTrack = trackSelection.SelectedTrack.d().IsExtraTrack();
         }
 
-        string webRankingUrl = Localizer.a("EditionRankingUrl", string.Empty);
+        string webRankingUrl = Localizer.Get("EditionRankingUrl", string.Empty);
         // The web ranking button is hidden in training, in private tournaments and when no url is
         // localized.
         ButtonWebRanking.Visible = !isTraining && !mode.IsPrivateTournament && !string.IsNullOrEmpty(webRankingUrl);
@@ -398,7 +398,7 @@ public class StateGameRaceRanking : State
             color.a = 1f;
             label.A(color);
             // The entry name is used as its own fallback when it has no localization key.
-            label.A(Localizer.a(entry.arr, entry.arr));
+            label.A(Localizer.Get(entry.arr, entry.arr));
         }
 
         label = row.GetControlById<Label>("LabelSocialname");

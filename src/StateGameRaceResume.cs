@@ -28,7 +28,7 @@ public class StateGameRaceResume : StateGameMenuBar
 	public override void OnExit()
 	{
         ar<MenuBarManager>().UnregisterState(this);
-        aF();
+        StopNetwork();
         base.OnExit();
 	}
 

@@ -72,8 +72,8 @@ public class StateGameRaceRoundFinished : State
 
 
         // Names show as the ranking shows them: a guest's default nickname is a text key.
-        string playerName = Localizer.a(ghostDataPlayer.awP.awl, ghostDataPlayer.awP.awl);
-        string ghostName = ghostDataTraining != null ? Localizer.a(ghostDataTraining.awP.awl, ghostDataTraining.awP.awl) : string.Empty;
+        string playerName = Localizer.Get(ghostDataPlayer.awP.awl, ghostDataPlayer.awP.awl);
+        string ghostName = ghostDataTraining != null ? Localizer.Get(ghostDataTraining.awP.awl, ghostDataTraining.awP.awl) : string.Empty;
         LabelPlayerRed.A(ghostDataWinner ? playerName : ghostName);
         LabelPlayerBlue.A(!ghostDataWinner ? playerName : ghostName);
 
@@ -133,7 +133,7 @@ public class StateGameRaceRoundFinished : State
             else if (keyReleased && countdown > 0)
             {
                 countdown = 0;
-                IsGuiActionKeyBlocked = at();
+                IsGuiActionKeyBlocked = HasModalChild();
             }
 
             // The content is shown once, in the frame the countdown reaches zero.

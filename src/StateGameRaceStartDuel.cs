@@ -70,7 +70,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
 
         base.OnChildStateClosed(o);
         isMenuActive = false;
-        if (aO() != null) {
+        if (GetCurrentState() != null) {
             ButtonSurrender.Visible = false;
             ButtonBack.Visible = true;
         }
@@ -155,7 +155,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
         // While loading is still running, scene setup is deferred to the "InitScene" callback
         // because the race world may not be ready yet.
         if (o.au()) {
-            raceMode.A("InitScene", InitializeDuelScene);
+            raceMode.AddPostLoadingAction("InitScene", InitializeDuelScene);
         } else {
             InitializeDuelScene();
         }
@@ -195,7 +195,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
     /// invalid, before being applied and saved.
     /// </summary>
     protected override bool TryApplyPendingChanges() {
-        State o = aO();
+        State o = GetCurrentState();
         if (base.TryApplyPendingChanges()) {
             isMenuActive = true;
             if (o is StateGameAvatar) {
@@ -230,7 +230,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
     public override void UpdateOrdered() {
         base.UpdateOrdered();
         // Countdown and menu-bar sync run only when the layout exists and no child state is open.
-        if (RootControl != null && aO() == null) {
+        if (RootControl != null && GetCurrentState() == null) {
             if (wasDisabledByModalState != IsDisabledByModalState) {
                 var op = !IsDisabledByModalState;
                 wasDisabledByModalState = IsDisabledByModalState;
@@ -242,7 +242,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
     }
 
     protected virtual void QueueRaceStart() {
-        this.A(OnRaceStartQueued, true);
+        this.RunDeferred(OnRaceStartQueued, true);
     }
 
     protected void EnsurePlayModeStarted() {
@@ -271,7 +271,7 @@ public class StateGameRaceStartDuel : StateGameMenuBar {
         // The layout variant is chosen by whether the edition supports dress customization.
         string value = p.DressCustomization ? "avatar" : "non-avatar";
         A((Client.GuiLayout)GuiReader.A(this, "StateGameRaceStartDuel", new List<string>(new[] { value })));
-        ap();
+        InitializeMenuBarAppearance();
         if (ButtonAddFriend != null) {
             ButtonAddFriend.OnAction = OnAddFriendClicked;
             UpdateAddFriendButton();

@@ -14,7 +14,7 @@ public class StateGameRaceStartDuelReplay : State {
         // As in the duel start state, setup waits for the "InitScene" callback while loading is
         // running.
         if (o.au()) {
-            raceMode.A("InitScene", RunReplay);
+            raceMode.AddPostLoadingAction("InitScene", RunReplay);
         } else {
             RunReplay();
         }

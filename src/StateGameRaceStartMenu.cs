@@ -112,7 +112,7 @@ public class StateGameRaceStartMenu : StateGameMenuBar
     // just closes that panel.
     if (SaveSkiSettings() == false)
     {
-      CheckBackward(new System.Action(ContinueToPlay), true);
+      RunDeferred(new System.Action(ContinueToPlay), true);
     }
   }
 
@@ -332,7 +332,7 @@ public class StateGameRaceStartMenu : StateGameMenuBar
   // ----------------------------------------------------------------------------------------------
   protected virtual void DeferDecideNextState()
   {
-    CheckBackward(new System.Action(OnStartModeDeferred), true);
+    RunDeferred(new System.Action(OnStartModeDeferred), true);
   }
 
   /// <summary>

@@ -165,7 +165,7 @@ public partial class StateGameShop : StateGameMenuBar
 		State.ar<MenuBarManager>().UnregisterState(this);
 		this.SelectedCategory = XmlShopCategory.NONE;
 		State.O("menu_shop");
-		this.aF();
+		this.StopNetwork();
 		this.Callback = null;
 		this.swipe = null;
 		if (this.catalogs != null)
@@ -696,7 +696,7 @@ public partial class StateGameShop : StateGameMenuBar
 		strs.Add(edition.Id == "CH_BRAVELOR_MAIN_MOBILE" ? "CH_BRAVELOR" : "default");
 		base.A(GuiReader.A(this, "StateGameShop", strs));
 		((Control)base.RootControl).LayoutChanged = new Action(this.RefreshCatalogState);
-		this.ap();
+		this.InitializeMenuBarAppearance();
 		if (this.CanvasRestore != null)
 		{
 			this.CanvasRestore.Visible = this.HasRealCurrencyArticles();

@@ -150,13 +150,13 @@ public class StateGameShopConfirm : State
 		int price = this.economy.GetItemPrice(this.Item.Id).ca;
 		// Confirm-specific texts are tried first, falling back to the shop's generic title and
 		// description keys.
-		string str = global::Client.Localizer.a(string.Concat("StateGameShopConfirm.TextTitle.", this.Item.Id), string.Empty);
+		string str = global::Client.Localizer.Get(string.Concat("StateGameShopConfirm.TextTitle.", this.Item.Id), string.Empty);
 		if (string.IsNullOrEmpty(str))
 		{
 			str = global::Client.Localizer.C(string.Concat("StateGameShop.TextTitle.", this.Item.Id));
 		}
 		this.TextTitle.A(str);
-		string str1 = global::Client.Localizer.a(string.Concat("StateGameShopConfirm.Text.", this.Item.Id), string.Empty);
+		string str1 = global::Client.Localizer.Get(string.Concat("StateGameShopConfirm.Text.", this.Item.Id), string.Empty);
 		if (string.IsNullOrEmpty(str1))
 		{
 			str1 = global::Client.Localizer.C(string.Concat("StateGameShop.Text.", this.Item.Id));

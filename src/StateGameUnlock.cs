@@ -272,7 +272,7 @@ public class StateGameUnlock : StateGameMenuBar
 
 	private void OnButtonOkClicked(Button button)
 	{
-		InvokeState(OnButtonOkHandler, true);
+		RunDeferred(OnButtonOkHandler, true);
 	}
 
 	private void OnButtonOkHandler()

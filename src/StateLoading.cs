@@ -57,7 +57,7 @@ public partial class StateLoading : State
         FallbackState = null;
         FallbackAction = null;
 
-        aF();
+        StopNetwork();
 
         // The titles are static, so they are cleared to force fresh localization on the next show.
         loadingTitle = string.Empty;
@@ -157,7 +157,7 @@ public partial class StateLoading : State
                     if (RootControl == null)
                     {
                         ShowLoadingUi();
-                        aF();
+                        StopNetwork();
                     }
 
                     break;

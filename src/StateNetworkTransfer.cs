@@ -98,7 +98,7 @@ public class StateNetworkTransfer : State
 
 	public override void OnExit ()
 	{
-		aF ();
+		StopNetwork ();
 		State.ar<MenuBarManager>().UnregisterState(this);
 		base.OnExit ();
 		actionRegisterSuccess = null;
@@ -252,7 +252,7 @@ public class StateNetworkTransfer : State
 					{
 						HadError = true;
 						ShowLoadingIndicator ();
-						string text = global::Client.Localizer.a(p.b(), string.Empty);
+						string text = global::Client.Localizer.Get(p.b(), string.Empty);
 						if (string.IsNullOrEmpty(text))
 							text = p.b();
 						Text.A(text);
@@ -551,7 +551,7 @@ public class StateNetworkTransfer : State
 			batchRequestBackup = null;
 		}
 
-		aF();
+		StopNetwork();
 		b ();
 	}
 

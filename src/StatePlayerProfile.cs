@@ -405,19 +405,19 @@ public class StatePlayerProfile : StateGameMenuBar
 
 	private void OnLoginButtonClicked(Button button)
 	{
-		InvokeState(OnLoginButtonClickedState, false);
+		RunDeferred(OnLoginButtonClickedState, false);
 	}
 
 	private void OnLogoutButtonClicked(Button button)
 	{
-		InvokeState(OnLogoutButtonClickedState, false);
+		RunDeferred(OnLogoutButtonClickedState, false);
 	}
 
 	private void OnEditButtonClicked(Button button)
 	{
 		// The edit flag must be set before StateMenuLogin opens so it starts in edit mode.
 		State.GetInstance<StateMenuLogin>().EditData = true;
-		InvokeState(OnEditButtonClickedState, false);
+		RunDeferred(OnEditButtonClickedState, false);
 	}
 
 	private void OnNationButtonClicked(Button button)

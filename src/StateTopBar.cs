@@ -219,7 +219,7 @@ public class StateTopBar : State
 		// A default profile's nickname goes through the localizer, another profile's nickname is
 		// shown as is.
 		bool flag = !currentProfile.IsDefaultProfile;
-		LabelUsername.Text = ((!flag) ? Client.Localizer.a(currentProfile.Player.Nickname, currentProfile.Player.Nickname) : currentProfile.Player.Nickname);
+		LabelUsername.Text = ((!flag) ? Client.Localizer.Get(currentProfile.Player.Nickname, currentProfile.Player.Nickname) : currentProfile.Player.Nickname);
 	}
 
 	void TryToActivateCurrentBooster()

@@ -63,7 +63,7 @@ namespace AchievementsAndAds
             // it is empty.
             if (Client.Logger.GetPlatform() == MagicPlatform.MOBILE)
             {
-                str = Client.Localizer.a((this.GetKeyPrefix() + "Desc") + this.GetName() + ".Mobile", string.Empty);
+                str = Client.Localizer.Get((this.GetKeyPrefix() + "Desc") + this.GetName() + ".Mobile", string.Empty);
             }
             if (string.IsNullOrEmpty(str))
             {

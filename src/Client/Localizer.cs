@@ -149,13 +149,7 @@ namespace Client
 		}
 
 		// Other names the code uses for the members above.
-		public static void A(string name, string value) { Localizer.SetVariable(name, value); }
-		public static void C() { Localizer.ClearVariables(); }
-		public static void a() { Localizer.Reload(); }
-		public static void b() { Localizer.Reload(); }
 		public static string C(string key) { return Localizer.Get(key); }
-		public static List<KeyValuePair<string, string>> a(string pattern) { return Localizer.FindByPattern(pattern); }
-		public static string a(string key, string fallback) { return Localizer.Get(key, fallback); }
 		public static string GetString(string key) { return Localizer.Get(key); }
 		public static string GetText(string key) { return Localizer.Get(key); }
 		public static string GetTranslationForKey(string key) { return Localizer.Get(key); }

@@ -659,7 +659,7 @@ namespace Ghosts
 			this.TournamentInfoText.Visible = (this.TrackSetting().HasTournament() && !this.UnlockText.Visible);
 			// With no ranking URL configured, the ranking button is turned off and no handler is
 			// attached.
-			string rankingUrl = Localizer.a("EditionRankingUrl", string.Empty);
+			string rankingUrl = Localizer.Get("EditionRankingUrl", string.Empty);
 			if (string.IsNullOrEmpty(rankingUrl))
 			{
 				((Control)this.RankingButton).SetEnabled(false);
@@ -722,7 +722,7 @@ namespace Ghosts
 		/// </summary>
 		private void OpenRanking()
 		{
-			string url = Localizer.a("EditionRankingUrl", string.Empty);
+			string url = Localizer.Get("EditionRankingUrl", string.Empty);
 			string nickname = string.Empty;
 			string competitionId = string.Empty;
 			XmlProfile currentProfile = TrackMenuItem.Profiles.CurrentProfile;

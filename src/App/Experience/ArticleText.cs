@@ -40,12 +40,12 @@ namespace App.Experience
 
         protected virtual string BuildTitle()
         {
-            return Localizer.a("StateGameShop.TextTitle." + this.article.Id, string.Empty);
+            return Localizer.Get("StateGameShop.TextTitle." + this.article.Id, string.Empty);
         }
 
         protected virtual string BuildText()
         {
-            return Localizer.a("StateGameShop.Text." + this.article.Id, string.Empty);
+            return Localizer.Get("StateGameShop.Text." + this.article.Id, string.Empty);
         }
     }
 }

@@ -445,7 +445,7 @@ namespace App.Experience
 			{
 				Text controlById = canvas.GetControlById<Text>("TextInfo");
 				// A category-specific text is tried first, then the general one.
-				string lang      = Localizer.a ("StateGameShop.TextInfo." + this.Catalog.Category, string.Empty);
+				string lang      = Localizer.Get ("StateGameShop.TextInfo." + this.Catalog.Category, string.Empty);
 				if(string.IsNullOrEmpty(lang))
 				{
 					lang = Localizer.C ("StateGameShop.TextInfo");

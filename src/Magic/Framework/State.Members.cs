@@ -75,11 +75,8 @@ public partial class State
 		}, 0.0);
 	}
 
-	public void A(Action call, bool once) { RunDeferred(call, once); }
 	public void WaitForFramesAndCall(Action call, bool once) { RunDeferred(call, once); }
 	public void CallAfterAnimation(Action call, bool once) { RunDeferred(call, once); }
-	public void CheckBackward(Action call, bool once) { RunDeferred(call, once); }
-	public void InvokeState(Action call, bool once) { RunDeferred(call, once); }
 	public void ShowLoadingScreenAndExecute(Action call) { RunDeferred(call, true); }
 
 	/// <summary>Sends a message to every active state.</summary>
@@ -165,7 +162,6 @@ public partial class State
 	}
 
 	public bool HasBlockingChild() { return HasModalChild(); }
-	public bool at() { return HasModalChild(); }
 
 	/// <summary>Closes the state at once if it is entered below this one.</summary>
 	public void RemoveChildImmediately(State state)
@@ -264,7 +260,6 @@ public partial class State
 		ar<AssetBundleManager>().RequestBundle(this, name, done, done);
 	}
 
-	public void j(string name) { LoadBundle(name); }
 
 	/// <summary>Loads a scene of the app config (additively, or replacing the loaded one).</summary>
 	public void LoadSceneBundle(string id, bool additive)
@@ -274,7 +269,6 @@ public partial class State
 		ar<AssetBundleManager>().LoadScene(this, id, done, done, additive);
 	}
 
-	public void B(string id, bool additive) { LoadSceneBundle(id, additive); }
 
 	/// <summary>Loads a track scene, its high quality variant ("...Hq") when asked for.</summary>
 	public void LoadTrackBundle(string trackName, bool highQuality)
@@ -289,7 +283,6 @@ public partial class State
 		ar<AssetBundleManager>().RequestDlcBundle(this, name, done, done);
 	}
 
-	public void K(string name) { LoadDlcBundle(name); }
 
 	/// <summary>Queues an action that runs once every requested bundle is loaded.</summary>
 	public void AddPostLoadingAction(string name, K.PostLoadingAction action)
@@ -299,7 +292,6 @@ public partial class State
 		ar<AssetBundleManager>().QueuePostLoadingAction(this, name, action, done, done);
 	}
 
-	public void A(string name, K.PostLoadingAction action) { AddPostLoadingAction(name, action); }
 	public void Push(string name, K.PostLoadingAction action) { AddPostLoadingAction(name, action); }
 
 	/// <summary>Releases the assets this state loaded.</summary>

@@ -302,7 +302,6 @@ public partial class State : Magic.State
 	public void SendCompleted() { Close(); }
 	/// <summary>Drops the state's pending timed calls (a transfer screen's delayed indicator).</summary>
 	public void StopNetwork() { Timer.Clear(); }
-	public void aF() { StopNetwork(); }
 
 	/// <summary>Enters the state as a child of this one and returns it.</summary>
 	public TState AddState<TState>(TState state) where TState : State

@@ -63,7 +63,6 @@ public class StateMenuBar : State
 		return contentState != null && contentState.IsActive() && contentState.Parent == this ? contentState : null;
 	}
 
-	public State aO() { return GetCurrentState(); }
 	public State GetStateFocus() { return GetCurrentState(); }
 	public State GetChildState() { return GetCurrentState(); }
 
@@ -104,8 +103,6 @@ public class StateMenuBar : State
 	}
 
 	public new void ChangeToState(State state) { ShowContent(state); }
-	public bool ad() { return CloseContent(); }
-	public bool IsRootStateVisible() { return CloseContent(); }
 	public bool PopMenuBarState() { return CloseContent(); }
 
 	/// <summary>The pressed menu button stays selected (disabled) while its content is open.</summary>
@@ -151,7 +148,6 @@ public class StateMenuBar : State
 		LayoutSwipe();
 	}
 
-	public void ap() { InitializeMenuBarAppearance(); }
 	protected void SetupBrain() { InitializeMenuBarAppearance(); }
 	protected void CheckControlConstraint() { InitializeMenuBarAppearance(); }
 	protected void UpdateControls() { InitializeMenuBarAppearance(); }
