@@ -178,7 +178,7 @@ public class StateIga : State
 					button.OnAction = delegate(Magic.Gui.Unity.Controls.Button but) { OpenAdLink(key, locationId); };
 				}
 				
-				// At this point aZw is always true, so an impression is logged whenever
+				// At this point Visible is always true, so an impression is logged whenever
 				// logImpression is set.
 				if(!button.Visible)
 				{
