@@ -24,7 +24,9 @@ namespace Ghosts
 		{
 			// Each article's Item is cast to XmlInAppArticle, and each weatherman article must
 			// have a "track" parameter whose name matches an activation entry, ignoring case.
-			if (this._economy.IsWeathermanArticle((XmlInAppArticle)x.Item) && this._economy.IsWeathermanArticle((XmlInAppArticle)y.Item))
+			bool weatherX = this._economy.IsWeathermanArticle((XmlInAppArticle)x.Item);
+			bool weatherY = this._economy.IsWeathermanArticle((XmlInAppArticle)y.Item);
+			if (weatherX && weatherY)
 			{
 				string trackA = x.Item.Parameters["track"];
 				string trackB = y.Item.Parameters["track"];
@@ -36,8 +38,6 @@ namespace Ghosts
 			}
 			// Weatherman articles sort after other articles, as the catalogs list them; two other
 			// articles compare equal.
-			bool weatherX = this._economy.IsWeathermanArticle((XmlInAppArticle)x.Item);
-			bool weatherY = this._economy.IsWeathermanArticle((XmlInAppArticle)y.Item);
 			return weatherX == weatherY ? 0 : (weatherX ? 1 : -1);
 		}
 	}
