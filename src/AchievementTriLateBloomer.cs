@@ -31,6 +31,7 @@ public class AchievementTriLateBloomer : AchievementTri
             return;
         }
         
+        bool trailedAndBeat = false;
         for (int i = 0; i < raceMode.RaceInfo.GetEntryCount(); ++i)
         {
             RaceInfo2.RaceEntry pollForOtherRacer = raceMode.RaceInfo.GetEntry(i);
@@ -60,7 +61,12 @@ public class AchievementTriLateBloomer : AchievementTri
                 }
             }
 
-            // Progress is added once for each racer that passes all the checks.
+            trailedAndBeat = true;
+        }
+
+        // Progress is added once for the race, when every ranked racer passed all the checks.
+        if (trailedAndBeat)
+        {
             manager.GetStoredValue(id, 1);
             
             if(this.UpdateStage())

@@ -873,7 +873,7 @@ public partial class AssetBundleManager : State
 	/// </summary>
 	private void MarkForDeletion(BundleEntry bundleEntry, List<string> finishedNames)
 	{
-		foreach (PendingRequest entry in bundleEntry.pendingRequests)
+		foreach (PendingRequest entry in bundleEntry.pendingRequests.ToArray())
 		{
 			SceneEntry sceneEntry = entry as SceneEntry;
 			if (sceneEntry != null && !sceneEntry.isAdditive)
@@ -957,6 +957,7 @@ public partial class AssetBundleManager : State
 			if (value.loadedBundle == null)
 			{
 				Logger.LogError(LogCat.STREAMING, "AssetBundleManager: could not instantiate assetbundle for asset " + value.bundleName + ", version=" + value.version + ", url=" + downloadUrl, null);
+				flag = false;
 			}
 			value.wwwRequest = null;
 		}
@@ -1160,7 +1161,11 @@ public partial class AssetBundleManager : State
 		if (toC != null && toC.Contains(assetPath))
 		{
 			BundleEntry assetBundleEntry = _assetBundles.Values.FirstOrDefault(_e => _e.bundleName.Equals(_dlcId));
-			return assetBundleEntry.loadedBundle.Load(assetPath);
+			// An offline DLC, or one not requested yet, has no loaded bundle to load from.
+			if (assetBundleEntry != null && assetBundleEntry.loadedBundle != null)
+			{
+				return assetBundleEntry.loadedBundle.Load(assetPath);
+			}
 		}
 		return null;
 	}
@@ -1653,7 +1658,7 @@ public partial class AssetBundleManager : State
 					list.Add(item);
 					continue;
 				}
-				foreach (PendingRequest entry in item.pendingRequests)
+				foreach (PendingRequest entry in item.pendingRequests.ToArray())
 				{
 					SceneEntry sceneEntry = entry as SceneEntry;
 					if (sceneEntry != null && !sceneEntry.isAdditive)

@@ -68,6 +68,8 @@ public class StateGameInitSplashAnimator : State {
     public override void Start() {
         base.Start();
 
+        // Stores the GUI colour so OnLeave can restore it.
+        prevColor = GUI.color;
         resetAnimation();
 
         black = new Texture2D(1, 1);
@@ -137,8 +139,6 @@ public class StateGameInitSplashAnimator : State {
 
     // Private:
     private void resetAnimation() {
-        // Stores the GUI colour so OnLeave can restore it.
-        prevColor = GUI.color;
         nowTimer = 0;
         showTimer = 3.0f;
         fadeLevel = 0.0f;

@@ -566,7 +566,7 @@ public partial class StateGameShop : StateGameMenuBar
 	{
 		Magic_Application.DlcManager.LoadState loadState;
 		// True only when the DLC manager is ready and the DLC is recorded with the LoadState
-		// Failed.
+		// Loaded.
 		bool flag = (!Magic_Application.DlcManager.Ready || !Magic_Application.DlcManager.LoadedDlcs.TryGetValue(str, out loadState) ? false : loadState == Magic_Application.DlcManager.LoadState.Loaded);
 		if (flag)
 		{

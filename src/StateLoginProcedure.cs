@@ -291,7 +291,7 @@ public class StateLoginProcedure
 
       // Written even when the transfer failed, keeping the updated social data and flags.
       FindCommandObject<ProfileManager>().WriteCurrentProfile();
-      return true;
+      return !state_network_transfer.HadError;
     }
 
     return false;

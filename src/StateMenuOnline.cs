@@ -34,7 +34,7 @@ public class StateMenuOnline
 
   bool HandleSignUpError( ControlNode commandNode )
   {
-    StateLoginProcedure state_login = commandNode as StateLoginProcedure;
+    StateMenuLogin state_login = commandNode as StateMenuLogin;
     if (state_login != null)
     {
       return state_login.HadError;

@@ -69,10 +69,12 @@ public class StateScheduleNotifications : State
 	
 	private IEnumerator Attach_cr()
 	{
-		// Without edition data there are no tracks or sales to schedule, and the routine ends
-		// without calling AttachCompleted.
+		// Without edition data there are no tracks or sales to schedule, and the routine ends.
 		if (State.Get<GameVersionManager>().EditionData == null)
+		{
+			AttachCompleted();
 			yield break;
+		}
 
 		XmlGameEdition gameEdition = (XmlGameEdition)State.Get<GameVersionManager>().EditionData;
 		
@@ -125,10 +127,8 @@ public class StateScheduleNotifications : State
 							{
 								if (SendTournamentStartNotification(trackActivatorEntryQualifier) == false)
 								{
-									// This is the same list instance as TrackActivatorEntries, so
-									// RemoveAll here also removes the past non-qualifier entries
-									// from the config itself.
-									List<XmlTrackActivatorEntry> listXmlTrackActivatorEntryInFuture = xmlTrackSetting.TrackActivatorEntries;
+									// A copy, so the past entries leave only this list and not the config.
+									List<XmlTrackActivatorEntry> listXmlTrackActivatorEntryInFuture = new List<XmlTrackActivatorEntry>(xmlTrackSetting.TrackActivatorEntries);
 									listXmlTrackActivatorEntryInFuture.RemoveAll(obj => obj.IsQualifier == false && obj.LocalStartDate < System.DateTime.Now);
 			
 									foreach (XmlTrackActivatorEntry trackActivatorEntry in listXmlTrackActivatorEntryInFuture)

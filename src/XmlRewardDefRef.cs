@@ -59,6 +59,8 @@ public class XmlRewardDefRef
 		// quantity of 2 gives 6.
 		if (definition != null && Quantity > 1)
 		{
+			// The config's definition is shared by every reference to it, so the scaled one is a copy.
+			definition = new XmlRewardDefinition { Points = definition.Points, ItemRef = definition.ItemRef, ItemParam = definition.ItemParam, Id = definition.Id, Replacement = definition.Replacement };
 			// handle item solo quantity
 			var itemRef = definition.ItemRef;
 			if (itemRef != null) {
@@ -66,8 +68,6 @@ public class XmlRewardDefRef
 				newItem.Id = itemRef.Id;
 				// multiply current quantity with assigned reward quantity
 				newItem.Quantity = itemRef.Quantity * Quantity;
-				// The scaled copy is assigned on the definition object from the config section
-				// itself.
 				definition.ItemRef = newItem;
 			}
 			

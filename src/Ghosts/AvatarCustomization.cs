@@ -50,6 +50,7 @@ namespace Ghosts
     public int SkiSticksBindings;
     [ProtoBuf.ProtoMember(16)]
     public int Goggles;
+    [ProtoBuf.ProtoMember(17)]
     public int Flag;
 
     public AvatarCustomization() {

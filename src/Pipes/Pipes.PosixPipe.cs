@@ -223,6 +223,8 @@ namespace Pipes
                 Client.Logger.Error("fdopen failed.", null);
                 return false;
             }
+            // Unbuffered, so fgets takes one line and leaves the next in the pipe, where select sees it.
+            PosixInterop.setvbuf(readStream, System.IntPtr.Zero, 2, System.UIntPtr.Zero);
             return true;
         }
     }

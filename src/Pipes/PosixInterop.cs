@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Pipes
 {
 	/// <summary>
-	/// The C library calls of the POSIX pipe: fdopen, fgets, fwrite, fflush, fclose, close, select.
+	/// The C library calls of the POSIX pipe: fdopen, setvbuf, fgets, fwrite, fflush, fclose, close, select.
 	/// </summary>
 	public static class PosixInterop
 	{
@@ -27,6 +27,10 @@ namespace Pipes
 		/// <summary>fflush.</summary>
 		[DllImport("libc", EntryPoint = "fflush")]
 		public static extern int a(IntPtr stream);
+
+		/// <summary>setvbuf: mode 2 (_IONBF) leaves the stream unbuffered.</summary>
+		[DllImport("libc", EntryPoint = "setvbuf")]
+		public static extern int setvbuf(IntPtr stream, IntPtr buffer, int mode, UIntPtr size);
 
 		[DllImport("libc", EntryPoint = "fwrite")]
 		private static extern UIntPtr fwrite(byte[] data, UIntPtr size, UIntPtr count, IntPtr stream);

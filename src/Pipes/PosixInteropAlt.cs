@@ -44,6 +44,8 @@ namespace Pipes
 
 		public static int a(IntPtr stream) { return PosixInterop.a(stream); }
 
+		public static int setvbuf(IntPtr stream, IntPtr buffer, int mode, UIntPtr size) { return PosixInterop.setvbuf(stream, buffer, mode, size); }
+
 		public static int A(byte[] data, int size, int count, IntPtr stream) { return PosixInterop.A(data, size, count, stream); }
 
 		[DllImport("libc", EntryPoint = "select")]

@@ -289,7 +289,7 @@ namespace Testing {
                 return false;
             }
             if (Engine != null) {
-                Snapshot.ThrottleOutput = Engine.BDO;
+                Snapshot.ThrottleOutput = Engine.BDo;
                 Snapshot.BrakeTorque = Engine.BDo;
             }
             if (Gearbox != null) {

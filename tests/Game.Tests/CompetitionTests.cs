@@ -134,6 +134,21 @@ namespace Game.Tests
 			}
 		}
 
+		// A guest's Start on a tournament's track opens the online gate; logging in there goes on with the start,
+		// to the race's menu.
+		[Fact]
+		public void AGuestWhoLogsInAtTheTournamentGateGoesOnToTheRace()
+		{
+			string data = PlayerRun.NewDataDir();
+			using (Process server = StartWithAQualifiedPlayer("zed_4", "secret4", data, out string[] args, out Task<string> log))
+			{
+				string output = PlayerRun.Play(data, "frames 900;tap 512 290;frames 60;tap 1112 540;frames 240;tap -808 585;frames 300;"
+					+ AccountTests.Login("zed_4", "secret4") + ";screen", args);
+				server.Kill();
+				Assert.Contains("Button [362 420 300 60] \"Ski setup\"", output);
+			}
+		}
+
 		// From the start: Team Race opens the lobby; Create makes the group and a private tournament
 		// starting now, which the reminder announces; Delete removes it on the server and in the profile.
 		[Fact]

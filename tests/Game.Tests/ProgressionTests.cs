@@ -118,14 +118,17 @@ namespace Game.Tests
 			}
 		}
 
-		// Level rewards: a level with fixed rewards gets them, coins merged (50 + 200); any other
-		// level rolls rewards until its points (level - 1) are spent: three small ones or one large one.
+		// Level rewards: a level with fixed rewards gets them, coins merged (50 + 200), whatever another reference
+		// scales; any other level rolls rewards until its points (level - 1) are spent: three small ones or one large one.
 		[Fact]
 		public void LevelRewardsAreFixedOrRolledWithinTheLevelsPoints()
 		{
 			MagicApplication app = FrameworkTests.App;
 			XmlRewards rewards = BuildConfiguration.AppConfigStore.GetSection<XmlRewards>();
 			State.ar<ApplicationArguments>().SelectSavedApplicationArguments();
+			Assert.Equal(250, Assert.Single(rewards.GetRewards(3)).Quantity);
+			// A reference that triples a definition scales its own copy; the level's rewards keep the config's.
+			Assert.Equal(150, new XmlRewardDefRef("CoinsSmall") { Quantity = 3 }.Definition.ItemRef.Quantity);
 			Assert.Equal(250, Assert.Single(rewards.GetRewards(3)).Quantity);
 			int[] rolled = Enumerable.Range(0, 60).Select(i => Assert.Single(rewards.GetRewards(4)).Quantity).Distinct().OrderBy(q => q).ToArray();
 			Assert.Equal(new[] { 150, 200 }, rolled);

@@ -257,16 +257,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void RaceDataRoundTripKeepsItsKeysAndSkiSettingsAndRejectsBadData()
+		public void RaceDataRoundTripKeepsItsKeysSkiSettingsAndAvatarAndRejectsBadData()
 		{
 			SkiSettings ski = new SkiSettings(GameMode.DEFAULT, "Track1", Weather.SUN, SkiSettings.Preset.CLASSIC);
-			RaceGameData race = new RaceGameData(App.Ui.RaceData.DataType.DATATYPE_QUALIFYING, 0, new App.Ui.EntrantInfo { Name = "racer" }, null, ski, GameMode.DEFAULT);
+			RaceGameData race = new RaceGameData(App.Ui.RaceData.DataType.DATATYPE_QUALIFYING, 0, new App.Ui.EntrantInfo { Name = "racer" }, new Ghosts.AvatarCustomization { Flag = 7 }, ski, GameMode.DEFAULT);
 			race.Rounds.Add(new RoundData { KeyEvents = Keys(0, 0, 1000, 120, 4, -1000) });
 
 			RaceGameData back;
 			Assert.True(RaceGameData.TryLoad(race.CreateSerializedString(), out back));
 			Assert.True(back.GetTrack().MatchesSettings(ski));
 			Assert.Equal("racer", back.Player.Name);
+			Assert.Equal(7, ((Ghosts.AvatarCustomization)back.TimeInfo).Flag);
 			Assert.Equal(new[] { 0, 120 }, back.GetCurrentRound().KeyEvents.GetKeyEventList().Select(e => e.Frame));
 
 			Assert.False(RaceGameData.TryLoad("not base64!", out back));

@@ -54,12 +54,6 @@ namespace Magic.Gui.Unity.Controls
         {
         }
 
-        /// <summary>
-        /// Masked label text is cut from this fixed run of asterisks, so its length caps how long a
-        /// masked value can be drawn while the control is disabled.
-        /// </summary>
-        private static string tempString = "***************************************";
-
         public Color GetDisabledColor()
         {
             return this.textInputDisabledColor;
@@ -370,9 +364,7 @@ namespace Magic.Gui.Unity.Controls
         /// </summary>
         private string FilterText(bool isPassword, string text)
         {
-            // Throws if the text is longer than tempString, for example a masked value of 40
-            // characters.
-            return isPassword ? tempString.Substring(0, text.Length) : text;
+            return isPassword ? new string('*', text == null ? 0 : text.Length) : text;
         }
 
         protected override void ResolveEnterButton(int width, int height, bool hasWidth)
