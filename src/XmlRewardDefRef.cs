@@ -60,7 +60,7 @@ public class XmlRewardDefRef
 		if (definition != null && Quantity > 1)
 		{
 			// The config's definition is shared by every reference to it, so the scaled one is a copy.
-			definition = new XmlRewardDefinition { Points = definition.Points, ItemRef = definition.ItemRef, ItemParam = definition.ItemParam, Id = definition.Id, Replacement = definition.Replacement };
+			definition = Client.Logger.Clone<XmlRewardDefinition>(definition);
 			// handle item solo quantity
 			var itemRef = definition.ItemRef;
 			if (itemRef != null) {
