@@ -763,15 +763,18 @@ public partial class AssetBundleManager : State
 	{
 		BundleEntry value;
 		XmlAppSceneBundle scene;
-		if (!GetSceneBundle(id, out scene))
+		// The bundle is looked up as LoadScene named it: a scene of the package's list or the
+		// fallback has a bundle named after the scene id.
+		string bundleId = id;
+		if (!State.GetInstance<ApplicationArguments>().Package.Scenes.Any(_s => _s.GetSceneId().Equals(id)) && GetSceneBundle(id, out scene))
 		{
-			return;
+			bundleId = scene.Id;
 		}
 		if (UseAssetDatabase)
 		{
 			return;
 		}
-		if (!_assetBundles.TryGetValue(scene.Id, out value))
+		if (!_assetBundles.TryGetValue(bundleId, out value))
 		{
 			return;
 		}
@@ -804,8 +807,8 @@ public partial class AssetBundleManager : State
 			// middle of a transfer.
 			if (sceneBundleEntry.pendingRequests.Select(_e => !_e.isDispatched).Count() == 0 && !flag)
 			{
-				Logger.Log(LogCat.STREAMING, "removing bundle " + scene.Id, null);
-				bool flag2 = _assetBundles.Remove(scene.Id);
+				Logger.Log(LogCat.STREAMING, "removing bundle " + bundleId, null);
+				bool flag2 = _assetBundles.Remove(bundleId);
 				Logger.Assert(flag2);
 			}
 		}

@@ -376,9 +376,10 @@ public class StateGameMenuModeSelection : StateGameMenuBar
   protected virtual void OnPageChanged(int pageIndex, int previousPageIndex) {
     if(pageCanvases != null) {
       // pageIndex indexes pageCanvases, and the card is found by its page reference. The choice is
-      // saved right away so that SelectSavedCard restores it.
+      // saved right away so that SelectSavedCard restores it; a page whose card is not made yet saves none.
       selectedCard = modeCards.Find(mode => mode.cardCanvas == pageCanvases[pageIndex]);
-      userConfig.GameType = selectedCard.gameType;
+      if (selectedCard != null)
+        userConfig.GameType = selectedCard.gameType;
     }
   }
 

@@ -101,9 +101,9 @@ public class XmlRewards : XmlSection
 		}
 		if (list2.Count > 0)
 		{
-			// The comparer never returns 0, and with Reverse this gives descending Points. Items
-			// from higher-point definitions come first in the result.
-			list2.Sort((XmlRewardDefRef k, XmlRewardDefRef l) => (k.Definition.Points >= l.Definition.Points) ? 1 : (-1));
+			// Ascending Points, and with Reverse this gives descending Points. Items from
+			// higher-point definitions come first in the result.
+			list2.Sort((XmlRewardDefRef k, XmlRewardDefRef l) => k.Definition.Points.CompareTo(l.Definition.Points));
 			list2.Reverse();
 			foreach (XmlRewardDefRef current in list2)
 			{

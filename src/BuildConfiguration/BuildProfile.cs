@@ -202,8 +202,8 @@ namespace BuildConfiguration {
     }
 
     public string GetProfileName() {
-      // Name starts after the first slash, not the last, so "a/b/c.txt" gives "b/c".
-      int scrambleName = profilePath.IndexOfAny(new char[] {
+      // Name starts after the last slash, so "a/b/c.txt" gives "c".
+      int scrambleName = profilePath.LastIndexOfAny(new char[] {
       '/', 
       '\\'
       }) + 1;
@@ -211,8 +211,8 @@ namespace BuildConfiguration {
         scrambleName = 0;
       }
       int extension = profilePath.LastIndexOf('.');
-      // A dot at index 0 or no dot means the whole rest is used, e.g. ".cfg" stays ".cfg".
-      if (extension < 1) {
+      // A dot at the name's start, in a directory or none means the whole rest is used, e.g. ".cfg" stays ".cfg".
+      if (extension <= scrambleName) {
         extension = profilePath.Length;
       }
       string name = profilePath.Substring(scrambleName, extension - scrambleName);

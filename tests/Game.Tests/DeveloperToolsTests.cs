@@ -142,7 +142,8 @@ namespace Game.Tests
 			BuildConfiguration.BuildProfile reread = new BuildConfiguration.BuildProfile(path);
 			Assert.Equal(1.5f, reread.SimulateNetworkDelay);
 			Assert.Equal(3, reread.ObfuscationType);
-			Assert.Equal("Release", reread.GetProfileName().Substring(reread.GetProfileName().LastIndexOf('/') + 1));
+			Assert.Equal("Release", reread.GetProfileName());
+			Assert.Equal("Release", new BuildConfiguration.BuildProfile("profiles.d/Release", true).GetProfileName());
 
 			XmlLocalSettingsDialogApp settings = new XmlLocalSettingsDialogApp();
 			settings.ApplyBuildSettings(reread, reread.FlagGroupIndices);
